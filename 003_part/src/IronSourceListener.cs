@@ -1,0 +1,9 @@
+/// <summary>
+/// Receives SDK initialization and impression revenue data.
+/// </summary>
+public interface IronSourceListener
+{
+    void OnSDKInitialised();
+    
+    void OnImpressionReceived(IronSourceImpressionData obj);
+}

@@ -1,0 +1,8 @@
+/// <summary>
+/// None is the default, zero.
+/// </summary>
+public enum MediationName
+{
+    None,
+    IronSource,
+}

@@ -1,0 +1,12 @@
+namespace ObsaRio.AudioManagement
+{
+    /// <summary>
+    /// Names must match mixer group names and the prefixes of exposed Volume parameters.
+    /// </summary>
+    public enum AudioMixerType
+    {
+        Master,
+        SFX,
+        Music
+    }
+}

@@ -1,0 +1,12 @@
+using Core.Debug;
+using UnityEngine;
+
+namespace Firebase
+{
+    public class FirebaseRemoteConfigManager
+    {
+        public static void Initialize()
+        {
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using Utils.CommonFileLoader;
+
+namespace Utils
+{
+    /// <summary>
+    /// Success is first, so the default value means a valid name.
+    /// </summary>
+    public enum PlayerNameErrorCode
+    {
+        Success,
+        NameTooShort,
+        NameTooLong,
+        NameSpecialCharacter,
+        ProfaneName,
+    }
+}

@@ -1,0 +1,18 @@
+using System;
+
+namespace com.adjust.sdk.purchase
+{
+    /// <summary>
+    /// Same tag values as the common SDK copy; keep the two in step.
+    /// </summary>
+    public enum JSONBinaryTag
+    {
+        Array       = 1,
+        Class       = 2,
+        Value       = 3,
+        IntValue    = 4,
+        DoubleValue = 5,
+        BoolValue   = 6,
+        FloatValue  = 7,
+    }
+}
