@@ -56,7 +56,7 @@ namespace ObsaRio.AssetManagement
         /// Takes an int handle like the one passed to a preload's success callback.
         /// </summary>
         void ReleasePreloadedAssets(int releaseHandle);
-        Task<GameObject> InstantiateAsync(string assetID,Transform parent,bool instantiateInWorldSpace);
+        Task<GameObject> InstantiateAsync(string assetID,Transform parent,bool instantiateInWorldSpace = false);
         void ReleaseInstance(GameObject gameObject);
         Task<bool> CheckForAsset(string key);
         Task<IList<object>> CheckForAssetUpdate();

@@ -201,6 +201,15 @@ namespace ObsaRio.AssetManagement.AddressableAssetManagement
         }
 
         /// <summary>
+        /// Waits for the load on the calling thread; a failed load gives null.
+        /// </summary>
+        public T LoadAsset<T>(string assetPath) where T : UnityEngine.Object
+        {
+            var loadOperation = _internalLoader.LoadAssetWithPathAsync<T>(assetPath);
+            return loadOperation.WaitForCompletion() as T;
+        }
+
+        /// <summary>
         /// The default case never completes tcs, so awaiting this method hangs when Status is None.
         /// </summary>
         public async Task<T> LoadAssetAsync<T>(string assetPath) where T : UnityEngine.Object

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using ObsaRio.Pooling.PublicInterfaces;
-using ObsaRio.Pooling.PublicBaseClasses;
 using UnityEngine;
 using UnityEngine.Audio;
 

@@ -1,0 +1,298 @@
+// Stand-in for Unity Addressables: serves the game's data folder (Application.dataPath), one file per
+// key. A TextAsset comes from the file's bytes, a ScriptableObject (or a mixer) from a JSON file of its
+// serialized fields, art (Sprite, Texture2D, AudioClip, SpriteAtlas, Material, fonts) is a blank
+// placeholder. Prefabs and scenes are editor assets that are not written: their loads fail.
+// labels.json in the data folder maps each label to its keys and their type names.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
+using UnityEngine.AddressableAssets.ResourceLocators;
+using UnityEngine.ResourceManagement.AsyncOperations;
+using UnityEngine.ResourceManagement.ResourceLocations;
+using ResourceLocation = UnityEngine.ResourceManagement.ResourceLocations.ResourceLocation;
+using UnityEngine.ResourceManagement.ResourceProviders;
+using UnityEngine.SceneManagement;
+
+namespace UnityEngine.AddressableAssets
+{
+    public class InvalidKeyException : Exception
+    {
+        public InvalidKeyException(object key, Type type) : base($"No Location found for Key={key}, Type={type?.Name}")
+        {
+            Key = key;
+            Type = type;
+        }
+
+        public object Key { get; }
+        public Type Type { get; }
+    }
+
+    [Serializable]
+    public class AssetReference
+    {
+        public AssetReference(string guid) => AssetGUID = guid;
+        public string AssetGUID { get; }
+        public object RuntimeKey => AssetGUID;
+        public AsyncOperationHandle<T> LoadAssetAsync<T>() => Addressables.LoadAssetAsync<T>(AssetGUID);
+        public bool RuntimeKeyIsValid() => !string.IsNullOrEmpty(AssetGUID);
+    }
+
+    public static class Addressables
+    {
+        public enum MergeMode
+        {
+            None = 0,
+            UseFirst = 0,
+            Union = 1,
+            Intersection = 2
+        }
+
+        private static readonly Type[] ArtTypes =
+        {
+            typeof(Sprite), typeof(Texture), typeof(Texture2D), typeof(AudioClip), typeof(U2D.SpriteAtlas), typeof(Material), typeof(Font),
+            typeof(Audio.AudioMixer)
+        };
+
+        public static AsyncOperationHandle<IResourceLocator> InitializeAsync() =>
+            new AsyncOperationHandle<IResourceLocator>(new Operation(() => null));
+
+        public static AsyncOperationHandle<TObject> LoadAssetAsync<TObject>(object key) =>
+            new AsyncOperationHandle<TObject>(new Operation(() => AddressablesContent.Load(key?.ToString(), typeof(TObject))));
+
+        public static AsyncOperationHandle<IList<TObject>> LoadAssetsAsync<TObject>(object key, Action<TObject> callback) =>
+            new AsyncOperationHandle<IList<TObject>>(new Operation(() =>
+            {
+                IList<TObject> assets = AddressablesContent.LoadLabel(key?.ToString(), typeof(TObject)).Cast<TObject>().ToList();
+                foreach (TObject asset in assets) callback?.Invoke(asset);
+                return assets;
+            }));
+
+        public static AsyncOperationHandle<IList<IResourceLocation>> LoadResourceLocationsAsync(object key, Type type = null) =>
+            new AsyncOperationHandle<IList<IResourceLocation>>(new Operation(() => (IList<IResourceLocation>)AddressablesContent.Locations(key?.ToString()).ToList()));
+
+        public static AsyncOperationHandle<GameObject> InstantiateAsync(object key, Transform parent = null, bool instantiateInWorldSpace = false, bool trackHandle = true) =>
+            new AsyncOperationHandle<GameObject>(new Operation(() =>
+            {
+                var prefab = (GameObject)AddressablesContent.Load(key?.ToString(), typeof(GameObject));
+                return Object.Instantiate(prefab, parent, instantiateInWorldSpace);
+            }));
+
+        public static AsyncOperationHandle<SceneInstance> LoadSceneAsync(object key, LoadSceneMode loadMode = LoadSceneMode.Single, bool activeOnLoad = true, int priority = 100) =>
+            new AsyncOperationHandle<SceneInstance>(new Operation(() => throw new InvalidKeyException(key, typeof(SceneInstance))));
+
+        public static AsyncOperationHandle<SceneInstance> UnloadSceneAsync(AsyncOperationHandle<SceneInstance> handle, bool autoReleaseHandle = true) =>
+            new AsyncOperationHandle<SceneInstance>(new Operation(() => handle.Result));
+
+        public static AsyncOperationHandle<long> GetDownloadSizeAsync(object key) =>
+            new AsyncOperationHandle<long>(new Operation(() => 0L));
+
+        /// <summary>Everything is local: a download of known keys succeeds with nothing to fetch; unknown keys fail.</summary>
+        public static AsyncOperationHandle DownloadDependenciesAsync(object key, bool autoReleaseHandle = false) =>
+            new AsyncOperationHandle(new Operation(() => AddressablesContent.Locations(key?.ToString()).Any() ? (object)true : throw new InvalidKeyException(key, null)));
+
+        public static AsyncOperationHandle DownloadDependenciesAsync(IList<object> keys, MergeMode mode, bool autoReleaseHandle = false) =>
+            new AsyncOperationHandle(new Operation(() =>
+                keys.Any(k => AddressablesContent.Locations(k?.ToString()).Any()) ? (object)true : throw new InvalidKeyException(string.Join(",", keys), null)));
+
+        public static AsyncOperationHandle<List<string>> CheckForCatalogUpdates(bool autoReleaseHandle = true) =>
+            new AsyncOperationHandle<List<string>>(new Operation(() => new List<string>()));
+
+        public static AsyncOperationHandle<List<IResourceLocator>> UpdateCatalogs(IEnumerable<string> catalogs = null, bool autoReleaseHandle = true) =>
+            new AsyncOperationHandle<List<IResourceLocator>>(new Operation(() => new List<IResourceLocator>()));
+
+        public static void Release<TObject>(TObject obj)
+        {
+            if (obj is AsyncOperationHandle handle && handle.Op != null) handle.Op.Released = true;
+        }
+
+        public static void Release(AsyncOperationHandle handle)
+        {
+            if (handle.Op != null) handle.Op.Released = true;
+        }
+
+        public static void Release<TObject>(AsyncOperationHandle<TObject> handle)
+        {
+            if (handle.Op != null) handle.Op.Released = true;
+        }
+
+        public static bool ReleaseInstance(GameObject instance)
+        {
+            if (instance == null) return false;
+            Object.Destroy(instance);
+            return true;
+        }
+
+        internal static bool IsArt(Type type) => ArtTypes.Contains(type) || type.FullName == "TMPro.TMP_FontAsset";
+    }
+
+    /// <summary>
+    /// Stand-in only (not an Addressables API): the data folder's catalog, and prefabs that a test
+    /// builds in code (no prefab files exist).
+    /// </summary>
+    public static class AddressablesContent
+    {
+        private static readonly Dictionary<string, GameObject> Prefabs = new Dictionary<string, GameObject>();
+
+        public static void RegisterPrefab(string key, GameObject prefab) => Prefabs[key] = prefab;
+
+        private static readonly Dictionary<(string, Type), object> Loaded = new Dictionary<(string, Type), object>();
+
+        public static void Clear()
+        {
+            Prefabs.Clear();
+            Loaded.Clear();
+        }
+
+        private static string FindFile(string key)
+        {
+            if (string.IsNullOrEmpty(key) || !Directory.Exists(Application.dataPath)) return null;
+            return Directory.EnumerateFiles(Application.dataPath, "*", SearchOption.AllDirectories)
+                .Where(f => Path.GetFileName(f) == key || Path.GetFileNameWithoutExtension(f) == key)
+                .OrderBy(f => f.Length).FirstOrDefault();
+        }
+
+        private static Dictionary<string, Dictionary<string, string>> Labels()
+        {
+            string path = Path.Combine(Application.dataPath, "labels.json");
+            return File.Exists(path)
+                ? JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, string>>>(File.ReadAllText(path))
+                : new Dictionary<string, Dictionary<string, string>>();
+        }
+
+        internal static IEnumerable<IResourceLocation> Locations(string key)
+        {
+            if (key != null && Labels().TryGetValue(key, out var entries))
+            {
+                return entries.Select(e => (IResourceLocation)new ResourceLocation(e.Key, FindFile(e.Key) ?? e.Key, null));
+            }
+            string file = FindFile(key);
+            if (file != null) return new IResourceLocation[] { new ResourceLocation(key, file, null) };
+            if (key != null && Prefabs.ContainsKey(key)) return new IResourceLocation[] { new ResourceLocation(key, key, typeof(GameObject)) };
+            return Array.Empty<IResourceLocation>();
+        }
+
+        internal static IEnumerable<object> LoadLabel(string label, Type type)
+        {
+            if (label == null || !Labels().TryGetValue(label, out var entries))
+            {
+                return FindFile(label) != null ? new[] { Load(label, type) } : throw new InvalidKeyException(label, type);
+            }
+            var assets = entries.Where(e => type == typeof(object) || type == typeof(Object) || e.Value == type.Name)
+                .Select(e => Load(e.Key, type)).ToList();
+            if (assets.Count == 0) throw new InvalidKeyException(label, type);
+            return assets;
+        }
+
+        /// <summary>A key loads once; later loads of the same key and type get the same asset, as Addressables does.</summary>
+        internal static object Load(string key, Type type)
+        {
+            var cacheKey = (key, type);
+            if (Loaded.TryGetValue(cacheKey, out object cached) && !(cached is Object o && o == null)) return cached;
+            object asset = LoadNew(key, type);
+            if (!(asset is GameObject) && !(asset is Component)) Loaded[cacheKey] = asset;
+            return asset;
+        }
+
+        private static object LoadNew(string key, Type type)
+        {
+            if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
+            {
+                if (key != null && Prefabs.TryGetValue(key, out GameObject prefab)) return type == typeof(GameObject) ? prefab : prefab.GetComponent(type);
+                throw new InvalidKeyException(key, type);
+            }
+            string file = FindFile(key);
+            if (type == typeof(TextAsset))
+            {
+                if (file == null) throw new InvalidKeyException(key, type);
+                return new TextAsset(File.ReadAllBytes(file)) { name = key };
+            }
+            if (typeof(Object).IsAssignableFrom(type) && (file != null && file.EndsWith(".json") || !Addressables.IsArt(type)))
+            {
+                if (file == null || type.IsAbstract) throw new InvalidKeyException(key, type);
+                var asset = (Object)Activator.CreateInstance(type, true);
+                JsonConvert.PopulateObject(File.ReadAllText(file), asset, SerializedFieldSettings);
+                asset.name = key;
+                if (asset is ScriptableObject) PlayerLoop.CallLifecycle(asset, "OnEnable");
+                return asset;
+            }
+            if (Addressables.IsArt(type) || type == typeof(Object))
+            {
+                return Placeholder(type == typeof(Object) ? typeof(Texture2D) : type, key);
+            }
+            throw new InvalidKeyException(key, type);
+        }
+
+        private static object Placeholder(Type type, string key)
+        {
+            Object asset = type == typeof(Sprite)
+                ? Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), new Vector2(0.5f, 0.5f))
+                : type == typeof(Texture2D) || type == typeof(Texture)
+                    ? new Texture2D(1, 1)
+                    : type == typeof(Material)
+                        ? new Material((Shader)null)
+                        : (Object)Activator.CreateInstance(type, true);
+            asset.name = key;
+            return asset;
+        }
+
+        /// <summary>Unity serializes public fields and [SerializeField] private fields, not properties.</summary>
+        internal static readonly JsonSerializerSettings SerializedFieldSettings = new JsonSerializerSettings
+        {
+            ContractResolver = new SerializedFieldResolver(),
+            ObjectCreationHandling = ObjectCreationHandling.Replace
+        };
+
+        private sealed class SerializedFieldResolver : DefaultContractResolver
+        {
+            protected override List<MemberInfo> GetSerializableMembers(Type objectType)
+            {
+                var members = new List<MemberInfo>();
+                for (Type t = objectType; t != null && t != typeof(object); t = t.BaseType)
+                {
+                    members.AddRange(t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+                        .Where(f => !f.IsInitOnly && (f.IsPublic || f.IsDefined(typeof(SerializeField), true)) && !f.Name.Contains("<")));
+                }
+                return members;
+            }
+
+            protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization)
+            {
+                JsonProperty property = base.CreateProperty(member, memberSerialization);
+                property.Readable = true;
+                property.Writable = true;
+                return property;
+            }
+        }
+    }
+}
+
+namespace UnityEngine.SceneManagement
+{
+    public enum LoadSceneMode
+    {
+        Single,
+        Additive
+    }
+
+    public struct Scene
+    {
+        public int handle { get; internal set; }
+        public string name { get; internal set; }
+        public bool isLoaded => handle != 0;
+        public bool IsValid() => handle != 0;
+        public int buildIndex => handle - 1;
+        public GameObject[] GetRootGameObjects() => Object.FindObjectsOfType<Transform>().Where(t => t.parent == null).Select(t => t.gameObject).ToArray();
+    }
+
+    public static class SceneManager
+    {
+        public static int sceneCount => 1;
+        public static Scene GetActiveScene() => new Scene { handle = 1, name = "Boot" };
+        public static event UnityEngine.Events.UnityAction<Scene, LoadSceneMode> sceneLoaded;
+        public static event UnityEngine.Events.UnityAction<Scene> sceneUnloaded;
+    }
+}

@@ -1,0 +1,522 @@
+// Stand-in for the Unity engine: GameObject and Transform/RectTransform hierarchy with activation and
+// the component lifecycle. Every transform is a RectTransform so UI and world objects share one type.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+
+namespace UnityEngine
+{
+    public sealed class GameObject : Object
+    {
+        internal readonly List<Component> ComponentList = new List<Component>();
+        internal bool KeptOnLoad;
+        internal bool Destroying;
+        private bool _activeSelf = true;
+        private bool _wasActiveInHierarchy;
+        private bool _suspended;
+        private readonly Transform _transform;
+
+        public GameObject() : this("New Game Object")
+        {
+        }
+
+        public GameObject(string name) : this(name, false)
+        {
+        }
+
+        public GameObject(string name, params Type[] components) : this(name, false)
+        {
+            foreach (Type type in components) AddComponent(type);
+        }
+
+        private GameObject(string name, bool suspended)
+        {
+            this.name = name;
+            _suspended = suspended;
+            _transform = new RectTransform();
+            _transform.Owner = this;
+            ComponentList.Add(_transform);
+            _wasActiveInHierarchy = !suspended;
+            PlayerLoop.Register(this);
+        }
+
+        public Transform transform => _transform;
+        public GameObject gameObject => this;
+        public int layer { get; set; }
+        public string tag { get; set; } = "Untagged";
+        public bool isStatic { get; set; }
+        public bool activeSelf => _activeSelf;
+        public bool activeInHierarchy => _activeSelf && !IsDestroyed && !_suspended && (_transform.parent == null || _transform.parent.gameObject.activeInHierarchy);
+        public SceneManagement.Scene scene => default;
+
+        public bool CompareTag(string t) => tag == t;
+
+        public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
+
+        public Component AddComponent(Type componentType)
+        {
+            foreach (RequireComponent requirement in componentType.GetCustomAttributes<RequireComponent>(true))
+            {
+                if (requirement.m_Type0 != null && GetComponent(requirement.m_Type0) == null) AddComponent(requirement.m_Type0);
+            }
+            if (componentType == typeof(Transform) || componentType == typeof(RectTransform)) return _transform;
+            var component = (Component)Activator.CreateInstance(componentType, true);
+            component.Owner = this;
+            ComponentList.Add(component);
+            if (activeInHierarchy) PlayerLoop.Awaken(component);
+            return component;
+        }
+
+        public T GetComponent<T>() => ComponentList.OfType<T>().FirstOrDefault(c => !(c is Object o) || o);
+
+        public Component GetComponent(Type type) => ComponentList.FirstOrDefault(c => type.IsInstanceOfType(c) && c);
+
+        public Component GetComponent(string type) => ComponentList.FirstOrDefault(c => c.GetType().Name == type && c);
+
+        public bool TryGetComponent<T>(out T component)
+        {
+            component = GetComponent<T>();
+            return component != null;
+        }
+
+        public T[] GetComponents<T>() => ComponentList.OfType<T>().ToArray();
+
+        public void GetComponents<T>(List<T> results)
+        {
+            results.Clear();
+            results.AddRange(GetComponents<T>());
+        }
+
+        public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
+
+        public T[] GetComponentsInChildren<T>(bool includeInactive = false)
+        {
+            var result = new List<T>();
+            CollectInChildren(this, includeInactive, result);
+            return result.ToArray();
+        }
+
+        private static void CollectInChildren<T>(GameObject go, bool includeInactive, List<T> result)
+        {
+            if (!includeInactive && !go.activeInHierarchy) return;
+            result.AddRange(go.ComponentList.OfType<T>());
+            foreach (Transform child in go._transform.Children.ToArray()) CollectInChildren(child.gameObject, includeInactive, result);
+        }
+
+        public T GetComponentInParent<T>() => GetComponentsInParent<T>().FirstOrDefault();
+
+        public T[] GetComponentsInParent<T>(bool includeInactive = false)
+        {
+            var result = new List<T>();
+            for (Transform t = _transform; t != null; t = t.parent)
+            {
+                if (includeInactive || t.gameObject.activeInHierarchy) result.AddRange(t.gameObject.ComponentList.OfType<T>());
+            }
+            return result.ToArray();
+        }
+
+        public void SendMessage(string methodName, object value = null)
+        {
+            foreach (MonoBehaviour behaviour in ComponentList.OfType<MonoBehaviour>().ToArray())
+            {
+                MethodInfo method = PlayerLoop.FindMethod(behaviour.GetType(), methodName, value == null ? 0 : 1);
+                method?.Invoke(behaviour, value == null ? null : new[] { value });
+            }
+        }
+
+        public void SetActive(bool value)
+        {
+            if (_activeSelf == value) return;
+            _activeSelf = value;
+            RefreshActiveState();
+        }
+
+        /// <summary>Runs Awake/OnEnable or OnDisable on this subtree where its active-in-hierarchy state changed.</summary>
+        internal void RefreshActiveState()
+        {
+            bool now = activeInHierarchy;
+            if (now != _wasActiveInHierarchy)
+            {
+                _wasActiveInHierarchy = now;
+                foreach (Component component in ComponentList.ToArray())
+                {
+                    if (component.IsDestroyed) continue;
+                    if (now)
+                    {
+                        PlayerLoop.Awaken(component);
+                    }
+                    else if (component is Behaviour behaviour && behaviour.Awoken && behaviour.enabled)
+                    {
+                        PlayerLoop.CallLifecycle(behaviour, "OnDisable");
+                        if (behaviour is MonoBehaviour mono) PlayerLoop.StopCoroutines(mono, c => true);
+                    }
+                }
+            }
+            foreach (Transform child in _transform.Children.ToArray()) child.gameObject.RefreshActiveState();
+        }
+
+        internal override void OnDestroyed()
+        {
+            foreach (Transform child in _transform.Children.ToArray()) PlayerLoop.DestroyNow(child.gameObject);
+            foreach (Component component in ComponentList.ToArray())
+            {
+                if (!(component is Transform)) PlayerLoop.DestroyNow(component);
+            }
+            _transform.SetParent(null, false);
+            _transform.IsDestroyed = true;
+            PlayerLoop.Unregister(this);
+        }
+
+        internal void RemoveComponent(Component component) => ComponentList.Remove(component);
+
+        public static GameObject Find(string name)
+        {
+            if (name.Contains("/"))
+            {
+                string[] parts = name.Trim('/').Split('/');
+                foreach (GameObject root in PlayerLoop.AllGameObjects().Where(g => g.transform.parent == null && g.activeInHierarchy && g.name == parts[0]))
+                {
+                    Transform found = parts.Length == 1 ? root.transform : root.transform.Find(string.Join("/", parts.Skip(1)));
+                    if (found != null && found.gameObject.activeInHierarchy) return found.gameObject;
+                }
+                return null;
+            }
+            return PlayerLoop.AllGameObjects().FirstOrDefault(g => g.activeInHierarchy && g.name == name);
+        }
+
+        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
+
+        public static GameObject FindGameObjectWithTag(string tag) => PlayerLoop.AllGameObjects().FirstOrDefault(g => g.activeInHierarchy && g.tag == tag);
+
+        public static GameObject[] FindGameObjectsWithTag(string tag) => PlayerLoop.AllGameObjects().Where(g => g.activeInHierarchy && g.tag == tag).ToArray();
+
+        /// <summary>
+        /// Copies a hierarchy with its components' fields; references inside the hierarchy point at the copies.
+        /// The copy stays suspended (no Awake) until ActivateHierarchyAfterClone.
+        /// </summary>
+        internal static GameObject CloneHierarchy(GameObject source, Transform parent, bool worldSpace)
+        {
+            var map = new Dictionary<Object, Object>();
+            GameObject root = CloneNode(source, map);
+            root._suspended = true;
+            foreach (var pair in map)
+            {
+                if (pair.Value is Component copy && !(copy is Transform)) RemapFields(copy, map);
+            }
+            root._transform.SetParent(parent, worldSpace);
+            return root;
+        }
+
+        private static GameObject CloneNode(GameObject source, Dictionary<Object, Object> map)
+        {
+            var copy = new GameObject(source.name, true)
+            {
+                _activeSelf = source._activeSelf, layer = source.layer, tag = source.tag
+            };
+            copy._suspended = false;
+            copy._wasActiveInHierarchy = false;
+            map[source] = copy;
+            map[source._transform] = copy._transform;
+            source._transform.CopyLocalTo(copy._transform);
+            foreach (Component component in source.ComponentList)
+            {
+                if (component is Transform || component.IsDestroyed) continue;
+                Component clone = component.CloneComponent();
+                clone.Owner = copy;
+                copy.ComponentList.Add(clone);
+                map[component] = clone;
+            }
+            foreach (Transform child in source._transform.Children)
+            {
+                GameObject childCopy = CloneNode(child.gameObject, map);
+                childCopy._transform.SetParent(copy._transform, false);
+            }
+            return copy;
+        }
+
+        private static void RemapFields(Component copy, Dictionary<Object, Object> map)
+        {
+            for (Type type = copy.GetType(); type != null && type != typeof(Component); type = type.BaseType)
+            {
+                foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    object value = field.GetValue(copy);
+                    if (value is Object o && map.TryGetValue(o, out Object mapped))
+                    {
+                        field.SetValue(copy, mapped);
+                    }
+                    else if (value is Array array && typeof(Object).IsAssignableFrom(array.GetType().GetElementType()))
+                    {
+                        var newArray = (Array)array.Clone();
+                        for (int i = 0; i < newArray.Length; i++)
+                        {
+                            if (newArray.GetValue(i) is Object item && map.TryGetValue(item, out Object m)) newArray.SetValue(m, i);
+                        }
+                        field.SetValue(copy, newArray);
+                    }
+                    else if (value is IList list && value.GetType().IsGenericType && !field.IsInitOnly)
+                    {
+                        var newList = (IList)Activator.CreateInstance(value.GetType());
+                        foreach (object item in list) newList.Add(item is Object io && map.TryGetValue(io, out Object m) ? m : item);
+                        field.SetValue(copy, newList);
+                    }
+                }
+            }
+        }
+
+        internal void ActivateHierarchyAfterClone()
+        {
+            _suspended = false;
+            RefreshActiveState();
+        }
+    }
+
+    public class Transform : Component, IEnumerable
+    {
+        internal readonly List<Transform> Children = new List<Transform>();
+        private Transform _parent;
+        private Vector3 _localPosition;
+        private Quaternion _localRotation = Quaternion.identity;
+        private Vector3 _localScale = Vector3.one;
+
+        public Transform parent
+        {
+            get => _parent;
+            set => SetParent(value, true);
+        }
+
+        public Transform root => _parent == null ? this : _parent.root;
+        public int childCount => Children.Count;
+        public bool hasChanged { get; set; }
+
+        public Vector3 localPosition
+        {
+            get => _localPosition;
+            set => _localPosition = value;
+        }
+
+        public Quaternion localRotation
+        {
+            get => _localRotation;
+            set => _localRotation = value;
+        }
+
+        public Vector3 localScale
+        {
+            get => _localScale;
+            set => _localScale = value;
+        }
+
+        public Vector3 localEulerAngles
+        {
+            get => _localRotation.eulerAngles;
+            set => _localRotation = Quaternion.Euler(value);
+        }
+
+        public Vector3 lossyScale => _parent == null ? _localScale : Vector3.Scale(_parent.lossyScale, _localScale);
+
+        public Quaternion rotation
+        {
+            get => _parent == null ? _localRotation : _parent.rotation * _localRotation;
+            set => _localRotation = _parent == null ? value : Quaternion.Inverse(_parent.rotation) * value;
+        }
+
+        public Vector3 eulerAngles
+        {
+            get => rotation.eulerAngles;
+            set => rotation = Quaternion.Euler(value);
+        }
+
+        public Vector3 position
+        {
+            get => _parent == null ? _localPosition : _parent.TransformPoint(_localPosition);
+            set => _localPosition = _parent == null ? value : _parent.InverseTransformPoint(value);
+        }
+
+        public Vector3 forward => rotation * Vector3.forward;
+        public Vector3 up => rotation * Vector3.up;
+        public Vector3 right => rotation * Vector3.right;
+
+        public Vector3 TransformPoint(Vector3 point) => position + rotation * Vector3.Scale(lossyScale, point);
+
+        public Vector3 TransformPoint(float x, float y, float z) => TransformPoint(new Vector3(x, y, z));
+
+        public Vector3 InverseTransformPoint(Vector3 point)
+        {
+            Vector3 local = Quaternion.Inverse(rotation) * (point - position);
+            Vector3 scale = lossyScale;
+            return new Vector3(scale.x == 0 ? 0 : local.x / scale.x, scale.y == 0 ? 0 : local.y / scale.y, scale.z == 0 ? 0 : local.z / scale.z);
+        }
+
+        public Vector3 TransformDirection(Vector3 direction) => rotation * direction;
+
+        public Vector3 InverseTransformDirection(Vector3 direction) => Quaternion.Inverse(rotation) * direction;
+
+        public void Translate(Vector3 translation) => _localPosition += translation;
+
+        public void Translate(float x, float y, float z) => Translate(new Vector3(x, y, z));
+
+        public void Rotate(Vector3 eulers) => _localRotation = _localRotation * Quaternion.Euler(eulers);
+
+        public void Rotate(float x, float y, float z) => Rotate(new Vector3(x, y, z));
+
+        public void SetPositionAndRotation(Vector3 p, Quaternion r)
+        {
+            position = p;
+            rotation = r;
+        }
+
+        public void SetParent(Transform p) => SetParent(p, true);
+
+        public void SetParent(Transform p, bool worldPositionStays)
+        {
+            if (p == _parent) return;
+            Vector3 worldPosition = position;
+            Quaternion worldRotation = rotation;
+            Vector3 worldScale = lossyScale;
+            _parent?.Children.Remove(this);
+            _parent = p;
+            _parent?.Children.Add(this);
+            if (worldPositionStays)
+            {
+                position = worldPosition;
+                rotation = worldRotation;
+                Vector3 parentScale = _parent == null ? Vector3.one : _parent.lossyScale;
+                _localScale = new Vector3(parentScale.x == 0 ? 0 : worldScale.x / parentScale.x,
+                    parentScale.y == 0 ? 0 : worldScale.y / parentScale.y, parentScale.z == 0 ? 0 : worldScale.z / parentScale.z);
+            }
+            gameObject?.RefreshActiveState();
+        }
+
+        public Transform GetChild(int index) => Children[index];
+
+        public int GetSiblingIndex() => _parent == null ? 0 : _parent.Children.IndexOf(this);
+
+        public void SetSiblingIndex(int index)
+        {
+            if (_parent == null) return;
+            _parent.Children.Remove(this);
+            _parent.Children.Insert(Mathf.Clamp(index, 0, _parent.Children.Count), this);
+        }
+
+        public void SetAsFirstSibling() => SetSiblingIndex(0);
+
+        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
+
+        public void DetachChildren()
+        {
+            foreach (Transform child in Children.ToArray()) child.SetParent(null);
+        }
+
+        public bool IsChildOf(Transform p)
+        {
+            for (Transform t = this; t != null; t = t._parent)
+            {
+                if (t == p) return true;
+            }
+            return false;
+        }
+
+        public Transform Find(string n)
+        {
+            Transform current = this;
+            foreach (string part in n.Split('/'))
+            {
+                current = current.Children.FirstOrDefault(c => c.name == part);
+                if (current == null) return null;
+            }
+            return current;
+        }
+
+        public Transform FindChild(string n) => Find(n);
+
+        public void LookAt(Transform target) => LookAt(target.position);
+
+        public void LookAt(Vector3 worldPosition) => rotation = Quaternion.LookRotation(worldPosition - position);
+
+        public IEnumerator GetEnumerator() => Children.ToList().GetEnumerator();
+
+        internal virtual void CopyLocalTo(Transform other)
+        {
+            other._localPosition = _localPosition;
+            other._localRotation = _localRotation;
+            other._localScale = _localScale;
+        }
+    }
+
+    public class RectTransform : Transform
+    {
+        public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
+        public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
+        public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
+        public Vector2 sizeDelta { get; set; } = new Vector2(100f, 100f);
+
+        public Vector2 anchoredPosition
+        {
+            get => new Vector2(localPosition.x, localPosition.y);
+            set => localPosition = new Vector3(value.x, value.y, localPosition.z);
+        }
+
+        public Vector3 anchoredPosition3D
+        {
+            get => localPosition;
+            set => localPosition = value;
+        }
+
+        public Vector2 offsetMin
+        {
+            get => anchoredPosition - Vector2.Scale(sizeDelta, pivot);
+            set
+            {
+                Vector2 offset = value - offsetMin;
+                sizeDelta -= offset;
+                anchoredPosition += Vector2.Scale(offset, Vector2.one - pivot);
+            }
+        }
+
+        public Vector2 offsetMax
+        {
+            get => anchoredPosition + Vector2.Scale(sizeDelta, Vector2.one - pivot);
+            set
+            {
+                Vector2 offset = value - offsetMax;
+                sizeDelta += offset;
+                anchoredPosition += Vector2.Scale(offset, pivot);
+            }
+        }
+
+        public Rect rect => new Rect(-pivot.x * sizeDelta.x, -pivot.y * sizeDelta.y, sizeDelta.x, sizeDelta.y);
+
+        public void SetSizeWithCurrentAnchors(Axis axis, float size) =>
+            sizeDelta = axis == Axis.Horizontal ? new Vector2(size, sizeDelta.y) : new Vector2(sizeDelta.x, size);
+
+        public void GetWorldCorners(Vector3[] fourCornersArray)
+        {
+            Rect r = rect;
+            fourCornersArray[0] = TransformPoint(new Vector3(r.xMin, r.yMin));
+            fourCornersArray[1] = TransformPoint(new Vector3(r.xMin, r.yMax));
+            fourCornersArray[2] = TransformPoint(new Vector3(r.xMax, r.yMax));
+            fourCornersArray[3] = TransformPoint(new Vector3(r.xMax, r.yMin));
+        }
+
+        internal override void CopyLocalTo(Transform other)
+        {
+            base.CopyLocalTo(other);
+            if (other is RectTransform r)
+            {
+                r.anchorMin = anchorMin;
+                r.anchorMax = anchorMax;
+                r.pivot = pivot;
+                r.sizeDelta = sizeDelta;
+            }
+        }
+
+        public enum Axis
+        {
+            Horizontal,
+            Vertical
+        }
+    }
+}
