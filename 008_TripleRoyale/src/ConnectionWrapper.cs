@@ -5,7 +5,7 @@ using System.IO;
 using System.Text;
 using common_infra.Unity;
 using DG.Tweening;
-using PSGameManager;
+using static PSGameManager;
 using UnityEngine;
 using UnityEngine.Networking;
 using Object = UnityEngine.Object;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using Firebase.Crashlytics;
 using UnityEngine.CrashReportHandler;
-using MasterSO;
 using System;
 using Firebase;
 

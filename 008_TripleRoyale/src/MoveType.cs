@@ -4,16 +4,6 @@ public enum AnimationType
     Path
 }
 
-public enum SequeenceType
-{
-    Append,
-    Prepend,
-    Join,
-    Insert,
-    AppendInterval,
-    PrependInterval,
-}
-
 public enum MoveType
 {
     DoMove,

@@ -1,11 +1,7 @@
-using AssetManagement;
 using TripleRoyale.Popup;
-using Ludo.Main.Popup;
 using ObsaRio.AssetManagement;
 using ObsaRio.AudioManagement;
-using ObsaRio.Core;
 using TMPro;
-using UIScreenConstants;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

@@ -1,4 +1,3 @@
-using PSLibrary;
 using UnityEngine;
 
 public abstract class PSAssetLoader : MonoBehaviour

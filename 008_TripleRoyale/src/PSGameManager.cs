@@ -1,6 +1,5 @@
+using commonInfra.Unity;
 using common_infra.Unity;
-using DellyClaasses;
-using Obsario;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -96,7 +95,7 @@ public class PSGameManager : MonoBehaviour
         PSGameUtil.Initialize();
         gameObject.AddComponent<PSJobManager>();
         gameObject.AddComponent<PrireBexSpecificScripts>();
-        ThreadHelper.CreateInstance();
+        PSThreadDispatcher.CreateInstance();
 
         PrireBexEvents.onAllEntitiesInited += LoadPlayerContent;
         PrireBexEvents.onAllEntititesRead += OnAllEntitiesRead;

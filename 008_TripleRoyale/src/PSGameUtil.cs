@@ -1,9 +1,6 @@
 using common_infra.Unity;
-using common_utils;
-using DellyClaasses;
 using Google.Play.Common;
 using ObsaRio;
-using Obsario;
 using ObsaRio.AssetManagement;
 using System;
 using System.Collections;
@@ -11,7 +8,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using static PSGameManager;
-using static StaticAssets;
 using Random = UnityEngine.Random;
 
 /// <summary>

@@ -1,6 +1,5 @@
+using commonInfra.Unity;
 using common_infra.Unity;
-using LorlaDor.AdventureFarm;
-using Obsario;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -137,7 +136,7 @@ public class PSJobManager : MonoBehaviour
         _jobReadContent = new JobReadContent(_managers, _dependenciesFromTo, actionType);
         OnManagerReadComplete += _jobReadContent.ManagerReadComplete;
         // Scheduled on the Unity main thread rather than run inline.
-        ThreadHelper.ScheduleActionOnUnityThread(_jobReadContent.ExecuteTask);
+        PSThreadDispatcher.RunOnMainThread(_jobReadContent.ExecuteTask);
     }
 
     public static void RunJobRestoreProgress(
@@ -152,7 +151,7 @@ public class PSJobManager : MonoBehaviour
         _jobLoginSync = new JobLoginSync(_managers, _dependenciesFromTo, loginType);
         OnManagerSyncComplete += _jobLoginSync.ManagerSyncComplete;
         PrireBexEvents.onAllEntitiesSynced += OnSyncComplete;
-        ThreadHelper.ScheduleActionOnUnityThread(_jobLoginSync.ExecuteTask);
+        PSThreadDispatcher.RunOnMainThread(_jobLoginSync.ExecuteTask);
     }
 
     public static void OnSyncComplete(params object[] args)

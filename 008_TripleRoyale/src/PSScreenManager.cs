@@ -1,8 +1,6 @@
 using System;
-using EventHandler;
 using ObsaRio.AssetManagement;
 using ObsaRio.DependencyManagement;
-using Obsario.Notifs.Managers;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using System.Collections.Generic;
@@ -19,8 +17,6 @@ using TripleRoyale.Popup.LevelOutro.LevelComplete;
 using TripleRoyale.Popup.LevelOutro.LevelCompletePopup;
 using Unity.Mathematics;
 using UnityEngine.UI;
-using ExperimentWrapper = Services.AbTesting.AbTesting.ExperimentWrapper;
-using RuntimeWrapper = Services.RemoteConfigs.RuntimeValues.RuntimeConfigService;
 
 
 

@@ -8,7 +8,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.Serialization;
 using UnityEngine.UI;
-using UnityEventExtensions;
 using Light = UnityEngine.Light;
 
 public class TweenAnimation : MonoBehaviour

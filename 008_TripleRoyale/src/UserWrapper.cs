@@ -1,3 +1,4 @@
+using commonInfra.Unity;
 using UnityEngine;
 using System;
 using Facebook.Unity;
@@ -946,7 +947,7 @@ public class UserWrapper : BaseGameDataManager
 
         // Firebase, Crashlytics and Sentry calls are moved to the Unity main thread because this
         // handler may run elsewhere.
-        ThreadHelper.ScheduleActionOnUnityThread(() =>
+        PSThreadDispatcher.RunOnMainThread(() =>
         {
             FirebaseCrashlyticsManager.SetUserId();
             Firebase.FirebaseManager.Instance.FetchFirebaseAppInstanceId();

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using common_infra.Unity.UnityExtensions;
-using ScriptObjects.Support;
 using UnityEngine;
 
 /// <summary>

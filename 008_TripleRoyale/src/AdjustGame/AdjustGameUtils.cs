@@ -1,6 +1,4 @@
 using Signals;
-using Signals.GameBoardSignals;
-using Signals.Session;
 using SignalBus;
 using UnityEngine;
 

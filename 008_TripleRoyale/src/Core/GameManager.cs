@@ -1,7 +1,7 @@
+using commonInfra.Unity;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Ads;
-using AudioAsset;
 using AudioExtensions;
 using common_infra.Unity;
 using Data.ConfigData.PlayerName;
@@ -207,7 +207,7 @@ namespace Core
                 return;
             }
 
-            ThreadHelper.ScheduleActionOnUnityThread(ShowGameScreen);
+            PSThreadDispatcher.RunOnMainThread(ShowGameScreen);
         }
 
         /// <summary>
@@ -267,7 +267,7 @@ namespace Core
             // The flag goes up before the scheduled resume call, so OnApplicationPause is not
             // skipped as "uninitialized" when that call runs.
             _isGameInitialized = true;
-            ThreadHelper.ScheduleActionOnUnityThread(() =>
+            PSThreadDispatcher.RunOnMainThread(() =>
             {
                 ShowFirstScreen();
                 // A resume is simulated on first launch, so day-change checks and session counting

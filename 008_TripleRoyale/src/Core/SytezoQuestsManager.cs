@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using common_infra.Unity.Sytezo;
 using Core.Tests;
-using ObsaRio.DependencyManagement;
 
 namespace Core
 {

@@ -4,7 +4,6 @@ using Data.Persistence.PersistenceManagers;
 using Managers;
 using ObsaRio.DependencyManagement;
 using TripleRoyale.BonusLevels;
-using TripleRoyale.DailyChallenge.Data;
 using TripleRoyale.DailyChallenge.Utilities;
 using TripleRoyale.GameBoard;
 using TripleRoyale.Powerup;

@@ -11,8 +11,6 @@ namespace Data
     using JetBrains.Annotations;
     using ObsaRio;
     using ObsaRio.DependencyManagement;
-    using ObsaRio.Interfaces;
-    using ObsaRio.Logging;
     using TripleRoyale.Powerup;
     using UnityEngine;
 

@@ -1,4 +1,3 @@
-using Core.Debug;
 using UnityEngine;
 
 namespace Firebase

@@ -1,5 +1,5 @@
 using Data.Persistence.PersistenceManagers;
-using Signals.GameBoardSignals;
+using static Signals.GameBoardSignals;
 using ObsaRio.DependencyManagement;
 using TripleRoyale.Powerup;
 

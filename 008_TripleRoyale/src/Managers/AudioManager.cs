@@ -3,7 +3,7 @@ using Data.Persistence.PersistenceManagers;
 using ObsaRio.AssetManagement;
 using ObsaRio.AudioManagement;
 using ObsaRio.DependencyManagement;
-using Signals.SignalAudio;
+using static Signals.SignalAudio;
 using UnityEngine;
 
 namespace Managers

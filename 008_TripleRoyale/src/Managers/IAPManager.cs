@@ -1,3 +1,4 @@
+using commonInfra.Unity;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -8,11 +9,7 @@ using Data.Persistence.PersistenceManagers;
 using Economy.IAPResources;
 using ObsaRio.AssetManagement;
 using ObsaRio.DependencyManagement;
-using Obsario.Notifs.Obsario;
 using common_infra.Unity;
-using Signals.Notifications;
-using Signals.SignalIAP;
-using TripleRoyale.PopupView;
 using TripleRoyale.Reward;
 using UnityEngine;
 using UnityEngine.Purchasing;
@@ -360,7 +357,7 @@ namespace Managers
         {
             Action<ADJPVerificationInfo> onVerificationInfo = (verificationInfo) =>
             {
-                ThreadHelper.ScheduleActionOnUnityThread(() =>
+                PSThreadDispatcher.RunOnMainThread(() =>
                 {
                     OnVerifyAdjustPurchaseDelegate(verificationInfo, purchaseReceipt);
                 });

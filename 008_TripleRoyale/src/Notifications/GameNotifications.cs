@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Core;
-using Data.ConfigData.Events;
-using Data.ConfigData.LeaderboardFitConfigData;
 using Data.ConfigData.NormalChallengeConfigData;
 using Data.Persistence.PersistenceManagers;
 using Extensions;
@@ -10,14 +8,8 @@ using Managers;
 using Newtonsoft.Json.Linq;
 using ObsaRio.DependencyManagement;
 using TripleRoyale.DailyLoginReward;
-using TripleRoyale.Event;
 using TripleRoyale.Leaderboard;
-using TripleRoyale.Leaderboard.LBEventFit;
-using TripleRoyale.Model;
-using TripleRoyale.Puzzle.Model;
-using UIComponents.HomeMessages.NotificationScreen;
 using UnityEngine;
-using NotificationChannelScriptableObject = NotificationPackage.AndroidNotificationChannelsScriptableObject;
 
 namespace Notifications
 {

@@ -124,5 +124,38 @@ namespace Signals
                 Tile = tile;
             }
         }
+    
+
+        public readonly struct SignalLevelWon
+        {
+        }
+
+        public readonly struct SignalGamePlayStarted
+        {
+        }
+
+        public readonly struct SignalGamePlayEnded
+        {
+        }
+
+        public readonly struct SignalPauseIdleTimer
+        {
+        }
+
+        public readonly struct SignalResumeIdleTimer
+        {
+        }
+
+        public readonly struct SignalPowerUpPlayed
+        {
+        }
+
+        public readonly struct SignalShufflePlayed
+        {
+        }
+
+        public readonly struct SignalGameBoardTilesCleared
+        {
+        }
     }
 }

@@ -14,5 +14,9 @@ namespace Signals
                 this.pause = pause;
             }
         }
+
+        public readonly struct LevelOutroTrigger
+        {
+        }
     }
 }

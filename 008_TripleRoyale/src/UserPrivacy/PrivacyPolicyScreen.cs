@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Core;
 using Data;
-using Data.Connection;
 using Managers;
 using ObsaRio.DependencyManagement;
 using WellaLor;

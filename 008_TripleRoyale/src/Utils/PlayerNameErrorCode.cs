@@ -1,4 +1,3 @@
-using Utils.CommonFileLoader;
 
 namespace Utils
 {

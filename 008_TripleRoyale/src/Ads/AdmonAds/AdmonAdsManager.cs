@@ -3,9 +3,6 @@ using Ads.AdmonAds.BannerAds;
 using Ads.AdmonAds.InterstitialAds;
 using Ads.AdmonAds.Mediation;
 using Ads.AdmonAds.RewardedAds;
-using QPanel;
-using Tutorial;
-using Ui;
 using UnityEngine;
 using AdsController = Ads.AdmonAds.Mediation.AdsController;
 

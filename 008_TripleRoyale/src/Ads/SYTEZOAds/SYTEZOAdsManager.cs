@@ -5,12 +5,9 @@ using Core;
 using Data.Persistence.PersistenceManagers;
 using ObsaRio.AssetManagement.AddressableAssetManagement;
 using ObsaRio.DependencyManagement;
-using QPanel;
 using Signals;
-using Signals.GameBoardSignals;
+using static Signals.GameBoardSignals;
 using SignalBus;
-using Tutorial;
-using Ui;
 using UnityEngine;
 
 namespace Ads.SYTEZOAds {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Data.ConfigData.DailyChallengeConfigData;
 using Data.Download.ObsaRio;
-using ObsaRio.DependencyManagement;
 using Firebase;
 using UnityEngine;
 

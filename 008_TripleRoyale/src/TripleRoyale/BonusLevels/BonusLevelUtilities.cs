@@ -4,7 +4,7 @@ using Data.ConfigData.BaseClasses;
 using Data.ConfigData.BonusLevelsConfigData;
 using Managers;
 using ObsaRio.DependencyManagement;
-using Signals.GameBoardSignals;
+using static Signals.GameBoardSignals;
 using SignalBus;
 using TripleRoyale.GameBoard;
 

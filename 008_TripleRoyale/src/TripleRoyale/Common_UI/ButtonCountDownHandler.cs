@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using ObsaRio.DependencyManagement;
 using WELREREN;
-using Signals.LevelOutroSignal;
+using static Signals.LevelOutroSignal;
 using SignalBus;
 using TMPro;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using System;
-using AtomicDesign;
 using WELREREN;
 using UnityEngine;
 

@@ -12,7 +12,6 @@ using TripleRoyale.GameBoard;
 using TripleRoyale.ParticleEffectSystem;
 using TMPro;
 using UnityEngine;
-using URInteraction.PlayerInputActions;
 
 namespace TripleRoyale.DailyChallenge
 {

@@ -6,9 +6,7 @@ using WellaLor;
 using TripleRoyale.Common_UI;
 using TripleRoyale.DailyChallenge;
 using TripleRoyale.DailyChallenge.RewardPanel;
-using TripleRoyale.Helpers;
 using UnityEngine;
-using URInteraction.PlayerInputActions;
 
 namespace TripleRoyale.DailyChallenge
 {

@@ -1,11 +1,10 @@
-using common_infra.Firebase;
 using common_infra.Unity;
 using common_infra.Unity.lib;
 using DG.Tweening;
 using Core;
 using Data.ConfigData.BaseClasses;
 using ObsaRio.DependencyManagement;
-using Signals.GameBoardSignals;
+using static Signals.GameBoardSignals;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,13 +1,7 @@
 using System;
-using ObsaRio.Ads.IronSource.Scripts.Unity.lib;
-using ObsaRio.Core;
 using ObsaRio.DependencyManagement;
-using TripleRoyale.Ads;
 using TripleRoyale.Leaderboard;
-using TripleRoyale.Popup.Happy_Hour;
 using TripleRoyale.Popup.LeaderBoard;
-using TripleRoyale.Popup.OfferWall;
-using TripleRoyale.Stars;
 using UnityEngine;
 
 namespace TripleRoyale.GameBoard

@@ -27,7 +27,7 @@ using TripleRoyale.Popup;
 using TripleRoyale.Popup.LevelOutro.LevelComplete;
 using TripleRoyale.Powerup;
 using WELREREN;
-using Signals.GameBoardSignals;
+using static Signals.GameBoardSignals;
 using SignalBus;
 using TripleRoyale.Streak;
 using TripleRoyale.Streak.ZenGarden;

@@ -6,7 +6,7 @@ using Extensions;
 using Firebase.Analytics;
 using ObsaRio.DependencyManagement;
 using SignalBus;
-using Signals.GameBoardSignals;
+using static Signals.GameBoardSignals;
 using TripleRoyale.Powerup.Shuffle;
 using TripleRoyale.Tile;
 using TripleRoyale.Tile.Overrides;

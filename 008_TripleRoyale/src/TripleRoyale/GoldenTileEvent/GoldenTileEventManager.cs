@@ -2,7 +2,7 @@ using System;
 using System.Threading.Tasks;
 using ObsaRio.DependencyManagement;
 using SignalBus;
-using Signals.GameBoardSignals;
+using static Signals.GameBoardSignals;
 using TripleRoyale.Data.ConfigData.GoldenTile;
 using TripleRoyale.Data.Persistence.GoldenTile;
 using TripleRoyale.Reward;

@@ -1,25 +1,18 @@
 using Core;
-using Core.UIBlockerHandler;
 using DG.Tweening;
 using Managers;
 using ObsaRio.DependencyManagement;
 using WellaLor;
 using WELREREN;
 using TMPro;
-using Tracking.TrackingDataLayer.DataObjects;
 using TripleRoyale.Common_UI;
 using TripleRoyale.Common_UI.ButtonController;
 using TripleRoyale.DailyChallenge.Utilities;
 using TripleRoyale.Data.Download;
-using TripleRoyale.Data.Download.ObsaRio;
-using TripleRoyale.Dispenser;
-using TripleRoyale.Extensions;
 using TripleRoyale.GameBoard;
 using TripleRoyale.Leaderboard;
 using TripleRoyale.Leaderboard.ActiveLeaderboard;
-using TripleRoyale.RailingPuzzle.GameState;
 using TripleRoyale.Sagamap;
-using TripleRoyale.Typing;
 using UnityEngine;
 using UnityEngine.UI;
 

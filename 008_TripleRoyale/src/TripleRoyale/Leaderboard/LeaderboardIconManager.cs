@@ -7,7 +7,6 @@ using Common_UI;
 using Core;
 using HomeScreen;
 using WellaLor;
-using Popup.DailyChallenge.DailyChallengeOutro.DailyChallengeComplete;
 using Popup.LeaderBoard;
 using Popup.LevelOutro.LevelComplete;
 using WELREREN;

@@ -4,7 +4,7 @@ using Data.Persistence.Blob.BlobData.Player;
 using Data.Persistence.PersistenceManagers;
 using Managers;
 using ObsaRio.DependencyManagement;
-using Signals.GameBoardSignals;
+using static Signals.GameBoardSignals;
 using TripleRoyale.GameBoard;
 using TripleRoyale.Leaderboard.ActiveLeaderboard;
 using UnityEngine;

@@ -1,18 +1,11 @@
 using System;
 using System.Collections;
-using Common.UIExtensions;
-using FunCraft;
 using TripleRoyale.Leaderboard.ActiveLeaderboard;
-using Holders;
 using Managers;
 using ObsaRio.AssetManagement;
-using ObsaRio.DependencyManagement;
 using TripleRoyale.Popup.LevelOutro;
 using WELREREN;
 using Signals;
-using Signals.GeneralSignals;
-using Signals.LeaderboardSignals;
-using Signals.PopupSignals;
 using TripleRoyale.Common.AnimationHelpers;
 using UnityEngine;
 

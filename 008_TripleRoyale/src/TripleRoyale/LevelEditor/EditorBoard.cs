@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Data.ConfigData.BaseClasses;
 using ObsaRio.DependencyManagement;
 using TripleRoyale.GameBoard;
-using TripleRoyale.GameBoard.BaseClasses;
 using TripleRoyale.LevelEditor.Layer;
 using TripleRoyale.LevelEditor.FinaliseMode;
 using TripleRoyale.LevelEditor.LayoutMode;

@@ -1,5 +1,4 @@
 using TripleRoyale.LevelGenerator;
-using TripleRoyale.PowerUps.InGamePowerUps;
 using UnityEngine;
 using UnityEngine.EventSystems;
 

@@ -6,7 +6,6 @@ using SignalBus;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Video;
-using Signals.TrackingSignals;
 using TripleRoyale;
 using TripleRoyale.Common_UI.ButtonController;
 using ObsaRio.DependencyManagement;

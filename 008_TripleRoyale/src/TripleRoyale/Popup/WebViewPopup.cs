@@ -4,13 +4,11 @@ using common_infra.Unity.UI.ScreenManager.Engine;
 using WELREREN;
 using TMPro;
 using UnityEngine;
-using ObsaRio.DependencyManagement;
 using Ads;
 using TripleRoyale.DailyChallenge;
 using Managers;
 using TripleRoyale.Reward;
 using TripleRoyale.GameBoard;
-using TripleRoyale.TileAssets;
 
 namespace TripleRoyale.Popup
 {

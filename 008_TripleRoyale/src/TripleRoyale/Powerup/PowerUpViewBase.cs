@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using ObsaRio.DependencyManagement;
 using WELREREN;
-using Signals.GameBoardSignals;
+using static Signals.GameBoardSignals;
 using SignalBus;
 using TripleRoyale.Common_UI.ButtonController;
 using UnityEngine;

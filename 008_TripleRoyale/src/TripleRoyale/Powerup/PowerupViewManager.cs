@@ -8,8 +8,6 @@ using ObsaRio.AssetManagement;
 using TripleRoyale.GameBoard;
 using UnityEngine;
 using UnityEngine.UI;
-using TripleRoyale.PowerUps.Wildcard;
-using Config;
 
 namespace TripleRoyale.Powerup
 {

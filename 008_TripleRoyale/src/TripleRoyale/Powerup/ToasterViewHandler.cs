@@ -2,7 +2,6 @@ using System;
 using ObsaRio.Pooling.PublicInterfaces;
 using UnityEngine;
 using UnityEngine.Events;
-using UnityEventExtensions;
 using WELREREN;
 
 namespace TripleRoyale.Powerup

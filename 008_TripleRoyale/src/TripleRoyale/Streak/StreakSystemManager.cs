@@ -1,6 +1,6 @@
 using Core;
 using ObsaRio.DependencyManagement;
-using Signals.GameBoardSignals;
+using static Signals.GameBoardSignals;
 using SignalBus;
 using TripleRoyale.GameBoard;
 using TripleRoyale.Streak.ZenGarden;

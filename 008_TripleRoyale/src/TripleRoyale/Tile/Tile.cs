@@ -6,14 +6,13 @@ using ObsaRio.AssetManagement;
 using ObsaRio.AudioManagement;
 using ObsaRio.DependencyManagement;
 using ObsaRio.Pooling.PublicInterfaces;
-using PuzzleBoard;
 using UnityEngine;
 using Extensions;
 using TripleRoyale.GameBoard;
 using DG.Tweening;
 using TripleRoyale.Tile.Overrides;
 using SignalBus;
-using Signals.GameBoardSignals;
+using static Signals.GameBoardSignals;
 using UnityEngine.Rendering;
 
 namespace TripleRoyale.Tile

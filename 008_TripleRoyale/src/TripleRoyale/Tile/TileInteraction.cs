@@ -5,7 +5,7 @@ using UnityEngine.EventSystems;
 using TripleRoyale.Tile.Overrides;
 using Core;
 using TripleRoyale.GameBoard;
-using Signals.GameBoardSignals;
+using static Signals.GameBoardSignals;
 using TripleRoyale.Tutorial;
 
 namespace TripleRoyale.Tile

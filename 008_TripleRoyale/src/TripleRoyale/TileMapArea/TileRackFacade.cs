@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using ObsaRio.DependencyManagement;
-using Signals.GameBoardSignals;
+using static Signals.GameBoardSignals;
 using TripleRoyale.GameBoard;
 using TripleRoyale.Tile;
 using UnityEngine;

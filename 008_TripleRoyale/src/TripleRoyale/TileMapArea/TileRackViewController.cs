@@ -6,7 +6,7 @@ using DG.Tweening;
 using HapticFeedback;
 using ObsaRio.AudioManagement;
 using ObsaRio.DependencyManagement;
-using Signals.GameBoardSignals;
+using static Signals.GameBoardSignals;
 using TripleRoyale.GameBoard;
 using TripleRoyale.Tile;
 using TripleRoyale.Tutorial;

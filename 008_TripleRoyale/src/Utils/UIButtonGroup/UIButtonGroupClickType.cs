@@ -1,11 +1,9 @@
 using System;
 using Appccelerate.StateMachine;
-using TripleRoyale.Models;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Serialization;
 using Button = UnityEngine.UI.Button;
-using Timer = Utils.Timer;
 
 namespace Utils.UIButtonGroup
 {

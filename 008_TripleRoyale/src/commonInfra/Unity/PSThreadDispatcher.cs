@@ -57,6 +57,19 @@ namespace commonInfra.Unity
             }
         }
 
+        /// <summary>
+        /// Creates the object whose Update drains the queues; later calls keep the first one.
+        /// </summary>
+        public static void CreateInstance()
+        {
+            if (_instance != null)
+            {
+                return;
+            }
+            _instance = new GameObject(nameof(PSThreadDispatcher)).AddComponent<PSThreadDispatcher>();
+            DontDestroyOnLoad(_instance.gameObject);
+        }
+
         [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.BeforeSceneLoad)]
         private static void Initialize()
         {

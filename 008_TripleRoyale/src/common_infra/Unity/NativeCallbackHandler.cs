@@ -1,3 +1,4 @@
+using commonInfra.Unity;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Concurrent;
@@ -41,13 +42,13 @@ namespace common_infra.Unity
             _instance._bridgeCallRequests.Enqueue(new NativeCallbackData(className, methodName, isStatic, valueType, methodCallback, args));
             // Each request schedules one drain, and each drain takes one item, so queued requests
             // run in FIFO order.
-            ThreadHelper.ScheduleActionOnUnityThread(_instance.FireBridgeCallOnMainThread);
+            PSThreadDispatcher.RunOnMainThread(_instance.FireBridgeCallOnMainThread);
         }
 
         public static void FireBridgeCall(string className, string methodName, bool isStatic, params object[] args)
         {
             _instance._bridgeCallRequests.Enqueue(new NativeCallbackData(className, methodName, isStatic, null, null, args));
-            ThreadHelper.ScheduleActionOnUnityThread(_instance.FireBridgeCallOnMainThread);
+            PSThreadDispatcher.RunOnMainThread(_instance.FireBridgeCallOnMainThread);
         }
 
         private void FireBridgeCallOnMainThread()

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Obsario.Privacy;
 using UnityEngine;
 
 namespace common_infra.Unity

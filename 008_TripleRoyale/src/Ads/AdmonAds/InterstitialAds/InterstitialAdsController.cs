@@ -4,7 +4,7 @@ using Managers;
 using ObsaRio;
 using ObsaRio.DependencyManagement;
 using Signals;
-using Signals.GameBoardSignals;
+using static Signals.GameBoardSignals;
 using SignalBus;
 using System;
 using System.Collections.Generic;

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Collections.Generic;
 using common_infra.Unity.lib;
 using Newtonsoft.Json;
-using SodukuCommon;
 using TripleRoyale.Tile;
 using TripleRoyale.Tile.Overrides;
 

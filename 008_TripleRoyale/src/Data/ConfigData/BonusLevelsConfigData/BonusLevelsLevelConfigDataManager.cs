@@ -8,7 +8,6 @@ using DataDownloader.ObsaRio;
 using Managers;
 using Newtonsoft.Json;
 using ObsaRio.DependencyManagement;
-using SodukuCommon;
 using TripleRoyale.GameBoard;
 using UnityEngine;
 

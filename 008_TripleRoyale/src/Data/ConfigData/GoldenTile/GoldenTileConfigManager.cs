@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Data.Persistence.BaseClasses;
 using Newtonsoft.Json;
 using DataDownloader.ObsaRio;
 using UnityEngine;

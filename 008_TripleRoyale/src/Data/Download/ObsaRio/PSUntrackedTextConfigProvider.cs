@@ -3,7 +3,6 @@ using System.Text;
 using System.Collections;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using common_infra.Unity.Extensions;
 using common_infra.Unity.lib;
 using ObsaRio.AssetManagement;
 using ObsaRio.DependencyManagement;

@@ -7,9 +7,7 @@ namespace Data.Persistence.PersistenceManagers
 {
     using Blob.BlobData;
     using Blob.BlobData.Progression;
-    using Manager;
     using UnityEngine;
-    using Utilities;
 
     #endregion
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Core.Common_UI;
 using DG.Tweening;
 using TripleRoyale.Common_UI;
 using TripleRoyale.DailyChallenge.Utilities;

@@ -1,13 +1,9 @@
 using DG.Tweening;
 using Extensions.UnityEventExtensions;
 using ObsaRio.AssetManagement;
-using ObsaRio.DependencyManagement;
 using Core;
-using Core.Common_UI;
-using Core.Utilities;
 using WellaLor;
 using TripleRoyale.DailyChallenge.Utilities;
-using TripleRoyale.DailyChallengeBridge;
 using UnityEngine;
 using UnityEngine.UI;
 using TripleRoyale.Common_UI;

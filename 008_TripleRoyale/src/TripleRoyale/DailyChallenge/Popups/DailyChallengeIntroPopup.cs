@@ -5,8 +5,6 @@ using Extensions.UnityEventExtensions;
 using ObsaRio.AssetManagement;
 using ObsaRio.DependencyManagement;
 using Core;
-using Core.Common_UI.ButtonController;
-using Core.Utilities;
 using WellaLor;
 using WELREREN;
 using UnityEngine;
@@ -15,7 +13,6 @@ using TMPro;
 using TripleRoyale.Common_UI;
 using TripleRoyale.Common_UI.ButtonController;
 using TripleRoyale.DailyChallenge.StickerPage.Sticker;
-using TripleRoyale.DailyChallengeBridge;
 using TripleRoyale.GameBoard;
 using UnityEngine.UI;
 

@@ -3,7 +3,6 @@ using DG.Tweening;
 using Extensions.UnityEventExtensions;
 using ObsaRio.DependencyManagement;
 using TripleRoyale.Common_UI;
-using TripleRoyale.DailyChallenge.StickerPage.Models;
 using TripleRoyale.DailyChallenge.StickerPage.Sticker;
 using TripleRoyale.DailyChallenge.Utilities;
 using UnityEngine;

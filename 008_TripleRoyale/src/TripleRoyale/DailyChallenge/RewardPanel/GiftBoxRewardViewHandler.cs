@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using DG.Tweening;
-using Extensions.LogExtensions;
 using ObsaRio.AssetManagement;
 using ObsaRio.DependencyManagement;
 using TripleRoyale.Common_UI.ButtonController;

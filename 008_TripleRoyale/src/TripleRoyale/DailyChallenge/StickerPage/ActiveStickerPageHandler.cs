@@ -8,7 +8,6 @@ using ObsaRio.DependencyManagement;
 using WELREREN;
 using TMPro;
 using TripleRoyale.Common_UI;
-using TripleRoyale.DailyChallenge.Sound;
 using TripleRoyale.DailyChallenge.StickerPage.Sticker;
 using UnityEngine;
 

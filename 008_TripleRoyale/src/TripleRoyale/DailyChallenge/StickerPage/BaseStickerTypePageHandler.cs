@@ -1,10 +1,5 @@
 using ObsaRio.AudioManagement;
-using ObsaRio.DependencyManagement;
-using ObsaRio.Localization;
 using TripleRoyale.Common_UI;
-using TripleRoyale.Localization;
-using TripleRoyale.MainMenu;
-using TripleRoyale.UI;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -4,7 +4,6 @@ using TripleRoyale.Common_UI;
 using System;
 using System.Collections;
 using TripleRoyale.Popup;
-using UIEffects;
 using UnityEngine;
 using UnityEngine.UI.Extensions;
 

@@ -1,7 +1,7 @@
 using Data.ConfigData.DailyChallengeConfigData;
 using Data.Persistence.PersistenceManagers;
 using ObsaRio.DependencyManagement;
-using Signals.GameBoardSignals;
+using static Signals.GameBoardSignals;
 using SignalBus;
 using TripleRoyale.BonusLevels;
 using TripleRoyale.Common_UI;

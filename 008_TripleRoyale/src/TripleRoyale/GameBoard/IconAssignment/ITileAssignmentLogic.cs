@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using TripleRoyale.Tile;
-using TripleRoyale.Tile.TileUtility;
+using static TripleRoyale.Tile.TileUtility;
 
 namespace TripleRoyale.GameBoard.IconAssignment
 {

@@ -10,7 +10,7 @@ using TripleRoyale.Tile;
 using TripleRoyale.Tile.Overrides;
 using TripleRoyale.Tile.Overrides.GoldenTile;
 using TripleRoyale.Tile.Overrides.HardCodedSymbol;
-using TripleRoyale.Tile.TileUtility;
+using static TripleRoyale.Tile.TileUtility;
 using UnityEngine;
 using common_infra.Unity.lib;
 

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using TripleRoyale.Tile;
-using TripleRoyale.Tile.TileUtility;
+using static TripleRoyale.Tile.TileUtility;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
 

@@ -1,7 +1,6 @@
 using Data.ConfigData.BaseClasses;
 using Managers;
 using ObsaRio.DependencyManagement;
-using TripleRoyale.Constants;
 using TripleRoyale.Popup.GameboardIntro;
 
 namespace TripleRoyale.GameBoard.LevelIntro

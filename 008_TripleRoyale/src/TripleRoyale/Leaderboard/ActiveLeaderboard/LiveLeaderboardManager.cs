@@ -7,7 +7,7 @@ using Data.LeaderBoard;
 using Data.Persistence.Blob.BlobData.Player;
 using Data.Persistence.PersistenceManagers;
 using ObsaRio.DependencyManagement;
-using Signals.GameBoardSignals;
+using static Signals.GameBoardSignals;
 using SignalBus;
 using TripleRoyale.IdleGameBehaviour;
 using TripleRoyale.Reward;

@@ -1,6 +1,5 @@
 using System;
 using Core;
-using Data.Session;
 using ObsaRio.DependencyManagement;
 using UnityEngine;
 

@@ -4,10 +4,8 @@ using System.Collections.Generic;
 using Core;
 using Extensions.UnityEventExtensions;
 using TripleRoyale.Common_UI;
-using TripleRoyale.LevelManager;
 using TripleRoyale.LoadingScreen.BaseClasses;
 using TripleRoyale.Popup;
-using TripleRoyale.Utils;
 using UnityEngine;
 
 namespace TripleRoyale.LoadingScreen.DCTransitionScreen

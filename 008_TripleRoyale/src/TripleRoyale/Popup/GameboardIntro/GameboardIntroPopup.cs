@@ -1,7 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using AtomicDesign;
-using common_infra.AnimationUtils;
 using Core;
 using Data.ConfigData;
 using Data.ConfigData.BonusLevelsConfigData;
@@ -9,7 +7,6 @@ using DG.Tweening;
 using TripleRoyale.Common.AnimationHelpers;
 using TripleRoyale.DailyChallenge.Gameplay;
 using TripleRoyale.GameBoard;
-using TripleRoyale.TileSpawning;
 using UnityEngine;
 
 namespace TripleRoyale.Popup.GameboardIntro

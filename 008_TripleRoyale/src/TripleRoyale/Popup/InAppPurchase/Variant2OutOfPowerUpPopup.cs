@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using AtomicDesign;
 using common_infra.Unity.UI.ScreenManager.Engine;
 using Data.Persistence.PersistenceManagers;
 using Managers;
@@ -16,8 +15,6 @@ using TripleRoyale.Powerup;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.UI;
-using Utility.Pools;
-using static CommonPool;
 
 namespace TripleRoyale.Popup.InAppPurchase
 {

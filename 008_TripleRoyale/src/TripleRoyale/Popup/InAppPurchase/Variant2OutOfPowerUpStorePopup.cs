@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using AtomicDesign;
 using common_infra.Unity.UI.ScreenManager.Engine;
 using Core;
 using Data.Persistence.PersistenceManagers;

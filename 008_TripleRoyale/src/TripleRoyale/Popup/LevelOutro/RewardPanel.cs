@@ -1,21 +1,16 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using common_infra.Runtime.Patterns;
-using common_infra.Unity.UI.Gameplay.DoTweenAnimations;
 using DG.Tweening;
 using ObsaRio;
 using ObsaRio.AssetManagement;
 using ObsaRio.AudioManagement;
 using ObsaRio.DependencyManagement;
-using ObsaRioCore;
 using TripleRoyale.Popup.RewardView;
 using TripleRoyale.Common_UI;
 using TripleRoyale.Common_UI.ButtonController;
 using TripleRoyale.Popup.LevelOutro.LevelComplete;
 using TripleRoyale.Reward;
-using TripleRoyale.Reward.Application.CoreRewards;
-using TripleRoyale.Reward.UI;
 using UnityEngine;
 using UnityEngine.UI;
 

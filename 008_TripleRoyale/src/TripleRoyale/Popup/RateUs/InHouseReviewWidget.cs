@@ -3,7 +3,6 @@ using common_infra.Unity.UI.ScreenManager.Engine;
 using Core;
 using WellaLor;
 using UnityEngine;
-using Extensions.Core;
 using Extensions.UnityEventExtensions;
 
 namespace TripleRoyale.Popup.RateUs

@@ -7,8 +7,6 @@ using ObsaRio.AssetManagement;
 using ObsaRio.DependencyManagement;
 using WellaLor;
 using Data.Persistence.PersistenceManagers;
-using TripleRoyale.Configs;
-using Runtime;
 
 namespace TripleRoyale.Popup.RateUs
 {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Data.Persistence.PersistenceManagers;
-using Runtime;
 using ObsaRio.DependencyManagement;
 using Managers;
 

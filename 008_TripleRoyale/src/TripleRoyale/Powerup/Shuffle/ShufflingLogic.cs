@@ -8,7 +8,7 @@ using Managers;
 using NotificationPackage;
 using ObsaRio.AudioManagement;
 using ObsaRio.DependencyManagement;
-using Signals.GameBoardSignals;
+using static Signals.GameBoardSignals;
 using TripleRoyale.GameBoard;
 using TripleRoyale.GameBoard.IconAssignment;
 using TripleRoyale.Tile;

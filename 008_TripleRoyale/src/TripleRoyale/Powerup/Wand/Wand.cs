@@ -5,7 +5,7 @@ using System.Linq;
 using Core;
 using ObsaRio.AudioManagement;
 using ObsaRio.DependencyManagement;
-using Signals.GameBoardSignals;
+using static Signals.GameBoardSignals;
 using SignalBus;
 using TripleRoyale.Common_UI;
 using TripleRoyale.GameBoard;

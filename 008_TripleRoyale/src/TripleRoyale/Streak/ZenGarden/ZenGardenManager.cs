@@ -6,10 +6,8 @@ using Managers;
 using ObsaRio.DependencyManagement;
 using ObsaRio.Pooling.PublicInterfaces;
 using TripleRoyale.Common.AnimationHelpers.BezierCurveMovement;
-using TripleRoyale.Common.PopupStateHandle;
 using TripleRoyale.Common_UI;
 using TripleRoyale.GameBoard;
-using TripleRoyale.Popups;
 using UnityEngine;
 
 namespace TripleRoyale.Streak.ZenGarden

@@ -1,5 +1,4 @@
 using DG.Tweening;
-using SkillRank.PanelSplit;
 using TripleRoyale.Common_UI;
 using TripleRoyale.DailyChallenge.RewardPanel;
 using UnityEngine;

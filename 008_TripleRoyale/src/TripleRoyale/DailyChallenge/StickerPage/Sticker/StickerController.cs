@@ -1,5 +1,4 @@
 using Ads;
-using com.ui.common;
 using DG.Tweening;
 using Extensions.UnityEventExtensions;
 using Managers;

@@ -5,7 +5,7 @@ using common_infra.Unity.lib;
 using Data.ConfigData.BaseClasses;
 using ObsaRio.DependencyManagement;
 using TripleRoyale.Tile;
-using TripleRoyale.Tile.TileUtility;
+using static TripleRoyale.Tile.TileUtility;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
 

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using TMPro;
 using TripleRoyale.LevelEditor.SymbolMode;
 using TripleRoyale.Tile;
-using TripleRoyale.Utils;
 using UnityEngine;
 
 namespace TripleRoyale.LevelEditor.OverrideMode.HardCodedSymbolOverrideEditor

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using WELREREN;
 using TripleRoyale.Popup.RewardView;
-using WellaLor.Utilities;
 using TMPro;
 using TripleRoyale.Reward;
 using UnityEngine;

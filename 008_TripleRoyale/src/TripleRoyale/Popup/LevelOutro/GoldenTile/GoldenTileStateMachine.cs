@@ -1,7 +1,6 @@
 using Appccelerate.StateMachine;
 using UnityEngine;
 using Utils;
-using Timer = Utils.Timer;
 
 namespace TripleRoyale.Popup.LevelOutro.GoldenTile
 {

@@ -7,12 +7,10 @@ using ObsaRio.AssetManagement;
 using ObsaRio.DependencyManagement;
 using WellaLor;
 using WELREREN;
-using Signals.LevelOutroSignal;
+using static Signals.LevelOutroSignal;
 using SignalBus;
-using Track;
 using TripleRoyale.Common_UI;
 using TripleRoyale.DailyChallenge;
-using TripleRoyale.DailyChallenge.DailyChallengeMilestone;
 using TripleRoyale.GameBoard;
 using TripleRoyale.Leaderboard;
 using TripleRoyale.Popup.LevelOutro.LevelComplete.StateMachine;
@@ -154,7 +152,7 @@ namespace TripleRoyale.Popup.LevelOutro.LevelComplete
 
         private void CloseDailyChallenge()
         {
-            Track.Track.TrackCounter(GetTracking("cross"));
+            Track.TrackCounter(GetTracking("cross"));
             PSScreenManager.ShowScreenWithTransition<DailyChallengeScreen>("dp");
         }
 

@@ -4,7 +4,7 @@ using DG.Tweening;
 using Extensions.UnityEventExtensions;
 using ObsaRio.DependencyManagement;
 using WELREREN;
-using Signals.GameBoardSignals;
+using static Signals.GameBoardSignals;
 using TripleRoyale.Core;
 using TripleRoyale.GameBoard;
 using TripleRoyale.Popup.LevelOutro.LevelComplete.StateMachine;

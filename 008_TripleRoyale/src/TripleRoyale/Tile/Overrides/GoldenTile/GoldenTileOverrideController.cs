@@ -2,7 +2,7 @@ using Core;
 using ObsaRio.AssetManagement;
 using ObsaRio.AssetManagement.AddressableAssetManagement;
 using ObsaRio.DependencyManagement;
-using Signals.GameBoardSignals;
+using static Signals.GameBoardSignals;
 using TripleRoyale.GameBoard;
 using TripleRoyale.GoldenTileEvent;
 using UnityEngine;

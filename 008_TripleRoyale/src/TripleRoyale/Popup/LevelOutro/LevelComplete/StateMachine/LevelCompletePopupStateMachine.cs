@@ -3,8 +3,6 @@ using Appccelerate.StateMachine;
 using Appccelerate.StateMachine.Machine;
 using Appccelerate.StateMachine.Machine.Events;
 using TripleRoyale.GameBoard;
-using TripleRoyale.Popup.GameOverPopup;
-using TripleRoyale.Popup.GameOverPopup.GameOverButtonHandler;
 using UnityEngine;
 
 namespace TripleRoyale.Popup.LevelOutro.LevelComplete.StateMachine
