@@ -94,7 +94,7 @@ public static class AdUtils
     }
 
     // Checks whether JSON object is null or empty
-    public static bool IsJsonObjectNull(MediationJSONObject obj)
+    public static bool IsJsonObjectNull(JSONObject obj)
     {
         return (obj == null) || obj.IsNull;
     }

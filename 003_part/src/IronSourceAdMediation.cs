@@ -2,8 +2,6 @@ using System;
 using System.Collections;
 using System.Globalization;
 using Newtonsoft.Json;
-using Obsario.IronSource;
-using SimpleAds;
 using UnityEngine;
 
 /// <summary>

@@ -30,7 +30,7 @@ public class IronSourceBannerAd : AdUnit
 
 	public void InitBannerAdUnit(string id, AdType adType, IronSourceBannerPosition adPosition)
 	{
-		InitAdUnit(id, adType, AdFormat.Banner);
+		InitAdUnit(id, adType);
 		ADPosition = adPosition;
 	}
 

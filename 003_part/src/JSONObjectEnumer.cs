@@ -5,13 +5,13 @@ using System.Collections;
 /// </summary>
 public class JSONObjectEnumer : IEnumerator
 {
-	public MediationJSONObject _jobj;
+	public JSONObject _jobj;
 
 	// Enumerators are positioned before the first element
 	// until the first MoveNext() call.
 	private int position = -1;
 
-	public JSONObjectEnumer(MediationJSONObject mediationJsonObject)
+	public JSONObjectEnumer(JSONObject mediationJsonObject)
 	{
 		_jobj = mediationJsonObject;
 	}
@@ -29,7 +29,7 @@ public class JSONObjectEnumer : IEnumerator
 
 	object IEnumerator.Current => Current;
 
-	public MediationJSONObject Current
+	public JSONObject Current
 	{
 		get
 		{

@@ -1,9 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Text;
-using Assets.Scripts.Mediation;
 using Newtonsoft.Json;
-using Obsario;
 using UnityEngine;
 using UnityEngine.Networking;
 
@@ -18,14 +16,14 @@ public class MediationConnection : MonoBehaviour
 	public void SendRequest(           string url,
 		                   string      action,
 		                   string      controller,
-		                   MediationJSONObject  data)
+		                   JSONObject  data)
 	{
 		if (!MediationHandler.Instance.UseExternalSetup)
 		{
 			return;
 		}
 
-		MediationJSONObject opt = new MediationJSONObject();
+		JSONObject opt = new JSONObject();
 
 		// Add the data as a JSONObject
 		opt.AddField("d", data);
@@ -36,7 +34,7 @@ public class MediationConnection : MonoBehaviour
 		StartCoroutine(PostRequest(url, opt));
 	}
 
-	IEnumerator PostRequest(string url, MediationJSONObject jObj)
+	IEnumerator PostRequest(string url, JSONObject jObj)
 	{
 		// Body is form-encoded as data=<escaped JSON>, matching the Content-Type header set below.
 		UnityWebRequest request = new UnityWebRequest(url, "POST");
@@ -83,7 +81,7 @@ public class MediationConnection : MonoBehaviour
 		request.Dispose();
 	}
 
-	void HandleResult(string responseData,MediationJSONObject jObj)
+	void HandleResult(string responseData,JSONObject jObj)
 	{
 		if (string.IsNullOrEmpty(responseData))
 		{
@@ -98,7 +96,7 @@ public class MediationConnection : MonoBehaviour
 			MediationTrack.Instance.HandleServerResponse(responseData);
 		}
 	}
-	void HandleServerResponseFail(MediationJSONObject jObj)
+	void HandleServerResponseFail(JSONObject jObj)
 	{
 		if (jObj.GetField("c")
 		        .str == "renvator_admon_coe")
@@ -110,7 +108,7 @@ public class MediationConnection : MonoBehaviour
 	/// <summary>
 	/// Missing request data or fields become empty strings, so the error counter is still sent.
 	/// </summary>
-	void SendNetworkErrorTracking(MediationJSONObject requestData,  long responseCode = -1, string error = "")
+	void SendNetworkErrorTracking(JSONObject requestData,  long responseCode = -1, string error = "")
 	{
 		string requestPath = "";
 		string requestController = "";

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using Assets.Scripts.Mediation;
 using Newtonsoft.Json;
-using Obsario;
 using UnityEngine;
 
 [Serializable]
@@ -203,7 +201,7 @@ public class MediationExperimentWrapper {
 			return;
 		}
 
-		MediationJSONObject experimentJson = new MediationJSONObject();
+		JSONObject experimentJson = new JSONObject();
 		// Each Experiment is flattened with its own ';' format, then joined using "[:]" and "[*]"
 		// as separators, which must match Load.
 		string     convertedStr   = AdUtils.ConvertAnyDictToString(Serialise(_experimentsMap), "[:]", "[*]");
@@ -231,7 +229,7 @@ public class MediationExperimentWrapper {
 			return;
 		}
 
-		MediationJSONObject experimentJson = new MediationJSONObject(jsn);
+		JSONObject experimentJson = new JSONObject(jsn);
 		string     convertedStr   = experimentJson.GetField("arr").str;
 		_experimentsMap = Deserialise(AdUtils.ConvertStringToStringDictionary(convertedStr, "[:]","[*]"));
 
@@ -251,7 +249,7 @@ public class MediationExperimentWrapper {
 	
 	string GetExperimentConfigJsonURL()
 	{
-		return string.Format("https://cdn.config-host.example/{0}/configs/{1}/experiments/{2}/{3}/config.json",Scripts.ContentData.UserCreation.OrgKey,                   "prod", Scripts.ContentData.UserCreation.GameKey, AdUtils.GetClient());
+		return string.Format("https://cdn.config-host.example/{0}/configs/{1}/experiments/{2}/{3}/config.json",UserCreation.OrgKey,                   "prod", UserCreation.GameKey, AdUtils.GetClient());
 	}
 	
 	public void DownloadExperimentJson(bool forceSync = false)
@@ -261,7 +259,7 @@ public class MediationExperimentWrapper {
 			return;
 		}
 
-		if (Scripts.ContentData.UserCreation.TrackingId == "")
+		if (UserCreation.TrackingId == "")
 		{
 			return;
 		}

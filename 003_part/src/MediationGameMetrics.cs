@@ -1,9 +1,3 @@
-using Assets.Scripts.ContentData;
-using Assets.Scripts.ContentData.ReadWriteData;
-using Assets.Scripts.Mediation.GameMetrics;
-using Assets.Scripts.ViewUI;
-using Obsario;
-using Obsario.Game;
 using UnityEngine.Scripting;
 
 /// <summary>

@@ -12,7 +12,7 @@ public static class MediationParsingExtensions
         return f;
     }
 
-    public static double ParseToDouble(string s, NumberStyles numberStyle = NumberStyles.Any)
+    public static double ParseToDouble(this string s, NumberStyles numberStyle = NumberStyles.Any)
     {
         double.TryParse(s, numberStyle, CultureInfo.InvariantCulture, out var f);
         return f;

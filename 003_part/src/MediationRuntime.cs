@@ -1,7 +1,5 @@
 using System;
-using Assets.Scripts.ViolationLogger;
 using Newtonsoft.Json;
-using Obsario;
 using UnityEngine.Networking;
 
 /// <summary>

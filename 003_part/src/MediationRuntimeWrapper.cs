@@ -177,7 +177,7 @@ public class MediationRuntimeWrapper
         // The "r" string holds "key,value;" pairs, for example "ads_splash_wait_time,3000;" sets
         // ads_splash_wait_time to "3000".
         string[] fields = runtimeObj.MediationRuntimeResponse.r.Split(new[] {";"}, StringSplitOptions.RemoveEmptyEntries);
-        runtimeMediationJson = new MediationJSONObject();
+        runtimeMediationJson = new JSONObject();
         for (int i = 0; i < fields.Length; i++)
         {
             if (!string.IsNullOrEmpty(fields[i]))
@@ -216,5 +216,5 @@ public class MediationRuntimeWrapper
         return string.Empty;
     }
     
-    private static MediationJSONObject runtimeMediationJson = new MediationJSONObject();
+    private static JSONObject runtimeMediationJson = new JSONObject();
 }

@@ -28,12 +28,21 @@ public class Tracking
     public string Oid { get; set; } // OppId
     public string Co { get; set; } // CountryCode
     public int TrackId { get; set; } // running tracking index assigned when the track call is made
+    // Named views of the counter slots, in TrackCounter's positional order: category is K, the event
+    // is P and details 1 to 5 are C, O, F, G and S (e.g. "experiment", name, version, variant, action).
+    public string TrackingCategory { get => K; set => K = value; }
+    public string TrackingEvent { get => P; set => P = value; }
+    public string TrackingEventDetail1 { get => C; set => C = value; }
+    public string TrackingEventDetail2 { get => O; set => O = value; }
+    public string TrackingEventDetail3 { get => F; set => F = value; }
+    public string TrackingEventDetail4 { get => G; set => G = value; }
+    public string TrackingEventDetail5 { get => S; set => S = value; }
 
     public Tracking()
     {
     }
 
-    public Tracking(MediationJSONObject j)
+    public Tracking(JSONObject j)
     {
         K = j.GetField("k").str;
         P = j.GetField("p").str;
@@ -51,9 +60,9 @@ public class Tracking
     /// Rid and B are written but not read back by the JSON constructor, and TrackId is left out, so
     /// two records that differ only in TrackId print the same.
     /// </summary>
-    public MediationJSONObject GetJsonObj()
+    public JSONObject GetJsonObj()
     {
-        MediationJSONObject d = new MediationJSONObject();
+        JSONObject d = new JSONObject();
         d.AddField("k", K);
         d.AddField("p", P);
         d.AddField("c", C);
@@ -214,7 +223,7 @@ public class MediationTrack
 
         // A failed parse part-way leaves whatever records were already added, and may leave
         // _origin at 0.
-        MediationJSONObject savedTracking = new MediationJSONObject(saveString);
+        JSONObject savedTracking = new JSONObject(saveString);
 
         if (!AdUtils.IsJsonObjectNull(savedTracking))
         {
@@ -269,7 +278,7 @@ public class MediationTrack
         {
             return;
         }
-        MediationJSONObject tracking = GetTrackingObj();
+        JSONObject tracking = GetTrackingObj();
         AdUtils.WriteTextToFile("mediationTracking.dat", tracking.Print(false));
 
         if (AdUtils.IsStagingEnvironment())
@@ -290,7 +299,7 @@ public class MediationTrack
         return _trackingIndex;
     }
 
-    private MediationJSONObject GetTrackingObj()
+    private JSONObject GetTrackingObj()
     {
         List<string> trackingDataStringList = new List<string>();
         foreach (Tracking trackingEntry in _trackingData)
@@ -298,7 +307,7 @@ public class MediationTrack
             trackingDataStringList.Add(trackingEntry.GetCompressedString());
         }
 
-        MediationJSONObject tracking = new MediationJSONObject();
+        JSONObject tracking = new JSONObject();
         tracking.AddField("data", AdUtils.ConvertStringListToString(trackingDataStringList, "[*]"));
         tracking.AddField("lastUpdate", _lastUpdate + "");
         tracking.AddField("origin", _origin + "");
@@ -426,7 +435,7 @@ public class MediationTrack
 
             string sanitizedString = SanitizeTrackingData(SendPendingTrackingStringBuilder.ToString());
 
-            MediationJSONObject tdata = new MediationJSONObject();
+            JSONObject tdata = new JSONObject();
 
             tdata.AddField("rid", UserCreation.TrackingId + "_" + MediationHandler.Instance.UserId);
             tdata.AddField("org_id", UserCreation.OrgId);
@@ -592,7 +601,7 @@ public class MediationTrack
         {
             return;
         }
-        MediationJSONObject serverJo = new MediationJSONObject(data);
+        JSONObject serverJo = new JSONObject(data);
 
         // An empty or unparsable response is itself queued as a debug record, with the raw data in
         // the screen field.
@@ -608,7 +617,7 @@ public class MediationTrack
             _syncInProgress = false;
             bool success = serverJo.GetField("s").b;
 
-            MediationJSONObject responseMessage = serverJo.GetField("d");
+            JSONObject responseMessage = serverJo.GetField("d");
             _lastUpdate = MediationParsingExtensions
                 .TryParseToInt(responseMessage.GetField("lastSync").str, NumberStyles.Any);
             int trackId = Convert.ToInt32(responseMessage.GetField("trackId").str); // track id (sessionId) sent by the client
@@ -636,7 +645,7 @@ public class MediationTrack
         Save();
     }
 
-    public void HandleServerResponseFailed(MediationJSONObject requestData)
+    public void HandleServerResponseFailed(JSONObject requestData)
     {
         if (!MediationHandler.Instance.UseExternalSetup)
         {

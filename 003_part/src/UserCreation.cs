@@ -121,7 +121,7 @@ public abstract class UserCreation
             return;
         }
 
-        MediationJSONObject j = new MediationJSONObject(saveString);
+        JSONObject j = new JSONObject(saveString);
 
         // The saved values replace the defaults above; missing fields are expected to make
         // GetField or .str fail.
@@ -143,7 +143,7 @@ public abstract class UserCreation
         {
             return;
         }
-        MediationJSONObject j = new MediationJSONObject();
+        JSONObject j = new JSONObject();
         j.AddField("tId", _trackingId);
         j.AddField("oId", _orgId);
         j.AddField("oKey", _orgKey);

@@ -41,7 +41,7 @@ namespace ObsaRio.AssetManagement
         /// Awaitable form of the callback preload; the returned int plays the role of the success
         /// callback's int.
         /// </summary>
-        Task<int> PreloadAssetsAsync<T>(string label, Action<float> progress) where T : UnityEngine.Object;
+        Task<int> PreloadAssetsAsync<T>(string label, Action<float> progress = null) where T : UnityEngine.Object;
 
         void LoadAssetAsync<T>(string assetPath, Action<T> success, Action<Exception> error)
             where T : UnityEngine.Object;

@@ -80,7 +80,7 @@ namespace ObsaRio.AssetManagement.AddressableAssetManagement
             }
         }
 
-        public async Task<int> PreloadAssetsAsync<T>(string label, Action<float> progress) where T : UnityEngine.Object
+        public async Task<int> PreloadAssetsAsync<T>(string label, Action<float> progress = null) where T : UnityEngine.Object
         {
             var operationHandle = _internalLoader.PreloadGroupAsync<T>(label);
             if (!operationHandle.IsValid() || (Task<object>)operationHandle.Task == null)

@@ -70,10 +70,36 @@ public class JSONObject
         get { return _type == NodeType.NULL; }
     }
 
+    public bool IsArray
+    {
+        get { return _type == NodeType.ARRAY; }
+    }
+
     /// <summary>The number of fields or items; -1 for a node that is neither object nor array.</summary>
     public int Count
     {
         get { return _list == null ? -1 : _list.Count; }
+    }
+
+    /// <summary>
+    /// An object's field names in order, one per field (the list itself, not a copy); null for every
+    /// other kind of node.
+    /// </summary>
+    public List<string> keys
+    {
+        get { return _type == NodeType.OBJECT ? _keys : null; }
+    }
+
+    /// <summary>The field or item at this position, or null when the position is out of range or this holds neither.</summary>
+    public JSONObject this[int index]
+    {
+        get { return _list != null && index >= 0 && index < _list.Count ? _list[index] : null; }
+    }
+
+    /// <summary>The first field with this name, as <see cref="GetField"/>.</summary>
+    public JSONObject this[string name]
+    {
+        get { return GetField(name); }
     }
 
     /// <summary>True when the node exists at all, as in the classic library, not the node's bool value.</summary>

@@ -1,4 +1,5 @@
-// Stand-in only (not a Unity API): the engine's frame loop. Steps simulated frames: Start, Update,
+// Stand-in only (not a Unity API): the engine's frame loop. Steps simulated frames: Start, FixedUpdate
+// (once a frame), Update,
 // coroutines, Invoke timers, LateUpdate, end of frame, destroys; pumps the main-thread
 // SynchronizationContext every frame so async continuations come back on the main thread.
 using System;
@@ -84,6 +85,10 @@ namespace UnityEngine
                     behaviour.Started = true;
                     CallLifecycle(behaviour, "Start");
                 }
+            }
+            foreach (MonoBehaviour behaviour in LiveBehaviours())
+            {
+                if (behaviour.Started && behaviour.isActiveAndEnabled) CallLifecycle(behaviour, "FixedUpdate");
             }
             foreach (MonoBehaviour behaviour in LiveBehaviours())
             {

@@ -104,6 +104,15 @@ namespace WellaLor
         {
         }
 
+        /// <summary>
+        /// The base intro without starting the screen's own intro again: a subclass hooks it to
+        /// its intro tween's completion, as others call base.IntroAnimation(). It must not call
+        /// the overridable IntroAnimation, which would restart that tween.
+        /// </summary>
+        public virtual void IntroAnimationWithOutStart()
+        {
+        }
+
         public virtual void OutroAnimation(Action outroCallback)
         {
             outroCallback?.Invoke();

@@ -1,6 +1,6 @@
 using Managers;
 using ObsaRio.DependencyManagement;
-using TripleRoyale.Core;
+using Core;
 
 namespace TripleRoyale.ForceUpdate
 {

@@ -1,5 +1,5 @@
 using System;
-using TripleRoyale.Data.ConfigData.BaseClasses;
+using Data.ConfigData.BaseClasses;
 using common_infra.Unity.lib;
 using UnityEngine;
 using UnityEngine.UI;

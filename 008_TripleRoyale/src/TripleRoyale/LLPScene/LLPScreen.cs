@@ -8,7 +8,7 @@ using TMPro;
 using TripleRoyale.Common_UI;
 using TripleRoyale.Common_UI.ButtonController;
 using TripleRoyale.DailyChallenge.Utilities;
-using TripleRoyale.Data.Download;
+using Data.Download;
 using TripleRoyale.GameBoard;
 using TripleRoyale.Leaderboard;
 using TripleRoyale.Leaderboard.ActiveLeaderboard;

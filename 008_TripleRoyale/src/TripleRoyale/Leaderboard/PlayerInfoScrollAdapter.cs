@@ -30,7 +30,7 @@ namespace TripleRoyale.Leaderboard
 
         private const int DEFAULT_SCORE = 0;
 
-        private MyItemViewsHolder
+        private MyListItemViewsHolder
             _overlayItemHolder;
 
         private int _clientPlayerRank;
@@ -119,9 +119,9 @@ namespace TripleRoyale.Leaderboard
         /// Instantiate overlay view holder
         /// </summary>
         /// <returns></returns>
-        private MyItemViewsHolder InstantiateOverlayViewHandler()
+        private MyListItemViewsHolder InstantiateOverlayViewHandler()
         {
-            var itemViewsHolder = new MyItemViewsHolder();
+            var itemViewsHolder = new MyListItemViewsHolder();
             // Parented to the viewport rather than the content, so the overlay does not scroll
             // with the rows; index -1 marks it as outside the list.
             itemViewsHolder.Init(_Params.ItemPrefab, _Params.Viewport, -1, true, true);

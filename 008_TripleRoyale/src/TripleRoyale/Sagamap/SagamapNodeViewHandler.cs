@@ -3,7 +3,7 @@ using System.Threading.Tasks;
 using ObsaRio.DependencyManagement;
 using TMPro;
 using TripleRoyale.Common_UI;
-using TripleRoyale.Core;
+using Core;
 using TripleRoyale.GameBoard;
 using TripleRoyale.LLPScene;
 using UnityEngine;

@@ -6,7 +6,7 @@ using ScriptableObjects.Audio;
 using TMPro;
 using TripleRoyale.Colors;
 using TripleRoyale.Common_UI;
-using TripleRoyale.Core;
+using Core;
 using TripleRoyale.GameBoard;
 using TripleRoyale.LLPScene;
 using TripleRoyale.Popup;

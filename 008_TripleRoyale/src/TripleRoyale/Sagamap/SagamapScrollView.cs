@@ -5,7 +5,7 @@ using Com.TheFallenGames.OSA.Core;
 using Com.TheFallenGames.OSA.CustomParams;
 using Com.TheFallenGames.OSA.DataHelpers;
 using ObsaRio.AudioManagement;
-using TripleRoyale.Core;
+using Core;
 using UnityEngine;
 
 namespace TripleRoyale.Sagamap

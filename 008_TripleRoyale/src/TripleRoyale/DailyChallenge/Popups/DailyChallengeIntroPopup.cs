@@ -14,6 +14,7 @@ using TripleRoyale.Common_UI;
 using TripleRoyale.Common_UI.ButtonController;
 using TripleRoyale.DailyChallenge.StickerPage.Sticker;
 using TripleRoyale.GameBoard;
+using Managers;
 using UnityEngine.UI;
 
 namespace TripleRoyale.DailyChallenge.Popups

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Data.ConfigData.BaseClasses;
 using Extensions;
 using ObsaRio.DependencyManagement;
 using TripleRoyale.LevelEditor.OverrideMode.HiddenSymbolManagerEditor;

@@ -1,4 +1,4 @@
-using TripleRoyale.Data.ConfigData.BaseClasses;
+using Data.ConfigData.BaseClasses;
 using TripleRoyale.LevelEditor.Layer;
 using UnityEngine;
 

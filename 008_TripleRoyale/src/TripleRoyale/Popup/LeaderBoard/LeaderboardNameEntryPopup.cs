@@ -12,6 +12,7 @@ using WELREREN;
 using TMPro;
 using UnityEngine;
 using Utils;
+using TripleRoyale.Leaderboard;
 
 namespace TripleRoyale.Popup.LeaderBoard
 {
@@ -126,9 +127,9 @@ namespace TripleRoyale.Popup.LeaderBoard
             }
 
             var errorCode = PlayerNameChecker.IsNameCorrect(newName, MIN_LENGTH, MAX_LENGTH);
-            // Every error code other than NoError must have an entry in _warningMessageMapping,
+            // Every error code other than Success must have an entry in _warningMessageMapping,
             // otherwise the lookup throws.
-            if (errorCode == PlayerNameErrorCode.NoError)
+            if (errorCode == PlayerNameErrorCode.Success)
             {
                 ChangeBorderColor(normalBorderColor);
                 warningMessageOut.PlayTween();
@@ -154,7 +155,7 @@ namespace TripleRoyale.Popup.LeaderBoard
             }
 
             var errorCode = PlayerNameChecker.IsNameCorrect(newName, MIN_LENGTH, MAX_LENGTH);
-            if (errorCode == PlayerNameErrorCode.NoError)
+            if (errorCode == PlayerNameErrorCode.Success)
             {
                 // Tracks the old name first, since SetPlayerName on the next line replaces it.
                 Track.TrackCounter(GetBaseTracking("okay", _gameStateManager.GetPlayerName(), newName), "");

@@ -7,7 +7,7 @@ namespace TripleRoyale.Powerup.Shuffle
     using ObsaRio.DependencyManagement;
     using HapticFeedback;
     using Managers;
-    using Signals.GameBoardSignals;
+    using static Signals.GameBoardSignals;
     using Common_UI;
     using GameBoard;
 

@@ -2,7 +2,7 @@ namespace TripleRoyale.Powerup.Undo
 {
     using System.Collections;
     using UnityEngine;
-    using Signals.GameBoardSignals;
+    using static Signals.GameBoardSignals;
     using ObsaRio.DependencyManagement;
     using Common_UI;
     using Core;

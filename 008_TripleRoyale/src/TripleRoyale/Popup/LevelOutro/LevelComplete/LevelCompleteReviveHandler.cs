@@ -283,7 +283,7 @@ namespace TripleRoyale.Popup.LevelOutro.LevelComplete
       // consistent.
       for (int i = 0; i < TILES_TO_UNDO_REVIVE; i++)
       {
-        if (tileRegistry.ExecuteUndo() != TileRegistry.UndoReturnCode.Success)
+        if (tileRegistry.ExecuteUndo() == Tile.Tiletype.none)
         {
           tileRack.RearrangeTileRack();
         }

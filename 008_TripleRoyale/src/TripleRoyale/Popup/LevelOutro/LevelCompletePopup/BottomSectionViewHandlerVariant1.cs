@@ -14,8 +14,8 @@ namespace TripleRoyale.Popup.LevelOutro.LevelCompletePopup
     using ObsaRio.DependencyManagement;
     using WELREREN;
     using Signals;
-    using Signals.GameBoardSignals;
-    using Signals.LevelOutroSignal;
+    using static Signals.GameBoardSignals;
+    using static Signals.LevelOutroSignal;
     using TMPro;
     using TripleRoyale.Common_UI;
     using TripleRoyale.Common_UI.ButtonController;

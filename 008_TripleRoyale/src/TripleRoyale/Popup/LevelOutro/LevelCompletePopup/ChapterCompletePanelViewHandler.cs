@@ -5,7 +5,7 @@ using Extensions.UnityEventExtensions;
 using ObsaRio.DependencyManagement;
 using WELREREN;
 using static Signals.GameBoardSignals;
-using TripleRoyale.Core;
+using Core;
 using TripleRoyale.GameBoard;
 using TripleRoyale.Popup.LevelOutro.LevelComplete.StateMachine;
 using TripleRoyale.Popup.LevelOutro.LevelCompleteVariant1;

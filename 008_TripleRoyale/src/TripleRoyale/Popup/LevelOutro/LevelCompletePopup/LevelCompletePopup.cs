@@ -5,7 +5,7 @@ using ObsaRio.DependencyManagement;
 using WellaLor;
 using static Signals.LevelOutroSignal;
 using TripleRoyale.BonusLevels;
-using TripleRoyale.Core;
+using Core;
 using TripleRoyale.GameBoard;
 using TripleRoyale.Leaderboard;
 using TripleRoyale.Leaderboard.ActiveLeaderboard;

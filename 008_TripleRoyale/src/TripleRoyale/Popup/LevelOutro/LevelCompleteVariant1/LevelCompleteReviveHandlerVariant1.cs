@@ -7,7 +7,7 @@ using Managers;
 using ObsaRio.DependencyManagement;
 using static Signals.LevelOutroSignal;
 using SignalBus;
-using TripleRoyale.Ads;
+using Ads;
 using TripleRoyale.DailyChallenge.Utilities;
 using TripleRoyale.GameBoard;
 using UnityEngine;
@@ -273,7 +273,7 @@ namespace TripleRoyale.Popup.LevelOutro.LevelCompleteVariant1
             {
                 // Undo may do nothing when no move is left, so the rack is rearranged only after
                 // an undo took effect.
-                if (tileRegistry.ExecuteUndo() != UndoResult.None)
+                if (tileRegistry.ExecuteUndo() != Tile.Tiletype.none)
                 {
                     tileRack.RearrangeTileRack();
                 }

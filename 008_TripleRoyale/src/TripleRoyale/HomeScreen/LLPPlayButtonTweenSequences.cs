@@ -1,0 +1,12 @@
+// The game's own play button tween sequence keys (missing from the sources), written from HomeScreen.
+namespace TripleRoyale.HomeScreen
+{
+    /// <summary>
+    /// Keys of the home play button's tween sequences; the name is the key passed to
+    /// ButtonController.PlayTweenSequence.
+    /// </summary>
+    public enum LLPPlayButtonTweenSequences
+    {
+        Ripple
+    }
+}

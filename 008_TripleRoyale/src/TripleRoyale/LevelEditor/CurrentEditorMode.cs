@@ -1,0 +1,15 @@
+// The game's own level editor mode (missing from the sources), written from EditorManager, EditorBoard and EditorTile.
+namespace TripleRoyale.LevelEditor
+{
+    /// <summary>
+    /// The level editor's modes in the order they are worked through: layout, then symbols, then
+    /// overrides, then finalise. Layout is 0, the default and the starting mode.
+    /// </summary>
+    public enum CurrentEditorMode
+    {
+        LAYOUT_MODE,
+        SYMBOL_MODE,
+        OVERRIDE_MODE,
+        FINALIZE_MODE
+    }
+}
