@@ -320,6 +320,8 @@ public class Constants
     public static string TRACK_QUIT_POPUP = "quit_popup";
     public static string TRACK_BACK_BUTTON = "back_button";
     public static string TRACK_STICKER_GRANT = "sticker_grant";
+    // Firebase Analytics event name, passed as TrackCounter's eventName.
+    public const string GA_BETA = "ga_beta";
 
     // ---------- EXPERIMENTS -------------
     public const string EXP_DYNAMIC_DIFFICULTY_ON_ATTEMPTS = "first_level_easy";

@@ -224,7 +224,7 @@ public class PSGameManager : MonoBehaviour
     {
         try
         {
-            string data = await PSUtil.LoadTextFromFileAsync(fileName);
+            string data = await PSUtil.LoadTextFromFileAsync<string>(fileName);
             if (string.IsNullOrEmpty(data))
             {
                 return null;
@@ -422,7 +422,7 @@ public class PSGameManager : MonoBehaviour
         if (manager != null && manager.GameDataManager != null)
         {
             string connectionType = connectionWrapper.GetConnectionType(manager.GameDataManager);
-            string controllerMapping = connectionWrapper.GetControllerMapping(manager.GameDataManager);
+            ConnectionWrapper.ControllerMapping controllerMapping = connectionWrapper.GetControllerMapping(manager.GameDataManager);
             bool connectionStatus = connectionWrapper.GetConnectionStatus(manager.GameDataManager);
             // A forced sync treats the status as false, so it reaches SyncToServer whenever the
             // connection type is not "none".

@@ -21,6 +21,9 @@ public class PSUtil
 
     public static System.Random randomObj = new System.Random();
     private static readonly DateTime Epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+    public const int MINUTE_IN_SECONDS = 60;
+    public const int SECOND_IN_HOUR = 3600;
+    public const int DAY_IN_SECONDS = 86400;
 
     private static int platform = -1;
     private static int _versionCode = 0;
@@ -586,7 +589,7 @@ public class PSUtil
         if (string.IsNullOrEmpty(appAdvertiserId))
         {
             NativeCallbackHandler.RegisterForNativeCallback("get_advertiser_id", SetAdvertiserId);
-            NativeCallbackHandler.FireBridgeCall(ANDROID_CLASS_NAME, "getAdvertiserId");
+            NativeCallbackHandler.FireBridgeCall(ANDROID_CLASS_NAME, "getAdvertiserId", true);
         }
 
         // An all-zero identifier is treated as absent.

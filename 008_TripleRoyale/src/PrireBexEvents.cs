@@ -57,7 +57,7 @@ public class PrireBexEvents {
     /// With a null manager, the event is raised only when forceSave is set, which lets a null
     /// manager with force ask for a sync of everything.
     /// </summary>
-    public static void RaiseSyncToServer(PSGameManager.IGameDataManager manager, bool forceSave=false) {
+    public static void RaiseSyncToServer(PSGameManager.IGameDataManager manager = null, bool forceSave=false) {
         if (manager != null || forceSave) {
             OnSyncToServer?.Invoke(manager, forceSave);
         }
@@ -66,7 +66,7 @@ public class PrireBexEvents {
     /// <summary>
     /// Follows the same null-manager rule as RaiseSyncToServer.
     /// </summary>
-    public static void RaiseForceSave(PSGameManager.IGameDataManager manager, bool forceSave=false) {
+    public static void RaiseForceSave(PSGameManager.IGameDataManager manager = null, bool forceSave=false) {
         if (manager != null || forceSave) {
             OnForceSave?.Invoke(manager, forceSave);
         }

@@ -155,7 +155,7 @@ public class TweenAnimation : MonoBehaviour
     {
         TryInitialise();
 
-        if (animationType == AnimationType.Tween)
+        if (animationType == AnimationType.Animation)
         {
             // DoMoveTarget with no tweenTarget skips the build entirely, leaving the previous
             // Tween (or null) in place for the audio hooks and Play.
@@ -177,11 +177,11 @@ public class TweenAnimation : MonoBehaviour
                 {
                     // OnPlay and OnComplete hold one callback each, so this replaces any onPlay or
                     // onComplete event hook set in SetupTween.
-                    Tween.OnPlay(() => { audioPlayerFacade.PlayClip(audioClip, AudioMixerType.SoundEffects); });
+                    Tween.OnPlay(() => { audioPlayerFacade.PlayClip(audioClip, AudioMixerType.SFX); });
                 }
                 else
                 {
-                    Tween.OnComplete(() => { audioPlayerFacade.PlayClip(audioClip, AudioMixerType.SoundEffects); });
+                    Tween.OnComplete(() => { audioPlayerFacade.PlayClip(audioClip, AudioMixerType.SFX); });
                 }
             }
             else

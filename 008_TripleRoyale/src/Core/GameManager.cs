@@ -409,7 +409,7 @@ namespace Core
                 
                 var gameStateManager = DependencyProvider.GetInstanceAsSingle<GameStateManager>();
                 gameStateManager?.IncrementSessionsForDay();
-                GameEvents.FireRetentionEvents(gameStateManager?.GetDxValue() ?? 0);
+                GameEvents.FireRetentionEvents((int)(gameStateManager?.GetDxValue() ?? 0));
                 TrackingUtils.FirePerSessionTrackings();
             }
         }

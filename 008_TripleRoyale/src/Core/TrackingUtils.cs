@@ -346,7 +346,7 @@ namespace Core
         /// A null or empty pack or seed argument is replaced with the current computed value, so
         /// callers cannot send a blank field on purpose.
         /// </summary>
-        public static void SendDebugTracking(string trackO, string trackF, string trackP = "", string trackC = "")
+        public static void SendDebugTracking(string trackO, string trackF = "", string trackP = "", string trackC = "")
         {
             trackP = string.IsNullOrEmpty(trackP) ? GetPackPuzzleId() : trackP;
             trackC = string.IsNullOrEmpty(trackC) ? GetSeedIdAttemptNumber() : trackC;

@@ -10,5 +10,13 @@ namespace Extensions {
 
             return q1;
         }
+
+        /// <summary>
+        /// Joins the items' ToString() values front to back with "," and no spaces; an empty queue
+        /// gives "".
+        /// </summary>
+        public static string ToCommaSeparatedString<T>(this Queue<T> queue) {
+            return string.Join(",", queue);
+        }
     }
 }

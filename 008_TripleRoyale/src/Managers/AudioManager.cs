@@ -59,8 +59,8 @@ namespace Managers
         private void SetSfxMuteState(bool isMuted)
         {
             if (isMuted)
-                _audioPlayerFacade.Mute(AudioMixerType.Fx);
-            else _audioPlayerFacade.UnMute(AudioMixerType.Fx);
+                _audioPlayerFacade.Mute(AudioMixerType.SFX);
+            else _audioPlayerFacade.UnMute(AudioMixerType.SFX);
         }
         
         private void SetMusicMuteState(bool isMuted)

@@ -193,9 +193,9 @@ namespace Managers
         public void GetLevelConfig(int level, Action<BaseLevelConfigData> callback)
         {
             var gameplayModes = _gameModeManager.GetGameMode();
-            // Level 1 of normal play, or of no mode yet, uses its own config source instead of the
+            // Level 1 of normal play or of Tutorial mode uses its own config source instead of the
             // mode's chapter configs.
-            if (level == 1 && (gameplayModes == GameplayModes.NormalGamePlay || gameplayModes == GameplayModes.None))
+            if (level == 1 && (gameplayModes == GameplayModes.NormalGamePlay || gameplayModes == GameplayModes.Tutorial))
             {
                 GetConfigForLevel1(callback);
             }
@@ -722,7 +722,7 @@ namespace Managers
         }
 
         /// <summary>
-        /// Daily challenges never count as already cleared; with no mode set the level is treated
+        /// Daily challenges never count as already cleared; in Tutorial mode the level is treated
         /// as cleared.
         /// </summary>
         public bool IsLevelAlreadyCleared()
@@ -732,7 +732,7 @@ namespace Managers
                 return false;
             }
 
-            if (_gameModeManager.GetGameMode() == GameplayModes.None)
+            if (_gameModeManager.GetGameMode() == GameplayModes.Tutorial)
             {
                 return true;
             }

@@ -278,7 +278,7 @@ namespace Notifications
             jsonObject.Add(KEY_DID_OPEN_DAILY_CHALLENGE,
                 normalChallengeDataManager.GetDailyChallengeFirstOpened() != 0);
             jsonObject.Add(KEY_DAILY_CHALLENGE_EXPERIMENT_VAR,
-                ExperimentWrapper.Instance.GetChosenVariant(ExperimentWrapper.Keys.daily_challenge));
+                ExperimentWrapper.Instance.GetChosenVariant(global::Constants.EXP_DAILY_CHALLENGE));
         }
 
         private void AddDailyLoginRewardParams(JObject jsonObject)

@@ -4,7 +4,6 @@ using ObsaRio.AssetManagement;
 using ObsaRio.DependencyManagement;
 using WELREREN;
 using Managers;
-using TripleRoyale.Common_UI.ImagesAutoLoader;
 using TripleRoyale.GameBoard;
 using UnityEngine;
 using UnityEngine.UI;

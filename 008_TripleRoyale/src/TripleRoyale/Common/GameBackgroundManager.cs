@@ -3,7 +3,6 @@ using ObsaRio.DependencyManagement;
 using UnityEngine;
 using UnityEngine.UI;
 using Managers;
-using TripleRoyale.Common_UI.ImagesAutoLoader;
 using TripleRoyale.GameBoard;
 using Utils.SpriteRendererUtils;
 using Object = UnityEngine.Object;

@@ -59,7 +59,7 @@ namespace TripleRoyale.Common_UI
             _initLidPos = lid.GetComponent<RectTransform>().anchoredPosition;
 
             _bezierCurve = new BezierCurveMover();
-            _bezierCurve.Initialize(6f, 2f, BezierCurveMode.NormalQuadraticCurve);
+            _bezierCurve.Initialize(6f, 2f, BezierCurveMode.NormalQuadraticCurve, null);
         }
         
         public void SetGiftBoxClosed()

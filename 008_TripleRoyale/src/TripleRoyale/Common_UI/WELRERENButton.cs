@@ -53,7 +53,7 @@ namespace TripleRoyale.Common_UI {
             
             // The sound plays before the click listeners run.
             if (shouldEnableSound) {
-                _audioPlayerFacade.PlayOneShot(soundValue, AudioMixerType.Sfx);
+                _audioPlayerFacade.PlayOneShot(soundValue, AudioMixerType.SFX);
             }
             base.OnPointerClick(eventData);
             // singleTap takes precedence over spamTapDelay. A delay of zero or less lets every

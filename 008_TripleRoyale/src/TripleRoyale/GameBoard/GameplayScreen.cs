@@ -184,8 +184,8 @@ namespace TripleRoyale.GameBoard
             // would say no.
             _isTutorialEligible = _gameplayMode != GameplayModes.DailyChallenge
                                   && (_tutorialManager.IsTutorialEligible(_tutorialExperimentVariant == 1
-                                          ? TutorialKey.CompleteFirstLevel
-                                          : TutorialKey.PlayOnSecondLevel)
+                                          ? TutorialKey.Level1Variant1
+                                          : TutorialKey.Level1Variant0)
                                       || _gameplayMode == GameplayModes.Tutorial);
             // While the tutorial is ongoing the hardware back button is ignored.
             // OnTutorialComplete clears this flag.
@@ -764,7 +764,7 @@ namespace TripleRoyale.GameBoard
         private void FireTutorialWithoutCheck()
         {
             bool isSettingsTutorial = _gameplayMode == GameplayModes.Tutorial;
-            _tutorialManager.FireTutorialWithoutCheck(_tutorialExperimentVariant == 1 ? TutorialKey.CompleteFirstLevel : TutorialKey.PlayOnSecondLevel, isSettingsTutorial ? "settings" : Constants.TRACK_FTUE, OnTutorialComplete);
+            _tutorialManager.FireTutorialWithoutCheck(_tutorialExperimentVariant == 1 ? TutorialKey.Level1Variant1 : TutorialKey.Level1Variant0, isSettingsTutorial ? "settings" : Constants.TRACK_FTUE, OnTutorialComplete);
         }
 
         private void OnTutorialComplete(bool obj)

@@ -10,6 +10,7 @@ using System.Collections.Generic;
 using DG.Tweening.Core;
 
 using TripleRoyale.Common.AnimationHelpers;
+using TripleRoyale.Common.AnimationHelpers.BezierCurveMovement;
 using TripleRoyale.GameBoard;
 using TripleRoyale.ParticleEffectSystem;
 using TripleRoyale.Tile;
@@ -123,7 +124,7 @@ namespace TripleRoyale.GoldenTileEvent
                                                     _goldenTileTrailList.Remove(goldenTile);
                                                     _poolManager.ReturnGoldenTileTrailParticleEffectToPool(goldenTile);
                                                 },
-                                            BezierCurveMovement.BezierCurveMode.NormalQuadraticCurve);
+                                            BezierCurveMode.NormalQuadraticCurve);
         }
 
         private void OnGoldenTilePrefabFlyComplete()

@@ -5,6 +5,7 @@ using DS.CommonUI;
 using ObsaRio.DependencyManagement;
 using WellaLor;
 using TripleRoyale.Common_UI;
+using TripleRoyale.Common_UI.ButtonController;
 using TripleRoyale.GameBoard;
 using TripleRoyale.LLPScene;
 using TripleRoyale.Mascot;
@@ -139,7 +140,7 @@ namespace TripleRoyale.HomeScreen
 
         private void SetupPlayButton()
         {
-            playButton.SetButtonState(ButtonController.ButtonState.Active, "Play_Active");
+            playButton.SetButtonState(ButtonState.Active, "Play_Active");
             playButton.PlayTweenSequence(LLPPlayButtonTweenSequences.Ripple.ToString());
         }
 

@@ -27,6 +27,7 @@ using WELREREN;
 using TMPro;
 using UnityEngine.UI;
 using Ads.AdmonAds.InterstitialAds;
+using Transitions = TripleRoyale.GameBoard.Transitions;
 
 namespace TripleRoyale.Popup
 {
@@ -368,7 +369,7 @@ namespace TripleRoyale.Popup
         #region button events
         private void CloseSettings()
         {
-            _audioPlayerFacade.PlayOneShot("popup_close", AudioMixerType.UI);
+            _audioPlayerFacade.PlayOneShot("popup_close", AudioMixerType.SFX);
 
             // Unpauses the level only when the dialog was opened over gameplay in Gameplay mode.
             // Outro or other modes leave the game state alone.
@@ -499,7 +500,7 @@ namespace TripleRoyale.Popup
 
             // An unresolved out-of-sync state after login opens the LLP screen before the success
             // text is shown.
-            if(outOfSyncManager.GetResolutionState() == OutOfSyncManager.OutOfSyncState.NotResolved)
+            if(outOfSyncManager.GetResolutionState() == OutOfSyncManager.ResolutionState.UnDecided)
             {
                 PSScreenManager.ShowLLPScreen(Constants.TRACK_FB_CONNECT);
             }
@@ -573,7 +574,7 @@ namespace TripleRoyale.Popup
         /// </summary>
         private void OnSfxSettingChanged(bool value)
         {
-            _audioPlayerFacade.PlayOneShot("toggle_switch", AudioMixerType.UI);
+            _audioPlayerFacade.PlayOneShot("toggle_switch", AudioMixerType.SFX);
             _gameStateManager.SetSfxPreference(value);
             _signalBus.Fire(new SignalSfxState(value));
             SendToggleTracking("sound", value ? "on" : "off");

@@ -2,6 +2,7 @@ using System;
 using ObsaRio.Pooling.PublicInterfaces;
 using UnityEngine;
 using UnityEngine.Events;
+using Extensions.UnityEventExtensions;
 using WELREREN;
 
 namespace TripleRoyale.Powerup

@@ -24,7 +24,7 @@ namespace TripleRoyale.Sagamap
             
             foreach (var node in dummyNodeList)
             {
-                node.Initialize(lastLevelIndex, isCloudSeparatorNode: true);
+                node.Initialize(lastLevelIndex, isDummyNode: true);
                 lastLevelIndex++;
             }
         }

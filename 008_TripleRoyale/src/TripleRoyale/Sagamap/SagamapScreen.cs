@@ -2,15 +2,13 @@ using System;
 using Appccelerate.StateMachine;
 using Appccelerate.StateMachine.AsyncMachine;
 using ObsaRio.DependencyManagement;
-using ScriptableObjects.Audio;
 using TMPro;
-using TripleRoyale.Colors;
 using TripleRoyale.Common_UI;
+using TripleRoyale.Common_UI.ButtonController;
 using Core;
 using TripleRoyale.GameBoard;
 using TripleRoyale.LLPScene;
 using TripleRoyale.Popup;
-using TripleRoyale.UI.Main.MapScreenSlides;
 using UnityEngine;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
@@ -188,7 +186,7 @@ namespace TripleRoyale.Sagamap
             sagamapScrollView.ToggleInteraction(true);
             SetSagaMapNodeInteraction(true);
             
-            playButton.SetButtonState(ButtonController.ButtonState.Active, "Play_Active");
+            playButton.SetButtonState(ButtonState.Active, "Play_Active");
             playButton.PlayTweenSequence(AnimationTypes.Ripple.ToString());
             UpdateDailyChallengeButtonUI(ConnectionWrapper.IsInternetConnected());
             SetupSettingsButton();

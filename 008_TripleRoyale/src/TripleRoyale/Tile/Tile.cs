@@ -14,6 +14,7 @@ using TripleRoyale.Tile.Overrides;
 using SignalBus;
 using static Signals.GameBoardSignals;
 using UnityEngine.Rendering;
+using Transitions = TripleRoyale.Tile.Overrides.Transitions;
 
 namespace TripleRoyale.Tile
 {

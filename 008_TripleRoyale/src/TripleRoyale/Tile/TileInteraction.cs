@@ -7,6 +7,7 @@ using Core;
 using TripleRoyale.GameBoard;
 using static Signals.GameBoardSignals;
 using TripleRoyale.Tutorial;
+using Transitions = TripleRoyale.Tile.Overrides.Transitions;
 
 namespace TripleRoyale.Tile
 {

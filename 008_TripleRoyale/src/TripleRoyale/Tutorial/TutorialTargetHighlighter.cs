@@ -52,9 +52,9 @@ namespace TripleRoyale.Tutorial
 
         private void HighlightPlayAreaMatchingTile(Tiletype tileType, Tile.Tile tileToHighlight)
         {
-            // Tiletype.None means use the tile the move finder picked; otherwise the first
+            // Tiletype.none means use the tile the move finder picked; otherwise the first
             // play-area tile of that type.
-            Tile.Tile tile = tileType == Tiletype.None ? tileToHighlight : GetTileFromPlayArea(tileType);
+            Tile.Tile tile = tileType == Tiletype.none ? tileToHighlight : GetTileFromPlayArea(tileType);
             if (tile == null)
             {
                 Debug.LogError(string.Format("No tile of {0} is present in play area.", tileType));

@@ -2,10 +2,7 @@ using System.Collections.Generic;
 using common_infra.Unity;
 using Core;
 using UnityEngine;
-using Data.Types.XMLParsing;
-using Ui;
 using System.Globalization;
-using Obsario.Notifs;
 
 
 namespace Ads.AdmonAds.Mediation

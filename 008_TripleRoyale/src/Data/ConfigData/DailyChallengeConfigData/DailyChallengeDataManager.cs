@@ -83,7 +83,7 @@ namespace Data.ConfigData.DailyChallengeConfigData
                 return 1;
             }
 
-            long latestDayOfCalendar = PSUtil.GetDaysDiffBetweenTimestamps(PSUtil.GetCurrentTimestamp());
+            long latestDayOfCalendar = PSUtil.GetDaysDiffBetweenTimestamps(PSUtil.GetCurrentTimestamp(), 0, true);
             // Day within the week counted from the first open, e.g. 10 days later gives 10 % 7 + 1
             // = 4.
             int weekday = (int)(latestDayOfCalendar - _progressionBlobManager.GetDailyChallengeFirstOpened()) % 7 + 1;
@@ -121,7 +121,7 @@ namespace Data.ConfigData.DailyChallengeConfigData
                 return 1;
             }
 
-            long latestDayOfCalendar = PSUtil.GetDaysDiffBetweenTimestamps(PSUtil.GetCurrentTimestamp());
+            long latestDayOfCalendar = PSUtil.GetDaysDiffBetweenTimestamps(PSUtil.GetCurrentTimestamp(), 0, true);
             // Weeks since first open, one-based, e.g. 15 days later gives 15 / 7 + 1 = 3.
             int weeksDiffFromFirstTimeOpened = (int)(latestDayOfCalendar - _progressionBlobManager.GetDailyChallengeFirstOpened()) / 7 + 1;
             // Past the last configured week this returns one more than the total to mark the end

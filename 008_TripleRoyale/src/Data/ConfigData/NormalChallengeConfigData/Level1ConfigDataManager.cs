@@ -52,7 +52,7 @@ namespace Data.ConfigData.NormalChallengeConfigData
         private async void LoadLevel1DesignData(int variant, System.Action<LevelConfigData> onLevelLoaded)
         {
             var textAssetFile = string.Format(LEVEL_1_DESIGN_FORMAT, variant);
-            var level1ConfigData = JsonConvert.DeserializeObject<LevelConfigData>(await _textConfigProvider.GetTextConfig(textAssetFile));
+            var level1ConfigData = JsonConvert.DeserializeObject<LevelConfigData>(await _textConfigProvider.GetTextConfig(textAssetFile, 1));
     
             if (level1ConfigData == null)
             {

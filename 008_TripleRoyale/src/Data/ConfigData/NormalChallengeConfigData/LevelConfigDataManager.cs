@@ -81,7 +81,7 @@ namespace Data.ConfigData.NormalChallengeConfigData
                     // each of the three content ids.
                     if (lastDownloadedSet + j <= totalSets)
                     {
-                        _textConfigProvider.CheckForTextConfigUpdate(string.Format(LEVELS_SET_FILE_NAME_FORMAT, i, lastDownloadedSet + j));
+                        _textConfigProvider.CheckForTextConfigUpdate(string.Format(LEVELS_SET_FILE_NAME_FORMAT, i, lastDownloadedSet + j), LOCAL_VERSION);
                     }
                 }
             }
@@ -126,7 +126,7 @@ namespace Data.ConfigData.NormalChallengeConfigData
             // already see the new id.
             SetCurrentContentIdLoaded(contentId);
             var filename = string.Format(LEVELS_SET_FILE_NAME_FORMAT, contentId, setNum);
-            var data = await _textConfigProvider.GetTextConfig(filename);
+            var data = await _textConfigProvider.GetTextConfig(filename, LOCAL_VERSION);
             ParseLevelData(data, setNum);
             // Set even when parsing failed, so the set counts as loaded and no retry follows.
             _levelsSetLoaded = setNum;
@@ -235,7 +235,7 @@ namespace Data.ConfigData.NormalChallengeConfigData
         {
             var contentId = _gameStateManager.GetCurrentContentId();
             var filename = string.Format(LEVELS_SET_FILE_NAME_FORMAT, contentId, setNum);
-            return _textConfigProvider.CheckForTextConfigUpdate(filename);
+            return _textConfigProvider.CheckForTextConfigUpdate(filename, LOCAL_VERSION);
         }
 
         public void Dispose()

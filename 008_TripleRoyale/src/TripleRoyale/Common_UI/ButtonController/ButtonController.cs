@@ -4,7 +4,6 @@ using DG.Tweening;
 using Extensions.UnityEventExtensions;
 using WELREREN;
 using TMPro;
-using TripleRoyale.Common_UI.ImagesAutoLoader;
 using UnityEngine;
 using UnityEngine.UI;
 using Utils.RuntimeScriptableObject;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Extensions.UnityEventExtensions;
 using WELREREN;
-using TripleRoyale.Common_UI.ImagesAutoLoader;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using DG.Tweening;
 using WELREREN;
 using TMPro;
-using TripleRoyale.Common_UI.ImagesAutoLoader;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;

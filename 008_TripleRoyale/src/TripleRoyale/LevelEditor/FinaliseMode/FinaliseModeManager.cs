@@ -7,6 +7,7 @@ using Data.ConfigData.BaseClasses;
 using System.Collections.Generic;
 using System.Linq;
 using Data.ConfigData.NormalChallengeConfigData;
+using BonusLevelsConfigData = Data.ConfigData.BonusLevelsConfigData;
 using Managers;
 using Newtonsoft.Json;
 using ObsaRio.DependencyManagement;
@@ -332,7 +333,7 @@ namespace TripleRoyale.LevelEditor.FinaliseMode
                 {
                     var tileOverrideData = levelConfigData.Overrides[layerIndex][i];
                     if (tileOverrideData.OverrideType == OverrideType.HardCodedSymbol &&
-                        ((HardCodedSymbolOverride)tileOverrideData).Tiletype == Tiletype.Null)
+                        ((HardCodedSymbolOverride)tileOverrideData).Tiletype == Tiletype.none)
                     {
                         levelConfigData.Overrides[layerIndex].RemoveAt(i);
                     }

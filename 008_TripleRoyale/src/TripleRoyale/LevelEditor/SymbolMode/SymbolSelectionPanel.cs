@@ -41,8 +41,8 @@ namespace TripleRoyale.LevelEditor.SymbolMode
             List<Tile.Tiletype> includedTiles = new List<Tile.Tiletype>();
             foreach (var tileType in tileTypes)
             {
-                // INVALID and any type whose name starts with "event" are left out of the grid.
-                if ((Tile.Tiletype)tileType == Tile.Tiletype.INVALID || tileType.ToString().StartsWith("event")) continue;
+                // none and any type whose name starts with "event" are left out of the grid.
+                if ((Tile.Tiletype)tileType == Tile.Tiletype.none || tileType.ToString().StartsWith("event")) continue;
                 includedTiles.Add((Tile.Tiletype)tileType);
             }
             

@@ -32,7 +32,7 @@ namespace TripleRoyale.LoadingScreen.BaseClasses
             _releaseHandle = await _assetProvider.PreloadAssetsAsync<GameObject>(LOADING_SCREEN);
         }
 
-        public async Task ShowLoadingScreenAsync(string assetID, Action callBack)
+        public async Task ShowLoadingScreenAsync(string assetID, Action callBack = null)
         {
             LoadingScreen presetLoader = await LoadPrefab(assetID);
             presetLoader.Initialize(callBack);

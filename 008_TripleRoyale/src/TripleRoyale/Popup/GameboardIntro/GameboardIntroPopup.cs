@@ -5,6 +5,7 @@ using Data.ConfigData;
 using Data.ConfigData.BonusLevelsConfigData;
 using DG.Tweening;
 using TripleRoyale.Common.AnimationHelpers;
+using TripleRoyale.Common.AnimationHelpers.BezierCurveMovement;
 using TripleRoyale.DailyChallenge.Gameplay;
 using TripleRoyale.GameBoard;
 using UnityEngine;
@@ -137,7 +138,7 @@ namespace TripleRoyale.Popup.GameboardIntro
                timerViewHandler.FadeInTimer();
                timerViewHandler.DoPunchScale();
                CheckHide();
-            }) ,BezierCurveMovement.BezierCurveMode.NormalQuadraticCurve );
+            }) ,BezierCurveMode.NormalQuadraticCurve );
          
          
 

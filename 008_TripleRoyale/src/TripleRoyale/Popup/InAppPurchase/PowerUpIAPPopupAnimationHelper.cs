@@ -4,6 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using DG.Tweening;
 using TripleRoyale.Common.AnimationHelpers;
+using TripleRoyale.Common.AnimationHelpers.BezierCurveMovement;
 using TripleRoyale.Powerup;
 using UnityEngine;
 
@@ -118,7 +119,7 @@ namespace TripleRoyale.Popup.InAppPurchase
                     _powerUpViewManager.RefreshPowerUpView();
                     _powerUpViewManager.PlayPunchScaleOnPowerUp(powerUpType);
                     onComplete?.Invoke();
-                }, BezierCurveMovement.BezierCurveMode.NormalQuadraticCurve, true);
+                }, BezierCurveMode.NormalQuadraticCurve, true);
         }
     }
 }

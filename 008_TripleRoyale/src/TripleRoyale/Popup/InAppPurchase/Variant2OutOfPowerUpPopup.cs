@@ -105,7 +105,7 @@ namespace TripleRoyale.Popup.InAppPurchase
                         localisedPriceInDecimal = bundle.LocalisedPriceInDecimal;
                     }
                 }
-                button.buttonController.SetButtonState(ButtonController.ButtonState.Active, button.buttonProfile);
+                button.buttonController.SetButtonState(ButtonState.Active, button.buttonProfile);
                 button.buttonController.SetButtonLabel(_iapManager.ConvertCurrencyValueToLocalisedCurrencyString(localisedPriceInDecimal));
             }
         }

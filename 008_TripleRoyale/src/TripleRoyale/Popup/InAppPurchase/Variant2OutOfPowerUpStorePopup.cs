@@ -88,7 +88,7 @@ namespace TripleRoyale.Popup.InAppPurchase
                     }
                 }
 
-                button.buttonController.SetButtonState(ButtonController.ButtonState.Active, button.buttonProfile);
+                button.buttonController.SetButtonState(ButtonState.Active, button.buttonProfile);
                 button.buttonController.SetButtonLabel(_iapManager.ConvertCurrencyValueToLocalisedCurrencyString(localisedPriceInDecimal));
             }
         }

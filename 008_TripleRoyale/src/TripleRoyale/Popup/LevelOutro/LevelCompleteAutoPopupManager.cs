@@ -69,7 +69,7 @@ namespace TripleRoyale.Popup.LevelOutro
                     new Action(TriggerAutoPopupSurfacingComplete));
                 // Marked shown only after the popup is requested, so this intro appears once on a
                 // level outro.
-                dailyChallengeUtilities.SetDailyChallengeIntroPopupOnLevelOutroShown();
+                dailyChallengeUtilities.SetDailyChallengeIntroPopupOnLevelOutroShown(true);
                 return;
             }
 
@@ -94,7 +94,7 @@ namespace TripleRoyale.Popup.LevelOutro
                     new Action(TriggerAutoPopupSurfacingComplete));
                 // Limits the next-sticker reminder to once a day together with
                 // GetStickerIntroPopupShownToday.
-                _dailyChallengeUtilities.SetStickerIntroPopupShownToday();
+                _dailyChallengeUtilities.SetStickerIntroPopupShownToday(true);
                 return;
             }
 

@@ -122,7 +122,7 @@ namespace TripleRoyale.Popup.LevelOutro
             // after the 0.3 s wait; later arrivals are not animated.
             InstantiateRewardIcons();
             yield return new WaitForSeconds(0.3f);
-            _audioPlayerFacade.PlayOneShot("reward_grant", AudioMixerType.UI);
+            _audioPlayerFacade.PlayOneShot("reward_grant", AudioMixerType.SFX);
             foreach (var rewardItem in _rewardItems)
             {
                 yield return new WaitForSeconds(0.1f);

@@ -153,7 +153,7 @@ namespace TripleRoyale.Popup.Login
             
             // A sync conflict needing user input opens the LLP screen instead of handing control
             // back to the level outro flow.
-            if (DependencyProvider.GetInstanceAsSingle<OutOfSyncManager>().GetResolutionState() == OutOfSyncManager.ResolutionState.UserInputRequiredForResolution)
+            if (DependencyProvider.GetInstanceAsSingle<OutOfSyncManager>().GetResolutionState() == OutOfSyncManager.ResolutionState.UnDecided)
             {
                 PSScreenManager.ShowLLPScreen(Constants.TRACK_FB_CONNECT);
             }

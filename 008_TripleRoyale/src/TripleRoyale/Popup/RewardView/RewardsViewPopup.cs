@@ -232,7 +232,7 @@ namespace TripleRoyale.Popup.RewardView
         /// </summary>
         private IEnumerator InitializeRewardView()
         {
-            _audioPlayerFacade.PlayOneShot("reward_grant", AudioMixerType.Sfx);
+            _audioPlayerFacade.PlayOneShot("reward_grant", AudioMixerType.SFX);
             foreach (GameReward reward in _rewards)
             {
                 yield return new WaitForEndOfFrame();

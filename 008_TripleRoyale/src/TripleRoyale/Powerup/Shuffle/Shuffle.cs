@@ -9,6 +9,7 @@ namespace TripleRoyale.Powerup.Shuffle
     using Managers;
     using static Signals.GameBoardSignals;
     using Common_UI;
+    using Common_UI.ButtonController;
     using GameBoard;
 
     /// <summary>
@@ -128,7 +129,7 @@ namespace TripleRoyale.Powerup.Shuffle
         
         private void SwitchToLoadingState()
         {
-            powerUpButtonController.SetButtonState(ButtonController.ButtonState.Active, "Shuffle_Active");
+            powerUpButtonController.SetButtonState(ButtonState.Active, "Shuffle_Active");
             adLabel.gameObject.SetActive(false);
             count.gameObject.SetActive(false);
             adLabel.gameObject.SetActive(true);
@@ -139,7 +140,7 @@ namespace TripleRoyale.Powerup.Shuffle
         
         private void SwitchToNoInternetState()
         {
-            powerUpButtonController.SetButtonState(ButtonController.ButtonState.Disabled, "Shuffle_Disable");
+            powerUpButtonController.SetButtonState(ButtonState.Disabled, "Shuffle_Disable");
             count.gameObject.SetActive(false);
             adLabel.gameObject.SetActive(true);
             adLabel.sprite = noInternetSprite;
@@ -149,7 +150,7 @@ namespace TripleRoyale.Powerup.Shuffle
         
         private void SwitchToAdsState()
         {
-            powerUpButtonController.SetButtonState(ButtonController.ButtonState.Active, "Shuffle_Active");
+            powerUpButtonController.SetButtonState(ButtonState.Active, "Shuffle_Active");
             count.gameObject.SetActive(true);
             count.text = AD_LABEL;
             count.color = adLabelColor;
@@ -161,7 +162,7 @@ namespace TripleRoyale.Powerup.Shuffle
         
         private void SwitchToUsableState(int shuffleInInventory)
         {
-            powerUpButtonController.SetButtonState(ButtonController.ButtonState.Active, "Shuffle_Active");
+            powerUpButtonController.SetButtonState(ButtonState.Active, "Shuffle_Active");
             // The count object is not reactivated here; this relies on an earlier state having
             // left it visible.
             count.text = shuffleInInventory.ToString();
@@ -173,7 +174,7 @@ namespace TripleRoyale.Powerup.Shuffle
         
         private void SwitchToLockedState()
         {
-            powerUpButtonController.SetButtonState(ButtonController.ButtonState.Disabled, "Shuffle_Disable");
+            powerUpButtonController.SetButtonState(ButtonState.Disabled, "Shuffle_Disable");
             inventoryHolder.color = inventory;
             adLabel.sprite = lockSprite;
             adLabel.color = labelColor;
@@ -186,7 +187,7 @@ namespace TripleRoyale.Powerup.Shuffle
         
         private void SwitchToDisabledState(int shuffleInInventory)
         {
-            powerUpButtonController.SetButtonState(ButtonController.ButtonState.Disabled, "Shuffle_Disable");
+            powerUpButtonController.SetButtonState(ButtonState.Disabled, "Shuffle_Disable");
             if (shuffleInInventory <= 0)
             {
                 inventoryHolder.gameObject.SetActive(false);

@@ -4,6 +4,7 @@ using System.Linq;
 using common_infra.Unity.lib;
 using Data.ConfigData.BaseClasses;
 using DG.Tweening;
+using Extensions;
 using Managers;
 using NotificationPackage;
 using ObsaRio.AudioManagement;

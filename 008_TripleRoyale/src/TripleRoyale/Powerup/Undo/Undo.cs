@@ -5,6 +5,7 @@ namespace TripleRoyale.Powerup.Undo
     using static Signals.GameBoardSignals;
     using ObsaRio.DependencyManagement;
     using Common_UI;
+    using Common_UI.ButtonController;
     using Core;
     using HapticFeedback;
     using Managers;
@@ -120,7 +121,7 @@ namespace TripleRoyale.Powerup.Undo
         {
             // The button stays Active while loading, so a click still reaches TryExecutingUndo and
             // asks the manager for an ad.
-            powerUpButtonController.SetButtonState(ButtonController.ButtonState.Active, "Undo_Active");
+            powerUpButtonController.SetButtonState(ButtonState.Active, "Undo_Active");
             // adLabel is hidden and then shown again a few lines down; the net result is visible
             // with the loading sprite.
             adLabel.gameObject.SetActive(false);
@@ -133,7 +134,7 @@ namespace TripleRoyale.Powerup.Undo
         
         private void SwitchToNoInternetState()
         {
-            powerUpButtonController.SetButtonState(ButtonController.ButtonState.Disabled, "Undo_Disable");
+            powerUpButtonController.SetButtonState(ButtonState.Disabled, "Undo_Disable");
             count.gameObject.SetActive(false);
             adLabel.gameObject.SetActive(true);
             lockBanner.gameObject.SetActive(false);
@@ -143,7 +144,7 @@ namespace TripleRoyale.Powerup.Undo
         
         private void SwitchToAdsState()
         {
-            powerUpButtonController.SetButtonState(ButtonController.ButtonState.Active, "Undo_Active");
+            powerUpButtonController.SetButtonState(ButtonState.Active, "Undo_Active");
             count.gameObject.SetActive(true);
             count.text = AD_LABEL;
             count.color = adLabelColor;
@@ -154,7 +155,7 @@ namespace TripleRoyale.Powerup.Undo
         
         private void SwitchToUsableState(int undoInInventory)
         {
-            powerUpButtonController.SetButtonState(ButtonController.ButtonState.Active, "Undo_Active");
+            powerUpButtonController.SetButtonState(ButtonState.Active, "Undo_Active");
             count.gameObject.SetActive(true);
             count.text = undoInInventory.ToString();
             count.color = labelColor;
@@ -165,7 +166,7 @@ namespace TripleRoyale.Powerup.Undo
         
         private void SwitchToLockedState()
         {
-            powerUpButtonController.SetButtonState(ButtonController.ButtonState.Disabled, "Undo_Disable");
+            powerUpButtonController.SetButtonState(ButtonState.Disabled, "Undo_Disable");
             inventoryHolder.color = inventory;
             adLabel.sprite = lockSprite;
             adLabel.color = labelColor;
@@ -179,7 +180,7 @@ namespace TripleRoyale.Powerup.Undo
         
         private void SwitchToDisabledState(int undoInInventory)
         {
-            powerUpButtonController.SetButtonState(ButtonController.ButtonState.Disabled, "Undo_Disable");
+            powerUpButtonController.SetButtonState(ButtonState.Disabled, "Undo_Disable");
             // Zero or negative stock hides the whole holder, so no count badge appears on a
             // disabled button.
             if (undoInInventory <= 0)

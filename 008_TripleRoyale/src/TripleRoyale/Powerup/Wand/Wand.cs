@@ -8,6 +8,7 @@ using ObsaRio.DependencyManagement;
 using static Signals.GameBoardSignals;
 using SignalBus;
 using TripleRoyale.Common_UI;
+using TripleRoyale.Common_UI.ButtonController;
 using TripleRoyale.GameBoard;
 using TripleRoyale.Tile;
 using TripleRoyale.Tile.Overrides;
@@ -103,7 +104,7 @@ namespace TripleRoyale.Powerup.Wand
 
         private void SwitchToLoadingState()
         {
-            powerUpButtonController.SetButtonState(ButtonController.ButtonState.Active, "Wand_Active");
+            powerUpButtonController.SetButtonState(ButtonState.Active, "Wand_Active");
             
             adLabel.gameObject.SetActive(false);
             count.gameObject.SetActive(false);
@@ -115,7 +116,7 @@ namespace TripleRoyale.Powerup.Wand
         }
         private void SwitchToNoInternetState()
         {
-            powerUpButtonController.SetButtonState(ButtonController.ButtonState.Disabled, "Wand_Disable");
+            powerUpButtonController.SetButtonState(ButtonState.Disabled, "Wand_Disable");
             
             count.gameObject.SetActive(false);
             
@@ -127,7 +128,7 @@ namespace TripleRoyale.Powerup.Wand
 
         private void SwitchToAdsState()
         {
-            powerUpButtonController.SetButtonState(ButtonController.ButtonState.Active, "Wand_Active");
+            powerUpButtonController.SetButtonState(ButtonState.Active, "Wand_Active");
             
             count.gameObject.SetActive(true);
             count.text = AD_LABEL;
@@ -141,7 +142,7 @@ namespace TripleRoyale.Powerup.Wand
 
         private void SwitchToUsableState(int wandInInventory)
         {
-            powerUpButtonController.SetButtonState(ButtonController.ButtonState.Active, "Wand_Active");
+            powerUpButtonController.SetButtonState(ButtonState.Active, "Wand_Active");
             count.text = wandInInventory.ToString();
             count.color = labelColor;
 
@@ -152,7 +153,7 @@ namespace TripleRoyale.Powerup.Wand
         
         private void SwitchToLockedState()
         {
-            powerUpButtonController.SetButtonState(ButtonController.ButtonState.Disabled, "Wand_Disable");
+            powerUpButtonController.SetButtonState(ButtonState.Disabled, "Wand_Disable");
             
             inventoryHolder.color = inventory;
             

@@ -118,13 +118,13 @@ namespace TripleRoyale.Streak.ZenGarden
             _zenPointHolder.Initialize(_zenPointsScored);
 
             var zenPointPrefab = _streakAssetProvider.GetPrefab<ZenPoint>("ZenPoint");
-            _pointPool = GenericPoolFactory.Create<ZenPoint>(zenPointPrefab);
+            _pointPool = GenericPoolFactory.Create<ZenPoint>(zenPointPrefab, MAX_PETALS, true);
             // Petals and counts share the holder's parent so they draw in the same canvas space as
             // the holder.
             _pointPool.SetTransform(_zenPointHolder.transform.parent);
 
             var zenPointCountPrefab = _streakAssetProvider.GetPrefab<ZenPointCount>("ZenPointCount");
-            _pointCountPool = GenericPoolFactory.Create<ZenPointCount>(zenPointCountPrefab);
+            _pointCountPool = GenericPoolFactory.Create<ZenPointCount>(zenPointCountPrefab, 1, true);
             _pointCountPool.SetTransform(_zenPointHolder.transform.parent);
         }
 

@@ -76,7 +76,7 @@ namespace TripleRoyale.Tutorial.OverlayStylePopup
         public override void PostShow()
         {
             DependencyProvider.GetInstanceAsSingle<SignalBus.SignalBus>()
-                .Fire(new SignalOnAnimationsStartComplete(_isUndoHintShown: false));
+                .Fire(new SignalOnAnimationsStartComplete(isAnimationOnGoing: false));
             base.PostShow();
         }
 

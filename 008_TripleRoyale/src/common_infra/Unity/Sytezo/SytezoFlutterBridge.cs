@@ -323,7 +323,7 @@ namespace common_infra.Unity.Sytezo
         /// <summary>
         /// exit is stored as given and written as a JSON boolean in GetJson.
         /// </summary>
-        public SytezoQuestCallback(string callback, bool exit)
+        public SytezoQuestCallback(string callback, bool exit = false)
         {
             _callback = callback;
             _exit = exit;

@@ -5,6 +5,7 @@ using System.Collections;
 using System.Collections.Generic;
 using Extensions.UnityEventExtensions;
 using TripleRoyale.Common.AnimationHelpers;
+using TripleRoyale.Common.AnimationHelpers.BezierCurveMovement;
 using TripleRoyale.GameBoard;
 using TripleRoyale.Popup.LevelOutro.LevelComplete.StateMachine;
 using UnityEngine;
@@ -79,7 +80,7 @@ namespace TripleRoyale.Popup.LevelOutro.GoldenTile
         _levelCompletePopup.GoldenTileIconPulsate, // onTriggerPulsateCallback,
         onFlyComplete, // onFlyCompleteAllTrails
         onSpawnComplete, // onAllObjectsSpawned,
-        BezierCurveMovement.BezierCurveMode.NormalQuadraticCurve)
+        BezierCurveMode.NormalQuadraticCurve)
       );
     }
 

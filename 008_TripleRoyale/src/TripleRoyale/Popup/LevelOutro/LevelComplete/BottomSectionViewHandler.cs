@@ -25,6 +25,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using UnityEngine.Events;
 using UnityEngine.Serialization;
+using Transitions = TripleRoyale.GameBoard.Transitions;
 
 namespace TripleRoyale.Popup.LevelOutro.LevelComplete
 {
@@ -353,7 +354,7 @@ namespace TripleRoyale.Popup.LevelOutro.LevelComplete
                 if (!isDailyChallengeButtonVisibleOnOutro && _gameplayMode == GameplayModes.NormalGamePlay)
                 {
                     secondaryButton.SetButtonActivated(true);
-                    secondaryButton.SetButtonState(ButtonController.ButtonState.Active, "Map_Blue");
+                    secondaryButton.SetButtonState(ButtonState.Active, "Map_Blue");
                     secondaryButton.SetButtonWidth(500);
                 }
             }
@@ -369,7 +370,7 @@ namespace TripleRoyale.Popup.LevelOutro.LevelComplete
                 else
                 {
                     primaryButton.SetButtonActivated(true);
-                    primaryButton.SetButtonState(ButtonController.ButtonState.Active, "Retry_Green");
+                    primaryButton.SetButtonState(ButtonState.Active, "Retry_Green");
                     
                     if (_gameplayMode == GameplayModes.DailyChallenge)
                     {
@@ -377,7 +378,7 @@ namespace TripleRoyale.Popup.LevelOutro.LevelComplete
                         // leads back to normal play at the latest normal level.
                         secondaryButton.SetButtonActivated(true);
                         secondaryButton.SetButtonWidth(714);
-                        secondaryButton.SetButtonState(ButtonController.ButtonState.Active, "ContinueToLvl");
+                        secondaryButton.SetButtonState(ButtonState.Active, "ContinueToLvl");
                         secondaryButton.SetButtonLabel(string.Format(CONTINUE_TO_NORMAL_LEVEL, _levelManager.GetLatestLevelForNormalChallenge()));
                     }
                 }
@@ -390,7 +391,7 @@ namespace TripleRoyale.Popup.LevelOutro.LevelComplete
             string button1Text = GetButton1TextOnWin(); 
             // The end-of-content level shows the Map style with the HOME label (see
             // GetButton1TextOnWin); otherwise it shows Next.
-            primaryButton.SetButtonState(ButtonController.ButtonState.Active, _levelManager.GetEndOfContentLevel()==_currentLevel?"Map_Green":"Next");
+            primaryButton.SetButtonState(ButtonState.Active, _levelManager.GetEndOfContentLevel()==_currentLevel?"Map_Green":"Next");
             primaryButton.SetButtonLabel(button1Text);
         }
 
@@ -528,7 +529,7 @@ namespace TripleRoyale.Popup.LevelOutro.LevelComplete
                 {
                     // The no-internet marker is shown only in the offline case.
                     noInternetJewel.SetActive(!connected);
-                    secondaryButton.SetButtonState(ButtonController.ButtonState.Deactivated, "DC_Deactivated");
+                    secondaryButton.SetButtonState(ButtonState.Deactivated, "DC_Deactivated");
 
                     if (connected)
                     {
@@ -538,7 +539,7 @@ namespace TripleRoyale.Popup.LevelOutro.LevelComplete
                 else
                 {
                     noInternetJewel.SetActive(false);
-                    secondaryButton.SetButtonState(ButtonController.ButtonState.Active, "DC_Active");
+                    secondaryButton.SetButtonState(ButtonState.Active, "DC_Active");
                     
                     // Registers once per required download. UnregisterDailyChallengeCallbacks
                     // clears the flag and the stored week when the download completes or on
@@ -644,12 +645,12 @@ namespace TripleRoyale.Popup.LevelOutro.LevelComplete
             // lost, in place of "game_lose".
             if(_reviveStatus)
             {
-                _audioPlayerFacade.PlayOneShot("game_lose_retry", AudioMixerType.sfx);
+                _audioPlayerFacade.PlayOneShot("game_lose_retry", AudioMixerType.SFX);
             }
             else
             {
                 _audioPlayerFacade.PlayOneShot(_levelWon ? "game_win" : "game_lose",
-                    AudioMixerType.sfx);
+                    AudioMixerType.SFX);
             }
             
         }
@@ -667,11 +668,11 @@ namespace TripleRoyale.Popup.LevelOutro.LevelComplete
 
             if (isFree || isAdsAvailable)
             {
-                primaryButton.SetButtonState(ButtonController.ButtonState.Active, "Revive_Active");
+                primaryButton.SetButtonState(ButtonState.Active, "Revive_Active");
             }
             else
             {
-                primaryButton.SetButtonState(ButtonController.ButtonState.Deactivated,"Revive_Deactivated");
+                primaryButton.SetButtonState(ButtonState.Deactivated,"Revive_Deactivated");
             }
             
             primaryButton.SetButtonLabel(buttonLabel);
@@ -681,11 +682,11 @@ namespace TripleRoyale.Popup.LevelOutro.LevelComplete
             
             if (isAdsAvailable || isFree)
             {
-                secondaryButton.SetButtonState(ButtonController.ButtonState.Active, "Retry_Blue");
+                secondaryButton.SetButtonState(ButtonState.Active, "Retry_Blue");
             }
             else
             {
-                secondaryButton.SetButtonState(ButtonController.ButtonState.Active, "Retry_Green");
+                secondaryButton.SetButtonState(ButtonState.Active, "Retry_Green");
             }
         }
 

@@ -113,7 +113,7 @@ namespace TripleRoyale.Popup.LevelOutro.LevelComplete
                 slider.Setup(totalLevelsCleared - totalLevelCleared, newClearLevels);
             }
             // With only one level cleared in the campaign, the progress text is hidden.
-            if (_gameplayModes == GameplayModes.CampaignMode && _levelManager.GetTotalLevelsCleared() == 1)
+            if (_gameplayModes == GameplayModes.NormalGamePlay && _levelManager.GetTotalLevelsCleared() == 1)
             {
                 slider.HideProgressText();
             }

@@ -219,7 +219,7 @@ namespace TripleRoyale.Popup.LevelOutro.LevelComplete
 
         public void PerformZenGardenFlyAnimation()
         {
-            levelCompleteMiddleSectionViewHandler.StartLevelOutroZenGardenAnimation(_levelWon);
+            levelCompleteMiddleSectionViewHandler.StartLevelOutroZenGardenAnimation(_levelWon, null);
             RaiseLevelOutroStateMachineTransition(LevelCompleteStateMachineTransitions
                 .ZenGardenFlyAnimationComplete);
         }

@@ -17,6 +17,7 @@ using TripleRoyale.Popup.LevelOutro.GoldenTile;
 using TripleRoyale.TileMapArea;
 using UnityEngine;
 using System.Threading.Tasks;
+using Transitions = TripleRoyale.GameBoard.Transitions;
 
 namespace TripleRoyale.Popup.LevelOutro.LevelComplete
 {

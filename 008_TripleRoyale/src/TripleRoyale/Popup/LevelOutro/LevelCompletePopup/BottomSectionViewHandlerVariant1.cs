@@ -24,6 +24,7 @@ namespace TripleRoyale.Popup.LevelOutro.LevelCompletePopup
     using TripleRoyale.Popup.LevelOutro.LevelComplete;
     using TripleRoyale.Popup.LevelOutro.LevelCompleteVariant1;
     using UnityEngine.UI;
+    using Transitions = TripleRoyale.GameBoard.Transitions;
 
     /// <summary>
     /// Drives the bottom button row of the level-end popup. Call Initialize before
@@ -121,10 +122,10 @@ namespace TripleRoyale.Popup.LevelOutro.LevelCompletePopup
            
             // All three buttons start deactivated. SetupPopupButtons then activates only the ones
             // the outcome needs, so stale state from a previous use never shows.
-            primaryButton.SetButtonActivated(value: false);
+            primaryButton.SetButtonActivated(isActive: false);
             
-            secondaryButton.SetButtonActivated(value: false);
-            tertiaryButton.SetButtonActivated(value: false);
+            secondaryButton.SetButtonActivated(isActive: false);
+            tertiaryButton.SetButtonActivated(isActive: false);
            
             _packPuzzleId = TrackingUtils.GetPackPuzzleId();
             // This is async void, so Initialize returns before the daily-challenge check finishes.
@@ -387,7 +388,7 @@ namespace TripleRoyale.Popup.LevelOutro.LevelCompletePopup
 
                 if (!isDailyChallengeButtonActivated && _gameplayMode == GameplayModes.DailyChallenge)
                 {
-                    secondaryButton.SetButtonActivated(value: true);
+                    secondaryButton.SetButtonActivated(isActive: true);
                     secondaryButton.SetButtonState(ButtonState.Active, "Map_Blue");
                     secondaryButton.SetButtonWidth(500);
                 }
@@ -403,22 +404,22 @@ namespace TripleRoyale.Popup.LevelOutro.LevelCompletePopup
                 }
                 else
                 {
-                    primaryButton.SetButtonActivated(value: true);
+                    primaryButton.SetButtonActivated(isActive: true);
                     primaryButton.SetButtonState(ButtonState.Active, "Retry_Green");
                     if (_gameplayMode == GameplayModes.DailyChallenge)
                     {
 
-                        secondaryButton.SetButtonActivated(value: true);
+                        secondaryButton.SetButtonActivated(isActive: true);
                         secondaryButton.SetButtonWidth(714);
                         secondaryButton.SetButtonState(ButtonState.Active, "ContinueToLvl");
                         secondaryButton.SetButtonLabel(string.Format(CONTINUE_TO_NORMAL_LEVEL, _levelManager.GetLatestLevelForNormalChallenge()));
                     }
                 }
                // The daily-challenge button never appears after a loss.
-               dailyChallengeButton.SetButtonActivated(value: false);
+               dailyChallengeButton.SetButtonActivated(isActive: false);
                 if (_gameplayMode == GameplayModes.BonusLevel)
                 {
-                    tertiaryButton.SetButtonActivated(value: true);
+                    tertiaryButton.SetButtonActivated(isActive: true);
                     tertiaryButton.SetButtonState(ButtonState.Active, SKIP_LEVEL_BUTTON_KEY);
                 }
             }
@@ -426,7 +427,7 @@ namespace TripleRoyale.Popup.LevelOutro.LevelCompletePopup
 
         void ActivatePrimaryButton()
         {
-            primaryButton.SetButtonActivated(value: true);
+            primaryButton.SetButtonActivated(isActive: true);
 
             if (_gameplayMode == GameplayModes.BonusLevel)
             {
@@ -555,7 +556,7 @@ namespace TripleRoyale.Popup.LevelOutro.LevelCompletePopup
                 && !_levelManager.GetIsTodaysDailyChallengeCompleted()
                 && !_levelCompletePopup.IsLevelEligibleToSurfaceBonusLevel())
             {
-                dailyChallengeButton.SetButtonActivated(value: true);
+                dailyChallengeButton.SetButtonActivated(isActive: true);
                 _dailyChallengeInteractableStatus = true;
                 dailyChallengeText.gameObject.SetActive(true);
 
@@ -679,15 +680,15 @@ namespace TripleRoyale.Popup.LevelOutro.LevelCompletePopup
             // Revive availability takes priority over the win/lose sound.
             if (_reviveStatus)
             {
-                _audioPlayerFacade.PlayOneShot("game_lose_retry", AudioMixerType.OneShot);
+                _audioPlayerFacade.PlayOneShot("game_lose_retry", AudioMixerType.SFX);
                 return;
             }
-            _audioPlayerFacade.PlayOneShot(_levelWon ? "game_win" : "game_lose", AudioMixerType.OneShot);
+            _audioPlayerFacade.PlayOneShot(_levelWon ? "game_win" : "game_lose", AudioMixerType.SFX);
         }
 
         private void OnReviveStateChanged(bool isAdsAvailable, string buttonLabel, bool isFree)
         {
-            primaryButton.SetButtonActivated(value: true);
+            primaryButton.SetButtonActivated(isActive: true);
             AddAdsBanner();
             // Without an ad or a free revive, the revive button is shown deactivated and Retry
             // turns green to become the main action.
@@ -701,7 +702,7 @@ namespace TripleRoyale.Popup.LevelOutro.LevelCompletePopup
             }
             primaryButton.SetButtonLabel(buttonLabel);
 
-            secondaryButton.SetButtonActivated(value: true);
+            secondaryButton.SetButtonActivated(isActive: true);
             secondaryButton.SetButtonWidth(500);
             
             if (isAdsAvailable || isFree)
@@ -718,7 +719,7 @@ namespace TripleRoyale.Popup.LevelOutro.LevelCompletePopup
         public void OnClickMap()
         {
             DOTween.KillAll();
-            _signalBus.Fire(new SignalOnAnimationsStartComplete(value: true));
+            _signalBus.Fire(new SignalOnAnimationsStartComplete(isAnimationOnGoing: true));
 
             var tapMode = _buttonTapMode.Equals(ButtonTapMode.AUTO) ? "auto" : "tap";
 
@@ -749,7 +750,7 @@ namespace TripleRoyale.Popup.LevelOutro.LevelCompletePopup
             if (_isRetryOrReviveDone) return;
             _isRetryOrReviveDone = true;
             DOTween.KillAll();
-            _signalBus.Fire(new SignalOnAnimationsStartComplete(value: true));
+            _signalBus.Fire(new SignalOnAnimationsStartComplete(isAnimationOnGoing: true));
 
             var tapMode = _buttonTapMode.Equals(ButtonTapMode.AUTO) ? "auto" : "tap";
 
@@ -765,7 +766,7 @@ namespace TripleRoyale.Popup.LevelOutro.LevelCompletePopup
             // The mode is reset before the transition so the next level loads as normal play.
             _gameModeManager.ChangeGameMode(GameplayModes.NormalGamePlay);
             DOTween.KillAll();
-            _signalBus.Fire(new SignalOnAnimationsStartComplete(value: true));
+            _signalBus.Fire(new SignalOnAnimationsStartComplete(isAnimationOnGoing: true));
 
             var tapMode = _buttonTapMode.Equals(ButtonTapMode.AUTO) ? "auto" : "tap";
             SendClickTracking("next", tapMode);

@@ -213,9 +213,9 @@ namespace TripleRoyale.Popup.LevelOutro.LevelCompletePopup
                 TrackingUtils.GetSeedIdAttemptNumber(), "outro", "next", "clear");
             _signalBus.Fire(new SignalOnAnimationsStartComplete(true));
             _levelCompletePopup.CheckHide();
-            // At end of content the gameplay state machine gets GameOverContinue instead of
-            // LevelComplete, because there is no next level to load.
-            _levelCompletePopup.RaiseGamePlayStateMachineEvent(_levelManager.IsEndOfContentReached() ? Transitions.GameOverContinue : Transitions.LevelComplete, "");
+            // At end of content the gameplay state machine gets GameQuit instead of
+            // NextLevel, because there is no next level to load.
+            _levelCompletePopup.RaiseGamePlayStateMachineEvent(_levelManager.IsEndOfContentReached() ? Transitions.GameQuit : Transitions.NextLevel, "");
         }
 
         /// <summary>

@@ -16,6 +16,7 @@ using TripleRoyale.Popup.LevelOutro.LevelCompleteVariant1;
 using UnityEngine;
 using Data.ConfigData.GoldenTile;
 using TripleRoyale.GoldenTileEvent;
+using Transitions = TripleRoyale.GameBoard.Transitions;
 
 namespace TripleRoyale.Popup.LevelOutro.LevelCompletePopup
 {
