@@ -2,7 +2,8 @@
 // key. A TextAsset comes from the file's bytes, a ScriptableObject (or a mixer) from a JSON file of its
 // serialized fields, art (Sprite, Texture2D, AudioClip, SpriteAtlas, Material, fonts) is a blank
 // placeholder. Prefabs and scenes are editor assets that are not written: their loads fail.
-// labels.json in the data folder maps each label to its keys and their type names.
+// labels.json in the data folder maps each label to its keys and their type names; a label preloads
+// the entries that exist (its prefabs are not written).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -181,9 +182,19 @@ namespace UnityEngine.AddressableAssets
             {
                 return FindFile(label) != null ? new[] { Load(label, type) } : throw new InvalidKeyException(label, type);
             }
-            var assets = entries.Where(e => type == typeof(object) || type == typeof(Object) || e.Value == type.Name)
-                .Select(e => Load(e.Key, type)).ToList();
-            if (assets.Count == 0) throw new InvalidKeyException(label, type);
+            var assets = new List<object>();
+            foreach (var entry in entries.Where(e => type == typeof(object) || type == typeof(Object) || e.Value == type.Name))
+            {
+                try
+                {
+                    assets.Add(Load(entry.Key, type));
+                }
+                catch (InvalidKeyException e)
+                {
+                    // A label's prefabs are editor assets that are not written: the label preloads what exists.
+                    Debug.LogWarning(e.Message);
+                }
+            }
             return assets;
         }
 

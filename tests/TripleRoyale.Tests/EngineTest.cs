@@ -7,14 +7,18 @@ using Xunit;
 
 namespace TripleRoyale.Tests
 {
-    /// <summary>A fresh engine per test: an empty save folder, no objects, simulated time at zero.</summary>
+    /// <summary>
+    /// A fresh engine per test: an emptied save folder, no objects, simulated time at zero. The game
+    /// keeps the save folder's path for the whole process, so every test of a run shares one folder.
+    /// </summary>
     public abstract class EngineTest : IDisposable
     {
-        protected readonly string SaveFolder = Path.Combine(Path.GetTempPath(), "tr-tests-" + Guid.NewGuid().ToString("N"));
+        protected static readonly string SaveFolder = Path.Combine(Path.GetTempPath(), "tr-tests-" + Guid.NewGuid().ToString("N"));
 
         protected EngineTest()
         {
             Environment.SetEnvironmentVariable("TRIPLEROYALE_SAVE_DIR", SaveFolder);
+            if (Directory.Exists(SaveFolder)) Directory.Delete(SaveFolder, true);
             PlayerLoop.Speed = 1f;
             PlayerLoop.Reset();
         }
