@@ -152,8 +152,16 @@ namespace UnityEngine.AddressableAssets
         {
             if (string.IsNullOrEmpty(key) || !Directory.Exists(Application.dataPath)) return null;
             return Directory.EnumerateFiles(Application.dataPath, "*", SearchOption.AllDirectories)
-                .Where(f => Path.GetFileName(f) == key || Path.GetFileNameWithoutExtension(f) == key)
+                .Where(f => Path.GetFileName(f) == key || Path.GetFileNameWithoutExtension(f) == key || KeyOfPath(f) == key)
                 .OrderBy(f => f.Length).FirstOrDefault();
+        }
+
+        /// <summary>A file's path under the data folder, without extension: the key of Resources/ files.</summary>
+        private static string KeyOfPath(string file)
+        {
+            string relative = Path.GetRelativePath(Application.dataPath, file).Replace('\\', '/');
+            string extension = Path.GetExtension(relative);
+            return extension.Length > 0 ? relative.Substring(0, relative.Length - extension.Length) : relative;
         }
 
         private static Dictionary<string, Dictionary<string, string>> Labels()

@@ -10,8 +10,9 @@ using Newtonsoft.Json.Linq;
 /// <summary>
 /// A mutable JSON node in the style of the classic JSONObject library. Objects keep their fields
 /// as parallel key and value lists in insertion order; AddField appends, so a key can occur twice
-/// and GetField returns the first match. Text is parsed and printed by Newtonsoft.Json, so
-/// <see cref="str"/> holds the unescaped string and printing escapes it again.
+/// and GetField returns the first match. Text is parsed and printed by Newtonsoft.Json. As in the
+/// vendored class, <see cref="str"/> holds a string as it stands in JSON text (escape sequences
+/// kept) and printing writes it as it is: callers escape and unescape nested JSON themselves.
 /// </summary>
 public class JSONObject
 {
@@ -368,7 +369,8 @@ public class JSONObject
                 break;
             case JTokenType.String:
                 _type = NodeType.STRING;
-                str = (string)((JValue)token).Value;
+                string text = JsonConvert.ToString((string)((JValue)token).Value);
+                str = text.Substring(1, text.Length - 2);
                 break;
             case JTokenType.Boolean:
                 _type = NodeType.BOOL;
@@ -402,7 +404,7 @@ public class JSONObject
                 writer.WriteEndArray();
                 break;
             case NodeType.STRING:
-                writer.WriteValue(str ?? string.Empty);
+                writer.WriteRawValue("\"" + (str ?? string.Empty) + "\"");
                 break;
             case NodeType.NUMBER:
                 if (_useInt)

@@ -124,6 +124,33 @@ namespace UnityEngine
             return true;
         }
 
+        /// <summary>
+        /// The player leaves the game: OnApplicationPause(true) then OnApplicationQuit on every
+        /// started behaviour, as the engine does when the app goes to the background and closes.
+        /// </summary>
+        public static void Shutdown()
+        {
+            EnsureMainThread();
+            foreach (MonoBehaviour behaviour in LiveBehaviours())
+            {
+                if (!behaviour.Awoken) continue;
+                MethodInfo pause = FindMethod(behaviour.GetType(), "OnApplicationPause", 1);
+                try
+                {
+                    pause?.Invoke(behaviour, new object[] { true });
+                }
+                catch (TargetInvocationException e)
+                {
+                    Debug.LogException(e.InnerException ?? e);
+                }
+            }
+            foreach (MonoBehaviour behaviour in LiveBehaviours())
+            {
+                if (behaviour.Awoken) CallLifecycle(behaviour, "OnApplicationQuit");
+            }
+            _context.Pump();
+        }
+
         private static MonoBehaviour[] LiveBehaviours() =>
             GameObjects.ToArray().SelectMany(g => g.ComponentList.OfType<MonoBehaviour>()).Where(b => !b.IsDestroyed).ToArray();
 

@@ -1,0 +1,76 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace TripleRoyale.Tests
+{
+    /// <summary>
+    /// Starts the game as host/ does, each start in its own process, so the second start finds only
+    /// what the first one saved.
+    /// </summary>
+    public class StartTests : IDisposable
+    {
+        private readonly string _saveFolder = Path.Combine(Path.GetTempPath(), "tr-start-" + Guid.NewGuid().ToString("N"));
+
+        public void Dispose()
+        {
+            if (Directory.Exists(_saveFolder)) Directory.Delete(_saveFolder, true);
+        }
+
+        private string StartGame(float seconds)
+        {
+            string host = typeof(Host.Program).Assembly.Location;
+            var start = new ProcessStartInfo("dotnet", $"\"{host}\" {seconds}")
+            {
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+                UseShellExecute = false
+            };
+            start.Environment["TRIPLEROYALE_SAVE_DIR"] = _saveFolder;
+            start.Environment["TRIPLEROYALE_SPEED"] = "10";
+            using Process process = Process.Start(start);
+            var error = process.StandardError.ReadToEndAsync();
+            string log = process.StandardOutput.ReadToEnd();
+            Assert.True(process.WaitForExit(120000), "the game did not stop");
+            Assert.Equal(0, process.ExitCode);
+            return log + error.Result;
+        }
+
+        /// <summary>The player blob ("PLAY") of the game's save file, as the game wrote it.</summary>
+        private JObject SavedPlayer()
+        {
+            var saved = JObject.Parse(File.ReadAllText(Path.Combine(_saveFolder, "gameInfo.dat")));
+            string blob = (string)saved["scriptsData"]["Game"]["PLAY"];
+            return JObject.Parse(PSUtil.UnescapeJsonString(blob));
+        }
+
+        [Fact]
+        public void ANewPlayerReachesTheFirstScreenAndTheNextStartReadsItBack()
+        {
+            string first = StartGame(40f);
+
+            Assert.Contains("Read complete", first);
+            Assert.Contains("Preload assets complete", first);
+            // A new player is sent to a level: the screen manager is asked for the gameplay screen
+            // behind a loading transition, whose prefab is an editor asset that is not written.
+            Assert.Contains("PSScreenManager.ShowScreenWithTransition", first);
+            foreach (string file in new[] { "gameInfo.dat", "expinfo.dat", "track.dat" })
+            {
+                Assert.True(File.Exists(Path.Combine(_saveFolder, file)), file + " was not saved");
+            }
+            JObject player = SavedPlayer();
+            string name = (string)player["g"]["nm"];
+            Assert.False(string.IsNullOrEmpty(name));
+            Assert.Equal(1, (int)player["g"]["sfd"]);
+
+            string second = StartGame(40f);
+
+            Assert.Contains("Read complete", second);
+            player = SavedPlayer();
+            Assert.Equal(name, (string)player["g"]["nm"]);
+            Assert.Equal(2, (int)player["g"]["sfd"]);
+        }
+    }
+}
