@@ -32,16 +32,6 @@ namespace UnityEngine.AddressableAssets
         public Type Type { get; }
     }
 
-    [Serializable]
-    public class AssetReference
-    {
-        public AssetReference(string guid) => AssetGUID = guid;
-        public string AssetGUID { get; }
-        public object RuntimeKey => AssetGUID;
-        public AsyncOperationHandle<T> LoadAssetAsync<T>() => Addressables.LoadAssetAsync<T>(AssetGUID);
-        public bool RuntimeKeyIsValid() => !string.IsNullOrEmpty(AssetGUID);
-    }
-
     public static class Addressables
     {
         public enum MergeMode
@@ -57,9 +47,6 @@ namespace UnityEngine.AddressableAssets
             typeof(Sprite), typeof(Texture), typeof(Texture2D), typeof(AudioClip), typeof(U2D.SpriteAtlas), typeof(Material), typeof(Font),
             typeof(Audio.AudioMixer)
         };
-
-        public static AsyncOperationHandle<IResourceLocator> InitializeAsync() =>
-            new AsyncOperationHandle<IResourceLocator>(new Operation(() => null));
 
         public static AsyncOperationHandle<TObject> LoadAssetAsync<TObject>(object key) =>
             new AsyncOperationHandle<TObject>(new Operation(() => AddressablesContent.Load(key?.ToString(), typeof(TObject))));
@@ -111,11 +98,6 @@ namespace UnityEngine.AddressableAssets
         }
 
         public static void Release(AsyncOperationHandle handle)
-        {
-            if (handle.Op != null) handle.Op.Released = true;
-        }
-
-        public static void Release<TObject>(AsyncOperationHandle<TObject> handle)
         {
             if (handle.Op != null) handle.Op.Released = true;
         }
@@ -300,18 +282,5 @@ namespace UnityEngine.SceneManagement
     public struct Scene
     {
         public int handle { get; internal set; }
-        public string name { get; internal set; }
-        public bool isLoaded => handle != 0;
-        public bool IsValid() => handle != 0;
-        public int buildIndex => handle - 1;
-        public GameObject[] GetRootGameObjects() => Object.FindObjectsOfType<Transform>().Where(t => t.parent == null).Select(t => t.gameObject).ToArray();
-    }
-
-    public static class SceneManager
-    {
-        public static int sceneCount => 1;
-        public static Scene GetActiveScene() => new Scene { handle = 1, name = "Boot" };
-        public static event UnityEngine.Events.UnityAction<Scene, LoadSceneMode> sceneLoaded;
-        public static event UnityEngine.Events.UnityAction<Scene> sceneUnloaded;
     }
 }

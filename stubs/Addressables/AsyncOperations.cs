@@ -78,20 +78,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         public object Result => Op?.Result;
         public Exception OperationException => Op?.Exception;
         public Task<object> Task => Op?.Task;
-        public string DebugName => "AsyncOperationHandle";
-
-        public event Action<AsyncOperationHandle> Completed
-        {
-            add
-            {
-                Operation op = Op;
-                if (op.IsDone) value(this);
-                else op.Completed += o => value(new AsyncOperationHandle(o));
-            }
-            remove
-            {
-            }
-        }
 
         public DownloadStatus GetDownloadStatus() => new DownloadStatus { IsDone = IsDone };
 
@@ -100,8 +86,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
             Op?.Complete();
             return Result;
         }
-
-        public AsyncOperationHandle<T> Convert<T>() => new AsyncOperationHandle<T>(Op);
 
         public override int GetHashCode() => Op?.Id ?? 0;
     }
@@ -117,37 +101,14 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
             _typedTask = null;
         }
 
-        public bool IsValid() => Op != null && !Op.Released;
         public bool IsDone => Op != null && Op.IsDone;
         public AsyncOperationStatus Status => Op?.Status ?? AsyncOperationStatus.None;
         public float PercentComplete => IsDone ? 1f : 0f;
         public TObject Result => Op?.Result is TObject r ? r : default;
         public Exception OperationException => Op?.Exception;
-        public string DebugName => "AsyncOperationHandle<" + typeof(TObject).Name + ">";
 
         public Task<TObject> Task => _typedTask ??= Op.Task.ContinueWith(t => t.Result is TObject r ? r : default,
             TaskContinuationOptions.ExecuteSynchronously);
-
-        public event Action<AsyncOperationHandle<TObject>> Completed
-        {
-            add
-            {
-                Operation op = Op;
-                if (op.IsDone) value(this);
-                else op.Completed += o => value(new AsyncOperationHandle<TObject>(o));
-            }
-            remove
-            {
-            }
-        }
-
-        public DownloadStatus GetDownloadStatus() => new DownloadStatus { IsDone = IsDone };
-
-        public TObject WaitForCompletion()
-        {
-            Op?.Complete();
-            return Result;
-        }
 
         public static implicit operator AsyncOperationHandle(AsyncOperationHandle<TObject> handle) => new AsyncOperationHandle(handle.Op);
 
@@ -185,24 +146,7 @@ namespace UnityEngine.ResourceManagement.ResourceProviders
     {
         public Scene Scene { get; internal set; }
 
-        public AsyncOperation ActivateAsync()
-        {
-            var operation = new AsyncOperation();
-            operation.Complete();
-            return operation;
-        }
-
         public override int GetHashCode() => Scene.handle;
-    }
-}
-
-namespace UnityEngine.ResourceManagement.Exceptions
-{
-    public class OperationException : Exception
-    {
-        public OperationException(string message) : base(message)
-        {
-        }
     }
 }
 

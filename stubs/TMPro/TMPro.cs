@@ -13,10 +13,6 @@ namespace TMPro
         public Material material { get; set; }
     }
 
-    public class TMP_SpriteAsset : ScriptableObject
-    {
-    }
-
     public enum TextAlignmentOptions
     {
         TopLeft = 257,
@@ -30,25 +26,6 @@ namespace TMPro
         BottomRight = 1028,
         Midline = 4610,
         Justified = 528
-    }
-
-    [Flags]
-    public enum FontStyles
-    {
-        Normal = 0,
-        Bold = 1,
-        Italic = 2,
-        Underline = 4,
-        UpperCase = 16,
-        Strikethrough = 64
-    }
-
-    public enum TextOverflowModes
-    {
-        Overflow,
-        Ellipsis,
-        Masking,
-        Truncate
     }
 
     public struct TMP_CharacterInfo
@@ -98,50 +75,17 @@ namespace TMPro
         public Material fontMaterial { get; set; }
         public Material fontSharedMaterial { get; set; }
         public float fontSize { get; set; } = 36f;
-        public float fontSizeMin { get; set; }
-        public float fontSizeMax { get; set; }
-        public bool enableAutoSizing { get; set; }
-        public FontStyles fontStyle { get; set; }
         public float characterSpacing { get; set; }
         public float lineSpacing { get; set; }
-        public float wordSpacing { get; set; }
         public TextAlignmentOptions alignment { get; set; } = TextAlignmentOptions.TopLeft;
-        public TextOverflowModes overflowMode { get; set; }
-        public bool enableWordWrapping { get; set; } = true;
-        public bool richText { get; set; } = true;
-        public int maxVisibleCharacters { get; set; } = 99999;
-        public Color32 faceColor { get; set; } = new Color32(255, 255, 255, 255);
-        public Color outlineColor { get; set; }
-        public float outlineWidth { get; set; }
-        public float alpha
-        {
-            get => color.a;
-            set
-            {
-                Color c = color;
-                c.a = value;
-                color = c;
-            }
-        }
-        public Vector4 margin { get; set; }
-        public float preferredWidth => text.Length * fontSize * 0.5f;
-        public float preferredHeight => fontSize;
 
         /// <summary>Characters of the text without rich-text tags; links come from link tags.</summary>
         public TMP_TextInfo textInfo => _textInfo ??= BuildTextInfo(m_text);
 
         public void SetText(string sourceText) => text = sourceText;
         public void SetText(string sourceText, bool syncTextInputBox) => text = sourceText;
-        public void SetText(string format, float arg0) => text = format.Replace("{0}", arg0.ToString());
-        public void SetText(string format, float arg0, float arg1) => text = format.Replace("{0}", arg0.ToString()).Replace("{1}", arg1.ToString());
 
         public void ForceMeshUpdate(bool ignoreActiveState = false, bool forceTextReparsing = false) => _textInfo = null;
-
-        public Vector2 GetPreferredValues(string input) => new Vector2((input ?? string.Empty).Length * fontSize * 0.5f, fontSize);
-
-        public virtual void UpdateVertexData()
-        {
-        }
 
         private static TMP_TextInfo BuildTextInfo(string source)
         {
@@ -193,8 +137,6 @@ namespace TMPro
 
     public class TextMeshPro : TMP_Text
     {
-        public int sortingOrder { get; set; }
-        public Renderer renderer => GetComponent<Renderer>();
     }
 
     public static class TMP_TextUtilities
@@ -210,22 +152,10 @@ namespace TMPro
         {
         }
 
-        [Serializable]
-        public class SubmitEvent : UnityEvent<string>
-        {
-        }
-
         private string _text = string.Empty;
         public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
-        public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
-        public SubmitEvent onSubmit { get; set; } = new SubmitEvent();
-        public SubmitEvent onSelect { get; set; } = new SubmitEvent();
-        public SubmitEvent onDeselect { get; set; } = new SubmitEvent();
         public Graphic placeholder { get; set; }
-        public TMP_Text textComponent { get; set; }
         public int characterLimit { get; set; }
-        public bool isFocused { get; private set; }
-        public bool readOnly { get; set; }
 
         public string text
         {
@@ -239,25 +169,14 @@ namespace TMPro
                 onValueChanged.Invoke(next);
             }
         }
-
-        public void SetTextWithoutNotify(string input) => _text = input ?? string.Empty;
-
-        public void ActivateInputField() => isFocused = true;
-
-        public void DeactivateInputField(bool clearSelection = false) => isFocused = false;
     }
 
     public class TMP_Dropdown : Selectable
     {
         public class OptionData
         {
-            public OptionData()
-            {
-            }
-
             public OptionData(string text) => this.text = text;
             public string text { get; set; }
-            public Sprite image { get; set; }
         }
 
         [Serializable]
@@ -268,7 +187,6 @@ namespace TMPro
         private int _value;
         public List<OptionData> options { get; set; } = new List<OptionData>();
         public DropdownEvent onValueChanged { get; set; } = new DropdownEvent();
-        public TMP_Text captionText { get; set; }
 
         public int value
         {
@@ -282,23 +200,15 @@ namespace TMPro
             }
         }
 
-        public void SetValueWithoutNotify(int input) => _value = input;
-
         public void AddOptions(List<string> optionTexts)
         {
             foreach (string option in optionTexts) options.Add(new OptionData(option));
         }
 
-        public void AddOptions(List<OptionData> optionList) => options.AddRange(optionList);
-
         public void ClearOptions()
         {
             options.Clear();
             _value = 0;
-        }
-
-        public void RefreshShownValue()
-        {
         }
     }
 }

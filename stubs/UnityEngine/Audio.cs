@@ -11,10 +11,6 @@ namespace UnityEngine
     public class AudioClip : Object
     {
         public float length { get; set; } = 1f;
-        public int samples => (int)(length * frequency);
-        public int frequency => 44100;
-        public int channels => 2;
-        public bool LoadAudioData() => true;
     }
 
     public class AudioSource : Behaviour
@@ -26,11 +22,8 @@ namespace UnityEngine
         public AudioClip clip { get; set; }
         public bool loop { get; set; }
         public bool playOnAwake { get; set; } = true;
-        public bool mute { get; set; }
         public float volume { get; set; } = 1f;
-        public float pitch { get; set; } = 1f;
         public float spatialBlend { get; set; }
-        public int priority { get; set; } = 128;
         public AudioMixerGroup outputAudioMixerGroup { get; set; }
 
         private float Length => clip != null ? clip.length : 0f;
@@ -70,33 +63,11 @@ namespace UnityEngine
             _playing = true;
         }
 
-        public void PlayOneShot(AudioClip oneShot, float volumeScale = 1f)
-        {
-        }
-
         public void Stop()
         {
             _playing = false;
             _pausedAt = -1f;
         }
-
-        public void Pause()
-        {
-            if (_playing && _pausedAt < 0) _pausedAt = Time.time;
-        }
-
-        public void UnPause()
-        {
-            if (_pausedAt < 0) return;
-            _startTime += Time.time - _pausedAt;
-            _pausedAt = -1f;
-        }
-    }
-
-    public class AudioListener : Behaviour
-    {
-        public static float volume { get; set; } = 1f;
-        public static bool pause { get; set; }
     }
 }
 
@@ -111,8 +82,6 @@ namespace UnityEngine.Audio
         [SerializeField] private List<string> groups = new List<string>();
         private readonly Dictionary<string, float> _parameters = new Dictionary<string, float>();
         private Dictionary<string, AudioMixerGroup> _groupObjects;
-
-        public AudioMixerGroup outputAudioMixerGroup { get; set; }
 
         /// <summary>Groups whose name or path ends with the given sub-path, as Unity matches them.</summary>
         public AudioMixerGroup[] FindMatchingGroups(string subPath)
@@ -129,20 +98,10 @@ namespace UnityEngine.Audio
         }
 
         public bool GetFloat(string name, out float value) => _parameters.TryGetValue(name, out value);
-
-        public bool ClearFloat(string name) => _parameters.Remove(name);
     }
 
     public class AudioMixerGroup : Object
     {
         public AudioMixer audioMixer { get; internal set; }
-    }
-
-    public class AudioMixerSnapshot : Object
-    {
-        public AudioMixer audioMixer { get; internal set; }
-        public void TransitionTo(float timeToReach)
-        {
-        }
     }
 }

@@ -21,8 +21,6 @@ namespace UnityEngine
             set => _name = value;
         }
 
-        public HideFlags hideFlags { get; set; }
-
         public int GetInstanceID() => _instanceId;
 
         public override int GetHashCode() => _instanceId;
@@ -70,22 +68,13 @@ namespace UnityEngine
         private void AssignNewId() => typeof(Object).GetField(nameof(_instanceId), BindingFlags.Instance | BindingFlags.NonPublic)
             .SetValue(this, _nextInstanceId++);
 
-        public static T Instantiate<T>(T original) where T : Object => (T)InstantiateInternal(original, null, false, null, null);
-
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)InstantiateInternal(original, parent, false, null, null);
 
         public static T Instantiate<T>(T original, Transform parent, bool instantiateInWorldSpace) where T : Object =>
             (T)InstantiateInternal(original, parent, instantiateInWorldSpace, null, null);
 
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
-            (T)InstantiateInternal(original, null, true, position, rotation);
-
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object =>
             (T)InstantiateInternal(original, parent, true, position, rotation);
-
-        public static Object Instantiate(Object original) => InstantiateInternal(original, null, false, null, null);
-
-        public static Object Instantiate(Object original, Transform parent) => InstantiateInternal(original, parent, false, null, null);
 
         private static Object InstantiateInternal(Object original, Transform parent, bool worldSpace, Vector3? position, Quaternion? rotation)
         {
@@ -118,14 +107,6 @@ namespace UnityEngine
                 .SelectMany(g => g.ComponentList.OfType<T>().Concat(g is T t ? new[] { t } : Array.Empty<T>())).ToArray();
     }
 
-    [Flags]
-    public enum HideFlags
-    {
-        None = 0,
-        HideInHierarchy = 1,
-        DontSave = 52
-    }
-
     public class ScriptableObject : Object
     {
         public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
@@ -145,11 +126,6 @@ namespace UnityEngine
 
         public GameObject gameObject => Owner;
         public Transform transform => Owner?.transform;
-        public string tag
-        {
-            get => Owner.tag;
-            set => Owner.tag = value;
-        }
 
         public override string name
         {
@@ -161,17 +137,9 @@ namespace UnityEngine
             }
         }
 
-        public bool CompareTag(string t) => Owner.CompareTag(t);
         public T GetComponent<T>() => Owner.GetComponent<T>();
-        public Component GetComponent(Type type) => Owner.GetComponent(type);
-        public bool TryGetComponent<T>(out T component) => Owner.TryGetComponent(out component);
-        public T[] GetComponents<T>() => Owner.GetComponents<T>();
-        public T GetComponentInChildren<T>(bool includeInactive = false) => Owner.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => Owner.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>() => Owner.GetComponentInParent<T>();
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) => Owner.GetComponentsInParent<T>(includeInactive);
-
-        public void SendMessage(string methodName, object value = null) => Owner.SendMessage(methodName, value);
 
         internal Component CloneComponent()
         {
@@ -212,10 +180,6 @@ namespace UnityEngine
 
     public class MonoBehaviour : Behaviour
     {
-        public bool useGUILayout { get; set; }
-
-        public static void print(object message) => Debug.Log(message);
-
         public Coroutine StartCoroutine(IEnumerator routine)
         {
             if (routine == null) throw new NullReferenceException("routine is null");
@@ -239,17 +203,13 @@ namespace UnityEngine
             return PlayerLoop.StartCoroutine(this, routine, methodName);
         }
 
-        public void StopCoroutine(Coroutine routine) => PlayerLoop.StopCoroutines(this, c => c == routine);
-        public void StopCoroutine(IEnumerator routine) => PlayerLoop.StopCoroutines(this, c => c.Root == routine);
         public void StopCoroutine(string methodName) => PlayerLoop.StopCoroutines(this, c => c.MethodName == methodName);
         public void StopAllCoroutines() => PlayerLoop.StopCoroutines(this, c => true);
 
         public void Invoke(string methodName, float time) => PlayerLoop.AddInvoke(this, methodName, time, -1f);
         public void InvokeRepeating(string methodName, float time, float repeatRate) => PlayerLoop.AddInvoke(this, methodName, time, repeatRate);
-        public void CancelInvoke() => PlayerLoop.CancelInvoke(this, null);
         public void CancelInvoke(string methodName) => PlayerLoop.CancelInvoke(this, methodName);
         public bool IsInvoking(string methodName) => PlayerLoop.IsInvoking(this, methodName);
-        public bool IsInvoking() => PlayerLoop.IsInvoking(this, null);
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
@@ -257,37 +217,11 @@ namespace UnityEngine
     {
         public readonly Type m_Type0;
         public RequireComponent(Type requiredComponent) => m_Type0 = requiredComponent;
-        public RequireComponent(Type requiredComponent, Type requiredComponent2) => m_Type0 = requiredComponent;
-    }
-
-    [AttributeUsage(AttributeTargets.Class)]
-    public class DisallowMultipleComponent : Attribute
-    {
     }
 
     [AttributeUsage(AttributeTargets.Class)]
     public class ExecuteInEditMode : Attribute
     {
-    }
-
-    [AttributeUsage(AttributeTargets.Class)]
-    public class ExecuteAlways : Attribute
-    {
-    }
-
-    [AttributeUsage(AttributeTargets.Class)]
-    public class DefaultExecutionOrder : Attribute
-    {
-        public DefaultExecutionOrder(int order) => this.order = order;
-        public int order { get; }
-    }
-
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
-    public class AddComponentMenu : Attribute
-    {
-        public AddComponentMenu(string menuName, int order = 0)
-        {
-        }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
@@ -300,16 +234,6 @@ namespace UnityEngine
 
     [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
     public class SerializeField : Attribute
-    {
-    }
-
-    [AttributeUsage(AttributeTargets.Field)]
-    public class SerializeReference : Attribute
-    {
-    }
-
-    [AttributeUsage(AttributeTargets.Field)]
-    public class HideInInspector : Attribute
     {
     }
 
@@ -345,54 +269,9 @@ namespace UnityEngine
         }
     }
 
-    [AttributeUsage(AttributeTargets.Field)]
-    public class MinAttribute : Attribute
-    {
-        public MinAttribute(float min)
-        {
-        }
-    }
-
-    [AttributeUsage(AttributeTargets.Field)]
-    public class TextAreaAttribute : Attribute
-    {
-        public TextAreaAttribute()
-        {
-        }
-
-        public TextAreaAttribute(int minLines, int maxLines)
-        {
-        }
-    }
-
-    [AttributeUsage(AttributeTargets.Field)]
-    public class MultilineAttribute : Attribute
-    {
-    }
-
-    [AttributeUsage(AttributeTargets.Method)]
-    public class ContextMenu : Attribute
-    {
-        public ContextMenu(string itemName)
-        {
-        }
-    }
-
-    [AttributeUsage(AttributeTargets.Field)]
-    public class ContextMenuItemAttribute : Attribute
-    {
-        public ContextMenuItemAttribute(string name, string function)
-        {
-        }
-    }
-
     [AttributeUsage(AttributeTargets.Method)]
     public class RuntimeInitializeOnLoadMethodAttribute : Attribute
     {
-        public RuntimeInitializeOnLoadMethodAttribute()
-        {
-        }
-
         public RuntimeInitializeOnLoadMethodAttribute(RuntimeInitializeLoadType loadType)
         {
         }

@@ -10,19 +10,10 @@ namespace UnityEngine
     {
         private readonly byte[] _bytes;
 
-        public TextAsset() : this(Array.Empty<byte>())
-        {
-        }
-
-        public TextAsset(string text) : this(Encoding.UTF8.GetBytes(text ?? string.Empty))
-        {
-        }
-
         internal TextAsset(byte[] bytes) => _bytes = bytes;
 
         public byte[] bytes => (byte[])_bytes.Clone();
         public string text => Encoding.UTF8.GetString(_bytes);
-        public long dataSize => _bytes.Length;
         public override string ToString() => text;
     }
 
@@ -30,21 +21,6 @@ namespace UnityEngine
     {
         public virtual int width { get; set; } = 1;
         public virtual int height { get; set; } = 1;
-        public FilterMode filterMode { get; set; }
-        public TextureWrapMode wrapMode { get; set; }
-    }
-
-    public enum FilterMode
-    {
-        Point,
-        Bilinear,
-        Trilinear
-    }
-
-    public enum TextureWrapMode
-    {
-        Repeat,
-        Clamp
     }
 
     public enum TextureFormat
@@ -77,33 +53,10 @@ namespace UnityEngine
         }
 
         public byte[] EncodeToJPG(int quality = 75) => _data;
-        public byte[] EncodeToPNG() => _data;
-
-        public void Apply()
-        {
-        }
-
-        public void SetPixel(int x, int y, Color color)
-        {
-        }
-
-        public Color GetPixel(int x, int y) => Color.clear;
-
-        public void ReadPixels(Rect source, int destX, int destY)
-        {
-        }
     }
 
     public class RenderTexture : Texture
     {
-        public RenderTexture(int width, int height, int depth)
-        {
-            this.width = width;
-            this.height = height;
-        }
-
-        public static RenderTexture active { get; set; }
-
         public void Release()
         {
         }
@@ -113,10 +66,8 @@ namespace UnityEngine
     {
         public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
-        public Rect textureRect => rect;
         public Vector2 pivot { get; private set; }
         public Bounds bounds => new Bounds(Vector3.zero, new Vector3(rect.width / 100f, rect.height / 100f, 0));
-        public float pixelsPerUnit => 100f;
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f) =>
             new Sprite { texture = texture, rect = rect, pivot = pivot };
@@ -131,8 +82,6 @@ namespace UnityEngine
             if (!Ids.TryGetValue(name, out int id)) Ids[name] = id = Ids.Count + 1;
             return id;
         }
-
-        public static Shader Find(string name) => new Shader { name = name };
     }
 
     public class Material : Object
@@ -153,30 +102,9 @@ namespace UnityEngine
 
         public Shader shader { get; set; }
         public Color color { get; set; } = Color.white;
-        public Texture mainTexture { get; set; }
-        public int renderQueue { get; set; }
 
         public void SetColor(int id, Color value) => _properties[id] = value;
-        public void SetColor(string name, Color value) => SetColor(Shader.PropertyToID(name), value);
-        public Color GetColor(int id) => _properties.TryGetValue(id, out object v) ? (Color)v : Color.white;
-        public Color GetColor(string name) => GetColor(Shader.PropertyToID(name));
         public void SetFloat(int id, float value) => _properties[id] = value;
-        public void SetFloat(string name, float value) => SetFloat(Shader.PropertyToID(name), value);
-        public float GetFloat(int id) => _properties.TryGetValue(id, out object v) ? (float)v : 0f;
-        public float GetFloat(string name) => GetFloat(Shader.PropertyToID(name));
-        public void SetInt(string name, int value) => _properties[Shader.PropertyToID(name)] = (float)value;
-        public void SetTexture(string name, Texture value) => _properties[Shader.PropertyToID(name)] = value;
-        public void SetVector(string name, Vector4 value) => _properties[Shader.PropertyToID(name)] = value;
-        public bool HasProperty(int id) => _properties.ContainsKey(id);
-        public bool HasProperty(string name) => HasProperty(Shader.PropertyToID(name));
-
-        public void EnableKeyword(string keyword)
-        {
-        }
-
-        public void DisableKeyword(string keyword)
-        {
-        }
     }
 
     public class Font : Object
@@ -192,20 +120,6 @@ namespace UnityEngine
             get => _material ??= new Material((Shader)null);
             set => _material = value;
         }
-        public Material sharedMaterial
-        {
-            get => material;
-            set => material = value;
-        }
-        public Material[] materials
-        {
-            get => new[] { material };
-            set => material = value.Length > 0 ? value[0] : null;
-        }
-        public int sortingOrder { get; set; }
-        public int sortingLayerID { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
-        public bool isVisible => enabled && gameObject.activeInHierarchy;
         public Bounds bounds => new Bounds(transform.position, transform.lossyScale);
     }
 
@@ -213,37 +127,6 @@ namespace UnityEngine
     {
         public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;
-        public bool flipX { get; set; }
-        public bool flipY { get; set; }
-        public Vector2 size { get; set; } = Vector2.one;
-        public SpriteDrawMode drawMode { get; set; }
-        public SpriteMaskInteraction maskInteraction { get; set; }
-    }
-
-    public enum SpriteDrawMode
-    {
-        Simple,
-        Sliced,
-        Tiled
-    }
-
-    public enum SpriteMaskInteraction
-    {
-        None,
-        VisibleInsideMask,
-        VisibleOutsideMask
-    }
-
-    public class MeshRenderer : Renderer
-    {
-    }
-
-    public class LineRenderer : Renderer
-    {
-        public int positionCount { get; set; }
-        public void SetPosition(int index, Vector3 position)
-        {
-        }
     }
 
     public enum RenderMode
@@ -259,12 +142,6 @@ namespace UnityEngine
         public Camera worldCamera { get; set; }
         public bool overrideSorting { get; set; }
         public int sortingOrder { get; set; }
-        public int sortingLayerID { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
-        public float planeDistance { get; set; } = 100f;
-        public float scaleFactor { get; set; } = 1f;
-        public float referencePixelsPerUnit { get; set; } = 100f;
-        public bool isRootCanvas => rootCanvas == this;
 
         public Canvas rootCanvas
         {
@@ -279,26 +156,11 @@ namespace UnityEngine
                 return root;
             }
         }
-
-        public static void ForceUpdateCanvases()
-        {
-        }
     }
 
     public class CanvasGroup : Behaviour
     {
         public float alpha { get; set; } = 1f;
-        public bool interactable { get; set; } = true;
-        public bool blocksRaycasts { get; set; } = true;
-        public bool ignoreParentGroups { get; set; }
-    }
-
-    public enum CameraClearFlags
-    {
-        Skybox = 1,
-        SolidColor = 2,
-        Depth = 3,
-        Nothing = 4
     }
 
     public class Camera : Behaviour
@@ -312,18 +174,8 @@ namespace UnityEngine
             }
         }
 
-        public bool orthographic { get; set; } = true;
         public float orthographicSize { get; set; } = 5f;
-        public float fieldOfView { get; set; } = 60f;
         public float aspect => Screen.height == 0 ? 1f : (float)Screen.width / Screen.height;
-        public float depth { get; set; }
-        public int cullingMask { get; set; } = -1;
-        public Color backgroundColor { get; set; }
-        public CameraClearFlags clearFlags { get; set; }
-        public RenderTexture targetTexture { get; set; }
-        public Rect rect { get; set; } = new Rect(0, 0, 1, 1);
-        public int pixelWidth => Screen.width;
-        public int pixelHeight => Screen.height;
 
         /// <summary>Orthographic projection centred on the camera: orthographicSize world units is half the screen height.</summary>
         public Vector3 WorldToScreenPoint(Vector3 position)
@@ -339,19 +191,6 @@ namespace UnityEngine
             Vector3 origin = transform.position;
             return new Vector3(origin.x + (position.x - Screen.width / 2f) * pixelsToUnits, origin.y + (position.y - Screen.height / 2f) * pixelsToUnits, position.z);
         }
-
-        public Vector3 WorldToViewportPoint(Vector3 position)
-        {
-            Vector3 screen = WorldToScreenPoint(position);
-            return new Vector3(screen.x / Screen.width, screen.y / Screen.height, screen.z);
-        }
-
-        public Vector3 ViewportToWorldPoint(Vector3 position) =>
-            ScreenToWorldPoint(new Vector3(position.x * Screen.width, position.y * Screen.height, position.z));
-
-        public void Render()
-        {
-        }
     }
 
     public struct Resolution
@@ -361,31 +200,12 @@ namespace UnityEngine
         public int refreshRate;
     }
 
-    public enum ScreenOrientation
-    {
-        Portrait = 1,
-        PortraitUpsideDown = 2,
-        LandscapeLeft = 3,
-        LandscapeRight = 4,
-        AutoRotation = 5
-    }
-
     public static class Screen
     {
         public static int width => 1080;
         public static int height => 1920;
         public static float dpi => 440f;
         public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRate = 60 };
-        public static Rect safeArea => new Rect(0, 0, width, height);
-        public static ScreenOrientation orientation { get; set; } = ScreenOrientation.Portrait;
-        public static int sleepTimeout { get; set; }
-        public static bool fullScreen { get; set; }
-    }
-
-    public static class SleepTimeout
-    {
-        public const int NeverSleep = -1;
-        public const int SystemSetting = -2;
     }
 
     public static class QualitySettings
@@ -399,7 +219,6 @@ namespace UnityEngine.U2D
     /// <summary>An atlas: a blank placeholder that hands out blank sprites by name.</summary>
     public class SpriteAtlas : Object
     {
-        public int spriteCount => 0;
         public Sprite GetSprite(string name) => Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), new Vector2(0.5f, 0.5f)).Named(name);
     }
 
@@ -444,8 +263,5 @@ namespace UnityEngine
         public static AssetBundle LoadFromFile(string path) => null;
         public Object LoadAsset(string name) => null;
         public T LoadAsset<T>(string name) where T : Object => null;
-        public void Unload(bool unloadAllLoadedObjects)
-        {
-        }
     }
 }

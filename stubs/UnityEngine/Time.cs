@@ -14,12 +14,7 @@ namespace UnityEngine
         public static float unscaledTime => _unscaledTime;
         public static float deltaTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
-        public static float smoothDeltaTime => deltaTime;
         public static float timeScale { get; set; } = 1f;
-        public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float realtimeSinceStartup => _unscaledTime;
-        public static double realtimeSinceStartupAsDouble => _unscaledTime;
-        public static float timeSinceLevelLoad => time;
         public static int frameCount { get; private set; }
 
         internal static void Advance(float step)
@@ -107,26 +102,13 @@ namespace UnityEngine
         }
 
         public static string streamingAssetsPath => Path.Combine(dataPath, "StreamingAssets");
-        public static string temporaryCachePath => Path.Combine(persistentDataPath, "cache");
         public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
-        public static bool isEditor => false;
-        public static bool isMobilePlatform => false;
-        public static bool isPlaying => true;
-        public static bool isFocused => true;
         public static string version => "1.0.0";
-        public static string identifier => "com.tileroyale.game";
-        public static string productName => "TripleRoyale";
-        public static string companyName => "ObsaRio";
-        public static string unityVersion => "stand-in";
-        public static SystemLanguage systemLanguage => SystemLanguage.English;
         public static int targetFrameRate { get; set; } = -1;
-        public static bool runInBackground { get; set; }
         public static NetworkReachability internetReachability => NetworkReachability.NotReachable;
 
         public static event LogCallback logMessageReceived;
         public static event LogCallback logMessageReceivedThreaded;
-        public static event Action quitting;
-        public static event Func<bool> wantsToQuit;
 
         internal static void RaiseLog(string condition, string stackTrace, LogType type)
         {
@@ -138,8 +120,6 @@ namespace UnityEngine
         {
             logMessageReceived = null;
             logMessageReceivedThreaded = null;
-            quitting = null;
-            wantsToQuit = null;
         }
 
         public static void Quit() => Quit(0);
@@ -147,18 +127,11 @@ namespace UnityEngine
         public static void Quit(int exitCode)
         {
             Debug.Log("Application.Quit");
-            quitting?.Invoke();
             PlayerLoop.QuitRequested = true;
         }
 
         /// <summary>No browser here: the address is only logged.</summary>
         public static void OpenURL(string url) => Debug.Log("Application.OpenURL " + url);
-    }
-
-    public enum SystemLanguage
-    {
-        English = 10,
-        Unknown = 42
     }
 
     public interface ILogger
@@ -175,7 +148,6 @@ namespace UnityEngine
 
         private static readonly object Gate = new object();
         public static ILogger unityLogger { get; } = new Logger();
-        public static bool isDebugBuild => true;
 
         private static void Write(LogType type, object message)
         {
@@ -189,28 +161,14 @@ namespace UnityEngine
         }
 
         public static void Log(object message) => Write(LogType.Log, message);
-        public static void Log(object message, Object context) => Write(LogType.Log, message);
-        public static void LogFormat(string format, params object[] args) => Write(LogType.Log, string.Format(format, args));
         public static void LogWarning(object message) => Write(LogType.Warning, message);
-        public static void LogWarning(object message, Object context) => Write(LogType.Warning, message);
-        public static void LogWarningFormat(string format, params object[] args) => Write(LogType.Warning, string.Format(format, args));
         public static void LogError(object message) => Write(LogType.Error, message);
         public static void LogError(object message, Object context) => Write(LogType.Error, message);
-        public static void LogErrorFormat(string format, params object[] args) => Write(LogType.Error, string.Format(format, args));
         public static void LogException(Exception exception) => Write(LogType.Exception, exception);
-        public static void LogException(Exception exception, Object context) => Write(LogType.Exception, exception);
 
         public static void Assert(bool condition, object message = null)
         {
             if (!condition) Write(LogType.Assert, message ?? "Assertion failed");
-        }
-
-        public static void DrawLine(Vector3 start, Vector3 end, Color color = default, float duration = 0)
-        {
-        }
-
-        public static void Break()
-        {
         }
     }
 
@@ -270,15 +228,6 @@ namespace UnityEngine
             lock (Gate)
             {
                 if (Values.Remove(key)) Save();
-            }
-        }
-
-        public static void DeleteAll()
-        {
-            lock (Gate)
-            {
-                Values.Clear();
-                Save();
             }
         }
 

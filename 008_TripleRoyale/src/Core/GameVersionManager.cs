@@ -1,4 +1,3 @@
-// The game's own build version checks for force updates (missing from the sources), written from ForceUpdateManager and AutoPopupManager.
 using System.Collections.Generic;
 using UnityEngine;
 

@@ -1,4 +1,3 @@
-// The game's notification package: one local notification (missing from the sources), written from GameNotifications.
 using System;
 
 namespace NotificationPackage

@@ -1,4 +1,3 @@
-// The game's notification package: the notification channel list asset (missing from the sources), written from GameNotificationController and NotificationWrapper.
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,4 +1,3 @@
-// The game's notification package: notification layout (missing from the sources), written from GameNotifications.
 namespace NotificationPackage
 {
     /// <summary>

@@ -1,4 +1,4 @@
-// The game's notification package: the scheduling front end (missing from the sources), written from GameNotificationController and GameNotifications. The device's notification system is not rebuilt: scheduled notifications are kept in memory and logged.
+// Stand-in for the device's notification system, which is not rebuilt: the game's notification wrapper keeps scheduled notifications in memory and logs them.
 using System;
 using System.Collections.Generic;
 using UnityEngine;

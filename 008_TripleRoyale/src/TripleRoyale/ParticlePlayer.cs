@@ -1,4 +1,3 @@
-// The game's own particle effect player (missing from the sources), written from HomeScreen, the leaderboard popups and StreakViewController.
 using UnityEngine;
 
 namespace TripleRoyale

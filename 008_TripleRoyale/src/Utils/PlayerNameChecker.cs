@@ -1,4 +1,3 @@
-// The game's own player name validation (missing from the sources), written from LeaderboardNameEntryPopup and PlayerNameErrorCode.
 using System;
 
 namespace Utils

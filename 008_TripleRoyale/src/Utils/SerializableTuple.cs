@@ -1,4 +1,3 @@
-// The game's own serializable pair of values (missing from the sources), written from the level difficulty configs.
 using System;
 
 namespace Utils

@@ -1,4 +1,3 @@
-// The game's own screen tracking callback (missing from the sources), written from BaseScreen, TweenedScreen and PopupScreen.
 namespace WellaLor
 {
     /// <summary>

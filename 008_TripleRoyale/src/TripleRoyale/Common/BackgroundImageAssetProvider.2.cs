@@ -1,4 +1,3 @@
-// The game's own background loading half of BackgroundImageAssetProvider (missing from the sources), written from its callers.
 using System;
 using UnityEngine;
 using Object = UnityEngine.Object;

@@ -1,4 +1,3 @@
-// The game's own home screen state machine events (missing from the sources), written from HomeScreenStateMachine.
 namespace TripleRoyale.HomeScreen
 {
     /// <summary>

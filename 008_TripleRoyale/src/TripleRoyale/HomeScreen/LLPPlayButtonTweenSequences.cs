@@ -1,4 +1,3 @@
-// The game's own play button tween sequence keys (missing from the sources), written from HomeScreen.
 namespace TripleRoyale.HomeScreen
 {
     /// <summary>

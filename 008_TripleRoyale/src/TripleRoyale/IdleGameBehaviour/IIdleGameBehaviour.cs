@@ -1,4 +1,3 @@
-// The game's own idle behaviour contract (missing from the sources), written from IdleGameBehaviourManager and GameplayHintSystem.
 using System;
 
 namespace TripleRoyale.IdleGameBehaviour

@@ -1,4 +1,3 @@
-// The game's own leaderboard lifecycle state (missing from the sources), written from its callers.
 namespace TripleRoyale.Leaderboard
 {
     /// <summary>

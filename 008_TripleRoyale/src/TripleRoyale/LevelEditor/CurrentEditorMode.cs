@@ -1,4 +1,3 @@
-// The game's own level editor mode (missing from the sources), written from EditorManager, EditorBoard and EditorTile.
 namespace TripleRoyale.LevelEditor
 {
     /// <summary>

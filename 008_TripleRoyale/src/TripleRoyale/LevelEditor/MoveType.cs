@@ -1,4 +1,3 @@
-// The game's own level editor undo step kinds (missing from the sources), written from UndoTool, UndoData and EditorLayerManager.
 namespace TripleRoyale.LevelEditor
 {
     /// <summary>

@@ -1,4 +1,3 @@
-// The game's own hint move finder contract (missing from the sources), written from BasicOptimalMoveFinder and its callers.
 using System;
 using System.Collections.Generic;
 

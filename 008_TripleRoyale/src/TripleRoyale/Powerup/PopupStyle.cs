@@ -1,4 +1,3 @@
-// The game's own out-of-power-up store popup style (missing from the sources), written from OutOfPowerUpManager.
 namespace TripleRoyale.Powerup
 {
     /// <summary>

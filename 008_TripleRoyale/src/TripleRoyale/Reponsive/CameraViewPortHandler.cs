@@ -1,4 +1,3 @@
-// The game's own responsive camera sizing (missing from the sources), written from GameSceneManager.
 using System;
 using UnityEngine;
 

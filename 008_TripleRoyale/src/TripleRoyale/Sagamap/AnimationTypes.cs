@@ -1,4 +1,3 @@
-// The game's own saga map play button tween sequence keys (missing from the sources), written from SagamapScreen.
 namespace TripleRoyale.Sagamap
 {
     /// <summary>

@@ -1,4 +1,3 @@
-// The game's own TextMesh Pro batcher (missing from the sources), written from SagamapScreen: texts under it share one material per font.
 using System.Collections.Generic;
 using TMPro;
 using UnityEngine;

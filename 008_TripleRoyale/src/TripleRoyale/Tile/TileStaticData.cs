@@ -1,4 +1,3 @@
-// The game's own tile layout data (missing from the sources), written from TileModel and its users.
 using System.Collections.Generic;
 
 namespace TripleRoyale.Tile

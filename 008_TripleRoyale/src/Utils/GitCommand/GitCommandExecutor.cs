@@ -1,4 +1,3 @@
-// The game's own git runner for the level editor tools (missing from the sources), written from ConfigHelperTools.
 using System;
 using System.Diagnostics;
 using System.IO;

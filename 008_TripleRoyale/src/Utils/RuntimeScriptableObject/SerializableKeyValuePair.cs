@@ -1,4 +1,3 @@
-// The game's own serializable key/value pair (missing from the sources), written from the button controllers.
 using System;
 
 namespace Utils.RuntimeScriptableObject

@@ -1,4 +1,3 @@
-// The game's own full-screen sprite fitter (missing from the sources), written from GameBackgroundManager.
 using System.Collections;
 using UnityEngine;
 

@@ -1,4 +1,3 @@
-// The game's own ad network settings asset (missing from the sources), written from AdsController.
 using UnityEngine;
 
 namespace Ads.AdmonAds.Mediation

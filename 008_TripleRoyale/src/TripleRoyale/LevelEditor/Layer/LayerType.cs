@@ -1,4 +1,3 @@
-// The game's own level editor layer grid kind (missing from the sources), written from EditorLayer.
 namespace TripleRoyale.LevelEditor.Layer
 {
     /// <summary>

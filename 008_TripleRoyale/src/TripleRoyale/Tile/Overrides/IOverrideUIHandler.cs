@@ -1,4 +1,3 @@
-// The game's own override visuals marker (missing from the sources), written from GoldenTileUIHandler and HiddenSymbolUIHandler.
 namespace TripleRoyale.Tile.Overrides
 {
     /// <summary>
