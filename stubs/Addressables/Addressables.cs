@@ -128,14 +128,43 @@ namespace UnityEngine.AddressableAssets
         {
             Prefabs.Clear();
             Loaded.Clear();
+            _catalogRoot = null;
+        }
+
+        private static string _catalogRoot;
+        private static Dictionary<string, string> _files;
+        private static Dictionary<string, Dictionary<string, string>> _labels;
+
+        /// <summary>
+        /// Indexes the data folder once: every file under its name, its name without extension and
+        /// its path without extension (the shortest path wins a shared key), and the labels file.
+        /// </summary>
+        private static void EnsureCatalog()
+        {
+            string root = Application.dataPath;
+            if (_catalogRoot == root) return;
+            _files = new Dictionary<string, string>();
+            if (Directory.Exists(root))
+            {
+                foreach (string file in Directory.EnumerateFiles(root, "*", SearchOption.AllDirectories).OrderBy(f => f.Length))
+                {
+                    _files.TryAdd(Path.GetFileName(file), file);
+                    _files.TryAdd(Path.GetFileNameWithoutExtension(file), file);
+                    _files.TryAdd(KeyOfPath(file), file);
+                }
+            }
+            string labels = Path.Combine(root, "labels.json");
+            _labels = File.Exists(labels)
+                ? JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, string>>>(File.ReadAllText(labels))
+                : new Dictionary<string, Dictionary<string, string>>();
+            _catalogRoot = root;
         }
 
         private static string FindFile(string key)
         {
-            if (string.IsNullOrEmpty(key) || !Directory.Exists(Application.dataPath)) return null;
-            return Directory.EnumerateFiles(Application.dataPath, "*", SearchOption.AllDirectories)
-                .Where(f => Path.GetFileName(f) == key || Path.GetFileNameWithoutExtension(f) == key || KeyOfPath(f) == key)
-                .OrderBy(f => f.Length).FirstOrDefault();
+            if (string.IsNullOrEmpty(key)) return null;
+            EnsureCatalog();
+            return _files.TryGetValue(key, out string file) ? file : null;
         }
 
         /// <summary>A file's path under the data folder, without extension: the key of Resources/ files.</summary>
@@ -148,10 +177,8 @@ namespace UnityEngine.AddressableAssets
 
         private static Dictionary<string, Dictionary<string, string>> Labels()
         {
-            string path = Path.Combine(Application.dataPath, "labels.json");
-            return File.Exists(path)
-                ? JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, string>>>(File.ReadAllText(path))
-                : new Dictionary<string, Dictionary<string, string>>();
+            EnsureCatalog();
+            return _labels;
         }
 
         internal static IEnumerable<IResourceLocation> Locations(string key)

@@ -133,16 +133,7 @@ namespace UnityEngine
             EnsureMainThread();
             foreach (MonoBehaviour behaviour in LiveBehaviours())
             {
-                if (!behaviour.Awoken) continue;
-                MethodInfo pause = FindMethod(behaviour.GetType(), "OnApplicationPause", 1);
-                try
-                {
-                    pause?.Invoke(behaviour, new object[] { true });
-                }
-                catch (TargetInvocationException e)
-                {
-                    Debug.LogException(e.InnerException ?? e);
-                }
+                if (behaviour.Awoken) CallLifecycle(behaviour, "OnApplicationPause", true);
             }
             foreach (MonoBehaviour behaviour in LiveBehaviours())
             {
@@ -184,13 +175,13 @@ namespace UnityEngine
         }
 
         /// <summary>Finds a parameterless lifecycle method by name, private or not, most derived first; calls it once.</summary>
-        internal static void CallLifecycle(object target, string methodName)
+        internal static void CallLifecycle(object target, string methodName, params object[] args)
         {
-            MethodInfo method = FindMethod(target.GetType(), methodName, 0);
+            MethodInfo method = FindMethod(target.GetType(), methodName, args.Length);
             if (method == null) return;
             try
             {
-                method.Invoke(target, null);
+                method.Invoke(target, args.Length == 0 ? null : args);
             }
             catch (TargetInvocationException e)
             {

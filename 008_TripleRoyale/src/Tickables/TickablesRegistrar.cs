@@ -41,27 +41,18 @@ namespace Tickables
             }
         }
 
-        private void TickAll()
+        /// <summary>
+        /// Calls tick on every registered object of type T, on a copy of the list so a tickable may
+        /// unregister itself while it runs.
+        /// </summary>
+        private void TickAll<T>(System.Action<T> tick)
         {
             foreach (object tickable in _tickables.ToArray())
             {
-                (tickable as ITickable)?.Tick();
-            }
-        }
-
-        private void LateTickAll()
-        {
-            foreach (object tickable in _tickables.ToArray())
-            {
-                (tickable as ILateTickable)?.LateTick();
-            }
-        }
-
-        private void FixedTickAll()
-        {
-            foreach (object tickable in _tickables.ToArray())
-            {
-                (tickable as IFixedTickable)?.FixedTick();
+                if (tickable is T typedTickable)
+                {
+                    tick(typedTickable);
+                }
             }
         }
 
@@ -69,11 +60,11 @@ namespace Tickables
         {
             public TickablesRegistrar Registrar;
 
-            private void Update() => Registrar?.TickAll();
+            private void Update() => Registrar?.TickAll<ITickable>(tickable => tickable.Tick());
 
-            private void LateUpdate() => Registrar?.LateTickAll();
+            private void LateUpdate() => Registrar?.TickAll<ILateTickable>(tickable => tickable.LateTick());
 
-            private void FixedUpdate() => Registrar?.FixedTickAll();
+            private void FixedUpdate() => Registrar?.TickAll<IFixedTickable>(tickable => tickable.FixedTick());
         }
     }
 }
