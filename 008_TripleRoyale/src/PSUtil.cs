@@ -1191,6 +1191,10 @@ public class PSUtil
 
     public static int AndroidSDKVersion()
     {
+        if (Application.platform != RuntimePlatform.Android)
+        {
+            return 0;
+        }
         if (_sdkVersion == -1)
         {
             // Reads the three characters after the first "-" in the OS string. If the text is

@@ -54,7 +54,7 @@ namespace HapticFeedback
         {
             // Reading Instance here makes sure _instance exists before the switch uses it
             // directly.
-            if (!Instance._enabled)
+            if (!Instance._enabled || Application.platform != RuntimePlatform.Android)
                 return;
 
             switch (hapticType)

@@ -5,7 +5,7 @@ namespace ObsaRio.DependencyManagement
 {
     /// <summary>
     /// One shared instance per type: binding stores it under T (an interface or the class itself),
-    /// getting returns what was bound, unbinding forgets it.
+    /// getting returns what was bound, unbinding forgets and disposes it.
     /// </summary>
     public static class DependencyProvider
     {
@@ -48,12 +48,15 @@ namespace ObsaRio.DependencyManagement
             return false;
         }
 
+        /// <summary>Disposes what was bound under T, once, when it is IDisposable.</summary>
         public static void UnbindInstanceAsSingle<T>()
         {
+            object bound;
             lock (_singles)
             {
-                _singles.Remove(typeof(T));
+                _singles.Remove(typeof(T), out bound);
             }
+            (bound as IDisposable)?.Dispose();
         }
     }
 }

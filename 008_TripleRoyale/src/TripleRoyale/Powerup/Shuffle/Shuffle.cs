@@ -254,7 +254,7 @@ namespace TripleRoyale.Powerup.Shuffle
             // Fired before the tiles are shuffled, so listeners run before the board changes.
             _signalBus.Fire(new SignalShufflePlayed());
             DependencyProvider.GetInstanceAsSingle<TileRegistry>().ShuffleTiles();
-            HapticFeedbackService.TriggerHapticFeedback(HapticType.Match);
+            HapticFeedbackService.TriggerHapticFeedback(HapticType.Shuffle);
 
             // Tile frequency is read after ShuffleTiles, so it reflects the shuffled board.
             SendShuffleTracking("success", TrackingUtils.GetTileFrequencyInPlayArea());
