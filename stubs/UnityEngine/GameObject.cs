@@ -188,9 +188,9 @@ namespace UnityEngine
             return copy;
         }
 
-        private static void RemapFields(Component copy, Dictionary<Object, Object> map)
+        private static void RemapFields(object copy, Dictionary<Object, Object> map)
         {
-            for (Type type = copy.GetType(); type != null && type != typeof(Component); type = type.BaseType)
+            for (Type type = copy.GetType(); type != null && type != typeof(Component) && type != typeof(object); type = type.BaseType)
             {
                 foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
@@ -211,11 +211,33 @@ namespace UnityEngine
                     else if (value is IList list && value.GetType().IsGenericType && !field.IsInitOnly)
                     {
                         var newList = (IList)Activator.CreateInstance(value.GetType());
-                        foreach (object item in list) newList.Add(item is Object io && map.TryGetValue(io, out Object m) ? m : item);
+                        foreach (object item in list) newList.Add(item is Object io && map.TryGetValue(io, out Object m) ? m : CopySerializedClass(item, map));
                         field.SetValue(copy, newList);
+                    }
+                    else if (IsSerializedClass(value) && !field.IsInitOnly
+                             && (value is Events.UnityEventBase || field.IsPublic || field.IsDefined(typeof(SerializeField), true)))
+                    {
+                        field.SetValue(copy, CopySerializedClass(value, map));
                     }
                 }
             }
+        }
+
+        private static bool IsSerializedClass(object value) =>
+            value != null && !(value is Object) && !(value is string) && value.GetType().IsClass && value.GetType().IsSerializable
+            && !(value.GetType().Namespace ?? "").StartsWith("System");
+
+        /// <summary>
+        /// A component's serialized plain classes are copied with it, as Unity does; an event copy
+        /// holds none of the original's runtime listeners.
+        /// </summary>
+        private static object CopySerializedClass(object value, Dictionary<Object, Object> map)
+        {
+            if (!IsSerializedClass(value)) return value;
+            if (value is Events.UnityEventBase) return Activator.CreateInstance(value.GetType(), true);
+            object copy = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(value, null);
+            RemapFields(copy, map);
+            return copy;
         }
 
         internal void ActivateHierarchyAfterClone()

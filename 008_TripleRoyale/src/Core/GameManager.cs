@@ -340,7 +340,7 @@ namespace Core
             // New users skip delayed bindings at startup.
             if (!_levelManager.IsNewUser())
             {
-                delayedDependencyBinder.BindDelayedDependencies();
+                await delayedDependencyBinder.BindDelayedDependencies();
             }
         }
 

@@ -60,7 +60,7 @@ namespace TripleRoyale.Powerup.Shuffle
         /// </summary>
         private void PostLevelLoadComplete(BaseLevelConfigData levelConfigData)
         {
-            _levelConfigData = levelConfigData;
+            _levelConfigData = LevelConfigData = levelConfigData;
             _psRandom = new PSRandom(_levelManager.GetSelectedLevelChosenSeed());
             Initialise(_psRandom);
         }
@@ -108,7 +108,7 @@ namespace TripleRoyale.Powerup.Shuffle
 
             var tilesOfTileRack = _tileRegistry.GetTilesOfTileRack();
             AssignTileIcons(allTiles, tilesOfTileRack, solutionQueue, _levelManager.GetDifficultyPreset(), tileAssignmentParams,
-                shuffleLogic, false);
+                shuffleLogic, false, true);
             
             // Sprites are captured now, after assignment, and applied later by UpdateIcons in the
             // same play-area order, so that order must not change while the animation runs.
