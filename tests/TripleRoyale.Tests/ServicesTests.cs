@@ -130,7 +130,8 @@ namespace TripleRoyale.Tests
             Assert.Contains("Could not find file '" + Path.Combine(_saveFolder, "AllChaptersConfigData_v0") + "'", log);
             Assert.Contains("Crashlytics.SetCustomKey current_group=1", log);
             Assert.DoesNotContain("This Level Number doesnt exist", log);
-            // The leaderboard's config.json loads as well, and the shipped level set is played.
+            // The leaderboard's config.json loads as well, the shipped level set is played and
+            // nothing is downloaded.
             Assert.Contains(":content_load:leaderboard:config:success:", LastTrackingSync(log));
             Assert.Contains("Crashlytics.SetCustomKey current_level=1", log);
             Assert.DoesNotContain("download_manager", log);
@@ -237,15 +238,16 @@ namespace TripleRoyale.Tests
         {
             Game game = StartSavedData(serverLevels);
             DependencyProvider.GetInstanceAsSingle<AttributesDataManager>().SetUndoInventory(serverUndo);
-            string server = ServerReply(game.SaveContent(0));
+            string reply = ServerReply(game.SaveContent(0));
             game = StartSavedData(localLevels);
             DependencyProvider.GetInstanceAsSingle<AttributesDataManager>().SetUndoInventory(localUndo);
 
-            game.HandleServerResponse(server);
+            game.HandleServerResponse(reply);
 
-            int kept = DependencyProvider.GetInstanceAsSingle<ProgressionBlobManager>().GetTotalLevelsCleared();
             var state = DependencyProvider.GetInstanceAsSingle<OutOfSyncManager>().GetResolutionState();
-            Assert.Equal(state == OutOfSyncManager.ResolutionState.Server ? serverLevels : localLevels, kept);
+            bool server = state == OutOfSyncManager.ResolutionState.Server;
+            Assert.Equal(server ? serverLevels : localLevels, DependencyProvider.GetInstanceAsSingle<ProgressionBlobManager>().GetTotalLevelsCleared());
+            Assert.Equal(server ? serverUndo : localUndo, DependencyProvider.GetInstanceAsSingle<AttributesDataManager>().GetUndoInventory());
             return state;
         }
 
