@@ -169,6 +169,8 @@ namespace TripleRoyale.Tests
         private static Game StartSavedData(int levelsWon)
         {
             typeof(Game).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            // No job graph runs here: a start's graph left by another test is let go.
+            PSJobManager.OnManagerInitComplete = null;
             PSGameUtil.Initialize();
             Game game = Game.Instance;
             game.Initialize();
@@ -286,7 +288,8 @@ namespace TripleRoyale.Tests
                 notifications.AddNotificationToList("Tile Match", string.Empty, DateTime.Now.AddHours(-1), 3600, 1, string.Empty, 86400);
                 NotificationWrapper.instance.SendNotification(notifications.GetAndroidNotificationList());
 
-                GameEvents.RaiseOnApplicationPause(false);
+                // The return as GameManager raises it to GameNotifications.
+                onPause(false);
 
                 Assert.Contains("[NotificationWrapper] Displayed notification 4 cleared", log);
                 Assert.DoesNotContain("[NotificationWrapper] Displayed notification 1 cleared", log);
@@ -328,6 +331,9 @@ namespace TripleRoyale.Tests
         public void ConsentIsRequiredOutsideTheExcludedCountriesAndAcceptingLetsPlayStart()
         {
             string country = Path.Combine(Application.persistentDataPath, "countryConfig.txt");
+            FieldInfo helper = typeof(PSPrivacyHelper).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static);
+            // The helper a new install has, before and after.
+            helper.SetValue(null, null);
             PSPrivacyHelper privacy = PSPrivacyHelper.Instance;
             try
             {
@@ -346,8 +352,7 @@ namespace TripleRoyale.Tests
             }
             finally
             {
-                // The next test starts with the helper a new install has.
-                typeof(PSPrivacyHelper).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+                helper.SetValue(null, null);
             }
         }
     }
