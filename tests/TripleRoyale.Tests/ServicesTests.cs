@@ -19,7 +19,11 @@ using ObsaRio.AssetManagement;
 using ObsaRio.AssetManagement.AddressableAssetManagement;
 using ObsaRio.DependencyManagement;
 using UnityEngine;
+using UnityEngine.AddressableAssets;
+using UnityEngine.UI;
 using UserLogin;
+using UserPrivacy;
+using WellaLor;
 using Xunit;
 
 namespace TripleRoyale.Tests
@@ -136,23 +140,11 @@ namespace TripleRoyale.Tests
             Assert.Contains("Crashlytics.SetCustomKey current_level=1", log);
             Assert.DoesNotContain("download_manager", log);
         }
-
-        [Fact]
-        public void WhereConsentIsRequiredPlayWaitsForThePrivacyScreen()
-        {
-            File.WriteAllText(Path.Combine(_saveFolder, "countryConfig.txt"), "us");
-
-            string log = StartGame();
-
-            Assert.Contains("Sending request {\"c\":\"ip\",\"a\":\"privacy\"", log);
-            // The privacy screen is asked for (its prefab is an editor asset) and no level opens.
-            Assert.Contains("No Location found for Key=PrivacyPolicyScreen", log);
-            Assert.DoesNotContain("ShowScreenWithTransition", log);
-        }
     }
 
     /// <summary>
-    /// The rules the services rest on, with the game's own managers bound as the start binds them.
+    /// The rules the services rest on, with the game's own managers bound as the start binds them;
+    /// the privacy flow with the game started in-process as host/ starts it.
     /// </summary>
     public class ServicesRulesTests : EngineTest
     {
@@ -327,32 +319,71 @@ namespace TripleRoyale.Tests
             }
         }
 
-        [Fact]
-        public void ConsentIsRequiredOutsideTheExcludedCountriesAndAcceptingLetsPlayStart()
+        /// <summary>The privacy helper a new install has.</summary>
+        private static PSPrivacyHelper NewPrivacyHelper()
         {
-            string country = Path.Combine(Application.persistentDataPath, "countryConfig.txt");
-            FieldInfo helper = typeof(PSPrivacyHelper).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static);
-            // The helper a new install has, before and after.
-            helper.SetValue(null, null);
-            PSPrivacyHelper privacy = PSPrivacyHelper.Instance;
+            typeof(PSPrivacyHelper).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            return PSPrivacyHelper.Instance;
+        }
+
+        private static void SetCountry(string country)
+        {
+            Directory.CreateDirectory(Application.persistentDataPath);
+            File.WriteAllText(Path.Combine(Application.persistentDataPath, "countryConfig.txt"), country);
+        }
+
+        [Fact]
+        public void WhereConsentIsRequiredPlayWaitsForThePrivacyScreenAndAcceptingOpensTheGame()
+        {
+            SetCountry("us");
+            NewPrivacyHelper();
             try
             {
-                File.WriteAllText(country, "in");
-                Assert.False(privacy.BlockGameplay());
+                PlayerLoop.Speed = float.PositiveInfinity;
+                GameplayScene.RegisterPrefabs();
+                var prefab = GameplayScene.Build<PrivacyPolicyScreen>("PrivacyPolicyScreen");
+                ((BaseScreenData)GameplayScene.Field(prefab, "baseScreenData")).sceneName = "Any";
+                ((GameObject)GameplayScene.Field(prefab, "button")).AddComponent<Button>();
+                foreach (string text in new[] { "title", "description", "description2", "buttonText" })
+                {
+                    GameplayScene.SetField(prefab, text, new GameObject(text).AddComponent<TMPro.TextMeshProUGUI>());
+                }
+                AddressablesContent.RegisterPrefab("PrivacyPolicyScreen", prefab.gameObject);
+                Host.BootScene.Load();
+                Assert.True(PlayerLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<PrivacyPolicyScreen>() != null, 30f));
+                GameplayScene.BuildScene();
+                PlayerLoop.RunFor(5f);
+                Assert.Null(GameplayScene.Screen);
 
-                File.WriteAllText(country, "us");
-                Assert.True(privacy.BlockGameplay());
-                bool gameScreen = false;
-                privacy.RegisterForUserAcceptedPrivacyPolicy(() => gameScreen = true);
+                // The player taps the privacy screen's accept button.
+                var shown = UnityEngine.Object.FindObjectOfType<PrivacyPolicyScreen>();
+                ((GameObject)GameplayScene.Field(shown, "button")).GetComponent<Button>().onClick.Invoke();
 
-                new GameObject("Privacy").AddComponent<UserPrivacy.PrivacyPolicyScreen>().OnAcceptClicked();
-
-                Assert.True(gameScreen);
-                Assert.False(privacy.BlockGameplay());
+                GameplayScene.WaitForPlay();
             }
             finally
             {
-                helper.SetValue(null, null);
+                NewPrivacyHelper();
+            }
+        }
+
+        [Fact]
+        public void ConsentIsNotAskedInTheExcludedCountries()
+        {
+            PSPrivacyHelper privacy = NewPrivacyHelper();
+            try
+            {
+                foreach (string country in new[] { "in", "ng", "au", "ca", "nz" })
+                {
+                    SetCountry(country);
+                    Assert.False(privacy.BlockGameplay(), country);
+                }
+                SetCountry("us");
+                Assert.True(privacy.BlockGameplay());
+            }
+            finally
+            {
+                NewPrivacyHelper();
             }
         }
     }
