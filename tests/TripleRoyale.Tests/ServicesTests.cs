@@ -12,9 +12,9 @@ using Data;
 using Data.Download.ObsaRio;
 using Data.Persistence;
 using Data.Persistence.PersistenceManagers;
+using DataDownloader.ObsaRio;
 using NotificationPackage;
 using Notifications;
-using DataDownloader.ObsaRio;
 using ObsaRio.AssetManagement;
 using ObsaRio.AssetManagement.AddressableAssetManagement;
 using ObsaRio.DependencyManagement;
@@ -349,10 +349,13 @@ namespace TripleRoyale.Tests
                     GameplayScene.SetField(prefab, text, new GameObject(text).AddComponent<TMPro.TextMeshProUGUI>());
                 }
                 AddressablesContent.RegisterPrefab("PrivacyPolicyScreen", prefab.gameObject);
+                bool asked = false;
+                Application.logMessageReceived += (message, stack, type) => asked |= message.StartsWith("Sending request {\"c\":\"ip\",\"a\":\"privacy\"");
                 Host.BootScene.Load();
                 Assert.True(PlayerLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<PrivacyPolicyScreen>() != null, 30f));
                 GameplayScene.BuildScene();
                 PlayerLoop.RunFor(5f);
+                Assert.True(asked);
                 Assert.Null(GameplayScene.Screen);
 
                 // The player taps the privacy screen's accept button.
