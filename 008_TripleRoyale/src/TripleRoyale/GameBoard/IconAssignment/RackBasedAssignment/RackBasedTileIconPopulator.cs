@@ -303,6 +303,9 @@ namespace TripleRoyale.GameBoard.IconAssignment.RackBasedAssignment
                     if (availableSymbolCount.ContainsKey(chosenSymbol) && availableSymbolCount[chosenSymbol] == 0)
                     {
                         availableSymbolCount.Remove(chosenSymbol);
+                        // Every copy is placed, so the rack may not offer it again; hard-coded
+                        // tiles can leave it there short of three.
+                        rackSymbols.Remove(chosenSymbol);
                     }
                     if (!rackMap.ContainsKey(chosenSymbol))
                         rackMap.Add(chosenSymbol, 0);
