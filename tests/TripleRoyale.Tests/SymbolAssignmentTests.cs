@@ -28,8 +28,10 @@ namespace TripleRoyale.Tests
     /// <summary>
     /// Symbol assignment on a level load: the level's config as the game reads it (level 1's design
     /// data through Level1ConfigDataManager, the shipped set decoded by the level data classes), the
-    /// managers bound as GameManager binds them, and TileIconPopulator run on the board's tile models
-    /// with the level's own preset and one of its seeds.
+    /// managers bound as GameManager binds them, and TileIconPopulator run with the level's own preset
+    /// and one of its seeds on tile models such as BoardTilePopulator hands over. The board's own
+    /// covering needs the gameplay screen and LevelManager's pick needs the whole start, so the tile
+    /// models are a plain stack of the level's tile count and the preset is the level's first.
     /// </summary>
     public class SymbolAssignmentTests : EngineTest
     {
@@ -133,8 +135,8 @@ namespace TripleRoyale.Tests
         }
 
         /// <summary>
-        /// The level's tiles as BoardTilePopulator hands them over, in two layers: each lower tile sits
-        /// under two upper ones.
+        /// The level's tile count as tile models in two layers: each lower tile sits under two upper
+        /// ones.
         /// </summary>
         private static Dictionary<int, TileModel> Board(BaseLevelConfigData config)
         {
