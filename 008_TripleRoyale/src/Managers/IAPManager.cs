@@ -180,7 +180,7 @@ namespace Managers
             CultureInfo[] cinfo = CultureInfo.GetCultures(CultureTypes.SpecificCultures);
             foreach (var culture in cinfo)
             {
-                    RegionInfo regionInfo = new RegionInfo(culture.LCID);
+                    RegionInfo regionInfo = new RegionInfo(culture.Name);
                     if (regionInfo.ISOCurrencySymbol.Equals(isoCurrencyCode))
                     {
                        _currentCultureInfo = culture;
