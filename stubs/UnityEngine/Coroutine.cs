@@ -80,6 +80,8 @@ namespace UnityEngine
                     Finish();
                     return;
                 }
+                // The routine may have stopped itself (its object deactivated or destroyed).
+                if (Done) return;
                 if (!more)
                 {
                     _stack.Pop();
