@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using Data.Persistence.PersistenceManagers;
 using Managers;
 using ObsaRio.DependencyManagement;
@@ -95,6 +94,7 @@ namespace TripleRoyale.Tests
             Assert.False(GameplayScene.IsPlaying());
             Assert.All(registry.GetPlayAreaTiles(), t => Assert.False(t.IsTilePlayable()));
 
+            // The lost level's outro: its revive button's handler (internal to the game).
             MonoBehaviour outro = UnityEngine.Object.FindObjectsOfType<MonoBehaviour>().Single(m => m.GetType().Name == "BottomSectionViewHandlerVariant1");
             outro.GetType().GetMethod("OnClickRevive").Invoke(outro, null);
             // The revive waits on real time between its steps.
