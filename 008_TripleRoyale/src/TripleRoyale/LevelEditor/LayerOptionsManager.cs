@@ -23,13 +23,16 @@ namespace TripleRoyale.LevelEditor
         public Action SymYAction;
 
         /// <summary>
-        /// Call this once only, since each call adds another listener and one click would then fire
-        /// the action several times.
+        /// Removing before adding keeps one listener per button when the editor reloads and calls
+        /// this again.
         /// </summary>
         public void Initialise()
         {
+            addButton.onClick.RemoveListener(AddLayer);
             addButton.onClick.AddListener(AddLayer);
+            deleteButton.onClick.RemoveListener(DeleteLayer);
             deleteButton.onClick.AddListener(DeleteLayer);
+            undoButton.onClick.RemoveListener(UndoFunc);
             undoButton.onClick.AddListener(UndoFunc);
             
         }

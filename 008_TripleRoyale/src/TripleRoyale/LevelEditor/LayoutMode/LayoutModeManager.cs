@@ -225,7 +225,6 @@ namespace TripleRoyale.LevelEditor.LayoutMode
 
         void Dispose()
         {
-            // SymXAction and SymYAction are not removed here.
             _undoTool.LayerDeletionUndo -= LayerDeletionUndo;
             _undoTool.LayerAdditionUndo -= LayerAdditionUndo;
             _undoTool.LayerTileSelectionUndo -= LayerTileSelectionUndo;
@@ -235,6 +234,8 @@ namespace TripleRoyale.LevelEditor.LayoutMode
             layerOptionsManager.AddLayerAction -= AddLayer;
             layerOptionsManager.DeleteLayerAction -= DeleteLayer;
             layerOptionsManager.UndoAction -= ExecuteUndoFunc;
+            layerOptionsManager.SymXAction -= ToggleSymX;
+            layerOptionsManager.SymYAction -= ToggleSymY;
         }
 
     }
