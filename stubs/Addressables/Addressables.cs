@@ -3,7 +3,8 @@
 // serialized fields, art (Sprite, Texture2D, AudioClip, SpriteAtlas, Material, fonts) is a blank
 // placeholder. Prefabs and scenes are editor assets that are not written: their loads fail.
 // labels.json in the data folder maps each label to its keys and their type names; a label preloads
-// the entries that exist (its prefabs are not written).
+// the entries that exist (its prefabs are not written). As in the engine's editor, what the level tools
+// write under Assets/ of the working folder (the editor's project folder) is served too, read afresh.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -163,8 +164,21 @@ namespace UnityEngine.AddressableAssets
         private static string FindFile(string key)
         {
             if (string.IsNullOrEmpty(key)) return null;
+            string edited = EditorFile(key);
+            if (edited != null) return edited;
             EnsureCatalog();
             return _files.TryGetValue(key, out string file) ? file : null;
+        }
+
+        /// <summary>
+        /// A file the level tools wrote under Assets/ of the working folder, looked up on every load
+        /// (never indexed or cached), so a level saved in the editor is what plays next.
+        /// </summary>
+        private static string EditorFile(string key)
+        {
+            string assets = Path.Combine(Directory.GetCurrentDirectory(), "Assets");
+            if (string.IsNullOrEmpty(key) || !Directory.Exists(assets) || key.IndexOfAny(new[] { '/', '\\' }) >= 0) return null;
+            return Directory.EnumerateFiles(assets, key + ".*", SearchOption.AllDirectories).FirstOrDefault(f => Path.GetFileNameWithoutExtension(f) == key);
         }
 
         /// <summary>A file's path under the data folder, without extension: the key of Resources/ files.</summary>
@@ -215,13 +229,14 @@ namespace UnityEngine.AddressableAssets
             return assets;
         }
 
-        /// <summary>A key loads once; later loads of the same key and type get the same asset, as Addressables does.</summary>
+        /// <summary>A key loads once; later loads of the same key and type get the same asset, as Addressables does (the editor's files excepted).</summary>
         internal static object Load(string key, Type type)
         {
             var cacheKey = (key, type);
-            if (Loaded.TryGetValue(cacheKey, out object cached) && !(cached is Object o && o == null)) return cached;
+            bool edited = EditorFile(key) != null;
+            if (!edited && Loaded.TryGetValue(cacheKey, out object cached) && !(cached is Object o && o == null)) return cached;
             object asset = LoadNew(key, type);
-            if (!(asset is GameObject) && !(asset is Component)) Loaded[cacheKey] = asset;
+            if (!edited && !(asset is GameObject) && !(asset is Component)) Loaded[cacheKey] = asset;
             return asset;
         }
 

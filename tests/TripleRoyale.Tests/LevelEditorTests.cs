@@ -4,7 +4,11 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using Data.ConfigData.BaseClasses;
+using Data.ConfigData.BonusLevelsConfigData;
+using Data.ConfigData.NormalChallengeConfigData;
 using Managers;
+using Newtonsoft.Json;
 using ObsaRio.AssetManagement;
 using ObsaRio.AssetManagement.AddressableAssetManagement;
 using ObsaRio.DependencyManagement;
@@ -41,10 +45,10 @@ namespace TripleRoyale.Tests
 
         private EditorBoard _board;
         private EditorLayerManager _layers;
-        private Button _add, _delete, _undo, _symbolButton, _overridesButton, _finaliseButton, _reloadButton, _fillEqually, _save, _load, _generate;
+        private Button _add, _delete, _undo, _symbolButton, _overridesButton, _finaliseButton, _reloadButton, _fillEqually, _save, _saveAndPlay, _load, _generate;
         private Toggle _symX;
         private TMP_InputField _windowSize, _affinity, _seeds, _symbolsWanted, _hiddenCount, _contentId, _fileName, _timer, _loadLevel, _tilesWanted;
-        private TMP_Dropdown _overrideDropdown, _gameMode, _objective;
+        private TMP_Dropdown _overrideDropdown, _gameMode;
         private WELRERENButton _hiddenSubmit;
         private Transform _densities;
 
@@ -61,6 +65,10 @@ namespace TripleRoyale.Tests
         public override void Dispose()
         {
             _board?.Dispose();
+            DependencyProvider.UnbindInstanceAsSingle<SignalBus.SignalBus>();
+            DependencyProvider.UnbindInstanceAsSingle<Data.Download.ObsaRio.DownloadManager>();
+            DependencyProvider.UnbindInstanceAsSingle<TripleRoyale.Reward.GameRewardsManager>();
+            DependencyProvider.UnbindInstanceAsSingle<AttributesManager>();
             DependencyProvider.UnbindInstanceAsSingle<GameModeManager>();
             DependencyProvider.UnbindInstanceAsSingle<LevelManager>();
             DependencyProvider.UnbindInstanceAsSingle<IAssetProvider>();
@@ -160,6 +168,87 @@ namespace TripleRoyale.Tests
             Assert.Equal(new[] { 1, 2, 3 }, overrides.Where(o => o.Value.Any(v => v is HardCodedSymbolOverride h && h.Tiletype == symbol.Tiletype)).Select(o => o.Key));
             Assert.Equal(4, overrides.Count(o => o.Key > 6 && o.Value.Any(v => v.OverrideType == OverrideType.HiddenSymbol)));
             Assert.DoesNotContain(overrides, o => o.Key <= 6 && o.Value.Any(v => v.OverrideType == OverrideType.HiddenSymbol));
+        }
+
+        [Fact]
+        public void FinaliseWritesALevelSetThatTheGameDecodesToTheSameLayout()
+        {
+            StartLevels();
+            CommitProject(("LevelDesignData/ContentId0/Level1ConfigData.json", "{}"), ("LevelDesignData/ContentId0/Level2ConfigData.json", "{}"));
+            OpenEditor();
+            Click(_add);
+            FillTiles(1, 6);
+            Click(_add);
+            FillTiles(2, 3);
+            EnterSymbols(3);
+            Click(_finaliseButton);
+            _contentId.text = "0";
+            _fileName.text = "2";
+            Click(_saveAndPlay);
+            PlayerLoop.RunFor(0.5f);
+
+            BaseLevelConfigData level = null;
+            DependencyProvider.GetInstanceAsSingle<LevelManager>().GetLevelConfig(2, loaded => level = loaded);
+            Assert.True(PlayerLoop.RunUntil(() => level != null, 5f));
+            Assert.Equal(new[] { "6t74e", "3t60e" }, level.LayerData.Select(l => l.TileData));
+            Assert.Equal(new[] { 8, 7 }, level.LayerData.Select(l => l.Width));
+            Assert.Equal(9, level.TileIconCounts.Values.Sum());
+        }
+
+        [Fact]
+        public void ABonusLevelSavedInBonusModeIsInTheBonusPack()
+        {
+            StartLevels();
+            CommitProject(("BonusLevelDesignData/Level1ConfigData.json", "{}"), ("BonusLevelGroupData/BonusLevelToNormalLevelMapping.json", "[4, 9]"));
+            OpenEditor();
+            Click(_add);
+            FillTiles(1, 3);
+            EnterSymbols(1);
+            Click(_finaliseButton);
+            _gameMode.value = 2;
+            _timer.text = "90";
+            _fileName.text = "2";
+            Click(_save);
+
+            var pack = new BonusLevelsLevelConfigDataManager(null);
+            BaseLevelConfigData level = null;
+            pack.GetConfigDataForLevel(2, 1, loaded => level = loaded);
+            Assert.True(PlayerLoop.RunUntil(() => level != null, 5f));
+            Assert.Equal("3t77e", level.LayerData.Single().TileData);
+            Assert.Equal(90, ((TimedBonusLevelObjectiveParameter)((BonusLevelConfigData)level).LevelObjectiveParameter).Time);
+        }
+
+        [Fact]
+        public void LoadLayoutReadsASavedLevelIntoTheLayers()
+        {
+            var saved = new LevelConfigData
+            {
+                LayerData = new List<LayerData> { new LayerData { Width = 8, Height = 10, TileData = "3e2t75e" }, new LayerData { Width = 7, Height = 9, TileData = "61e2t" } }
+            };
+            string folder = Path.Combine(_project, "Assets", "LocalConfigurations", "LevelDesignData", "ContentId0");
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "Level5ConfigData.json"), JsonConvert.SerializeObject(saved));
+            OpenEditor();
+            _loadLevel.text = "5";
+            Click(_load);
+
+            Assert.Equal(4, _layers.GetTotalNumberOfTiles());
+            Assert.True(TileAt(1, 3, 0).IsTileFilled() && TileAt(1, 4, 0).IsTileFilled() && TileAt(2, 5, 8).IsTileFilled());
+            Assert.Equal(new[] { "3e2t75e", "61e2t" }, _layers.GetModeOutput().LayerDatas.Select(l => l.TileData));
+        }
+
+        [Fact]
+        public void TheGeneratorLaysAboutTheAskedTilesInWholeSetsOnTheEditorsGrids()
+        {
+            OpenEditor();
+            _tilesWanted.text = "60";
+            Click(_generate);
+
+            int tiles = _layers.GetTotalNumberOfTiles();
+            Assert.Equal(0, tiles % 3);
+            Assert.InRange(tiles, 48, 72);
+            List<LayerData> layers = _layers.GetModeOutput().LayerDatas;
+            Assert.All(layers.Select((layer, i) => (layer, i)), l => Assert.Equal(l.i % 2 == 0 ? 8 : 7, l.layer.Width));
         }
 
         // ---- the editor screen, built as its prefab holds it ----
@@ -286,7 +375,7 @@ namespace TripleRoyale.Tests
             Set(_board, "finaliseMode", finalise);
             Set(_board, "finaliseModeManager", finaliseManager);
             _save = Set(finaliseManager, "saveButton", Child(finalise.transform, "Save", typeof(Button)).GetComponent<Button>());
-            Set(finaliseManager, "saveAndPlayButton", Child(finalise.transform, "SaveAndPlay", typeof(Button)).GetComponent<Button>());
+            _saveAndPlay = Set(finaliseManager, "saveAndPlayButton", Child(finalise.transform, "SaveAndPlay", typeof(Button)).GetComponent<Button>());
             Set(finaliseManager, "playArea", Child(finalise.transform, "PlayArea"));
             Set(finaliseManager, "contentIdText", Text(finalise.transform));
             Set(finaliseManager, "levelNumText", Text(finalise.transform));
@@ -297,7 +386,9 @@ namespace TripleRoyale.Tests
             Set(finaliseManager, "detailsParent", Child(finalise.transform, "Details").transform);
             Set(finaliseManager, "details", detail);
             _gameMode = Set(finaliseManager, "dropdown", Child(finalise.transform, "Mode", typeof(TMP_Dropdown)).GetComponent<TMP_Dropdown>());
-            _objective = Set(finaliseManager, "levelObjectiveDropdown", Child(finalise.transform, "Objective", typeof(TMP_Dropdown)).GetComponent<TMP_Dropdown>());
+            Set(finaliseManager, "levelObjectiveDropdown", Child(finalise.transform, "Objective", typeof(TMP_Dropdown)).GetComponent<TMP_Dropdown>());
+            _gameMode.AddOptions(new List<string> { "Normal", "Daily challenge", "Bonus level" });
+            _gameMode.onValueChanged.AddListener(_ => finaliseManager.UpdateDropdownValue());
 
             PlayerLoop.RunFor(0.1f);
         }
@@ -381,6 +472,38 @@ namespace TripleRoyale.Tests
         }
 
         private static bool OverrideModeValid() => DependencyProvider.GetInstanceAsSingle<OverrideModeManager>().IsOverrideModeValidated();
+
+        /// <summary>The game's persistence and level managers, bound and started as GameManager does.</summary>
+        private static void StartLevels()
+        {
+            new GameObject("GameManager").AddComponent<TimeManager>();
+            PSGameUtil.Initialize();
+            Data.Game.Instance.Initialize();
+            DependencyProvider.BindInstanceAsSingle(new SignalBus.SignalBus());
+            DependencyProvider.BindInstanceAsSingle(new Data.Download.ObsaRio.DownloadManager());
+            DependencyProvider.BindInstanceAsSingle(new TripleRoyale.Reward.GameRewardsManager());
+            DependencyProvider.BindInstanceAsSingle(new AttributesManager());
+            System.Threading.Tasks.Task start = DependencyProvider.GetInstanceAsSingle<LevelManager>().Initialize();
+            Assert.True(PlayerLoop.RunUntil(() => start.IsCompleted, 5f));
+            Assert.Null(start.Exception);
+        }
+
+        /// <summary>
+        /// The editor's project: Assets/LocalConfigurations with the given files committed in a git
+        /// repository of its own, and the folders the level tools write to.
+        /// </summary>
+        private void CommitProject(params (string Path, string Text)[] files)
+        {
+            string configs = Path.Combine(_project, "Assets", "LocalConfigurations");
+            foreach (string folder in new[] { "LevelDesignData/ContentId0", "TileLevelDesignData/ContentId0", "BonusLevelDesignData", "BonusLevelGroupData" })
+            {
+                Directory.CreateDirectory(Path.Combine(configs, folder));
+            }
+            foreach (var file in files) File.WriteAllText(Path.Combine(configs, file.Path), file.Text);
+            Git("init -q");
+            Git("add -A");
+            Git("-c user.name=editor -c user.email=editor@example.com commit -qm levels");
+        }
 
         private static void Git(string args)
         {

@@ -413,7 +413,7 @@ namespace TripleRoyale.LevelEditor.FinaliseMode
                 $"Assets/LocalConfigurations/BonusLevelDesignData/Level{fileName.text}ConfigData.json";
             string json = JsonConvert.SerializeObject(bonusLevelConfigData);
             File.WriteAllText(writePath, json);
-            CombineLevelConfigsIntoWeekInfo();
+            ConfigHelperTools.GroupLevelTuningBonusLevels();
         }
         private void NormalLevelWriteToFile(BaseLevelConfigData levelConfigData)
         {
