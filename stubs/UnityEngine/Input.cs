@@ -1,12 +1,17 @@
 // Stand-in for the Unity engine: Input (the legacy input manager). There is no input device here, so no
-// touch, key or mouse button is ever reported pressed.
+// key or mouse button is ever reported pressed, and a touch only when a test feeds one (FeedTouches).
 namespace UnityEngine
 {
     public static class Input
     {
-        public static Touch[] touches => new Touch[0];
+        private static Touch[] _touches = new Touch[0];
 
-        public static int touchCount => 0;
+        public static Touch[] touches => _touches;
+
+        public static int touchCount => _touches.Length;
+
+        /// <summary>Stand-in only: the touches reported from now on, as a device would (none: every finger lifted).</summary>
+        public static void FeedTouches(params Touch[] fed) => _touches = fed;
 
         public static bool multiTouchEnabled { get; set; } = true;
 
@@ -32,10 +37,11 @@ namespace UnityEngine
         public TouchPhase phase { get; set; }
     }
 
-    /// <summary>The phases the game tests for, with Unity's values.</summary>
+    /// <summary>The phases the game tests for and Moved (a fed swipe's middle), with Unity's values.</summary>
     public enum TouchPhase
     {
         Began = 0,
+        Moved = 1,
         Ended = 3
     }
 
