@@ -23,7 +23,6 @@ using TripleRoyale.LevelEditor.OverrideMode;
 using TripleRoyale.LevelEditor.OverrideMode.HardCodedSymbolOverrideEditor;
 using TripleRoyale.LevelEditor.OverrideMode.HiddenSymbolManagerEditor;
 using TripleRoyale.LevelEditor.SymbolMode;
-using TripleRoyale.Tile;
 using TripleRoyale.Tile.Overrides;
 using TripleRoyale.Tile.Overrides.HardCodedSymbol;
 using UnityEngine;
@@ -56,8 +55,7 @@ namespace TripleRoyale.Tests
         {
             Directory.CreateDirectory(_project);
             Directory.SetCurrentDirectory(_project);
-            var loader = new AddressableAssetLoader();
-            DependencyProvider.BindInstanceAsSingle<IAssetProvider>(new AssetProvider(loader, new AddressableAssetDownloader()));
+            DependencyProvider.BindInstanceAsSingle<IAssetProvider>(new AssetProvider(new AddressableAssetLoader(), new AddressableAssetDownloader()));
             DependencyProvider.BindInstanceAsSingle(new LevelManager());
             DependencyProvider.BindInstanceAsSingle(new GameModeManager());
         }
@@ -65,6 +63,10 @@ namespace TripleRoyale.Tests
         public override void Dispose()
         {
             _board?.Dispose();
+            DependencyProvider.UnbindInstanceAsSingle<TripleRoyale.BonusLevels.BonusLevelUtilities>();
+            DependencyProvider.UnbindInstanceAsSingle<Data.Download.DailyChallengeContentDownloader>();
+            DependencyProvider.UnbindInstanceAsSingle<Data.ConfigData.DailyChallengeConfigData.DailyChallengeDataManager>();
+            DependencyProvider.UnbindInstanceAsSingle<NormalChallengeDataManager>();
             DependencyProvider.UnbindInstanceAsSingle<SignalBus.SignalBus>();
             DependencyProvider.UnbindInstanceAsSingle<Data.Download.ObsaRio.DownloadManager>();
             DependencyProvider.UnbindInstanceAsSingle<TripleRoyale.Reward.GameRewardsManager>();
@@ -132,13 +134,9 @@ namespace TripleRoyale.Tests
             Assert.False(_densities.gameObject.activeInHierarchy);
 
             Tap(1, 0, 0);
-            Click(_symbolButton);
+            EnterSymbols(3);
             Assert.True(_densities.gameObject.activeInHierarchy);
-            _symbolsWanted.text = "3";
-            Click(_fillEqually);
-
-            Dictionary<Tiletype, int> counts = SymbolOutput().TileIconCounts;
-            Assert.Equal(new[] { 6, 3, 3 }, counts.Values.OrderByDescending(c => c));
+            Assert.Equal(new[] { 6, 3, 3 }, _board.GetSymbolModeOutput().TileIconCounts.Values.OrderByDescending(c => c));
         }
 
         [Fact]
@@ -461,14 +459,6 @@ namespace TripleRoyale.Tests
             _windowSize.text = "5";
             _affinity.text = "20";
             _seeds.text = "2";
-        }
-
-        private SymbolModeOutput SymbolOutput()
-        {
-            _windowSize.text = "5";
-            _affinity.text = "20";
-            _seeds.text = "2";
-            return _board.GetSymbolModeOutput();
         }
 
         private static bool OverrideModeValid() => DependencyProvider.GetInstanceAsSingle<OverrideModeManager>().IsOverrideModeValidated();
