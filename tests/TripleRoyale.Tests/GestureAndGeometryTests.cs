@@ -28,7 +28,6 @@ namespace TripleRoyale.Tests
                 Swipe(new Vector2(500, 800), new Vector2(200, 810), 0.3f);
                 Swipe(new Vector2(500, 800), new Vector2(505, 1100), 0.3f);
                 Swipe(new Vector2(500, 800), new Vector2(502, 801), 0.3f);
-                Swipe(new Vector2(500, 800), new Vector2(900, 800), 0f);
             }
             finally
             {

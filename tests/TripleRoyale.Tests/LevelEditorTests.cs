@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Data.ConfigData.BaseClasses;
 using Data.ConfigData.BonusLevelsConfigData;
 using Data.ConfigData.NormalChallengeConfigData;
@@ -409,21 +408,11 @@ namespace TripleRoyale.Tests
 
         private static T Set<T>(object target, string field, T value)
         {
-            FieldOf(target, field).SetValue(target, value);
+            GameplayScene.SetField(target, field, value);
             return value;
         }
 
-        private static T Get<T>(object target, string field) => (T)FieldOf(target, field).GetValue(target);
-
-        private static FieldInfo FieldOf(object target, string field)
-        {
-            for (Type type = target.GetType(); type != null; type = type.BaseType)
-            {
-                FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (info != null) return info;
-            }
-            throw new MissingFieldException(target.GetType().Name, field);
-        }
+        private static T Get<T>(object target, string field) => (T)GameplayScene.Field(target, field);
 
         private static void Click(Button button)
         {
