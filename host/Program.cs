@@ -1,6 +1,10 @@
 using System;
 using System.Globalization;
+using System.Reflection;
+using Ads.AdmonAds.Mediation;
 using UnityEngine;
+using UnityEngine.AddressableAssets;
+using UnityEngine.ResourceManagement.AsyncOperations;
 
 namespace TripleRoyale.Host
 {
@@ -33,11 +37,21 @@ namespace TripleRoyale.Host
     {
         public static void Load()
         {
+            AddAdsController();
             var gameManagerObject = new GameObject("GameManager");
             gameManagerObject.AddComponent<PSGameManager>();
             gameManagerObject.AddComponent<Core.GameManager>();
             var notificationObject = new GameObject("GameNotificationController");
             notificationObject.AddComponent<NotificationPackage.GameNotificationController>();
+        }
+
+        /// <summary>The ads controller, with its Android ad network config as the scene serializes it.</summary>
+        public static AdsController AddAdsController()
+        {
+            var adsController = new GameObject("AdsController").AddComponent<AdsController>();
+            AsyncOperationHandle adsConfig = Addressables.LoadAssetAsync<AdNetworkConfigScriptableObject>("AdNetworkConfigScriptableObject");
+            typeof(AdsController).GetField("scriptableObjectAndroid", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(adsController, adsConfig.WaitForCompletion());
+            return adsController;
         }
     }
 }

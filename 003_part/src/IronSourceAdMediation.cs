@@ -514,8 +514,8 @@ public class IronSourceAdMediation : BaseAdMediation
     {
         if (adPlayedAsRewarded)
         {
-            _rewardedAdListener?.OnRewardedVideoAdClosed(adInfo);
             _rewardedAdListener?.OnGrantRewardForVideo();
+            _rewardedAdListener?.OnRewardedVideoAdClosed(adInfo);
         }
         else
         {
@@ -601,11 +601,11 @@ public class IronSourceAdMediation : BaseAdMediation
 
     private void RewardedVideoClosed(IronSourceAdInfo adInfo, bool grantReward)
     {
-        _rewardedAdListener?.OnRewardedVideoAdClosed(adInfo);
         if (grantReward)
         {
             _rewardedAdListener?.OnGrantRewardForVideo();
         }
+        _rewardedAdListener?.OnRewardedVideoAdClosed(adInfo);
     }
 
     private void RewardedVideoLoaded(IronSourceAdInfo adInfo)

@@ -1,10 +1,11 @@
-// Stand-in for the ironSource (LevelPlay) Unity SDK agent: init and every call do nothing, and no ad is ever ready or available unless a test says so through IronSourceStandIn.
+// Stand-in for the ironSource (LevelPlay) Unity SDK agent: init and every call do nothing, and no ad is ever ready or available unless a test says so through IronSourceStandIn, which also ends a shown ad.
 using System.Collections.Generic;
 
 /// <summary>
-/// The SDK's single agent. Nothing is sent anywhere: init, consent, segments, banners and shows
-/// are no-ops, so no ad event ever fires from here. The ready and available checks report what
-/// <see cref="IronSourceStandIn"/> was told, false by default.
+/// The SDK's single agent. Nothing is sent anywhere: init, consent and segments are no-ops. The
+/// ready and available checks report what <see cref="IronSourceStandIn"/> was told, false by
+/// default; a show or a banner load of an available ad puts it on screen, where it stays until
+/// the test ends it through <see cref="IronSourceStandIn"/>.
 /// </summary>
 public class IronSource
 {
@@ -59,20 +60,29 @@ public class IronSource
     {
     }
 
+    /// <summary>An available banner loads and shows at once, announced with onAdLoadedEvent; otherwise nothing happens.</summary>
     public void loadBanner(IronSourceBannerSize size, IronSourceBannerPosition position)
     {
+        if (IronSourceStandIn.BannerAvailable)
+        {
+            IronSourceStandIn.BannerShown = true;
+            IronSourceBannerEvents.RaiseAdLoaded(new IronSourceAdInfo { adUnit = IronSourceAdUnits.BANNER });
+        }
     }
 
     public void displayBanner()
     {
+        IronSourceStandIn.BannerShown = IronSourceStandIn.BannerAvailable;
     }
 
     public void hideBanner()
     {
+        IronSourceStandIn.BannerShown = false;
     }
 
     public void destroyBanner()
     {
+        IronSourceStandIn.BannerShown = false;
     }
 
     public void loadInterstitial()
@@ -84,9 +94,13 @@ public class IronSource
         return IronSourceStandIn.InterstitialReady;
     }
 
-    /// <summary>Does nothing, even when a test made an interstitial ready: no ad opens or closes.</summary>
+    /// <summary>A ready interstitial goes on screen; its events come when the test ends it.</summary>
     public void showInterstitial()
     {
+        if (IronSourceStandIn.InterstitialReady)
+        {
+            IronSourceStandIn.ShownAd = IronSourceAdUnits.INTERSTITIAL;
+        }
     }
 
     public bool isRewardedVideoAvailable()
@@ -94,9 +108,13 @@ public class IronSource
         return IronSourceStandIn.RewardedVideoAvailable;
     }
 
-    /// <summary>Does nothing, even when a test made a rewarded video available: no ad opens, rewards or closes.</summary>
+    /// <summary>An available rewarded video goes on screen; its events come when the test ends it.</summary>
     public void showRewardedVideo()
     {
+        if (IronSourceStandIn.RewardedVideoAvailable)
+        {
+            IronSourceStandIn.ShownAd = IronSourceAdUnits.REWARDED_VIDEO;
+        }
     }
 }
 
@@ -131,7 +149,8 @@ public class IronSourceSegment
 
 /// <summary>
 /// Stand-in only (not an ironSource API): lets a test make ads available, since the stand-in SDK
-/// never loads one. Availability stays until the test changes it; showing an ad does not use it up.
+/// never loads one, and end the ad it shows. Availability stays until the test changes it; showing
+/// an ad does not use it up.
 /// </summary>
 public static class IronSourceStandIn
 {
@@ -139,17 +158,41 @@ public static class IronSourceStandIn
 
     public static bool RewardedVideoAvailable { get; private set; }
 
+    public static bool BannerAvailable { get; private set; }
+
+    /// <summary>True while a banner is on screen.</summary>
+    public static bool BannerShown { get; internal set; }
+
+    /// <summary>The ad unit of the full-screen ad on screen (interstitial or rewardedvideo), null when none.</summary>
+    public static string ShownAd { get; internal set; }
+
+    /// <summary>A fresh SDK, as in a new process: no ad available or on screen, and no one subscribed to its events.</summary>
+    public static void Reset()
+    {
+        InterstitialReady = false;
+        RewardedVideoAvailable = false;
+        BannerAvailable = false;
+        BannerShown = false;
+        ShownAd = null;
+        IronSourceEvents.ClearSubscribers();
+        IronSourceBannerEvents.ClearSubscribers();
+        IronSourceInterstitialEvents.ClearSubscribers();
+        IronSourceRewardedVideoEvents.ClearSubscribers();
+    }
+
     /// <summary>
-    /// Sets what isInterstitialReady and isRewardedVideoAvailable report. An ad made available is
+    /// Sets what isInterstitialReady and isRewardedVideoAvailable report, and whether a banner
+    /// load finds a banner. An ad made available is
     /// announced as the SDK announces a load, with an empty ad info: onAdReadyEvent for the
     /// interstitial, onAdAvailableEvent for the rewarded video; a rewarded video taken away is
     /// announced with onAdUnavailableEvent. The events are raised on the calling thread.
     /// </summary>
-    public static void MakeAdsAvailable(bool interstitial = true, bool rewardedVideo = true)
+    public static void MakeAdsAvailable(bool interstitial = true, bool rewardedVideo = true, bool banner = false)
     {
         bool wasRewardedVideoAvailable = RewardedVideoAvailable;
         InterstitialReady = interstitial;
         RewardedVideoAvailable = rewardedVideo;
+        BannerAvailable = banner;
         if (interstitial)
         {
             IronSourceInterstitialEvents.RaiseAdReady(new IronSourceAdInfo());
@@ -162,5 +205,58 @@ public static class IronSourceStandIn
         {
             IronSourceRewardedVideoEvents.RaiseAdUnavailable();
         }
+    }
+
+    /// <summary>
+    /// Ends the full-screen ad on screen as the SDK reports it, on the calling thread: opened,
+    /// then an impression, then (for a rewarded video watched to the end) rewarded, then closed;
+    /// or, with showFailed, only show failed. Returns false when no ad is on screen.
+    /// </summary>
+    public static bool EndShownAd(bool watchedToTheEnd = true, bool showFailed = false)
+    {
+        string adUnit = ShownAd;
+        ShownAd = null;
+        var adInfo = new IronSourceAdInfo { adUnit = adUnit };
+        if (adUnit == IronSourceAdUnits.INTERSTITIAL)
+        {
+            if (showFailed)
+            {
+                IronSourceInterstitialEvents.RaiseAdShowFailed(new IronSourceError("Show failed"), adInfo);
+                return true;
+            }
+            IronSourceInterstitialEvents.RaiseAdOpened(adInfo);
+            IronSourceInterstitialEvents.RaiseAdShowSucceeded(adInfo);
+            IronSourceEvents.RaiseImpressionDataReady(new IronSourceImpressionData { adUnit = adUnit });
+            IronSourceInterstitialEvents.RaiseAdClosed(adInfo);
+            return true;
+        }
+        if (adUnit == IronSourceAdUnits.REWARDED_VIDEO)
+        {
+            if (showFailed)
+            {
+                IronSourceRewardedVideoEvents.RaiseAdShowFailed(new IronSourceError("Show failed"), adInfo);
+                return true;
+            }
+            IronSourceRewardedVideoEvents.RaiseAdOpened(adInfo);
+            IronSourceEvents.RaiseImpressionDataReady(new IronSourceImpressionData { adUnit = adUnit });
+            if (watchedToTheEnd)
+            {
+                IronSourceRewardedVideoEvents.RaiseAdRewarded(new IronSourcePlacement(), adInfo);
+            }
+            IronSourceRewardedVideoEvents.RaiseAdClosed(adInfo);
+            return true;
+        }
+        return false;
+    }
+
+    /// <summary>An impression of the banner on screen, with the revenue the SDK reports for it; false when no banner is shown.</summary>
+    public static bool RecordBannerImpression(double revenue)
+    {
+        if (!BannerShown)
+        {
+            return false;
+        }
+        IronSourceEvents.RaiseImpressionDataReady(new IronSourceImpressionData { adUnit = IronSourceAdUnits.BANNER, revenue = revenue });
+        return true;
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the ironSource (LevelPlay) Unity SDK callbacks and their data: the static events exist to be subscribed to, but the stand-in SDK raises none of them, except the load announcements that IronSourceStandIn makes when a test asks.
+// Stand-in for the ironSource (LevelPlay) Unity SDK callbacks and their data: the static events exist to be subscribed to; the stand-in SDK raises them only when a test asks through IronSourceStandIn (loads, and the events of a shown ad).
 using System;
 
 /// <summary>Details of one ad as the callbacks report it; every field is empty unless set.</summary>
@@ -46,6 +46,16 @@ public class IronSourcePlacement
 public static class IronSourceEvents
 {
     public static event Action<IronSourceImpressionData> onImpressionDataReadyEvent;
+
+    internal static void RaiseImpressionDataReady(IronSourceImpressionData impressionData)
+    {
+        onImpressionDataReadyEvent?.Invoke(impressionData);
+    }
+
+    internal static void ClearSubscribers()
+    {
+        onImpressionDataReadyEvent = null;
+    }
 }
 
 public static class IronSourceBannerEvents
@@ -56,6 +66,21 @@ public static class IronSourceBannerEvents
     public static event Action<IronSourceAdInfo> onAdScreenPresentedEvent;
     public static event Action<IronSourceAdInfo> onAdScreenDismissedEvent;
     public static event Action<IronSourceAdInfo> onAdLeftApplicationEvent;
+
+    internal static void RaiseAdLoaded(IronSourceAdInfo adInfo)
+    {
+        onAdLoadedEvent?.Invoke(adInfo);
+    }
+
+    internal static void ClearSubscribers()
+    {
+        onAdLoadedEvent = null;
+        onAdLoadFailedEvent = null;
+        onAdClickedEvent = null;
+        onAdScreenPresentedEvent = null;
+        onAdScreenDismissedEvent = null;
+        onAdLeftApplicationEvent = null;
+    }
 }
 
 public static class IronSourceInterstitialEvents
@@ -71,6 +96,37 @@ public static class IronSourceInterstitialEvents
     internal static void RaiseAdReady(IronSourceAdInfo adInfo)
     {
         onAdReadyEvent?.Invoke(adInfo);
+    }
+
+    internal static void RaiseAdOpened(IronSourceAdInfo adInfo)
+    {
+        onAdOpenedEvent?.Invoke(adInfo);
+    }
+
+    internal static void RaiseAdShowSucceeded(IronSourceAdInfo adInfo)
+    {
+        onAdShowSucceededEvent?.Invoke(adInfo);
+    }
+
+    internal static void RaiseAdShowFailed(IronSourceError error, IronSourceAdInfo adInfo)
+    {
+        onAdShowFailedEvent?.Invoke(error, adInfo);
+    }
+
+    internal static void RaiseAdClosed(IronSourceAdInfo adInfo)
+    {
+        onAdClosedEvent?.Invoke(adInfo);
+    }
+
+    internal static void ClearSubscribers()
+    {
+        onAdReadyEvent = null;
+        onAdLoadFailedEvent = null;
+        onAdOpenedEvent = null;
+        onAdClickedEvent = null;
+        onAdShowSucceededEvent = null;
+        onAdShowFailedEvent = null;
+        onAdClosedEvent = null;
     }
 }
 
@@ -92,5 +148,36 @@ public static class IronSourceRewardedVideoEvents
     internal static void RaiseAdUnavailable()
     {
         onAdUnavailableEvent?.Invoke();
+    }
+
+    internal static void RaiseAdOpened(IronSourceAdInfo adInfo)
+    {
+        onAdOpenedEvent?.Invoke(adInfo);
+    }
+
+    internal static void RaiseAdShowFailed(IronSourceError error, IronSourceAdInfo adInfo)
+    {
+        onAdShowFailedEvent?.Invoke(error, adInfo);
+    }
+
+    internal static void RaiseAdRewarded(IronSourcePlacement placement, IronSourceAdInfo adInfo)
+    {
+        onAdRewardedEvent?.Invoke(placement, adInfo);
+    }
+
+    internal static void RaiseAdClosed(IronSourceAdInfo adInfo)
+    {
+        onAdClosedEvent?.Invoke(adInfo);
+    }
+
+    internal static void ClearSubscribers()
+    {
+        onAdOpenedEvent = null;
+        onAdClosedEvent = null;
+        onAdAvailableEvent = null;
+        onAdUnavailableEvent = null;
+        onAdShowFailedEvent = null;
+        onAdRewardedEvent = null;
+        onAdClickedEvent = null;
     }
 }

@@ -62,15 +62,13 @@ namespace Ads.AdmonAds.Mediation
                     GameKey = "ts",
                     RuntimeData = new Dictionary<string, string> {
                         {"amec", RuntimeWrapper.GetRuntimeString("amec")},
-                        {
-                            "ampcb_control##ampcb_var",
-                            RuntimeWrapper.GetRuntimeString("ampcb_control##ampcb_var")
-                        },
+                        {"ampcb_control", RuntimeWrapper.GetRuntimeString("ampcb_control")},
+                        {"ampcb_var", RuntimeWrapper.GetRuntimeString("ampcb_var")},
                         {"aapsev", RuntimeWrapper.GetRuntimeString("aapsev")},
                     },
                     ExperimentData = new Dictionary<string, int> {
                         {"admon_is", ExperimentWrapper.Instance.GetChosenVariant("admon_is")},
-                        {"admon_w2e_caching", ExperimentWrapper.Instance.GetChosenVariant("admon_w2e_caching")}
+                        {"admon_rv_caching", ExperimentWrapper.Instance.GetChosenVariant("admon_w2e_caching")}
                     }
                 }
             };

@@ -44,9 +44,10 @@ namespace Ads.AdmonAds.RewardedAds {
             // events.
             ResetListeners();
             _adListeners.OnRewardedVideoAdShowFailedEvent += onAdWatchFailed;
-            // A close also calls the failure callback. A finished watch can therefore fire both
-            // the success and the failure callback, in whatever order the SDK reports them.
+            // A close without a grant is a failed watch. The mediation grants before it reports
+            // the close, and a grant clears these handlers, so a finished watch is only a success.
             _adListeners.OnRewardedVideoAdClosedEvent += onAdWatchFailed;
+            _adListeners.OnGrantRewardForVideoEvent += ResetListeners;
             _adListeners.OnGrantRewardForVideoEvent += onAdWatchSuccessful;
         }
 
