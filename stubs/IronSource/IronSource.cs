@@ -1,5 +1,6 @@
 // Stand-in for the ironSource (LevelPlay) Unity SDK agent: init and every call do nothing, and no ad is ever ready or available unless a test says so through IronSourceStandIn, which also ends a shown ad.
 using System.Collections.Generic;
+using System.Threading;
 
 /// <summary>
 /// The SDK's single agent. Nothing is sent anywhere: init, consent and segments are no-ops. The
@@ -60,13 +61,26 @@ public class IronSource
     {
     }
 
-    /// <summary>An available banner loads and shows at once, announced with onAdLoadedEvent; otherwise nothing happens.</summary>
+    /// <summary>
+    /// An available banner shows, and its load is announced with onAdLoadedEvent as the SDK calls
+    /// back: later, through the SynchronizationContext current here (at once without one). With no
+    /// banner available nothing happens.
+    /// </summary>
     public void loadBanner(IronSourceBannerSize size, IronSourceBannerPosition position)
     {
-        if (IronSourceStandIn.BannerAvailable)
+        if (!IronSourceStandIn.BannerAvailable)
         {
-            IronSourceStandIn.BannerShown = true;
-            IronSourceBannerEvents.RaiseAdLoaded(new IronSourceAdInfo { adUnit = IronSourceAdUnits.BANNER });
+            return;
+        }
+        IronSourceStandIn.BannerShown = true;
+        void Loaded() => IronSourceBannerEvents.RaiseAdLoaded(new IronSourceAdInfo { adUnit = IronSourceAdUnits.BANNER });
+        if (SynchronizationContext.Current != null)
+        {
+            SynchronizationContext.Current.Post(_ => Loaded(), null);
+        }
+        else
+        {
+            Loaded();
         }
     }
 

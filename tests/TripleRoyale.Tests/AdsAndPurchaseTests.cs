@@ -1,15 +1,18 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Threading.Tasks;
 using Ads;
 using Ads.AdmonAds.InterstitialAds;
 using common_infra.Unity;
 using Data.Download.ObsaRio;
 using Managers;
+using Newtonsoft.Json.Linq;
 using ObsaRio.AssetManagement;
 using ObsaRio.AssetManagement.AddressableAssetManagement;
 using ObsaRio.DependencyManagement;
 using Serialization;
+using Signals;
 using TripleRoyale.Host;
 using TripleRoyale.Reward;
 using UnityEngine;
@@ -42,7 +45,7 @@ namespace TripleRoyale.Tests
             new GameObject(nameof(NativeCallbackHandler), typeof(NativeCallbackHandler));
             Data.Game.Instance.Initialize();
             _savedExperiments = ExperimentWrapper.Instance.SaveContent(0);
-            _savedRuntimes = RuntimeWrapper.Instance.SaveContent(0);
+            _savedRuntimes = new JSONObject(RuntimeWrapper.Instance.SaveContent(0).Print());
             DependencyProvider.BindInstanceAsSingle(new GameRewardsManager());
             DependencyProvider.BindInstanceAsSingle(new AttributesManager());
             LevelManager levelManager = DependencyProvider.BindInstanceAsSingle(new LevelManager());
@@ -104,6 +107,15 @@ namespace TripleRoyale.Tests
             return DependencyProvider.BindInstanceAsSingle(new GameAdsManager());
         }
 
+        /// <summary>The home screen in focus, as the screen manager leaves it once the screen has opened.</summary>
+        private static void FocusHomeScreen()
+        {
+            var screenManager = new GameObject("ScreenManager").AddComponent<PSScreenManager>();
+            var homeScreenObject = new GameObject("HomeScreen");
+            homeScreenObject.SetActive(false);
+            screenManager.Focus = homeScreenObject.AddComponent<TripleRoyale.HomeScreen.HomeScreen>();
+        }
+
         [Fact]
         public void ARewardedAdWatchedToTheEndGrantsOnceAndReportsNoFailure()
         {
@@ -114,12 +126,117 @@ namespace TripleRoyale.Tests
             Assert.True(ads.IsRewardedAdEligible());
             ads.TrySurfaceRewardedAds(() => granted++, () => failed++);
             Assert.Equal(IronSourceAdUnits.REWARDED_VIDEO, IronSourceStandIn.ShownAd);
+            // The mediation grants only a close that comes at least five seconds into the watch.
             PlayerLoop.Speed = 1f;
             PlayerLoop.RunFor(5.5f);
             IronSourceStandIn.EndShownAd();
 
             Assert.Equal(1, granted);
             Assert.Equal(0, failed);
+        }
+
+        [Fact]
+        public void ARewardedAdNotAvailableOrSkippedReportsAFailureAndGrantsNothing()
+        {
+            GameAdsManager ads = StartAds();
+            int granted = 0, failed = 0;
+
+            Assert.False(ads.IsRewardedAdEligible());
+            ads.TrySurfaceRewardedAds(() => granted++, () => failed++);
+            Assert.Null(IronSourceStandIn.ShownAd);
+            Assert.Equal(1, failed);
+
+            IronSourceStandIn.MakeAdsAvailable(interstitial: false);
+            ads.TrySurfaceRewardedAds(() => granted++, () => failed++);
+            IronSourceStandIn.EndShownAd(watchedToTheEnd: false);
+
+            Assert.Equal(0, granted);
+            Assert.Equal(2, failed);
+        }
+
+        [Fact]
+        public void WithTheGamesCachingExperimentTheInterstitialPlaysAsTheRewardedAdAndGrantsOnce()
+        {
+            GameAdsManager ads = StartAds("admon_w2e_caching:1:100:1:1:[0.00,1.00]");
+            IronSourceStandIn.MakeAdsAvailable();
+            int granted = 0, failed = 0;
+
+            // Both ads are ready at the same price: with caching on, the interstitial wins.
+            ads.TrySurfaceRewardedAds(() => granted++, () => failed++);
+            Assert.Equal(IronSourceAdUnits.INTERSTITIAL, IronSourceStandIn.ShownAd);
+            IronSourceStandIn.EndShownAd();
+
+            Assert.Equal(1, granted);
+            Assert.Equal(0, failed);
+        }
+
+        [Fact]
+        public void AnInterstitialShowsOnlyPastTheUnlockLevelAndTheCooldownAndTheFlowGoesOnAfterIt()
+        {
+            GameAdsManager ads = StartAds();
+            IronSourceStandIn.MakeAdsAvailable(rewardedVideo: false);
+            int goneOn = 0, closed = 0;
+
+            // A new player is below the unlock level: no ad, and the flow goes on at once.
+            ads.TrySurfaceInterstitialAd(InterstitialAdsTransition.LevelWin, () => goneOn++, () => closed++);
+            Assert.Null(IronSourceStandIn.ShownAd);
+            Assert.Equal(1, goneOn);
+
+            SetRuntimes("inul,1;iacool,0;");
+            ads.TrySurfaceInterstitialAd(InterstitialAdsTransition.LevelWin, () => goneOn++, () => closed++);
+            Assert.Equal(IronSourceAdUnits.INTERSTITIAL, IronSourceStandIn.ShownAd);
+            IronSourceStandIn.EndShownAd();
+            Assert.Equal(1, closed);
+
+            // The next ad waits for two more games, however little time has passed.
+            IronSourceStandIn.MakeAdsAvailable(rewardedVideo: false);
+            Assert.False(ads.IsInterstitialAdEligible(InterstitialAdsTransition.LevelWin));
+            var signalBus = DependencyProvider.GetInstanceAsSingle<SignalBus.SignalBus>();
+            signalBus.Fire(new GameBoardSignals.SignalGamePlayStarted());
+            signalBus.Fire(new GameBoardSignals.SignalGamePlayStarted());
+            Assert.True(ads.IsInterstitialAdEligible(InterstitialAdsTransition.LevelWin));
+        }
+
+        [Fact]
+        public void TheBannerShowsPastItsUnlockLevelAndHides()
+        {
+            GameAdsManager ads = StartAds();
+            FocusHomeScreen();
+            IronSourceStandIn.MakeAdsAvailable(false, false, banner: true);
+
+            ads.TryShowBannerAds();
+            Assert.False(IronSourceStandIn.BannerShown);
+
+            SetRuntimes("bul,1;");
+            ads.TryShowBannerAds();
+            PlayerLoop.Step();
+            Assert.True(IronSourceStandIn.BannerShown);
+
+            ads.TryHideBannerAd();
+            Assert.False(IronSourceStandIn.BannerShown);
+        }
+
+        [Fact]
+        public void ThePriceCeilingRuntimesTheGameSendsPickTheSegmentsBucketForTheBannerCpm()
+        {
+            // The ad config a previous session stored: the segment's price-ceiling buckets.
+            File.WriteAllText(Path.Combine(Application.persistentDataPath, "mediationConfig.dat"),
+                "{\"MediationConfig\":{\"lastFetchAt\":" + PSUtil.GetCurrentTimestamp() +
+                ",\"mcr\":{\"ironSourceAds\":[[{\"d\":[\"default\"],\"pcV2\":[\"0to100\",\"100to200\",\"200plus\"]}]]}}}");
+            // The control runtime is for variant 1; the variant runtime is for variant 0 (this
+            // user's) from the first day on, after one impression, over the last impression.
+            SetRuntimes("ampcb_control,1:2:100:100;ampcb_var,0:0:1:1;bul,1;");
+            GameAdsManager ads = StartAds();
+            FocusHomeScreen();
+            IronSourceStandIn.MakeAdsAvailable(false, false, banner: true);
+            ads.TryShowBannerAds();
+            PlayerLoop.Step();
+
+            Assert.True(IronSourceStandIn.RecordBannerImpression(0.0015));
+
+            JObject saved = JObject.Parse(File.ReadAllText(Path.Combine(Application.persistentDataPath, "mediationData.dat")));
+            JObject priceCeiling = JObject.Parse((string)saved["priceCeiling"]);
+            Assert.Equal("100to200", (string)priceCeiling["currentCpmBucket"]);
         }
     }
 }
