@@ -1,5 +1,6 @@
 // Stand-in for the obsolete UnityEngine.WWW / WWWForm: no request leaves the machine; every request ends,
-// a frame later, with the connection error "Cannot connect to destination host".
+// a frame later, with the connection error "Cannot connect to destination host", unless a test lets the
+// connectivity ping answer (NetworkStandIn).
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -18,19 +19,20 @@ namespace UnityEngine
         {
         }
 
-        /// <summary>Starts the request: it fails when the SynchronizationContext current here runs the posted completion; with no context at once.</summary>
+        /// <summary>Starts the request: it fails (an answered ping ends) when the SynchronizationContext current here runs the posted completion; with no context at once.</summary>
         public WWW(string url, WWWForm form)
         {
             Url = url;
             Form = form;
             SynchronizationContext context = SynchronizationContext.Current;
+            Action end = form == null && NetworkStandIn.PingsAnswered ? Answer : Fail;
             if (context != null)
             {
-                context.Post(_ => Fail(), null);
+                context.Post(_ => end(), null);
             }
             else
             {
-                Fail();
+                end();
             }
         }
 
@@ -59,6 +61,21 @@ namespace UnityEngine
             _error = UnityWebRequest.ConnectionErrorText;
             _isDone = true;
         }
+
+        private void Answer()
+        {
+            _isDone = true;
+        }
+    }
+
+    /// <summary>
+    /// Stand-in only (not a Unity API), for tests: a device with a network. While PingsAnswered is
+    /// on, a WWW request without a form (the game's connectivity ping) ends without an error and
+    /// with nothing received; every other request still fails. Off unless a test turns it on.
+    /// </summary>
+    public static class NetworkStandIn
+    {
+        public static bool PingsAnswered { get; set; }
     }
 
     public class WWWForm

@@ -1,20 +1,25 @@
-using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
-using Ads;
+using System;
 using Ads.AdmonAds.InterstitialAds;
+using Ads;
 using common_infra.Unity;
+using Core;
 using Data.Download.ObsaRio;
+using Data.Persistence.PersistenceManagers;
+using Economy.IAPResources;
 using Managers;
 using Newtonsoft.Json.Linq;
-using ObsaRio.AssetManagement;
 using ObsaRio.AssetManagement.AddressableAssetManagement;
+using ObsaRio.AssetManagement;
 using ObsaRio.DependencyManagement;
 using Serialization;
 using Signals;
 using TripleRoyale.Host;
+using TripleRoyale.Powerup;
 using TripleRoyale.Reward;
+using UnityEngine.Purchasing;
 using UnityEngine;
 using Xunit;
 
@@ -237,6 +242,105 @@ namespace TripleRoyale.Tests
             JObject saved = JObject.Parse(File.ReadAllText(Path.Combine(Application.persistentDataPath, "mediationData.dat")));
             JObject priceCeiling = JObject.Parse((string)saved["priceCeiling"]);
             Assert.Equal("100to200", (string)priceCeiling["currentCpmBucket"]);
+        }
+    }
+
+    public class PurchaseTests : GameServicesTest
+    {
+        private const string UndoPack = "com.tileroyale.game.undo_small";
+
+        private readonly List<string> _succeeded = new List<string>();
+        private readonly List<string> _failed = new List<string>();
+
+        public override void Dispose()
+        {
+            NetworkStandIn.PingsAnswered = false;
+            DependencyProvider.UnbindInstanceAsSingle<IAPManager>();
+            DependencyProvider.UnbindInstanceAsSingle<DelayedDependencyBinder>();
+            DependencyProvider.UnbindInstanceAsSingle<PowerUpManager>();
+            base.Dispose();
+        }
+
+        /// <summary>
+        /// The store as the game's start binds it for a returning player, on a device with a
+        /// network, and the power-ups of the gameplay screen whose popups sell them.
+        /// </summary>
+        private IAPManager StartStore()
+        {
+            var powerUpViewObject = new GameObject("PowerupViewManager");
+            powerUpViewObject.SetActive(false);
+            DependencyProvider.BindInstanceAsSingle(new PowerUpManager(powerUpViewObject.AddComponent<PowerupViewManager>()));
+            DependencyProvider.BindInstanceAsSingle(new DelayedDependencyBinder()).BindDelayedDependencies();
+            var iapManager = DependencyProvider.GetInstanceAsSingle<IAPManager>();
+            Assert.True(PlayerLoop.RunUntil(iapManager.IsInitialized, 5f));
+            NetworkStandIn.PingsAnswered = true;
+            Assert.True(PlayerLoop.RunUntil(() => ConnectionWrapper.IsInternetConnected(false), 5f));
+            return iapManager;
+        }
+
+        /// <summary>The button of the out-of-power-up popup: the product id built from its template for a power-up type.</summary>
+        private void Buy(IAPManager iapManager, string productId)
+        {
+            iapManager.OnPurchaseClicked(productId, "iap_oop", _succeeded.Add, _failed.Add);
+            PlayerLoop.RunFor(0.5f);
+        }
+
+        private static int Count(PowerUpType powerUpType)
+        {
+            return DependencyProvider.GetInstanceAsSingle<InventoryDataManager>().GetInventoryCountForPowerUp(powerUpType);
+        }
+
+        [Fact]
+        public void APurchaseTheStoreApprovesGrantsTheBundleOnceAndIsSaved()
+        {
+            IAPManager iapManager = StartStore();
+            int undo = Count(PowerUpType.Undo), shuffle = Count(PowerUpType.Shuffle);
+            string productId = string.Format("com.tileroyale.game.{0}_small", PowerUpType.Undo).ToLower();
+
+            PurchasingStandIn.ApproveNextPurchase(productId);
+            Buy(iapManager, productId);
+
+            Assert.Equal(new[] { productId }, _succeeded);
+            Assert.Empty(_failed);
+            Assert.Equal(undo + 3, Count(PowerUpType.Undo));
+            Assert.Equal(shuffle, Count(PowerUpType.Shuffle));
+            Assert.True(DependencyProvider.GetInstanceAsSingle<GameStateManager>().GetPayerStatus());
+            JSONObject saved = new JSONObject(Data.Game.Instance.SaveContent(0).Print());
+            Data.Game.Instance.RestoreContent(saved, 0);
+            Assert.Equal(undo + 3, Count(PowerUpType.Undo));
+        }
+
+        [Fact]
+        public void APurchaseTheStoreLeavesUnpaidOrThatIsNoProductGrantsNothing()
+        {
+            IAPManager iapManager = StartStore();
+            int undo = Count(PowerUpType.Undo);
+
+            Buy(iapManager, UndoPack);
+            Buy(iapManager, "com.tileroyale.game.undo_huge");
+
+            Assert.Empty(_succeeded);
+            Assert.Equal(new[] { UndoPack, "product_invalid" }, _failed);
+            Assert.Equal(undo, Count(PowerUpType.Undo));
+            Assert.False(DependencyProvider.GetInstanceAsSingle<GameStateManager>().GetPayerStatus());
+        }
+
+        [Fact]
+        public void TheStoreSellsOnePackPerPowerUpAndTheSpecialPacksApart()
+        {
+            IAPManager iapManager = StartStore();
+
+            List<IAPBundle> powerUpPacks = iapManager.GetBundlesForType(IAPBundle.BundleType.PowerUp);
+            List<IAPBundle> specialPacks = iapManager.GetBundlesForType(IAPBundle.BundleType.Special);
+
+            foreach (PowerUpType powerUpType in new[] { PowerUpType.Undo, PowerUpType.Shuffle, PowerUpType.Wand })
+            {
+                IAPBundle pack = powerUpPacks.Find(b => b.ProductId == string.Format("com.tileroyale.game.{0}_small", powerUpType).ToLower());
+                Assert.NotNull(pack);
+                Assert.Single(pack.Contents);
+            }
+            Assert.NotEmpty(specialPacks);
+            Assert.All(specialPacks, pack => Assert.True(pack.Contents.Count > 1));
         }
     }
 }
