@@ -270,7 +270,7 @@ namespace TripleRoyale.Tests
             var powerUpViewObject = new GameObject("PowerupViewManager");
             powerUpViewObject.SetActive(false);
             DependencyProvider.BindInstanceAsSingle(new PowerUpManager(powerUpViewObject.AddComponent<PowerupViewManager>()));
-            DependencyProvider.BindInstanceAsSingle(new DelayedDependencyBinder()).BindDelayedDependencies();
+            Await(DependencyProvider.BindInstanceAsSingle(new DelayedDependencyBinder()).BindDelayedDependencies());
             var iapManager = DependencyProvider.GetInstanceAsSingle<IAPManager>();
             Assert.True(PlayerLoop.RunUntil(iapManager.IsInitialized, 5f));
             NetworkStandIn.PingsAnswered = true;
