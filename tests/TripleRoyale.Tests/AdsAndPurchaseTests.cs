@@ -1,9 +1,8 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
-using System;
-using Ads.AdmonAds.InterstitialAds;
 using Ads;
+using Ads.AdmonAds.InterstitialAds;
 using common_infra.Unity;
 using Core;
 using Data.Download.ObsaRio;
@@ -11,16 +10,16 @@ using Data.Persistence.PersistenceManagers;
 using Economy.IAPResources;
 using Managers;
 using Newtonsoft.Json.Linq;
-using ObsaRio.AssetManagement.AddressableAssetManagement;
 using ObsaRio.AssetManagement;
+using ObsaRio.AssetManagement.AddressableAssetManagement;
 using ObsaRio.DependencyManagement;
 using Serialization;
 using Signals;
 using TripleRoyale.Host;
 using TripleRoyale.Powerup;
 using TripleRoyale.Reward;
-using UnityEngine.Purchasing;
 using UnityEngine;
+using UnityEngine.Purchasing;
 using Xunit;
 
 namespace TripleRoyale.Tests
@@ -102,6 +101,12 @@ namespace TripleRoyale.Tests
 
     public class AdsTests : GameServicesTest
     {
+        public override void Dispose()
+        {
+            DependencyProvider.UnbindInstanceAsSingle<GameAdsManager>();
+            base.Dispose();
+        }
+
         /// <summary>The boot scene's ads controller, then GameAdsManager as InitializeGameDependencies binds it.</summary>
         private static GameAdsManager StartAds(params string[] experiments)
         {
@@ -256,6 +261,7 @@ namespace TripleRoyale.Tests
         {
             NetworkStandIn.PingsAnswered = false;
             DependencyProvider.UnbindInstanceAsSingle<IAPManager>();
+            DependencyProvider.UnbindInstanceAsSingle<TripleRoyale.GoldenTileEvent.GoldenTileEventManager>();
             DependencyProvider.UnbindInstanceAsSingle<DelayedDependencyBinder>();
             DependencyProvider.UnbindInstanceAsSingle<PowerUpManager>();
             base.Dispose();
@@ -278,7 +284,7 @@ namespace TripleRoyale.Tests
             return iapManager;
         }
 
-        /// <summary>The button of the out-of-power-up popup: the product id built from its template for a power-up type.</summary>
+        /// <summary>A buy button of the out-of-power-up popups, as they call the store.</summary>
         private void Buy(IAPManager iapManager, string productId)
         {
             iapManager.OnPurchaseClicked(productId, "iap_oop", _succeeded.Add, _failed.Add);
