@@ -23,9 +23,20 @@ public class EncryptionUtil
         // Get the item at current index from all keys map
         var keyPair = PSConstants.ENCRYPTION_KEY_IV_MAP.ElementAt((int) keyID);
 
+        byte[] iv;
+        try
+        {
+            iv = Convert.FromBase64String(keyPair.Value);
+        }
+        catch (FormatException ex)
+        {
+            PSGameUtil.LoggerError(nameof(EncryptionUtil), $"Encrypt keyID: {keyID} has an IV that is not Base64: {ex.Message}");
+            return null;
+        }
+
         // Initialize keys and send back to description
         var exportKeyMap = new KeyValuePair<byte[], byte[]>(Encoding.UTF8.GetBytes(keyPair.Key),
-            Convert.FromBase64String(keyPair.Value));
+            iv);
 
         return EncryptData(dataToEncrypt, exportKeyMap);
     }

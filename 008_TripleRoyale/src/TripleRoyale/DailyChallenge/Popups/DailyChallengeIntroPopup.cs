@@ -181,7 +181,7 @@ namespace TripleRoyale.DailyChallenge.Popups
 
         private async Task LoadStickerView()
         {
-            _stickerView = await _dailyChallengeAssetProvider.GetPrefab<GameObject>("StickerUnlockBackground", viewHolder);
+            _stickerView = await _dailyChallengeAssetProvider.GetPrefab("StickerUnlockBackground", viewHolder);
         }
 
         public void OnLetsGoButtonClicked()
