@@ -53,6 +53,7 @@ namespace TripleRoyale.Tests
             new GameObject(nameof(NativeCallbackHandler), typeof(NativeCallbackHandler));
             root.AddComponent<ConnectionWrapper>();
             root.AddComponent<TimeManager>();
+            new GameObject("ScreenManager").AddComponent<PSScreenManager>();
             SetTime(now);
             // A first start, as in a fresh process: the saved-data singleton begins empty.
             typeof(Data.Game).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
@@ -65,6 +66,22 @@ namespace TripleRoyale.Tests
             Levels = DependencyProvider.BindInstanceAsSingle(new LevelManager());
             DependencyProvider.BindInstanceAsSingle(new GameModeManager());
             Await(Levels.Initialize());
+        }
+
+        /// <summary>Forgets the managers a start binds, so a later start waits for its own.</summary>
+        public override void Dispose()
+        {
+            DependencyProvider.UnbindInstanceAsSingle<Core.DelayedDependencyBinder>();
+            DependencyProvider.UnbindInstanceAsSingle<TripleRoyale.GoldenTileEvent.GoldenTileEventManager>();
+            DependencyProvider.UnbindInstanceAsSingle<TripleRoyale.Leaderboard.LeaderboardManager>();
+            DependencyProvider.UnbindInstanceAsSingle<BonusLevelUtilities>();
+            DependencyProvider.UnbindInstanceAsSingle<BonusLevelsGameDataManager>();
+            DependencyProvider.UnbindInstanceAsSingle<DailyChallengeUtilities>();
+            DependencyProvider.UnbindInstanceAsSingle<DailyChallengeDataManager>();
+            DependencyProvider.UnbindInstanceAsSingle<Data.ConfigData.NormalChallengeConfigData.NormalChallengeDataManager>();
+            DependencyProvider.UnbindInstanceAsSingle<GameModeManager>();
+            DependencyProvider.UnbindInstanceAsSingle<LevelManager>();
+            base.Dispose();
         }
 
         /// <summary>The game's own clock, set as its time cheat does.</summary>

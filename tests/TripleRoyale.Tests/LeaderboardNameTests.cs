@@ -1,11 +1,15 @@
 using System.Linq;
+using AdvancedInputFieldPlugin;
 using Data.Persistence.Blob.BlobData.Player;
 using Data.Persistence.PersistenceManagers;
 using ObsaRio.DependencyManagement;
 using TripleRoyale.GameBoard;
 using TripleRoyale.Leaderboard;
+using TripleRoyale.Popup.LeaderBoard;
 using TripleRoyale.Tile;
 using UnityEngine;
+using Utils;
+using WELREREN;
 using Xunit;
 using static Signals.GameBoardSignals;
 
@@ -77,6 +81,46 @@ namespace TripleRoyale.Tests
         {
             SetTime(timestamp);
             PlayerLoop.RunFor(1.1f);
+        }
+    }
+
+    public class PlayerNameTests : GameModeTest
+    {
+        [Fact]
+        public void ANameIsRefusedWithItsErrorCodeUnlessItIsThreeToFifteenLettersOrDigitsThenItIsKeptAndSaved()
+        {
+            Assert.Equal(PlayerNameErrorCode.NameTooShort, PlayerNameChecker.IsNameCorrect("Al", 3, 15));
+            Assert.Equal(PlayerNameErrorCode.NameTooLong, PlayerNameChecker.IsNameCorrect("Abcdefghijklmnop", 3, 15));
+            Assert.Equal(PlayerNameErrorCode.NameSpecialCharacter, PlayerNameChecker.IsNameCorrect("Ava_2", 3, 15));
+            Assert.Equal(PlayerNameErrorCode.NameSpecialCharacter, PlayerNameChecker.IsNameCorrect("Zoë", 3, 15));
+            Assert.Equal(PlayerNameErrorCode.Success, PlayerNameChecker.IsNameCorrect("Abcdefghijklmno", 3, 15));
+
+            StartGame(Noon);
+            var names = DependencyProvider.GetInstanceAsSingle<GameStateManager>();
+            names.SetPlayerName("Player1");
+            DependencyProvider.BindInstanceAsSingle(new LeaderboardManager());
+            // The name entry popup's prefab: the popup and the parts its fields refer to.
+            var popup = GameplayScene.Wire(new GameObject("LeaderboardNameEntryPopup").AddComponent<LeaderboardNameEntryPopup>(), 0);
+            bool entered = false;
+            popup.Initialize(new System.Action<bool>(ok => entered = ok));
+            var input = (AdvancedInputField)GameplayScene.Field(popup, "inputField");
+            var warning = (WELRERENText)GameplayScene.Field(popup, "warningMessage");
+
+            foreach (var (name, message) in new[] { ("Al", "Not enough characters."), ("Abcdefghijklmnop", "Character limit exceeded."), ("Ava 2", "Please use only Alpha-numerics.") })
+            {
+                input.Text = name;
+                popup.ChangeName();
+                Assert.Equal(message, warning.text);
+                Assert.Equal("Player1", names.GetPlayerName());
+            }
+            Assert.False(entered);
+
+            input.Text = " Ava2026 ";
+            popup.ChangeName();
+            Assert.True(entered);
+            Assert.Equal("Ava2026", names.GetPlayerName());
+            string saved = Data.Game.Instance.SaveContent(0).Print();
+            Assert.Contains("Ava2026", PSUtil.UnescapeJsonString(saved));
         }
     }
 }
