@@ -15,7 +15,9 @@ using Serialization;
 using Tickables;
 using common_infra.Unity;
 using TripleRoyale.BonusLevels;
+using TripleRoyale.DailyChallenge.Popups;
 using TripleRoyale.DailyChallenge.Utilities;
+using UnityEngine.AddressableAssets;
 using TripleRoyale.GameBoard;
 using TripleRoyale.Powerup;
 using TripleRoyale.Reward;
@@ -175,6 +177,23 @@ namespace TripleRoyale.Tests
             Assert.Equal(undo + 1, PowerUps(PowerUpType.Undo));
             Levels.TryGrantRewardOnLevelComplete(1, 3);
             Assert.Equal(undo + 1, PowerUps(PowerUpType.Undo));
+        }
+
+        [Fact]
+        public void TheNewStickerPopupKeepsTheStickerViewItLoadsAndReleasesItOnClose()
+        {
+            StartGame(Noon, "daily_challenge");
+            AddressablesContent.RegisterPrefab("StickerUnlockBackground", new GameObject("StickerUnlockBackground"));
+            var popup = GameplayScene.Wire(new GameObject("DailyChallengeIntroPopup").AddComponent<DailyChallengeIntroPopup>(), 0);
+            var holder = (Transform)GameplayScene.Field(popup, "viewHolder");
+
+            popup.Initialize(IntroType.NextStickerOnOutro, "outro", "gameplay", false, null);
+            Assert.True(RunUntil(() => holder.childCount == 1));
+            GameObject sticker = holder.GetChild(0).gameObject;
+            popup.OutroAnimation(null);
+            PlayerLoop.RunFor(2f);
+
+            Assert.True(sticker == null, "the sticker view was not released");
         }
     }
 
