@@ -66,6 +66,7 @@ namespace TripleRoyale.Sagamap
                 return;
             }
             
+            _viewSource = (string) parameters[0];
             playButton.transform.localScale = Vector3.one;
         }
 

@@ -1,0 +1,234 @@
+using System.Collections.Generic;
+using System.Reflection;
+using System.Threading.Tasks;
+using Ads;
+using common_infra.Unity;
+using Core;
+using Data.Download.ObsaRio;
+using Managers;
+using Notifications;
+using ObsaRio.AssetManagement;
+using ObsaRio.AssetManagement.AddressableAssetManagement;
+using ObsaRio.AudioManagement;
+using ObsaRio.DependencyManagement;
+using Serialization;
+using Tickables;
+using TripleRoyale.DailyLoginReward;
+using TripleRoyale.Leaderboard;
+using TripleRoyale.LoadingScreen.BaseClasses;
+using TripleRoyale.OverLap;
+using TripleRoyale.Reward;
+using TripleRoyale.Tutorial;
+using UnityEngine;
+using UnityEngine.Audio;
+using Xunit;
+
+namespace TripleRoyale.Tests
+{
+    /// <summary>
+    /// The game as GameManager joins it after the saved data is read, in-process: its services, the
+    /// game blobs and the managers InitializeGameDependencies binds, in that order. Screens are left
+    /// out: a test builds the objects of the one it drives. Experiments and runtime values are set
+    /// through the wrappers' own restore calls and put back at the end.
+    /// </summary>
+    public abstract class MetaGameTest : EngineTest
+    {
+        private string _savedExperiments;
+
+        protected MetaGameTest()
+        {
+            PlayerLoop.Speed = float.PositiveInfinity;
+        }
+
+        public override void Dispose()
+        {
+            if (_savedExperiments != null)
+            {
+                ExperimentWrapper.Instance.RestoreContent(new JSONObject(_savedExperiments));
+                SetRuntime();
+            }
+            base.Dispose();
+        }
+
+        protected static T Get<T>() => DependencyProvider.GetInstanceAsSingle<T>();
+
+        /// <summary>A fresh install: GameManager's services, empty game blobs, the game's managers.</summary>
+        protected void StartGame()
+        {
+            PSGameUtil.Initialize();
+            var gameObject = new GameObject("GameManager");
+            DependencyProvider.BindInstanceAsSingle<IOverLapHandler>(new OverlapHandlerUsingMaths());
+            DependencyProvider.BindInstanceAsSingle(new SignalBus.SignalBus());
+            var loader = DependencyProvider.BindInstanceAsSingle<IAssetLoader>(new AddressableAssetLoader());
+            var downloader = DependencyProvider.BindInstanceAsSingle<IAssetDownloader>(new AddressableAssetDownloader());
+            DependencyProvider.BindInstanceAsSingle<IAssetProvider>(new AssetProvider(loader, downloader));
+            DependencyProvider.BindInstanceAsSingle(new DownloadManager());
+            DependencyProvider.BindInstanceAsSingle<IJSONSerializer>(new NewtonsoftSerializer());
+            DependencyProvider.BindInstanceAsSingle<ITickablesRegistrar>(new TickablesRegistrar());
+            DependencyProvider.BindInstanceAsSingle(new LoadingScreenPrefabProvider());
+            new GameObject(nameof(NativeCallbackHandler), typeof(NativeCallbackHandler));
+            DependencyProvider.BindInstanceAsSingle(new GameObject(nameof(CoroutineExecutor), typeof(CoroutineExecutor)).GetComponent<CoroutineExecutor>());
+            gameObject.AddComponent<ConnectionWrapper>();
+            gameObject.AddComponent<TimeManager>();
+            _savedExperiments ??= ExperimentWrapper.Instance.SaveContent().Print();
+            new GameObject("GameNotificationController").AddComponent<NotificationPackage.GameNotificationController>();
+            PlayerLoop.Step();
+            typeof(Data.Game).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            Data.Game.Instance.Initialize();
+            Await(BindGameManagers());
+        }
+
+        /// <summary>The player leaves and comes back: the game blob as saved, read into a new process's managers.</summary>
+        protected void Restart()
+        {
+            string saved = Data.Game.Instance.SaveContent(0).Print();
+            PlayerLoop.Reset();
+            StartGame();
+            Data.Game.Instance.RestoreContent(new JSONObject(saved), 0);
+            Await(BindGameManagers());
+        }
+
+        private static async Task BindGameManagers()
+        {
+            var provider = Get<IAssetProvider>();
+            await provider.PreloadAssetsAsync<AudioMixer>("game_start");
+            await provider.PreloadAssetsAsync<AudioClip>("game_start");
+            DependencyProvider.BindInstanceAsSingle<IAudioPlayerFacade>(new AudioPlayerFacade(provider, "Master"));
+            DependencyProvider.BindInstanceAsSingle(new GameRewardsManager());
+            DependencyProvider.BindInstanceAsSingle(new AttributesManager());
+            var levelManager = DependencyProvider.BindInstanceAsSingle(new LevelManager());
+            DependencyProvider.BindInstanceAsSingle(new GameModeManager());
+            await levelManager.Initialize();
+            DependencyProvider.BindInstanceAsSingle(new GameNotifications());
+            DependencyProvider.BindInstanceAsSingle(new GameAdsManager());
+            DependencyProvider.BindInstanceAsSingle(new AudioManager());
+            await DependencyProvider.BindInstanceAsSingle(new TutorialManager()).Initialize();
+            DependencyProvider.BindInstanceAsSingle(new DailyLoginRewardManager());
+            DependencyProvider.BindInstanceAsSingle(new LeaderboardManager());
+        }
+
+        protected static void Await(Task task)
+        {
+            Assert.True(PlayerLoop.RunUntil(() => task.IsCompleted, 10f), "the task did not end");
+            task.GetAwaiter().GetResult();
+        }
+
+        /// <summary>Puts the player in a variant of an experiment as the experiment wrapper restores it.</summary>
+        protected void SetExperiment(string name, int variant)
+        {
+            var weights = new string[variant + 1];
+            for (int i = 0; i <= variant; i++) weights[i] = i == variant ? "1.00" : "0.00";
+            Experiment experiment = Experiment.DecodeFromConfig($"{name}:1:100:1:1:[{string.Join(",", weights)}]");
+            experiment.AllocateVariant();
+            JSONObject saved = ExperimentWrapper.Instance.SaveContent();
+            var map = PSUtil.ConvertStringToStringDictionary(saved.GetField("arr").str);
+            map[name] = experiment.Serialise();
+            saved.SetField("arr", PSUtil.ConvertAnyDictToString(map));
+            ExperimentWrapper.Instance.RestoreContent(saved);
+        }
+
+        /// <summary>Replaces the runtime values with these key/value pairs, as the runtime wrapper restores them.</summary>
+        protected static void SetRuntime(params (string key, string value)[] values)
+        {
+            var runtime = new JSONObject();
+            foreach (var (key, value) in values) runtime.AddField(key, value);
+            var saved = new JSONObject();
+            saved.AddField("runtime", runtime);
+            saved.AddField("lastUpdate", "1");
+            saved.AddField("lastSyncStart", "0");
+            saved.AddField("lastSync", "0");
+            RuntimeWrapper.Instance.RestoreContent(saved, 0);
+        }
+
+        /// <summary>Moves the game's clock by whole days, as the time cheat does.</summary>
+        protected static void PassDays(int days)
+        {
+            TimeManager.Instance.UpdateTime(PSUtil.GetCurrentTimestamp() + days * 86400L, true);
+        }
+
+        /// <summary>
+        /// The screen manager as GameManager adds it, on the UISystem prefab's canvases, with the
+        /// given screen in focus (the screen the popups open over).
+        /// </summary>
+        protected static PSScreenManager StartScreens(WellaLor.BaseScreen focus = null)
+        {
+            var uiSystem = Prefab<WellaLor.UISystem>("UISystem");
+            uiSystem.screenCamera = uiSystem.gameObject.AddComponent<Camera>();
+            uiSystem.popupCanvas = uiSystem.tweenedCanvas = uiSystem.unstrechedTweenedCanvas = uiSystem.transform;
+            uiSystem.unstrechedPopupCanvas = uiSystem.transitionCanvas = uiSystem.toasterCanvas = uiSystem.transform;
+            uiSystem.gameObject.SetActive(true);
+            var screenManager = new GameObject("ScreenManager").AddComponent<PSScreenManager>();
+            PlayerLoop.Step();
+            screenManager.Initialize();
+            screenManager.Focus = focus;
+            return screenManager;
+        }
+
+        /// <summary>
+        /// A prefab the Addressables stand-in serves under its key: an inactive object holding the
+        /// component, so nothing of it runs until an instance is made.
+        /// </summary>
+        protected static T Prefab<T>(string key) where T : Component
+        {
+            var gameObject = new GameObject(key);
+            gameObject.SetActive(false);
+            var component = gameObject.AddComponent<T>();
+            if (component is common_infra.Unity.UI.ScreenManager.Engine.PopupScreen)
+            {
+                Wire(component, "baseScreenData", new common_infra.Unity.UI.ScreenManager.Engine.PopupScreenData(1));
+            }
+            UnityEngine.AddressableAssets.AddressablesContent.RegisterPrefab(key, gameObject);
+            return component;
+        }
+
+        /// <summary>A child object holding the component, as a prefab nests it.</summary>
+        protected static T Child<T>(Component parent, string name = null) where T : Component
+        {
+            var gameObject = new GameObject(name ?? typeof(T).Name);
+            gameObject.transform.SetParent(parent.transform);
+            return gameObject.AddComponent<T>();
+        }
+
+        /// <summary>An animation sequencer as the prefab serializes it: no steps, its events in place.</summary>
+        protected static DoTweenAnimationSequencer Sequencer(Component parent, string name)
+        {
+            var sequencer = Child<DoTweenAnimationSequencer>(parent, name);
+            sequencer.tweenAnimation = new List<TweenAnimationSequence>();
+            sequencer.onStart = new UnityEngine.Events.UnityEvent();
+            sequencer.onPlay = new UnityEngine.Events.UnityEvent();
+            sequencer.onUpdate = new UnityEngine.Events.UnityEvent();
+            sequencer.onComplete = new UnityEngine.Events.UnityEvent();
+            return sequencer;
+        }
+
+        /// <summary>The live instance of a popup or screen the screen manager opened.</summary>
+        protected static T Shown<T>() where T : Component
+        {
+            foreach (T candidate in Object.FindObjectsOfType<T>())
+            {
+                if (candidate.gameObject.activeInHierarchy) return candidate;
+            }
+            return null;
+        }
+
+        /// <summary>Runs frames until the screen manager has opened a T, and gives it.</summary>
+        protected static T WaitFor<T>() where T : Component
+        {
+            Assert.True(PlayerLoop.RunUntil(() => Shown<T>() != null, 5f), typeof(T).Name + " was not opened");
+            return Shown<T>();
+        }
+
+        /// <summary>Sets a serialized field as the prefab would hold it.</summary>
+        protected static T Wire<T>(T component, string field, object value) where T : Object
+        {
+            FieldInfo info = null;
+            for (var type = component.GetType(); info == null && type != null; type = type.BaseType)
+            {
+                info = type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+            }
+            Assert.NotNull(info);
+            info.SetValue(component, value);
+            return component;
+        }
+    }
+}
