@@ -211,6 +211,33 @@ namespace TripleRoyale.Tests
             return null;
         }
 
+        /// <summary>A button with its image, label, press tweens and an empty profile, as the prefab holds it.</summary>
+        protected static TripleRoyale.Common_UI.ButtonController.ImageTextButtonController ImageTextButton(Component parent, string name)
+        {
+            var controller = Child<TripleRoyale.Common_UI.ButtonController.ImageTextButtonController>(parent, name);
+            controller.button = Child<TripleRoyale.Common_UI.WELRERENButton>(controller);
+            Wire(controller, "tweenSequence", new List<Utils.RuntimeScriptableObject.SerializableKeyValuePair<string, DoTweenAnimationSequencer>>());
+            Wire(controller, "imageBase", Child<WELREREN.WELRERENImage>(controller));
+            Wire(controller, "label", Child<WELREREN.WELRERENText>(controller));
+            Wire(controller, "buttonDownTween", Child<TweenAnimation>(controller, "down"));
+            Wire(controller, "buttonUpTween", Child<TweenAnimation>(controller, "up"));
+            var empty = new List<Utils.RuntimeScriptableObject.SerializableKeyValuePair<string, TripleRoyale.Common_UI.ButtonController.ImageTextButtonView>>();
+            Wire(controller, "profile", new TripleRoyale.Common_UI.ButtonController.ImageTextButtonProfile
+            {
+                activeProfile = empty, disableProfile = empty, deactivatedProfile = empty
+            });
+            return controller;
+        }
+
+        /// <summary>
+        /// The connection the game keeps for a minute after a ping answers (the stand-in's pings
+        /// never answer, so the game is offline otherwise).
+        /// </summary>
+        protected static void GoOnline()
+        {
+            Wire(Object.FindObjectOfType<ConnectionWrapper>(), "isInternetConnected", true);
+        }
+
         /// <summary>Runs frames until the screen manager has opened a T, and gives it.</summary>
         protected static T WaitFor<T>() where T : Component
         {

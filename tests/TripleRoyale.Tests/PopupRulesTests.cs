@@ -3,6 +3,12 @@ using Managers;
 using TripleRoyale.Common_UI;
 using TripleRoyale.DailyLoginReward;
 using TripleRoyale.DailyLoginReward.Popup;
+using TripleRoyale.ForceUpdate;
+using TripleRoyale.LLPScene;
+using TripleRoyale.Popup;
+using TripleRoyale.Popup.RateUs;
+using TripleRoyale.Reward;
+using WELREREN;
 using TripleRoyale.Powerup;
 using TripleRoyale.Sagamap;
 using UnityEngine;
@@ -13,7 +19,7 @@ namespace TripleRoyale.Tests
     public class DailyLoginRewardTests : MetaGameTest
     {
         /// <summary>The popup's prefab: its header, progress bar and one gift box.</summary>
-        private static void BuildDailyLoginRewardPopup()
+        internal static void BuildDailyLoginRewardPopup()
         {
             var popup = Prefab<DailyLoginRewardPopup>("DailyLoginRewardPopup");
             Wire(popup, "headerText1", Child<WELREREN.WELRERENText>(popup));
@@ -21,12 +27,27 @@ namespace TripleRoyale.Tests
             Wire(popup, "popupIn", Sequencer(popup, "in"));
             Wire(popup, "popupOut", Sequencer(popup, "out"));
             Wire(popup, "dailyLoginRewardProgressBar", Wire(Child<DailyLoginRewardProgressBar>(popup), "dailyLoginRewardProgressBarData", new List<DailyLoginProgressSlotViewHandler>()));
-            var giftBox = Child<GiftBox>(popup);
-            Wire(giftBox, "lid", Child<RectTransform>(giftBox, "lid").transform);
-            Wire(popup, "giftBoxes", new List<GiftBox> { giftBox });
+            var giftBoxes = new List<GiftBox>();
+            for (int i = 0; i < 3; i++)
+            {
+                var giftBox = Child<GiftBox>(popup);
+                foreach (string field in new[] { "boxStaticAnimation", "giftBoxFadeIn", "giftBoxFadeOut", "giftBoxJumpIn", "giftBoxOpen" })
+                {
+                    Wire(giftBox, field, Sequencer(giftBox, field));
+                }
+                foreach (string field in new[] { "boxBase", "lid", "openLid" })
+                {
+                    Wire(giftBox, field, Child<RectTransform>(giftBox, field).transform);
+                }
+                Wire(giftBox, "startPos", Child<RectTransform>(popup, "start").transform);
+                Wire(giftBox, "endPos", Child<RectTransform>(popup, "end").transform);
+                Wire(giftBox, "giftBoxRayParticle", Child<ParticleSystem>(giftBox));
+                giftBoxes.Add(giftBox);
+            }
+            Wire(popup, "giftBoxes", giftBoxes);
         }
 
-        private static int PowerUps()
+        internal static int PowerUps()
         {
             var inventory = Get<Data.Persistence.PersistenceManagers.InventoryDataManager>();
             return inventory.GetInventoryCountForPowerUp(PowerUpType.Undo) + inventory.GetInventoryCountForPowerUp(PowerUpType.Shuffle) +
@@ -68,6 +89,51 @@ namespace TripleRoyale.Tests
             Assert.True(ClaimToday());
             Assert.Equal(1, manager.GetDailyLoginRewardStreak());
             Assert.Equal(powerUps + 3, PowerUps());
+        }
+    }
+
+    public class AutoPopupTests : MetaGameTest
+    {
+        private static void BuildForceUpdatePopup()
+        {
+            var popup = Prefab<ForceUpdatePopup>("ForceUpdatePopup");
+            Wire(popup, "header", Child<WELRERENText>(popup));
+            Wire(popup, "popupIn", Sequencer(popup, "in"));
+            Wire(popup, "popupOut", Sequencer(popup, "out"));
+            Wire(popup, "closeButton", Child<WELRERENButton>(popup));
+            Wire(popup, "updateButton", ImageTextButton(popup, "update"));
+        }
+
+        [Fact]
+        public void TheUpdatePopupComesBeforeTheDailyRewardAndARewardReachesTheInventory()
+        {
+            StartGame();
+            SetExperiment("dlr", 1);
+            SetRuntime(("mbv", "5:0"));
+            Get<LevelManager>().GameCheatLevelToJump(7);
+            BuildForceUpdatePopup();
+            DailyLoginRewardTests.BuildDailyLoginRewardPopup();
+            StartScreens(Prefab<SagamapScreen>("SagamapScreen"));
+            GoOnline();
+            int surfaced = 0;
+
+            new AutoPopupManager(() => surfaced++).SurfaceAutoPopup();
+            var update = WaitFor<ForceUpdatePopup>();
+            PlayerLoop.RunFor(0.5f);
+            Assert.Equal(1, surfaced);
+            Assert.Null(Shown<DailyLoginRewardPopup>());
+            update.ClosePopup();
+            PlayerLoop.RunFor(0.5f);
+
+            // The next landing that day: the update waits out its cool-down, the day's reward shows.
+            new AutoPopupManager(() => surfaced++).SurfaceAutoPopup();
+            WaitFor<DailyLoginRewardPopup>();
+            Assert.Null(Shown<ForceUpdatePopup>());
+            Assert.Equal(2, surfaced);
+
+            int powerUps = DailyLoginRewardTests.PowerUps();
+            Get<GameRewardsManager>().GrantReward(new GameReward(GameRewardType.WAND, 2), "earn", "chapter");
+            Assert.Equal(powerUps + 2, DailyLoginRewardTests.PowerUps());
         }
     }
 }
