@@ -136,4 +136,68 @@ namespace TripleRoyale.Tests
             Assert.Equal(powerUps + 2, DailyLoginRewardTests.PowerUps());
         }
     }
+
+    public class UpdateAndRateUsRuleTests : MetaGameTest
+    {
+        /// <summary>What the update popup records when it shows.</summary>
+        private static void UpdatePopupShown()
+        {
+            var attributes = Get<AttributesManager>();
+            attributes.ForceUpdatePopupSurfacingCount++;
+            attributes.LastSeenForceUpdatePopup = PSUtil.GetAbsoluteDayFromEpoch();
+        }
+
+        [Fact]
+        public void ASoftUpdateIsAskedForAgainOnlyAfterItsCoolDownAndAHardUpdateAlways()
+        {
+            StartGame();
+            SetRuntime(("mbv", "5:0"));
+            Assert.Equal(new[] { false, false }, new ForceUpdateManager().IsUpdateAvailable());
+
+            GoOnline();
+            Assert.Equal(new[] { true, false }, new ForceUpdateManager().IsUpdateAvailable());
+            UpdatePopupShown();
+            Assert.False(new ForceUpdateManager().IsUpdateAvailable()[0]);
+            PassDays(2);
+            GoOnline();
+            Assert.False(new ForceUpdateManager().IsUpdateAvailable()[0]);
+            PassDays(1);
+            GoOnline();
+            Assert.True(new ForceUpdateManager().IsUpdateAvailable()[0]);
+
+            SetRuntime(("mbv", "5:3"));
+            UpdatePopupShown();
+            Assert.Equal(new[] { false, true }, new ForceUpdateManager().IsUpdateAvailable());
+            SetRuntime(("mbv", "0:0"));
+            Assert.Equal(new[] { false, false }, new ForceUpdateManager().IsUpdateAvailable());
+        }
+
+        [Fact]
+        public void RateUsAsksAfterThreeWinsFromItsRuntimeUnlockLevelOnDayOneThenAfterItsGaps()
+        {
+            StartGame();
+            SetExperiment("rateUs", 1);
+            SetRuntime(("rtul", "5"));
+            GoOnline();
+            var levels = Get<LevelManager>();
+            var gameState = Get<Data.Persistence.PersistenceManagers.GameStateManager>();
+            levels.GameCheatLevelToJump(4);
+            PassDays(1);
+            GoOnline();
+            for (int i = 0; i < 3; i++) levels.IncrementLevelsWonInCurrentSession();
+            Assert.False(new RateUsPopupSurfaceManager().ShouldShowRateUsPopup());
+
+            levels.GameCheatLevelToJump(5);
+            Assert.True(new RateUsPopupSurfaceManager().ShouldShowRateUsPopup());
+            gameState.SetAppearanceTimeStamp();
+            gameState.IncrementAppearanceCount();
+            Assert.False(new RateUsPopupSurfaceManager().ShouldShowRateUsPopup());
+            PassDays(3);
+            GoOnline();
+            Assert.True(new RateUsPopupSurfaceManager().ShouldShowRateUsPopup());
+
+            gameState.SetPlayerRatingAsDone();
+            Assert.False(new RateUsPopupSurfaceManager().ShouldShowRateUsPopup());
+        }
+    }
 }
