@@ -107,9 +107,24 @@ namespace TripleRoyale.Tests
             DependencyProvider.BindInstanceAsSingle(new LeaderboardManager());
         }
 
+        /// <summary>
+        /// Runs frames until the condition holds, for at most ten real seconds: file reads finish on
+        /// other threads, at their own pace, while frames run unpaced.
+        /// </summary>
+        protected static bool RunUntil(System.Func<bool> condition)
+        {
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            while (!condition())
+            {
+                if (clock.Elapsed.TotalSeconds > 10) return false;
+                PlayerLoop.Step();
+            }
+            return true;
+        }
+
         protected static void Await(Task task)
         {
-            Assert.True(PlayerLoop.RunUntil(() => task.IsCompleted, 10f), "the task did not end");
+            Assert.True(RunUntil(() => task.IsCompleted), "the task did not end");
             task.GetAwaiter().GetResult();
         }
 
@@ -241,7 +256,7 @@ namespace TripleRoyale.Tests
         /// <summary>Runs frames until the screen manager has opened a T, and gives it.</summary>
         protected static T WaitFor<T>() where T : Component
         {
-            Assert.True(PlayerLoop.RunUntil(() => Shown<T>() != null, 5f), typeof(T).Name + " was not opened");
+            Assert.True(RunUntil(() => Shown<T>() != null), typeof(T).Name + " was not opened");
             return Shown<T>();
         }
 
