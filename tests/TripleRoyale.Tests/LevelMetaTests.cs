@@ -76,4 +76,35 @@ namespace TripleRoyale.Tests
             Assert.Null(Object.FindObjectOfType<OverlapStyleTutorialPopup>());
         }
     }
+
+    public class CheatTests : EngineTest
+    {
+        /// <summary>The cheats popup's prefab, its panel of cheats inside it.</summary>
+        private static void RegisterCheatsPopup()
+        {
+            var popup = GameplayScene.Build<Popup.CheatsPopup>("CheatPopup");
+            GameplayScene.Build<Cheats.GameCheats>("Cheats", popup.transform);
+            AddressablesContent.RegisterPrefab("CheatPopup", popup.gameObject);
+        }
+
+        [Fact]
+        public void TheJumpToLevelCheatWinsTheLevelsBeforeItAndOpensTheLevel()
+        {
+            GameplayScene.Start(RegisterCheatsPopup);
+            GameplayScene.Screen.OpenCheat();
+            Assert.True(GameplayScene.RunUntilRealTime(() => Object.FindObjectOfType<Cheats.GameCheats>() != null, 10f));
+            var cheats = Object.FindObjectOfType<Cheats.GameCheats>();
+            ((TMPro.TMP_InputField)GameplayScene.Field(cheats, "levelToJumpTo")).text = "4";
+
+            cheats.JumpToLevel();
+            Assert.True(GameplayScene.RunUntilRealTime(() => Object.FindObjectOfType<Cheats.GameCheats>() == null, 10f));
+            GameplayScene.WaitForPlay();
+
+            var levels = DependencyProvider.GetInstanceAsSingle<Managers.LevelManager>();
+            Assert.Equal(4, levels.GetCurrentLevel());
+            Assert.True(levels.IsLevelWon(1, 1));
+            Assert.True(levels.IsLevelWon(2, 3));
+            Assert.False(levels.IsLevelWon(2, 4));
+        }
+    }
 }
