@@ -1,6 +1,7 @@
 using System.Linq;
 using Data.Persistence.PersistenceManagers;
 using ObsaRio.DependencyManagement;
+using TripleRoyale.GameBoard;
 using TripleRoyale.Tutorial;
 using TripleRoyale.Tutorial.OverlayStylePopup;
 using UnityEngine;
@@ -105,6 +106,73 @@ namespace TripleRoyale.Tests
             Assert.True(levels.IsLevelWon(1, 1));
             Assert.True(levels.IsLevelWon(2, 3));
             Assert.False(levels.IsLevelWon(2, 4));
+        }
+    }
+
+    public class StreakTests : MetaGameTest
+    {
+        private static void RegisterStreakPrefabs()
+        {
+            var view = GameplayScene.Build<Streak.StreakViewController>("StreakViewController");
+            // One colour per streak level.
+            GameplayScene.SetField(view, "effectColours", Enumerable.Repeat(Color.white, 5).ToList());
+            AddressablesContent.RegisterPrefab("StreakViewController", view.gameObject);
+            AddressablesContent.RegisterPrefab("ZenPointHolder", GameplayScene.Build<Streak.ZenGarden.ZenPointHolder>("ZenPointHolder").gameObject);
+            AddressablesContent.RegisterPrefab("ZenPoint", GameplayScene.Build<Streak.ZenGarden.ZenPoint>("ZenPoint").gameObject);
+            AddressablesContent.RegisterPrefab("ZenPointCount", GameplayScene.Build<Streak.ZenGarden.ZenPointCount>("ZenPointCount").gameObject);
+        }
+
+        private static int StreakCount() => (int)GameplayScene.Field(Get<Streak.StreakSystemManager>(), "_streakCount");
+
+        /// <summary>Plays the next moves until the level has made this many matches.</summary>
+        private static void PlayUntilMatches(int matches)
+        {
+            while (GameplayScene.Registry.GetNumberOfMatchesDoneInLevel() < matches)
+            {
+                GameplayScene.Tap(GameplayScene.NextMove());
+            }
+        }
+
+        [Fact]
+        public void TheStreakGrowsWithMatchesEndsOnALossAndItsZenPointsAreBankedAndSavedOnAWin()
+        {
+            GameplayScene.Start(RegisterStreakPrefabs);
+            GameplayScene.SetExperiment("streak_system", 2);
+            SetRuntime(("st", "30"));
+            GameplayScene.PlayUpToLevel(2);
+            var zen = Get<Streak.ZenGarden.ZenGardenManager>();
+
+            PlayUntilMatches(1);
+            Assert.Equal(1, StreakCount());
+            Assert.Equal(1, zen.GetZenPointsScored());
+            PlayUntilMatches(2);
+            Assert.Equal(2, StreakCount());
+            Assert.Equal(3, zen.GetZenPointsScored());
+
+            GameplayScene.PlayToEnd();
+            PlayerLoop.RunFor(3f);
+            int scored = zen.GetZenPointsScored();
+            Assert.Equal(0, StreakCount());
+            Assert.Equal(scored, Get<Managers.AttributesManager>().ZenPoints);
+
+            // The next level: a match starts a streak, a full rack loses and ends it.
+            GameplayScene.Next();
+            PlayUntilMatches(1);
+            Assert.Equal(1, StreakCount());
+            TileRegistry registry = GameplayScene.Registry;
+            while (registry.GetTilesOfTileRack().Count < 7)
+            {
+                var rack = registry.GetTilesOfTileRack().GroupBy(t => t.Tiletype).ToDictionary(g => g.Key, g => g.Count());
+                GameplayScene.Tap(registry.GetPlayableTilesInPlayArea()
+                    .Where(t => !rack.TryGetValue(t.GetTileType(), out int n) || n < 2)
+                    .OrderBy(t => rack.TryGetValue(t.GetTileType(), out int n) ? n : 0).First());
+            }
+            PlayerLoop.RunFor(3f);
+            Assert.False(GameplayScene.IsPlaying());
+            Assert.Equal(0, StreakCount());
+
+            PlayerLoop.Shutdown();
+            Assert.Equal(scored, (int)GameplayScene.SavedBlob("PLAY")["a"]["zp"]);
         }
     }
 }
