@@ -29,7 +29,7 @@ namespace TripleRoyale.Tests
         }
     }
 
-    public class TutorialTests : EngineTest
+    public class TutorialTests : MetaGameTest
     {
         /// <summary>The tutorial's prefabs: its overlay camera and popup, and raycasters on the canvases it blocks.</summary>
         private static void RegisterTutorialPrefabs()
@@ -78,7 +78,7 @@ namespace TripleRoyale.Tests
         }
     }
 
-    public class CheatTests : EngineTest
+    public class CheatTests : MetaGameTest
     {
         /// <summary>The cheats popup's prefab, its panel of cheats inside it.</summary>
         private static void RegisterCheatsPopup()
@@ -173,6 +173,73 @@ namespace TripleRoyale.Tests
 
             PlayerLoop.Shutdown();
             Assert.Equal(scored, (int)GameplayScene.SavedBlob("PLAY")["a"]["zp"]);
+        }
+    }
+
+    public class LandingScreenTests : MetaGameTest
+    {
+        /// <summary>
+        /// The landing screens' prefabs (saga map with its node paths, home screen) and the landing
+        /// scene's manager; their scene is "Any", so it is not loaded.
+        /// </summary>
+        private static void RegisterLandingScreens()
+        {
+            var path = GameplayScene.Build<Sagamap.SagamapNodePath>("SagamapNodePath");
+            GameplayScene.SetField(path, "nodeViewHandlers", Enumerable.Range(0, 5)
+                .Select(i => GameplayScene.Build<Sagamap.SagamapNodeViewHandler>("node" + i, path.transform)).ToList());
+            var saga = GameplayScene.Build<Sagamap.SagamapScreen>("SagamapScreen");
+            ((BaseScreenData)GameplayScene.Field(saga, "baseScreenData")).sceneName = "Any";
+            var parameters = (Sagamap.SagamapNodeParams)GameplayScene.Field(GameplayScene.Field(saga, "sagamapScrollView"), "_Params");
+            parameters.ItemPrefab = (RectTransform)path.transform;
+            AddressablesContent.RegisterPrefab("SagamapScreen", saga.gameObject);
+            AddressablesContent.RegisterPrefab("CloudSeparator", GameplayScene.Build<Sagamap.SagamapCloudSeparatorViewHandler>("CloudSeparator").gameObject);
+            AddressablesContent.RegisterPrefab("pf_Hamster", GameplayScene.Build<Mascot.MascotManager>("pf_Hamster").gameObject);
+            AddressablesContent.RegisterPrefab("pf_Trunk", GameplayScene.Build<SpriteRenderer>("pf_Trunk").gameObject);
+            AddressablesContent.RegisterPrefab("NodeGiftBox", GameplayScene.Build<Sagamap.SagamapNodeGiftBoxHandler>("NodeGiftBox").gameObject);
+            var home = GameplayScene.Build<HomeScreen.HomeScreen>("Homescreen");
+            ((BaseScreenData)GameplayScene.Field(home, "baseScreenData")).sceneName = "Any";
+            AddressablesContent.RegisterPrefab("Homescreen", home.gameObject);
+            GameplayScene.Build<LLPScene.LLPSceneManager>("LLPSceneManager", new GameObject("LLPScene").transform);
+        }
+
+        /// <summary>The state a screen's state machine is in.</summary>
+        private static object State(object screen, string machine)
+        {
+            object stateMachine = GameplayScene.Field(screen, machine);
+            return stateMachine == null ? null : GameplayScene.Field(GameplayScene.Field(stateMachine, "<Machine>k__BackingField"), "_currentState");
+        }
+
+        private static Sagamap.SagamapNodeState NodeState(int level) =>
+            (Sagamap.SagamapNodeState)GameplayScene.Field(Object.FindObjectsOfType<Sagamap.SagamapNodeViewHandler>().Single(n => n.Index == level), "_nodeState");
+
+        [Fact]
+        public void AReturningPlayerLandsOnTheSagaMapWithNodesFromProgressionOrOnTheHomeScreen()
+        {
+            GameplayScene.Start(RegisterLandingScreens);
+            GameplayScene.PlayToEnd();
+            PlayerLoop.RunFor(3f);
+            PlayerLoop.Shutdown();
+            PlayerLoop.Reset();
+
+            // A returning player is not sent into a level: the start opens the landing screen.
+            Assert.Throws<System.TimeoutException>(() => GameplayScene.Start(RegisterLandingScreens));
+            var saga = Object.FindObjectOfType<Sagamap.SagamapScreen>();
+            Assert.NotNull(saga);
+            Assert.Equal("game_launch", GameplayScene.Field(saga, "_viewSource"));
+            Assert.Equal(Sagamap.States.SagamapInitialized, State(saga, "_stateMachine"));
+            Assert.True(((Sagamap.SagamapScrollView)GameplayScene.Field(saga, "sagamapScrollView")).Parameters.ScrollEnabled);
+            Assert.Equal(Sagamap.SagamapNodeState.Completed, NodeState(1));
+            Assert.Equal(Sagamap.SagamapNodeState.Active, NodeState(2));
+            Assert.Equal(Sagamap.SagamapNodeState.MileStone, NodeState(3));
+            Assert.Equal(Sagamap.SagamapNodeState.Locked, NodeState(4));
+
+            GameplayScene.SetExperiment("llpscreen", 1);
+            PSScreenManager.ShowLLPScreen("settings");
+            Assert.True(GameplayScene.RunUntilRealTime(() => Object.FindObjectOfType<HomeScreen.HomeScreen>() is HomeScreen.HomeScreen home
+                && HomeScreen.HomeScreenStates.SagaMapInitialized.Equals(State(home, "_homeScreenStateMachine")), 10f));
+            var progress = (DS.CommonUI.CurrentMaxSlider)GameplayScene.Field(Object.FindObjectOfType<HomeScreen.HomeScreen>(), "progressBar");
+            Assert.Equal(1f, progress.CurrentProgress);
+            Assert.Equal(3f, progress.MaxProgress);
         }
     }
 }

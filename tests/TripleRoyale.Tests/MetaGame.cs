@@ -34,10 +34,31 @@ namespace TripleRoyale.Tests
     public abstract class MetaGameTest : EngineTest
     {
         private string _savedExperiments;
+        private bool _runtimeChanged;
 
         protected MetaGameTest()
         {
             PlayerLoop.Speed = float.PositiveInfinity;
+            ForgetEarlierStarts();
+        }
+
+        /// <summary>
+        /// As in a fresh process: the game's static singletons and events hold nothing of an earlier
+        /// start in this process (whose objects the engine's reset destroys).
+        /// </summary>
+        private static void ForgetEarlierStarts()
+        {
+            foreach (System.Type type in typeof(PSJobManager).Assembly.GetTypes())
+            {
+                if (type.IsGenericTypeDefinition) continue;
+                foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+                {
+                    if ((field.FieldType == type || typeof(System.Delegate).IsAssignableFrom(field.FieldType)) && !field.IsInitOnly && !field.IsLiteral)
+                    {
+                        field.SetValue(null, null);
+                    }
+                }
+            }
         }
 
         public override void Dispose()
@@ -45,9 +66,13 @@ namespace TripleRoyale.Tests
             if (_savedExperiments != null)
             {
                 ExperimentWrapper.Instance.RestoreContent(new JSONObject(_savedExperiments));
-                SetRuntime();
+            }
+            if (_runtimeChanged)
+            {
+                RestoreRuntime();
             }
             base.Dispose();
+            ForgetEarlierStarts();
         }
 
         protected static T Get<T>() => DependencyProvider.GetInstanceAsSingle<T>();
@@ -73,7 +98,6 @@ namespace TripleRoyale.Tests
             _savedExperiments ??= ExperimentWrapper.Instance.SaveContent().Print();
             new GameObject("GameNotificationController").AddComponent<NotificationPackage.GameNotificationController>();
             PlayerLoop.Step();
-            typeof(Data.Game).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             Data.Game.Instance.Initialize();
             Await(BindGameManagers());
         }
@@ -83,6 +107,7 @@ namespace TripleRoyale.Tests
         {
             string saved = Data.Game.Instance.SaveContent(0).Print();
             PlayerLoop.Reset();
+            ForgetEarlierStarts();
             StartGame();
             Data.Game.Instance.RestoreContent(new JSONObject(saved), 0);
             Await(BindGameManagers());
@@ -143,7 +168,13 @@ namespace TripleRoyale.Tests
         }
 
         /// <summary>Replaces the runtime values with these key/value pairs, as the runtime wrapper restores them.</summary>
-        protected static void SetRuntime(params (string key, string value)[] values)
+        protected void SetRuntime(params (string key, string value)[] values)
+        {
+            _runtimeChanged = true;
+            RestoreRuntime(values);
+        }
+
+        private static void RestoreRuntime(params (string key, string value)[] values)
         {
             var runtime = new JSONObject();
             foreach (var (key, value) in values) runtime.AddField(key, value);
