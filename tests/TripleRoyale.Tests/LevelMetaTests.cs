@@ -84,7 +84,10 @@ namespace TripleRoyale.Tests
         private static void RegisterCheatsPopup()
         {
             var popup = GameplayScene.Build<Popup.CheatsPopup>("CheatPopup");
-            GameplayScene.Build<Cheats.GameCheats>("Cheats", popup.transform);
+            var cheats = GameplayScene.Build<Cheats.GameCheats>("Cheats", popup.transform);
+            var label = new GameObject("deviceTimeButtonText");
+            label.transform.SetParent(cheats.transform, false);
+            GameplayScene.SetField(cheats, "deviceTimeButtonText", label.AddComponent<TMPro.TextMeshProUGUI>());
             AddressablesContent.RegisterPrefab("CheatPopup", popup.gameObject);
         }
 
