@@ -55,7 +55,7 @@ namespace TripleRoyale.Tests
         }
 
         /// <summary>Asks for today's reward; when the popup opens, opens its gift box and closes it.</summary>
-        private static bool ClaimToday()
+        internal static bool ClaimToday()
         {
             if (!Get<DailyLoginRewardManager>().TryClaimDailyLoginReward()) return false;
             var popup = WaitFor<DailyLoginRewardPopup>();
@@ -89,6 +89,33 @@ namespace TripleRoyale.Tests
             Assert.True(ClaimToday());
             Assert.Equal(1, manager.GetDailyLoginRewardStreak());
             Assert.Equal(powerUps + 3, PowerUps());
+        }
+    }
+
+    public class DailyLoginRewardRuleTests : MetaGameTest
+    {
+        [Fact]
+        public void TheSeventhDayAddsTheBonusAndTheWeekStartsAgainAndNothingBeforeLevelSix()
+        {
+            StartGame();
+            SetExperiment("dlr", 1);
+            DailyLoginRewardTests.BuildDailyLoginRewardPopup();
+            StartScreens(Prefab<SagamapScreen>("SagamapScreen"));
+            var manager = Get<DailyLoginRewardManager>();
+            Get<LevelManager>().GameCheatLevelToJump(5);
+            Assert.False(manager.TryClaimDailyLoginReward());
+            Get<LevelManager>().GameCheatLevelToJump(6);
+            int powerUps = DailyLoginRewardTests.PowerUps();
+
+            for (int day = 1; day <= 7; day++)
+            {
+                Assert.True(DailyLoginRewardTests.ClaimToday());
+                PassDays(1);
+            }
+
+            // Days one to four give one item, days five to seven two, and the seventh adds one of each power-up.
+            Assert.Equal(powerUps + 4 + 6 + 3, DailyLoginRewardTests.PowerUps());
+            Assert.Equal(0, manager.GetDailyLoginRewardStreak());
         }
     }
 
