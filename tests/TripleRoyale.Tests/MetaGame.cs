@@ -28,51 +28,42 @@ namespace TripleRoyale.Tests
     /// <summary>
     /// The game as GameManager joins it after the saved data is read, in-process: its services, the
     /// game blobs and the managers InitializeGameDependencies binds, in that order. Screens are left
-    /// out: a test builds the objects of the one it drives. Experiments and runtime values are set
-    /// through the wrappers' own restore calls and put back at the end.
+    /// out: a test builds the objects of the one it drives. Runtime values are set through the runtime
+    /// wrapper's own restore call and put back at the end, experiments through GameplayScene.SetExperiment.
     /// </summary>
     public abstract class MetaGameTest : EngineTest
     {
-        private string _savedExperiments;
         private bool _runtimeChanged;
 
         protected MetaGameTest()
         {
             PlayerLoop.Speed = float.PositiveInfinity;
-            ForgetEarlierStarts();
+            FreshProcess();
         }
 
         /// <summary>
-        /// As in a fresh process: the game's static singletons and events hold nothing of an earlier
-        /// start in this process (whose objects the engine's reset destroys).
+        /// GameplayScene.ForgetEarlierStarts, after taking the dropped wrappers off the finalizer
+        /// queue as the end of their process would: their finalizers read TimeManager.Instance, which
+        /// is forgotten too, and a finalizer's exception ends the test run.
         /// </summary>
-        private static void ForgetEarlierStarts()
+        private static void FreshProcess()
         {
-            foreach (System.Type type in typeof(PSJobManager).Assembly.GetTypes())
+            foreach (System.Type type in new[] { typeof(ExperimentWrapper), typeof(RuntimeWrapper), typeof(HapticFeedback.HapticFeedbackService) })
             {
-                if (type.IsGenericTypeDefinition) continue;
-                foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
-                {
-                    if ((field.FieldType == type || typeof(System.Delegate).IsAssignableFrom(field.FieldType)) && !field.IsInitOnly && !field.IsLiteral)
-                    {
-                        field.SetValue(null, null);
-                    }
-                }
+                object wrapper = type.GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+                if (wrapper != null) System.GC.SuppressFinalize(wrapper);
             }
+            GameplayScene.ForgetEarlierStarts();
         }
 
         public override void Dispose()
         {
-            if (_savedExperiments != null)
-            {
-                ExperimentWrapper.Instance.RestoreContent(new JSONObject(_savedExperiments));
-            }
             if (_runtimeChanged)
             {
                 RestoreRuntime();
             }
             base.Dispose();
-            ForgetEarlierStarts();
+            FreshProcess();
         }
 
         protected static T Get<T>() => DependencyProvider.GetInstanceAsSingle<T>();
@@ -95,7 +86,6 @@ namespace TripleRoyale.Tests
             DependencyProvider.BindInstanceAsSingle(new GameObject(nameof(CoroutineExecutor), typeof(CoroutineExecutor)).GetComponent<CoroutineExecutor>());
             gameObject.AddComponent<ConnectionWrapper>();
             gameObject.AddComponent<TimeManager>();
-            _savedExperiments ??= ExperimentWrapper.Instance.SaveContent().Print();
             new GameObject("GameNotificationController").AddComponent<NotificationPackage.GameNotificationController>();
             PlayerLoop.Step();
             Data.Game.Instance.Initialize();
@@ -107,7 +97,7 @@ namespace TripleRoyale.Tests
         {
             string saved = Data.Game.Instance.SaveContent(0).Print();
             PlayerLoop.Reset();
-            ForgetEarlierStarts();
+            FreshProcess();
             StartGame();
             Data.Game.Instance.RestoreContent(new JSONObject(saved), 0);
             Await(BindGameManagers());
@@ -151,20 +141,6 @@ namespace TripleRoyale.Tests
         {
             Assert.True(RunUntil(() => task.IsCompleted), "the task did not end");
             task.GetAwaiter().GetResult();
-        }
-
-        /// <summary>Puts the player in a variant of an experiment as the experiment wrapper restores it.</summary>
-        protected void SetExperiment(string name, int variant)
-        {
-            var weights = new string[variant + 1];
-            for (int i = 0; i <= variant; i++) weights[i] = i == variant ? "1.00" : "0.00";
-            Experiment experiment = Experiment.DecodeFromConfig($"{name}:1:100:1:1:[{string.Join(",", weights)}]");
-            experiment.AllocateVariant();
-            JSONObject saved = ExperimentWrapper.Instance.SaveContent();
-            var map = PSUtil.ConvertStringToStringDictionary(saved.GetField("arr").str);
-            map[name] = experiment.Serialise();
-            saved.SetField("arr", PSUtil.ConvertAnyDictToString(map));
-            ExperimentWrapper.Instance.RestoreContent(saved);
         }
 
         /// <summary>Replaces the runtime values with these key/value pairs, as the runtime wrapper restores them.</summary>

@@ -69,7 +69,7 @@ namespace TripleRoyale.Tests
         public void TheDaysRewardIsGrantedOnceADayGrowsDayByDayAndAMissedDayStartsAgain()
         {
             StartGame();
-            SetExperiment("dlr", 1);
+            GameplayScene.SetExperiment("dlr", 1);
             Get<LevelManager>().GameCheatLevelToJump(7);
             BuildDailyLoginRewardPopup();
             StartScreens(Prefab<SagamapScreen>("SagamapScreen"));
@@ -98,7 +98,7 @@ namespace TripleRoyale.Tests
         public void TheSeventhDayAddsTheBonusAndTheWeekStartsAgainAndNothingBeforeLevelSix()
         {
             StartGame();
-            SetExperiment("dlr", 1);
+            GameplayScene.SetExperiment("dlr", 1);
             DailyLoginRewardTests.BuildDailyLoginRewardPopup();
             StartScreens(Prefab<SagamapScreen>("SagamapScreen"));
             var manager = Get<DailyLoginRewardManager>();
@@ -135,7 +135,7 @@ namespace TripleRoyale.Tests
         public void TheUpdatePopupComesBeforeTheDailyRewardAndARewardReachesTheInventory()
         {
             StartGame();
-            SetExperiment("dlr", 1);
+            GameplayScene.SetExperiment("dlr", 1);
             SetRuntime(("mbv", "5:0"));
             Get<LevelManager>().GameCheatLevelToJump(7);
             BuildForceUpdatePopup();
@@ -203,7 +203,7 @@ namespace TripleRoyale.Tests
         public void RateUsAsksAfterThreeWinsFromItsRuntimeUnlockLevelOnDayOneThenAfterItsGaps()
         {
             StartGame();
-            SetExperiment("rateUs", 1);
+            GameplayScene.SetExperiment("rateUs", 1);
             SetRuntime(("rtul", "5"));
             GoOnline();
             var levels = Get<LevelManager>();
