@@ -203,6 +203,16 @@ namespace TripleRoyale.Tests
             return component;
         }
 
+        /// <summary>A prefab served under its key, its serialized references filled by GameplayScene.Build.</summary>
+        protected static T BuiltPrefab<T>(string key) where T : Component
+        {
+            var store = new GameObject("Prefabs");
+            store.SetActive(false);
+            T component = GameplayScene.Build<T>(key, store.transform);
+            UnityEngine.AddressableAssets.AddressablesContent.RegisterPrefab(key, component.gameObject);
+            return component;
+        }
+
         /// <summary>A child object holding the component, as a prefab nests it.</summary>
         protected static T Child<T>(Component parent, string name = null) where T : Component
         {
@@ -231,24 +241,6 @@ namespace TripleRoyale.Tests
                 if (candidate.gameObject.activeInHierarchy) return candidate;
             }
             return null;
-        }
-
-        /// <summary>A button with its image, label, press tweens and an empty profile, as the prefab holds it.</summary>
-        protected static TripleRoyale.Common_UI.ButtonController.ImageTextButtonController ImageTextButton(Component parent, string name)
-        {
-            var controller = Child<TripleRoyale.Common_UI.ButtonController.ImageTextButtonController>(parent, name);
-            controller.button = Child<TripleRoyale.Common_UI.WELRERENButton>(controller);
-            Wire(controller, "tweenSequence", new List<Utils.RuntimeScriptableObject.SerializableKeyValuePair<string, DoTweenAnimationSequencer>>());
-            Wire(controller, "imageBase", Child<WELREREN.WELRERENImage>(controller));
-            Wire(controller, "label", Child<WELREREN.WELRERENText>(controller));
-            Wire(controller, "buttonDownTween", Child<TweenAnimation>(controller, "down"));
-            Wire(controller, "buttonUpTween", Child<TweenAnimation>(controller, "up"));
-            var empty = new List<Utils.RuntimeScriptableObject.SerializableKeyValuePair<string, TripleRoyale.Common_UI.ButtonController.ImageTextButtonView>>();
-            Wire(controller, "profile", new TripleRoyale.Common_UI.ButtonController.ImageTextButtonProfile
-            {
-                activeProfile = empty, disableProfile = empty, deactivatedProfile = empty
-            });
-            return controller;
         }
 
         /// <summary>

@@ -8,7 +8,6 @@ using TripleRoyale.LLPScene;
 using TripleRoyale.Popup;
 using TripleRoyale.Popup.RateUs;
 using TripleRoyale.Reward;
-using WELREREN;
 using TripleRoyale.Powerup;
 using TripleRoyale.Sagamap;
 using UnityEngine;
@@ -18,7 +17,7 @@ namespace TripleRoyale.Tests
 {
     public class DailyLoginRewardTests : MetaGameTest
     {
-        /// <summary>The popup's prefab: its header, progress bar and one gift box.</summary>
+        /// <summary>The popup's prefab: its headers, animations, progress bar and three gift boxes.</summary>
         internal static void BuildDailyLoginRewardPopup()
         {
             var popup = Prefab<DailyLoginRewardPopup>("DailyLoginRewardPopup");
@@ -121,16 +120,6 @@ namespace TripleRoyale.Tests
 
     public class AutoPopupTests : MetaGameTest
     {
-        private static void BuildForceUpdatePopup()
-        {
-            var popup = Prefab<ForceUpdatePopup>("ForceUpdatePopup");
-            Wire(popup, "header", Child<WELRERENText>(popup));
-            Wire(popup, "popupIn", Sequencer(popup, "in"));
-            Wire(popup, "popupOut", Sequencer(popup, "out"));
-            Wire(popup, "closeButton", Child<WELRERENButton>(popup));
-            Wire(popup, "updateButton", ImageTextButton(popup, "update"));
-        }
-
         [Fact]
         public void TheUpdatePopupComesBeforeTheDailyRewardAndARewardReachesTheInventory()
         {
@@ -138,7 +127,7 @@ namespace TripleRoyale.Tests
             GameplayScene.SetExperiment("dlr", 1);
             SetRuntime(("mbv", "5:0"));
             Get<LevelManager>().GameCheatLevelToJump(7);
-            BuildForceUpdatePopup();
+            BuiltPrefab<ForceUpdatePopup>("ForceUpdatePopup");
             DailyLoginRewardTests.BuildDailyLoginRewardPopup();
             StartScreens(Prefab<SagamapScreen>("SagamapScreen"));
             GoOnline();

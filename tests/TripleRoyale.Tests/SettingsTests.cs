@@ -6,45 +6,15 @@ using TripleRoyale.Popup;
 using TripleRoyale.Sagamap;
 using UnityEngine;
 using UnityEngine.Audio;
-using WELREREN;
 using Xunit;
 
 namespace TripleRoyale.Tests
 {
     public class SettingsTests : MetaGameTest
     {
-        /// <summary>The settings popup's prefab: its animations, buttons, texts and the three toggles.</summary>
-        private static void BuildSettingsPopup()
-        {
-            var popup = Prefab<SettingsPopup>("Settings_popup");
-            Wire(popup, "popupIn", Sequencer(popup, "in"));
-            Wire(popup, "popupOut", Sequencer(popup, "out"));
-            Wire(popup, "closeButton", Child<WELRERENButton>(popup, "close"));
-            Wire(popup, "popupBackground", Child<RectTransform>(popup, "background"));
-            foreach (string button in new[] { "tutorialButton", "facebookButton", "button1GamePlayScreen", "button2GamePlayScreen" })
-            {
-                Wire(popup, button, ImageTextButton(popup, button));
-            }
-            foreach (string holder in new[] { "howToPlayButtonHolder", "gamePlayScreenButtonHolder", "progressionScreenButtonHolder", "loggedInVisual", "notLoggedInVisual" })
-            {
-                Wire(popup, holder, Child<RectTransform>(popup, holder).gameObject);
-            }
-            foreach (string text in new[] { "versionText", "trackingIDText", "logInStatusText" })
-            {
-                Wire(popup, text, Child<WELRERENText>(popup, text));
-            }
-            foreach (string toggle in new[] { "sfxToggle", "musicToggle", "hapticToggle" })
-            {
-                var component = Child<WELRERENToggle>(popup, toggle);
-                Wire(component, "background", Child<WELRERENImage>(component));
-                Wire(component, "toggleObject", Child<RectTransform>(component, "knob").gameObject);
-                Wire(popup, toggle, component);
-            }
-        }
-
         private static SettingsPopup OpenSettings()
         {
-            BuildSettingsPopup();
+            BuiltPrefab<SettingsPopup>("Settings_popup");
             StartScreens(Prefab<SagamapScreen>("SagamapScreen"));
             PSScreenManager.ShowPopup<SettingsPopup>(SettingsMode.Sagamap);
             return WaitFor<SettingsPopup>();
@@ -91,6 +61,24 @@ namespace TripleRoyale.Tests
 
             Toggle(settings, "musicToggle").OnToggle();
             Assert.Equal(-5f, Volume("Music"));
+        }
+    }
+
+    public class ExitTests : MetaGameTest
+    {
+        [Fact]
+        public void TheBackButtonOnTheSagaMapAsksBeforeQuittingAndQuitEndsTheGame()
+        {
+            StartGame();
+            BuiltPrefab<ExitPopup>("ExitPopup");
+            StartScreens(Prefab<SagamapScreen>("SagamapScreen"));
+
+            PSScreenManager.BackActionOnFocus();
+            var exit = WaitFor<ExitPopup>();
+            Assert.False(PlayerLoop.QuitRequested);
+
+            exit.OnClickQuit();
+            Assert.True(PlayerLoop.QuitRequested);
         }
     }
 }
