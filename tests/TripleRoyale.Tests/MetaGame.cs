@@ -252,11 +252,11 @@ namespace TripleRoyale.Tests
             Wire(Object.FindObjectOfType<ConnectionWrapper>(), "isInternetConnected", true);
         }
 
-        /// <summary>Runs frames until the screen manager has opened a T, and gives it.</summary>
+        /// <summary>Runs frames until the screen manager has opened and initialised a T on top, and gives it.</summary>
         protected static T WaitFor<T>() where T : Component
         {
-            Assert.True(RunUntil(() => Shown<T>() != null), typeof(T).Name + " was not opened");
-            return Shown<T>();
+            Assert.True(RunUntil(() => PSScreenManager.GetTopMostBaseScreen() is T), typeof(T).Name + " was not opened");
+            return (T)(Component)PSScreenManager.GetTopMostBaseScreen();
         }
 
         /// <summary>Sets a serialized field as the prefab would hold it.</summary>
