@@ -70,6 +70,7 @@ namespace TripleRoyale.Tests
             // The player leaves before winning level 1; the next start sends them back to it, without the tutorial.
             PlayerLoop.Shutdown();
             PlayerLoop.Reset();
+            FreshProcess();
             GameplayScene.Start(RegisterTutorialPrefabs);
             PlayerLoop.RunFor(3f);
             Assert.Equal(1, DependencyProvider.GetInstanceAsSingle<Managers.LevelManager>().GetCurrentLevel());
@@ -223,6 +224,7 @@ namespace TripleRoyale.Tests
             PlayerLoop.RunFor(3f);
             PlayerLoop.Shutdown();
             PlayerLoop.Reset();
+            FreshProcess();
 
             // A returning player is not sent into a level: the start opens the landing screen.
             Assert.Throws<System.TimeoutException>(() => GameplayScene.Start(RegisterLandingScreens));

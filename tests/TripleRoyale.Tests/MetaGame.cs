@@ -46,7 +46,7 @@ namespace TripleRoyale.Tests
         /// queue as the end of their process would: their finalizers read TimeManager.Instance, which
         /// is forgotten too, and a finalizer's exception ends the test run.
         /// </summary>
-        private static void FreshProcess()
+        protected static void FreshProcess()
         {
             foreach (System.Type type in new[] { typeof(ExperimentWrapper), typeof(RuntimeWrapper), typeof(HapticFeedback.HapticFeedbackService) })
             {
@@ -68,8 +68,11 @@ namespace TripleRoyale.Tests
 
         protected static T Get<T>() => DependencyProvider.GetInstanceAsSingle<T>();
 
-        /// <summary>A fresh install: GameManager's services, empty game blobs, the game's managers.</summary>
-        protected void StartGame()
+        /// <summary>
+        /// A start: GameManager's services, the game blobs (empty on a fresh install, else the saved
+        /// ones read back), then the game's managers.
+        /// </summary>
+        protected void StartGame(string savedGame = null)
         {
             PSGameUtil.Initialize();
             var gameObject = new GameObject("GameManager");
@@ -89,6 +92,10 @@ namespace TripleRoyale.Tests
             new GameObject("GameNotificationController").AddComponent<NotificationPackage.GameNotificationController>();
             PlayerLoop.Step();
             Data.Game.Instance.Initialize();
+            if (savedGame != null)
+            {
+                Data.Game.Instance.RestoreContent(new JSONObject(savedGame), 0);
+            }
             Await(BindGameManagers());
         }
 
@@ -98,9 +105,7 @@ namespace TripleRoyale.Tests
             string saved = Data.Game.Instance.SaveContent(0).Print();
             PlayerLoop.Reset();
             FreshProcess();
-            StartGame();
-            Data.Game.Instance.RestoreContent(new JSONObject(saved), 0);
-            Await(BindGameManagers());
+            StartGame(saved);
         }
 
         private static async Task BindGameManagers()
@@ -262,13 +267,7 @@ namespace TripleRoyale.Tests
         /// <summary>Sets a serialized field as the prefab would hold it.</summary>
         protected static T Wire<T>(T component, string field, object value) where T : Object
         {
-            FieldInfo info = null;
-            for (var type = component.GetType(); info == null && type != null; type = type.BaseType)
-            {
-                info = type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
-            }
-            Assert.NotNull(info);
-            info.SetValue(component, value);
+            GameplayScene.SetField(component, field, value);
             return component;
         }
     }
