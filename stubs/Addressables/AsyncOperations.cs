@@ -2,6 +2,7 @@
 // the main thread at the next frame (or at once through WaitForCompletion), as on a device.
 using System;
 using System.Collections.Generic;
+using System.Threading;
 using System.Threading.Tasks;
 using UnityEngine.ResourceManagement.ResourceLocations;
 using UnityEngine.ResourceManagement.ResourceProviders;
@@ -107,8 +108,10 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         public TObject Result => Op?.Result is TObject r ? r : default;
         public Exception OperationException => Op?.Exception;
 
+        /// <summary>Ends on the caller's main thread (its frame), not on a pool thread, as the load itself does.</summary>
         public Task<TObject> Task => _typedTask ??= Op.Task.ContinueWith(t => t.Result is TObject r ? r : default,
-            TaskContinuationOptions.ExecuteSynchronously);
+            CancellationToken.None, TaskContinuationOptions.ExecuteSynchronously,
+            SynchronizationContext.Current != null ? TaskScheduler.FromCurrentSynchronizationContext() : TaskScheduler.Default);
 
         public static implicit operator AsyncOperationHandle(AsyncOperationHandle<TObject> handle) => new AsyncOperationHandle(handle.Op);
 

@@ -8,8 +8,9 @@ using Xunit;
 namespace TripleRoyale.Tests
 {
     /// <summary>
-    /// A fresh engine per test: an emptied save folder, no objects, simulated time at zero. The game
-    /// keeps the save folder's path for the whole process, so every test of a run shares one folder.
+    /// A fresh engine per test: an emptied save folder, no objects, simulated time at zero, and the
+    /// game's bindings, singletons and static events of earlier tests forgotten. The game keeps the
+    /// save folder's path for the whole process, so every test of a run shares one folder.
     /// </summary>
     public abstract class EngineTest : IDisposable
     {
@@ -21,11 +22,13 @@ namespace TripleRoyale.Tests
             if (Directory.Exists(SaveFolder)) Directory.Delete(SaveFolder, true);
             PlayerLoop.Speed = 1f;
             PlayerLoop.Reset();
+            GameplayScene.ForgetEarlierStarts();
         }
 
         public virtual void Dispose()
         {
             PlayerLoop.Reset();
+            GameplayScene.ForgetEarlierStarts();
             if (Directory.Exists(SaveFolder)) Directory.Delete(SaveFolder, true);
         }
     }

@@ -20,12 +20,6 @@ namespace TripleRoyale.Tests
     /// </summary>
     public class PlayLevelTests : EngineTest
     {
-        public override void Dispose()
-        {
-            base.Dispose();
-            GameplayScene.ForgetEarlierStarts();
-        }
-
         private static LevelManager Levels => DependencyProvider.GetInstanceAsSingle<LevelManager>();
 
         private static Dictionary<Tiletype, int> SymbolCounts() =>

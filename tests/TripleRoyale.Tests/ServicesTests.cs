@@ -352,7 +352,7 @@ namespace TripleRoyale.Tests
                 bool asked = false;
                 Application.logMessageReceived += (message, stack, type) => asked |= message.StartsWith("Sending request {\"c\":\"ip\",\"a\":\"privacy\"");
                 Host.BootScene.Load();
-                Assert.True(PlayerLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<PrivacyPolicyScreen>() != null, 30f));
+                Assert.True(GameplayScene.RunUntil(() => UnityEngine.Object.FindObjectOfType<PrivacyPolicyScreen>() != null, 30f));
                 GameplayScene.BuildScene();
                 PlayerLoop.RunFor(5f);
                 Assert.True(asked);
