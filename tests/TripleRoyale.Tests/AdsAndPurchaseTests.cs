@@ -101,12 +101,6 @@ namespace TripleRoyale.Tests
 
     public class AdsTests : GameServicesTest
     {
-        public override void Dispose()
-        {
-            DependencyProvider.UnbindInstanceAsSingle<GameAdsManager>();
-            base.Dispose();
-        }
-
         /// <summary>The boot scene's ads controller, then GameAdsManager as InitializeGameDependencies binds it.</summary>
         private static GameAdsManager StartAds(params string[] experiments)
         {
@@ -260,10 +254,6 @@ namespace TripleRoyale.Tests
         public override void Dispose()
         {
             NetworkStandIn.PingsAnswered = false;
-            DependencyProvider.UnbindInstanceAsSingle<IAPManager>();
-            DependencyProvider.UnbindInstanceAsSingle<TripleRoyale.GoldenTileEvent.GoldenTileEventManager>();
-            DependencyProvider.UnbindInstanceAsSingle<DelayedDependencyBinder>();
-            DependencyProvider.UnbindInstanceAsSingle<PowerUpManager>();
             base.Dispose();
         }
 

@@ -70,22 +70,6 @@ namespace TripleRoyale.Tests
             Await(Levels.Initialize());
         }
 
-        /// <summary>Forgets the managers a start binds, so a later start waits for its own.</summary>
-        public override void Dispose()
-        {
-            DependencyProvider.UnbindInstanceAsSingle<Core.DelayedDependencyBinder>();
-            DependencyProvider.UnbindInstanceAsSingle<TripleRoyale.GoldenTileEvent.GoldenTileEventManager>();
-            DependencyProvider.UnbindInstanceAsSingle<TripleRoyale.Leaderboard.LeaderboardManager>();
-            DependencyProvider.UnbindInstanceAsSingle<BonusLevelUtilities>();
-            DependencyProvider.UnbindInstanceAsSingle<BonusLevelsGameDataManager>();
-            DependencyProvider.UnbindInstanceAsSingle<DailyChallengeUtilities>();
-            DependencyProvider.UnbindInstanceAsSingle<DailyChallengeDataManager>();
-            DependencyProvider.UnbindInstanceAsSingle<Data.ConfigData.NormalChallengeConfigData.NormalChallengeDataManager>();
-            DependencyProvider.UnbindInstanceAsSingle<GameModeManager>();
-            DependencyProvider.UnbindInstanceAsSingle<LevelManager>();
-            base.Dispose();
-        }
-
         /// <summary>The game's own clock, set as its time cheat does.</summary>
         protected static void SetTime(long timestamp)
         {

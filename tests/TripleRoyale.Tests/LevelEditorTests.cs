@@ -62,17 +62,6 @@ namespace TripleRoyale.Tests
         public override void Dispose()
         {
             _board?.Dispose();
-            DependencyProvider.UnbindInstanceAsSingle<TripleRoyale.BonusLevels.BonusLevelUtilities>();
-            DependencyProvider.UnbindInstanceAsSingle<Data.Download.DailyChallengeContentDownloader>();
-            DependencyProvider.UnbindInstanceAsSingle<Data.ConfigData.DailyChallengeConfigData.DailyChallengeDataManager>();
-            DependencyProvider.UnbindInstanceAsSingle<NormalChallengeDataManager>();
-            DependencyProvider.UnbindInstanceAsSingle<SignalBus.SignalBus>();
-            DependencyProvider.UnbindInstanceAsSingle<Data.Download.ObsaRio.DownloadManager>();
-            DependencyProvider.UnbindInstanceAsSingle<TripleRoyale.Reward.GameRewardsManager>();
-            DependencyProvider.UnbindInstanceAsSingle<AttributesManager>();
-            DependencyProvider.UnbindInstanceAsSingle<GameModeManager>();
-            DependencyProvider.UnbindInstanceAsSingle<LevelManager>();
-            DependencyProvider.UnbindInstanceAsSingle<IAssetProvider>();
             Directory.SetCurrentDirectory(_previousFolder);
             Directory.Delete(_project, true);
             base.Dispose();

@@ -55,18 +55,6 @@ namespace TripleRoyale.Tests
             PlayerLoop.Step();
         }
 
-        public override void Dispose()
-        {
-            DependencyProvider.UnbindInstanceAsSingle<LevelDifficultyConfigManager>();
-            DependencyProvider.UnbindInstanceAsSingle<GameModeManager>();
-            DependencyProvider.UnbindInstanceAsSingle<LevelManager>();
-            DependencyProvider.UnbindInstanceAsSingle<GameStateManager>();
-            DependencyProvider.UnbindInstanceAsSingle<IAssetProvider>();
-            DependencyProvider.UnbindInstanceAsSingle<IAssetDownloader>();
-            DependencyProvider.UnbindInstanceAsSingle<IAssetLoader>();
-            base.Dispose();
-        }
-
         private static SerializableTuple<int, int> Range(int first, int second) =>
             new SerializableTuple<int, int> { first = first, second = second };
 
