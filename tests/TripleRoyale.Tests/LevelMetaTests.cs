@@ -227,9 +227,9 @@ namespace TripleRoyale.Tests
             FreshProcess();
 
             // A returning player is not sent into a level: the start opens the landing screen.
-            Assert.Throws<System.TimeoutException>(() => GameplayScene.Start(RegisterLandingScreens));
+            GameplayScene.Start(RegisterLandingScreens, () => Object.FindObjectOfType<Sagamap.SagamapScreen>() is Sagamap.SagamapScreen landing
+                && Sagamap.States.SagamapInitialized.Equals(State(landing, "_stateMachine")));
             var saga = Object.FindObjectOfType<Sagamap.SagamapScreen>();
-            Assert.NotNull(saga);
             Assert.Equal("game_launch", GameplayScene.Field(saga, "_viewSource"));
             Assert.Equal(Sagamap.States.SagamapInitialized, State(saga, "_stateMachine"));
             Assert.True(((Sagamap.SagamapScrollView)GameplayScene.Field(saga, "sagamapScrollView")).Parameters.ScrollEnabled);
