@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -47,24 +46,7 @@ namespace TripleRoyale.Tests
             if (Directory.Exists(_saveFolder)) Directory.Delete(_saveFolder, true);
         }
 
-        private string StartGame(float seconds = 40f)
-        {
-            string host = typeof(Host.Program).Assembly.Location;
-            var start = new ProcessStartInfo("dotnet", $"\"{host}\" {seconds.ToString(CultureInfo.InvariantCulture)}")
-            {
-                RedirectStandardOutput = true,
-                RedirectStandardError = true,
-                UseShellExecute = false
-            };
-            start.Environment["TRIPLEROYALE_SAVE_DIR"] = _saveFolder;
-            start.Environment["TRIPLEROYALE_SPEED"] = "10";
-            using Process process = Process.Start(start);
-            var error = process.StandardError.ReadToEndAsync();
-            string log = process.StandardOutput.ReadToEnd();
-            Assert.True(process.WaitForExit(120000), "the game did not stop");
-            Assert.Equal(0, process.ExitCode);
-            return log + error.Result;
-        }
+        private string StartGame(float seconds = 40f) => StartTests.StartGame(_saveFolder, seconds);
 
         /// <summary>The records ("tr") of the last tracking sync request the game sent.</summary>
         private static string LastTrackingSync(string log)

@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -19,16 +20,20 @@ namespace TripleRoyale.Tests
             if (Directory.Exists(_saveFolder)) Directory.Delete(_saveFolder, true);
         }
 
-        private string StartGame(float seconds)
+        /// <summary>
+        /// A start in its own process, as host/ runs it at ten times speed for the given seconds,
+        /// saving into the given folder; gives the game's log.
+        /// </summary>
+        internal static string StartGame(string saveFolder, float seconds)
         {
             string host = typeof(Host.Program).Assembly.Location;
-            var start = new ProcessStartInfo("dotnet", $"\"{host}\" {seconds}")
+            var start = new ProcessStartInfo("dotnet", $"\"{host}\" {seconds.ToString(CultureInfo.InvariantCulture)}")
             {
                 RedirectStandardOutput = true,
                 RedirectStandardError = true,
                 UseShellExecute = false
             };
-            start.Environment["TRIPLEROYALE_SAVE_DIR"] = _saveFolder;
+            start.Environment["TRIPLEROYALE_SAVE_DIR"] = saveFolder;
             start.Environment["TRIPLEROYALE_SPEED"] = "10";
             using Process process = Process.Start(start);
             var error = process.StandardError.ReadToEndAsync();
@@ -49,7 +54,7 @@ namespace TripleRoyale.Tests
         [Fact]
         public void ANewPlayerReachesTheFirstScreenAndTheNextStartReadsItBack()
         {
-            string first = StartGame(40f);
+            string first = StartGame(_saveFolder, 40f);
 
             Assert.Contains("Read complete", first);
             Assert.Contains("Preload assets complete", first);
@@ -65,7 +70,7 @@ namespace TripleRoyale.Tests
             Assert.False(string.IsNullOrEmpty(name));
             Assert.Equal(1, (int)player["g"]["sfd"]);
 
-            string second = StartGame(40f);
+            string second = StartGame(_saveFolder, 40f);
 
             Assert.Contains("Read complete", second);
             player = SavedPlayer();
