@@ -21,6 +21,7 @@ using TripleRoyale.Reward;
 using UnityEngine;
 using UnityEngine.Purchasing;
 using Xunit;
+using static TripleRoyale.Tests.MetaGameTest;
 
 namespace TripleRoyale.Tests
 {
@@ -36,25 +37,11 @@ namespace TripleRoyale.Tests
         protected GameServicesTest()
         {
             IronSourceStandIn.Reset();
-            PSGameUtil.Initialize();
-            var gameManagerObject = new GameObject("GameManager");
-            gameManagerObject.AddComponent<ConnectionWrapper>();
-            gameManagerObject.AddComponent<TimeManager>();
-            DependencyProvider.BindInstanceAsSingle(new SignalBus.SignalBus());
-            var assetLoader = DependencyProvider.BindInstanceAsSingle<IAssetLoader>(new AddressableAssetLoader());
-            var assetDownloader = DependencyProvider.BindInstanceAsSingle<IAssetDownloader>(new AddressableAssetDownloader());
-            DependencyProvider.BindInstanceAsSingle<IAssetProvider>(new AssetProvider(assetLoader, assetDownloader));
-            DependencyProvider.BindInstanceAsSingle(new DownloadManager());
-            DependencyProvider.BindInstanceAsSingle<IJSONSerializer>(new NewtonsoftSerializer());
-            new GameObject(nameof(NativeCallbackHandler), typeof(NativeCallbackHandler));
+            MetaGameTest.BindServices();
             Data.Game.Instance.Initialize();
             _savedExperiments = ExperimentWrapper.Instance.SaveContent(0);
             _savedRuntimes = new JSONObject(RuntimeWrapper.Instance.SaveContent(0).Print());
-            DependencyProvider.BindInstanceAsSingle(new GameRewardsManager());
-            DependencyProvider.BindInstanceAsSingle(new AttributesManager());
-            LevelManager levelManager = DependencyProvider.BindInstanceAsSingle(new LevelManager());
-            DependencyProvider.BindInstanceAsSingle(new GameModeManager());
-            Await(levelManager.Initialize());
+            Await(MetaGameTest.BindLevelManagers());
         }
 
         public override void Dispose()
@@ -84,18 +71,6 @@ namespace TripleRoyale.Tests
         protected static void SetRuntimes(string runtimes)
         {
             RuntimeWrapper.Instance.HandleServerResponse("{\"lu\":1,\"r\":\"" + runtimes + "\"}");
-        }
-
-        protected static T Await<T>(Task<T> task)
-        {
-            Assert.True(PlayerLoop.RunUntil(() => task.IsCompleted, 10f));
-            return task.Result;
-        }
-
-        protected static void Await(Task task)
-        {
-            Assert.True(PlayerLoop.RunUntil(() => task.IsCompleted, 10f));
-            task.GetAwaiter().GetResult();
         }
     }
 

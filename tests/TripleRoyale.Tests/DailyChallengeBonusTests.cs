@@ -23,6 +23,7 @@ using TripleRoyale.Powerup;
 using TripleRoyale.Reward;
 using UnityEngine;
 using Xunit;
+using static TripleRoyale.Tests.MetaGameTest;
 
 namespace TripleRoyale.Tests
 {
@@ -43,18 +44,7 @@ namespace TripleRoyale.Tests
         protected void StartGame(long now, params string[] experimentsOn)
         {
             PlayerLoop.Speed = float.PositiveInfinity;
-            PSGameUtil.Initialize();
-            var root = new GameObject("GameManager");
-            DependencyProvider.BindInstanceAsSingle(new SignalBus.SignalBus());
-            var loader = DependencyProvider.BindInstanceAsSingle<IAssetLoader>(new AddressableAssetLoader());
-            var downloader = DependencyProvider.BindInstanceAsSingle<IAssetDownloader>(new AddressableAssetDownloader());
-            DependencyProvider.BindInstanceAsSingle<IAssetProvider>(new AssetProvider(loader, downloader));
-            DependencyProvider.BindInstanceAsSingle(new DownloadManager());
-            DependencyProvider.BindInstanceAsSingle<IJSONSerializer>(new NewtonsoftSerializer());
-            DependencyProvider.BindInstanceAsSingle<ITickablesRegistrar>(new TickablesRegistrar());
-            new GameObject(nameof(NativeCallbackHandler), typeof(NativeCallbackHandler));
-            root.AddComponent<ConnectionWrapper>();
-            root.AddComponent<TimeManager>();
+            MetaGameTest.BindServices();
             new GameObject("ScreenManager").AddComponent<PSScreenManager>();
             SetTime(now);
             // A first start, as in a fresh process: the saved-data singleton begins empty.
@@ -63,11 +53,7 @@ namespace TripleRoyale.Tests
             string exps = string.Join(";", experimentsOn.Select(e => e + ":1:100:1:1:[0.00,1.00]"));
             ExperimentWrapper.Instance.HandleServerResponse(
                 $"{{\"a\":\"sync\",\"s\":true,\"d\":{{\"refId\":\"{UserWrapper.Instance.SyncId}\",\"lastUpdate\":\"1\",\"userExp\":\"\",\"exp\":\"{exps}\"}}}}");
-            DependencyProvider.BindInstanceAsSingle(new GameRewardsManager());
-            DependencyProvider.BindInstanceAsSingle(new AttributesManager());
-            Levels = DependencyProvider.BindInstanceAsSingle(new LevelManager());
-            DependencyProvider.BindInstanceAsSingle(new GameModeManager());
-            Await(Levels.Initialize());
+            Levels = Await(MetaGameTest.BindLevelManagers());
         }
 
         /// <summary>The game's own clock, set as its time cheat does.</summary>
@@ -76,34 +62,11 @@ namespace TripleRoyale.Tests
             TimeManager.Instance.UpdateTime(timestamp, true);
         }
 
-        /// <summary>Steps frames until the condition holds; file reads finish on the clock, not in frames.</summary>
-        protected static bool RunUntil(Func<bool> condition)
-        {
-            var clock = System.Diagnostics.Stopwatch.StartNew();
-            while (!condition() && clock.Elapsed.TotalSeconds < 10)
-            {
-                PlayerLoop.Step();
-            }
-            return condition();
-        }
-
-        protected static T Await<T>(Task<T> task)
-        {
-            Assert.True(RunUntil(() => task.IsCompleted), "task did not finish");
-            return task.Result;
-        }
-
-        protected static void Await(Task task)
-        {
-            Assert.True(RunUntil(() => task.IsCompleted), "task did not finish");
-            task.GetAwaiter().GetResult();
-        }
-
         protected BaseLevelConfigData LevelConfig(int level)
         {
             BaseLevelConfigData config = null;
             Levels.GetLevelConfig(level, c => config = c);
-            RunUntil(() => config != null);
+            GameplayScene.RunUntil(() => config != null, 10f);
             return config;
         }
 
@@ -172,7 +135,7 @@ namespace TripleRoyale.Tests
             var holder = (Transform)GameplayScene.Field(popup, "viewHolder");
 
             popup.Initialize(IntroType.NextStickerOnOutro, "outro", "gameplay", false, null);
-            Assert.True(RunUntil(() => holder.childCount == 1));
+            Assert.True(GameplayScene.RunUntil(() => holder.childCount == 1, 10f));
             GameObject sticker = holder.GetChild(0).gameObject;
             popup.OutroAnimation(null);
             PlayerLoop.RunFor(2f);
@@ -188,7 +151,7 @@ namespace TripleRoyale.Tests
         {
             StartGame(Noon, "bonus_levels");
             var bonus = DependencyProvider.GetInstanceAsSingle<BonusLevelUtilities>();
-            Assert.True(RunUntil(() => bonus.GetTotalLevels() == 3));
+            Assert.True(GameplayScene.RunUntil(() => bonus.GetTotalLevels() == 3, 10f));
 
             for (int level = 1; level <= 3; level++)
             {

@@ -6,6 +6,7 @@ using TripleRoyale.Popup.LevelOutro.LevelCompletePopup;
 using TripleRoyale.Powerup;
 using UnityEngine;
 using Xunit;
+using static TripleRoyale.Tests.MetaGameTest;
 using static Signals.GameBoardSignals;
 
 namespace TripleRoyale.Tests

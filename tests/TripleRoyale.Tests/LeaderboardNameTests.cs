@@ -32,7 +32,7 @@ namespace TripleRoyale.Tests
             Levels.GameCheatLevelToJump(30);
             var leaderboard = DependencyProvider.BindInstanceAsSingle(new LeaderboardManager());
             _progression = DependencyProvider.GetInstanceAsSingle<LeaderboardProgressionBlobManager>();
-            Assert.True(RunUntil(() => State == LeaderboardState.Preparation));
+            Assert.True(GameplayScene.RunUntil(() => State == LeaderboardState.Preparation, 10f));
             var signals = DependencyProvider.GetInstanceAsSingle<SignalBus.SignalBus>();
             signals.Fire<SignalGamePlayStarted>();
             Assert.Equal(1, _progression.GetLeaderboardPuzzleView(EventId));

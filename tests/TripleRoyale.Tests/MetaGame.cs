@@ -74,6 +74,21 @@ namespace TripleRoyale.Tests
         /// </summary>
         protected void StartGame(string savedGame = null)
         {
+            BindServices();
+            Data.Game.Instance.Initialize();
+            if (savedGame != null)
+            {
+                Data.Game.Instance.RestoreContent(new JSONObject(savedGame), 0);
+            }
+            Await(BindGameManagers());
+        }
+
+        /// <summary>
+        /// GameManager's InitializeDependencies, in its order: its services, then its objects, run
+        /// for a frame. Every in-process start binds them so.
+        /// </summary>
+        internal static void BindServices()
+        {
             PSGameUtil.Initialize();
             var gameObject = new GameObject("GameManager");
             DependencyProvider.BindInstanceAsSingle<IOverLapHandler>(new OverlapHandlerUsingMaths());
@@ -91,12 +106,6 @@ namespace TripleRoyale.Tests
             gameObject.AddComponent<TimeManager>();
             new GameObject("GameNotificationController").AddComponent<NotificationPackage.GameNotificationController>();
             PlayerLoop.Step();
-            Data.Game.Instance.Initialize();
-            if (savedGame != null)
-            {
-                Data.Game.Instance.RestoreContent(new JSONObject(savedGame), 0);
-            }
-            Await(BindGameManagers());
         }
 
         /// <summary>The player leaves and comes back: the game blob as saved, read into a new process's managers.</summary>
@@ -114,11 +123,7 @@ namespace TripleRoyale.Tests
             await provider.PreloadAssetsAsync<AudioMixer>("game_start");
             await provider.PreloadAssetsAsync<AudioClip>("game_start");
             DependencyProvider.BindInstanceAsSingle<IAudioPlayerFacade>(new AudioPlayerFacade(provider, "Master"));
-            DependencyProvider.BindInstanceAsSingle(new GameRewardsManager());
-            DependencyProvider.BindInstanceAsSingle(new AttributesManager());
-            var levelManager = DependencyProvider.BindInstanceAsSingle(new LevelManager());
-            DependencyProvider.BindInstanceAsSingle(new GameModeManager());
-            await levelManager.Initialize();
+            await BindLevelManagers();
             DependencyProvider.BindInstanceAsSingle(new GameNotifications());
             DependencyProvider.BindInstanceAsSingle(new GameAdsManager());
             DependencyProvider.BindInstanceAsSingle(new AudioManager());
@@ -128,23 +133,33 @@ namespace TripleRoyale.Tests
         }
 
         /// <summary>
-        /// Runs frames until the condition holds, for at most ten real seconds: file reads finish on
-        /// other threads, at their own pace, while frames run unpaced.
+        /// The first managers of GameManager's InitializeGameDependencies, in its order, up to the
+        /// level manager's initialisation; gives the level manager.
         /// </summary>
-        protected static bool RunUntil(System.Func<bool> condition)
+        internal static async Task<LevelManager> BindLevelManagers()
         {
-            var clock = System.Diagnostics.Stopwatch.StartNew();
-            while (!condition())
-            {
-                if (clock.Elapsed.TotalSeconds > 10) return false;
-                PlayerLoop.Step();
-            }
-            return true;
+            DependencyProvider.BindInstanceAsSingle(new GameRewardsManager());
+            DependencyProvider.BindInstanceAsSingle(new AttributesManager());
+            var levelManager = DependencyProvider.BindInstanceAsSingle(new LevelManager());
+            DependencyProvider.BindInstanceAsSingle(new GameModeManager());
+            await levelManager.Initialize();
+            return levelManager;
         }
 
-        protected static void Await(Task task)
+        /// <summary>
+        /// Runs frames until the task ends, giving up once ten seconds have passed both in simulated
+        /// and in real time (file reads finish on other threads, at their own pace, while frames run
+        /// unpaced); gives its result.
+        /// </summary>
+        internal static T Await<T>(Task<T> task)
         {
-            Assert.True(RunUntil(() => task.IsCompleted), "the task did not end");
+            Await((Task)task);
+            return task.Result;
+        }
+
+        internal static void Await(Task task)
+        {
+            Assert.True(GameplayScene.RunUntil(() => task.IsCompleted, 10f), "the task did not end");
             task.GetAwaiter().GetResult();
         }
 
@@ -260,7 +275,7 @@ namespace TripleRoyale.Tests
         /// <summary>Runs frames until the screen manager has opened and initialised a T on top, and gives it.</summary>
         protected static T WaitFor<T>() where T : Component
         {
-            Assert.True(RunUntil(() => PSScreenManager.GetTopMostBaseScreen() is T), typeof(T).Name + " was not opened");
+            Assert.True(GameplayScene.RunUntil(() => PSScreenManager.GetTopMostBaseScreen() is T, 10f), typeof(T).Name + " was not opened");
             return (T)(Component)PSScreenManager.GetTopMostBaseScreen();
         }
 
