@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
-using System.Threading.Tasks;
 using common_infra.Unity;
 using Core;
 using Data;
@@ -24,6 +23,7 @@ using UserLogin;
 using UserPrivacy;
 using WellaLor;
 using Xunit;
+using static TripleRoyale.Tests.MetaGameTest;
 
 namespace TripleRoyale.Tests
 {
@@ -130,12 +130,6 @@ namespace TripleRoyale.Tests
     /// </summary>
     public class ServicesRulesTests : EngineTest
     {
-        private static T Await<T>(Task<T> task)
-        {
-            Assert.True(PlayerLoop.RunUntil(() => task.IsCompleted, 5f));
-            return task.Result;
-        }
-
         /// <summary>
         /// A new install's saved data as Data.Game.Initialize binds it, for a player who has won
         /// the first levels.

@@ -1,10 +1,10 @@
 using System.Collections.Generic;
 using System.IO;
-using System.Threading.Tasks;
 using Data.Persistence.PersistenceManagers;
 using ObsaRio.DependencyManagement;
 using UnityEngine;
 using Xunit;
+using static TripleRoyale.Tests.MetaGameTest;
 
 namespace TripleRoyale.Tests
 {
@@ -98,12 +98,6 @@ namespace TripleRoyale.Tests
             Assert.Null(Await(PSGameManager.GetPlayerContent("other.dat")));
             Assert.Null(Await(PSGameManager.GetPlayerContent("missing.dat")));
             Assert.Equal("7", Await(PSGameManager.GetPlayerContent("good.dat")).GetField("Game").GetField("lastSync").str);
-        }
-
-        private static T Await<T>(Task<T> task)
-        {
-            Assert.True(PlayerLoop.RunUntil(() => task.IsCompleted, 5f));
-            return task.Result;
         }
     }
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using System.Threading.Tasks;
 using Data.ConfigData.BaseClasses;
 using Data.ConfigData.NormalChallengeConfigData;
@@ -22,6 +21,7 @@ using TripleRoyale.Tile.Overrides.HiddenSymmbol;
 using UnityEngine;
 using Utils;
 using Xunit;
+using static TripleRoyale.Tests.MetaGameTest;
 
 namespace TripleRoyale.Tests
 {
@@ -94,18 +94,10 @@ namespace TripleRoyale.Tests
                 .ToList();
 
             var manager = new GameObject("LevelDifficultyConfigManager").AddComponent<LevelDifficultyConfigManager>();
-            SetField(manager, "presetScriptableObject", presets);
-            SetField(manager, "rangeConfigScriptableObject", ranges);
+            GameplayScene.SetField(manager, "presetScriptableObject", presets);
+            GameplayScene.SetField(manager, "rangeConfigScriptableObject", ranges);
         }
 
-        private static void SetField(object target, string field, object value) =>
-            target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
-
-        private static T Await<T>(Task<T> task)
-        {
-            Assert.True(PlayerLoop.RunUntil(() => task.IsCompleted, 10));
-            return task.Result;
-        }
 
         private static BaseLevelConfigData LevelOne()
         {
