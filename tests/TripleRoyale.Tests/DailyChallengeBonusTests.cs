@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Reflection;
 using Data.ConfigData.BaseClasses;
 using Data.ConfigData.BonusLevelsConfigData;
 using Data.ConfigData.DailyChallengeConfigData;
@@ -39,8 +38,6 @@ namespace TripleRoyale.Tests
             MetaGameTest.BindServices();
             new GameObject("ScreenManager").AddComponent<PSScreenManager>();
             SetTime(now);
-            // A first start, as in a fresh process: the saved-data singleton begins empty.
-            typeof(Data.Game).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             Data.Game.Instance.Initialize();
             string exps = string.Join(";", experimentsOn.Select(e => e + ":1:100:1:1:[0.00,1.00]"));
             ExperimentWrapper.Instance.HandleServerResponse(
