@@ -328,7 +328,9 @@ namespace TripleRoyale.Tests
                 bool asked = false;
                 Application.logMessageReceived += (message, stack, type) => asked |= message.StartsWith("Sending request {\"c\":\"ip\",\"a\":\"privacy\"");
                 Host.BootScene.Load();
-                Assert.True(GameplayScene.RunUntil(() => UnityEngine.Object.FindObjectOfType<PrivacyPolicyScreen>() != null, 30f));
+                // The screen is shown once its Initialize (which ties the accept button) has run.
+                Assert.True(GameplayScene.RunUntil(() => UnityEngine.Object.FindObjectOfType<PrivacyPolicyScreen>() is PrivacyPolicyScreen screen
+                    && GameplayScene.Field(screen, "_audioManager") != null, 30f));
                 GameplayScene.BuildScene();
                 PlayerLoop.RunFor(5f);
                 Assert.True(asked);
