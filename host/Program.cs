@@ -43,6 +43,29 @@ namespace TripleRoyale.Host
             gameManagerObject.AddComponent<Core.GameManager>();
             var notificationObject = new GameObject("GameNotificationController");
             notificationObject.AddComponent<NotificationPackage.GameNotificationController>();
+            AddSceneObjects();
+        }
+
+        /// <summary>
+        /// The objects the game finds in its scenes, as the scenes hold them: every screen's scene is
+        /// "Any" (none is loaded), so the gameplay scene's GameSceneManager, its main camera with the
+        /// viewport handler and a 2D raycaster, and the saga map's LLPSceneManager are here from the start.
+        /// </summary>
+        public static void AddSceneObjects()
+        {
+            var scenes = new GameObject("Scenes");
+            scenes.SetActive(false);
+            var gameScene = new GameObject("GameSceneManager");
+            gameScene.transform.SetParent(scenes.transform, false);
+            var gameSceneManager = PrefabBuilder.Wire(gameScene.AddComponent<TripleRoyale.GameBoard.GameSceneManager>());
+            var camera = (Camera)typeof(TripleRoyale.GameBoard.GameSceneManager).GetField("sceneCamera", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(gameSceneManager);
+            camera.gameObject.tag = "MainCamera";
+            camera.gameObject.AddComponent<TripleRoyale.Reponsive.CameraViewPortHandler>();
+            camera.gameObject.AddComponent<UnityEngine.EventSystems.Physics2DRaycaster>();
+            var llpScene = new GameObject("LLPSceneManager");
+            llpScene.transform.SetParent(scenes.transform, false);
+            PrefabBuilder.Wire(llpScene.AddComponent<TripleRoyale.LLPScene.LLPSceneManager>());
+            scenes.SetActive(true);
         }
 
         /// <summary>The ads controller, with its Android ad network config as the scene serializes it.</summary>

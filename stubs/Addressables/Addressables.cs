@@ -1,9 +1,10 @@
 // Stand-in for Unity Addressables: serves the game's data folder (Application.dataPath), one file per
 // key. A TextAsset comes from the file's bytes, a ScriptableObject (or a mixer) from a JSON file of its
 // serialized fields, art (Sprite, Texture2D, AudioClip, SpriteAtlas, Material, fonts) is a blank
-// placeholder. Prefabs and scenes are editor assets that are not written: their loads fail.
+// placeholder. A prefab is a view shipped as data (KEY.prefab, built by PrefabBuilder); scenes are not
+// written: the objects the game finds in them are created by host/, the engine's part.
 // labels.json in the data folder maps each label to its keys and their type names; a label preloads
-// the entries that exist (its prefabs are not written). As in the engine's editor, what the level tools
+// the entries that exist. As in the engine's editor, what the level tools
 // write under Assets/ of the working folder (the editor's project folder) is served too, read afresh.
 using System;
 using System.Collections.Generic;
@@ -113,15 +114,10 @@ namespace UnityEngine.AddressableAssets
         internal static bool IsArt(Type type) => ArtTypes.Contains(type) || type.FullName == "TMPro.TMP_FontAsset";
     }
 
-    /// <summary>
-    /// Stand-in only (not an Addressables API): the data folder's catalog, and prefabs that a test
-    /// builds in code (no prefab files exist).
-    /// </summary>
+    /// <summary>Stand-in only (not an Addressables API): the data folder's catalog, and the prefabs built from it.</summary>
     public static class AddressablesContent
     {
         private static readonly Dictionary<string, GameObject> Prefabs = new Dictionary<string, GameObject>();
-
-        public static void RegisterPrefab(string key, GameObject prefab) => Prefabs[key] = prefab;
 
         private static readonly Dictionary<(string, Type), object> Loaded = new Dictionary<(string, Type), object>();
 
@@ -152,6 +148,7 @@ namespace UnityEngine.AddressableAssets
                     _files.TryAdd(Path.GetFileName(file), file);
                     _files.TryAdd(Path.GetFileNameWithoutExtension(file), file);
                     _files.TryAdd(KeyOfPath(file), file);
+                    _files.TryAdd(Path.GetRelativePath(root, file).Replace('\\', '/'), file);
                 }
             }
             string labels = Path.Combine(root, "labels.json");
@@ -203,7 +200,6 @@ namespace UnityEngine.AddressableAssets
             }
             string file = FindFile(key);
             if (file != null) return new IResourceLocation[] { new ResourceLocation(key, file, null) };
-            if (key != null && Prefabs.ContainsKey(key)) return new IResourceLocation[] { new ResourceLocation(key, key, typeof(GameObject)) };
             return Array.Empty<IResourceLocation>();
         }
 
@@ -244,8 +240,10 @@ namespace UnityEngine.AddressableAssets
         {
             if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
             {
-                if (key != null && Prefabs.TryGetValue(key, out GameObject prefab)) return type == typeof(GameObject) ? prefab : prefab.GetComponent(type);
-                throw new InvalidKeyException(key, type);
+                string prefabFile = FindFile(key);
+                if (prefabFile == null || !prefabFile.EndsWith(".prefab")) throw new InvalidKeyException(key, type);
+                if (!Prefabs.TryGetValue(key, out GameObject prefab) || prefab == null) Prefabs[key] = prefab = PrefabBuilder.Build(key, prefabFile);
+                return type == typeof(GameObject) ? prefab : prefab.GetComponent(type);
             }
             string file = FindFile(key);
             if (type == typeof(TextAsset))

@@ -22,12 +22,14 @@ namespace TripleRoyale.Tests
             if (Directory.Exists(SaveFolder)) Directory.Delete(SaveFolder, true);
             PlayerLoop.Speed = 1f;
             PlayerLoop.Reset();
+            NetworkStandIn.PingsAnswered = false;
             GameplayScene.ForgetEarlierStarts();
         }
 
         public virtual void Dispose()
         {
             PlayerLoop.Reset();
+            NetworkStandIn.PingsAnswered = false;
             GameplayScene.ForgetEarlierStarts();
             if (Directory.Exists(SaveFolder)) Directory.Delete(SaveFolder, true);
         }

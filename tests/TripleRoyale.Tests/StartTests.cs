@@ -58,13 +58,14 @@ namespace TripleRoyale.Tests
 
             Assert.Contains("Read complete", first);
             Assert.Contains("Preload assets complete", first);
-            // A new player is sent to a level: the screen manager is asked for the gameplay screen
-            // behind a loading transition, whose prefab is an editor asset that is not written.
-            Assert.Contains("PSScreenManager.ShowScreenWithTransition", first);
+            Assert.DoesNotContain("[Exception]", first);
+            Assert.DoesNotContain("No Location found", first);
             foreach (string file in new[] { "gameInfo.dat", "expinfo.dat", "track.dat" })
             {
                 Assert.True(File.Exists(Path.Combine(_saveFolder, file)), file + " was not saved");
             }
+            // A new player is sent into level 1: its view is tracked with its twelve tiles placed.
+            Assert.Matches(@":puzzle:1_1:[^:]*:view:not_cleared:home:12:", File.ReadAllText(Path.Combine(_saveFolder, "track.dat")));
             JObject player = SavedPlayer();
             string name = (string)player["g"]["nm"];
             Assert.False(string.IsNullOrEmpty(name));
