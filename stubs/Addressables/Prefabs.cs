@@ -6,7 +6,9 @@
 // empty lists, arrays and events.
 // In a file, a GameObject, Transform or component value is a path of children from the root ("a/b"),
 // made when missing, or an object: the child named after the field, holding that component with those
-// values (for a GameObject or Transform, its components by type name). A list of them names its children
+// values ("$type" names it where the field's type is abstract; for a GameObject or Transform, its
+// components by type name, and "m_IsActive": false for an
+// object that starts inactive). A list of them names its children
 // field0, field1, ... An asset (ScriptableObject, art) takes its key; other values are as Unity
 // serializes them.
 using System;
@@ -63,6 +65,11 @@ namespace UnityEngine.AddressableAssets
         {
             foreach (JProperty property in components.Properties())
             {
+                if (property.Name == "m_IsActive")
+                {
+                    place.gameObject.SetActive((bool)property.Value);
+                    continue;
+                }
                 Type type = FindType(property.Name);
                 Component component = place.gameObject.GetComponent(type) ?? place.gameObject.AddComponent(type);
                 Fill(component, (JObject)property.Value, place, root);
@@ -93,6 +100,11 @@ namespace UnityEngine.AddressableAssets
                 Transform place = token.Type == JTokenType.String ? PathFrom(root, (string)token) : Child(owner, name, true).transform;
                 if (token is JObject values)
                 {
+                    if (values["$type"] != null)
+                    {
+                        type = FindType((string)values["$type"]);
+                        values.Remove("$type");
+                    }
                     if (type == typeof(GameObject) || type == typeof(Transform) || type == typeof(RectTransform)) AddComponents(place, values, root);
                     else Fill(place.gameObject.GetComponent(type) ?? place.gameObject.AddComponent(type), values, place, root);
                 }
@@ -119,6 +131,7 @@ namespace UnityEngine.AddressableAssets
             {
                 object instance = NewPlain(type);
                 Fill(instance, plain, owner, root);
+                WireFields(instance, owner, owner == root ? 0 : 1);
                 return instance;
             }
             return token.ToObject(type, JsonSerializer.Create(AddressablesContent.SerializedFieldSettings));
