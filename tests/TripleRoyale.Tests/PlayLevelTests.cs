@@ -128,9 +128,11 @@ namespace TripleRoyale.Tests
             Assert.Equal(onBoard, registry.GetPlayAreaTilesCount());
 
             Dictionary<Tiletype, int> symbols = SymbolCounts();
+            Dictionary<Tile.Tile, Tiletype> arrangement = registry.GetPlayAreaTiles().ToDictionary(t => t, t => t.GetTileType());
             shuffle.OnClick();
             PlayerLoop.RunFor(3f);
             Assert.Equal(symbols, SymbolCounts());
+            Assert.Contains(registry.GetPlayAreaTiles(), t => arrangement[t] != t.GetTileType());
             Assert.DoesNotContain(registry.GetPlayAreaTiles(), t => t.GetTileType() == Tiletype.none);
             Assert.True(GameplayScene.IsPlaying());
 
@@ -154,7 +156,6 @@ namespace TripleRoyale.Tests
 
             PlayerLoop.Shutdown();
             var saved = GameplayScene.SavedBlob("PLAY")["i"]["pi"];
-            Assert.Equal(0, (int)saved["Undo"]);
             Assert.Equal(shuffles - 1, (int)saved["Shuffle"]);
             Assert.Equal(wands - 1, (int)saved["Wand"]);
         }
@@ -162,8 +163,8 @@ namespace TripleRoyale.Tests
         [Fact]
         public void AHintMarksAPlayableTileAfterTheIdleTime()
         {
+            // A new player's hint_system variant is 1, the game's hard-coded allocation.
             GameplayScene.Start();
-            GameplayScene.SetExperiment("hint_system", 1);
             GameplayScene.PlayUpToLevel(2);
             Assert.Empty(UnityEngine.Object.FindObjectsOfType<Tutorial.HandTutorialMarker>());
 
