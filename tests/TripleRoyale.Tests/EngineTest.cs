@@ -28,9 +28,9 @@ namespace TripleRoyale.Tests
 
         public virtual void Dispose()
         {
+            GameplayScene.ForgetEarlierStarts();
             PlayerLoop.Reset();
             NetworkStandIn.PingsAnswered = false;
-            GameplayScene.ForgetEarlierStarts();
             if (Directory.Exists(SaveFolder)) Directory.Delete(SaveFolder, true);
         }
     }
