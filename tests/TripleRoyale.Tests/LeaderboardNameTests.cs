@@ -2,125 +2,149 @@ using System.Linq;
 using AdvancedInputFieldPlugin;
 using Data.Persistence.Blob.BlobData.Player;
 using Data.Persistence.PersistenceManagers;
-using ObsaRio.DependencyManagement;
-using TripleRoyale.GameBoard;
 using TripleRoyale.Leaderboard;
 using TripleRoyale.Popup.LeaderBoard;
+using TripleRoyale.Popup.LevelOutro.LevelCompletePopup;
+using TripleRoyale.Powerup;
 using TripleRoyale.Tile;
 using UnityEngine;
-using Utils;
-using WELREREN;
 using Xunit;
-using static Signals.GameBoardSignals;
 
 namespace TripleRoyale.Tests
 {
-    public class LeaderboardTests : GameModeTest
+    public class LeaderboardTests : MetaGameTest
     {
         /// <summary>The shipped leaderboard config.json: one event, its preparation day, a week running, expiry 7 days after.</summary>
         private const string EventId = "lb_week_51";
         private const long Preparation = 1797120000, Start = 1797206400, End = 1797811200;
 
-        private LeaderboardProgressionBlobManager _progression;
+        private static LeaderboardProgressionBlobManager Progression => Get<LeaderboardProgressionBlobManager>();
 
-        private LeaderboardState? State => _progression.IsLeaderBoardPresent(EventId) ? _progression.GetLeaderboardState(EventId) : (LeaderboardState?)null;
+        private static LeaderboardState? State => Progression.IsLeaderBoardPresent(EventId) ? Progression.GetLeaderboardState(EventId) : (LeaderboardState?)null;
 
         [Fact]
-        public void AnEventBuildsItsBucketRanksThePlayersStarsAndRunsThroughItsStatesAsTimePasses()
+        public void AnEventCountsPreparationPlaysOpensWithItsIntroScoresStarsGrantsTheRankRewardAndExpires()
         {
-            StartGame(Preparation + 3600, "lb");
-            Levels.GameCheatLevelToJump(30);
-            var leaderboard = DependencyProvider.BindInstanceAsSingle(new LeaderboardManager());
-            _progression = DependencyProvider.GetInstanceAsSingle<LeaderboardProgressionBlobManager>();
-            Assert.True(GameplayScene.RunUntil(() => State == LeaderboardState.Preparation, 10f));
-            var signals = DependencyProvider.GetInstanceAsSingle<SignalBus.SignalBus>();
-            signals.Fire<SignalGamePlayStarted>();
-            Assert.Equal(1, _progression.GetLeaderboardPuzzleView(EventId));
-            Assert.Equal(LeaderboardBuckets.C, _progression.GetLeaderboardBuckedId(EventId));
+            // A player past level 30, in the leaderboard experiment, comes back on the event's preparation day.
+            GameplayScene.Start();
+            GameplayScene.SetExperiment("lb", 1);
+            TimeManager.Instance.UpdateTime(Preparation + 3600, true);
+            JumpToLevel(31);
+            GameplayScene.Restart(() => Object.FindObjectOfType<Sagamap.SagamapScreen>() is Sagamap.SagamapScreen saga
+                && Sagamap.States.SagamapInitialized.Equals(GameplayScene.State(saga, "_stateMachine")));
+            Assert.Equal(LeaderboardState.Preparation, State);
+            ServerAnswers("fetchPlayers", "ann_0_Ann,bob_0_Bob,cid_0_Cid");
 
-            // The players the fetch would bring, handed to the handler the game registered for "lb".
-            var server = ConnectionWrapper.ConnectionHandlers.Values.OfType<LeaderboardGameDataManager>().Single();
-            server.HandleServerResponse($"{{\"s\":true,\"a\":\"fetchPlayers\",\"d\":{{\"lbID\":\"{EventId}\",\"players\":\"ann_0_Ann,bob_0_Bob,cid_0_Cid\"}}}}");
-            Assert.Equal(3, _progression.GetLeaderboardPlayerData(EventId).Count);
+            // A level started in preparation counts for the bucket; one day of play keeps bucket C.
+            Object.FindObjectOfType<Sagamap.SagamapScreen>().OnPlayButtonClicked();
+            GameplayScene.WaitForPlay();
+            Assert.Equal(1, Progression.GetLeaderboardPuzzleView(EventId));
+            Assert.Equal(LeaderboardBuckets.C, Progression.GetLeaderboardBuckedId(EventId));
 
             PassTime(Start);
             Assert.Equal(LeaderboardState.Unlocked, State);
-            Assert.False(leaderboard.IsLeaderBoardIntroPopupEligible());
-            Levels.GameCheatLevelToJump(31);
-            Assert.True(leaderboard.IsLeaderBoardIntroPopupEligible());
-            leaderboard.MarkLeaderBoardActive();
+
+            // Online, the next level opens with the event's intro, which leads on to the name entry.
+            GoOnline();
+            GameplayScene.PlayToEnd();
+            GameplayScene.Press(Outro(), "BottomSectionViewHandlerVariant1", "OnClickNext");
+            WaitFor<LeaderboardIntroPopup>().OpenLeaderBoardPopup();
+            var names = WaitFor<LeaderboardNameEntryPopup>();
+            ((AdvancedInputField)GameplayScene.Field(names, "inputField")).Text = "Ava2026";
+            names.ChangeName();
             Assert.Equal(LeaderboardState.Active, State);
+            WaitFor<LeaderboardPopup>().OnCloseCtaClicked();
+            GameplayScene.WaitForPlay();
 
-            // Level 31 begins online (the ping has not answered yet), two stars are matched and the level is won.
-            new GameObject("Online").AddComponent<ConnectionWrapper>();
-            signals.Fire(new SignalGamePlayInitializeStarted(31, GameplayModes.NormalGamePlay));
-            Assert.True(leaderboard.CanShowLeaderboardStars());
-            signals.Fire(new SignalTileMatched(Tiletype.eventStar, Vector3.zero));
-            signals.Fire(new SignalTileMatched(Tiletype.eventStar, Vector3.zero));
-            signals.Fire<SignalLevelWon>();
-            var live = leaderboard.GetLiveLeaderboardManager();
-            Assert.Equal(6, _progression.GetLeaderScoreForLeaderboardId(EventId));
-            server.HandleServerResponse($"{{\"s\":true,\"a\":\"fetchScores\",\"d\":{{\"lbID\":\"{EventId}\",\"players\":\"ann_10,bob_4,cid_0\"}}}}");
-            Assert.Equal(2, live.CurrentRank);
+            // Each star matched scores: the board's stars are the level's score once it is won.
+            int stars = GameplayScene.Registry.GetPlayAreaTiles().Count(t => t.GetTileType() == Tiletype.eventStar);
+            Assert.True(stars > 0, "the level shows no stars");
+            ServerAnswers("fetchScores", "ann_1000,bob_0,cid_0");
+            GameplayScene.PlayToEnd();
+            var outro = Outro();
+            Assert.Equal(stars, Progression.GetLeaderScoreForLeaderboardId(EventId));
 
+            // The event ends; back on the map its final view grants the second place's reward.
             PassTime(End);
             Assert.Equal(LeaderboardState.Completed, State);
-            Assert.True(leaderboard.IsLeaderBoardFinalViewEligible());
-            leaderboard.MarkLeaderBoardFinalViewClaimed();
+            int shuffles = Get<InventoryDataManager>().GetInventoryCountForPowerUp(PowerUpType.Shuffle);
+            GameplayScene.Press(outro, "BottomSectionViewHandlerVariant1", "OnClickMap");
+            WaitFor<LeaderboardPopup>();
             Assert.Equal(LeaderboardState.Claimed, State);
+            Assert.Equal(shuffles + 2, Get<InventoryDataManager>().GetInventoryCountForPowerUp(PowerUpType.Shuffle));
 
-            bool expired = false;
-            leaderboard.OnLeaderboardExpire += () => expired = true;
-            PassTime(End + 7 * Day);
-            Assert.True(expired);
+            PassTime(End + 7 * 86400);
             Assert.Null(State);
         }
 
-        /// <summary>The clock moves to the given time and one second ticks, so the timers due by then fire.</summary>
+        /// <summary>The jump-to-level cheat of the gameplay screen's cheats popup.</summary>
+        private static void JumpToLevel(int level)
+        {
+            GameplayScene.Screen.OpenCheat();
+            Assert.True(GameplayScene.RunUntilRealTime(() => Object.FindObjectOfType<Cheats.GameCheats>() != null, 10f));
+            var cheats = Object.FindObjectOfType<Cheats.GameCheats>();
+            ((TMPro.TMP_InputField)GameplayScene.Field(cheats, "levelToJumpTo")).text = level.ToString();
+            cheats.JumpToLevel();
+            GameplayScene.WaitForPlay();
+        }
+
+        /// <summary>The server's answer to the game's leaderboard request, handed to the handler the game registered for it.</summary>
+        private static void ServerAnswers(string action, string players)
+        {
+            var handler = ConnectionWrapper.ConnectionHandlers.Values.OfType<LeaderboardGameDataManager>().Single();
+            handler.HandleServerResponse($"{{\"s\":true,\"a\":\"{action}\",\"d\":{{\"lbID\":\"{EventId}\",\"players\":\"{players}\"}}}}");
+        }
+
+        /// <summary>The level's outro, once its screen has taken it.</summary>
+        private static LevelCompletePopup Outro()
+        {
+            LevelCompletePopup outro = null;
+            Assert.True(GameplayScene.RunUntil(() => (outro = Object.FindObjectOfType<LevelCompletePopup>()) != null && outro.ParentScreen != null, 30f), "no outro");
+            return outro;
+        }
+
+        /// <summary>The clock moves to the time, as the time cheat moves it, and a second ticks, so the timers due by then fire.</summary>
         private static void PassTime(long timestamp)
         {
-            SetTime(timestamp);
+            TimeManager.Instance.UpdateTime(timestamp, true);
             PlayerLoop.RunFor(1.1f);
         }
     }
 
-    public class PlayerNameTests : GameModeTest
+    public class PlayerNameTests : MetaGameTest
     {
         [Fact]
-        public void ANameIsRefusedWithItsErrorCodeUnlessItIsThreeToFifteenLettersOrDigitsThenItIsKeptAndSaved()
+        public void TheNameEntryRefusesANameUnlessItIsThreeToFifteenLettersOrDigitsThenKeepsAndSavesIt()
         {
-            Assert.Equal(PlayerNameErrorCode.NameTooShort, PlayerNameChecker.IsNameCorrect("Al", 3, 15));
-            Assert.Equal(PlayerNameErrorCode.NameTooLong, PlayerNameChecker.IsNameCorrect("Abcdefghijklmnop", 3, 15));
-            Assert.Equal(PlayerNameErrorCode.NameSpecialCharacter, PlayerNameChecker.IsNameCorrect("Ava_2", 3, 15));
-            Assert.Equal(PlayerNameErrorCode.NameSpecialCharacter, PlayerNameChecker.IsNameCorrect("Zoë", 3, 15));
-            Assert.Equal(PlayerNameErrorCode.Success, PlayerNameChecker.IsNameCorrect("Abcdefghijklmno", 3, 15));
-
-            StartGame(Noon);
-            var names = DependencyProvider.GetInstanceAsSingle<GameStateManager>();
-            names.SetPlayerName("Player1");
-            DependencyProvider.BindInstanceAsSingle(new LeaderboardManager());
-            // The name entry popup's prefab: the popup and the parts its fields refer to.
-            var popup = GameplayScene.Wire(new GameObject("LeaderboardNameEntryPopup").AddComponent<LeaderboardNameEntryPopup>(), 0);
+            GameplayScene.Start();
+            string name = Get<GameStateManager>().GetPlayerName();
             bool entered = false;
-            popup.Initialize(new System.Action<bool>(ok => entered = ok));
+            PSScreenManager.ShowPopup<LeaderboardNameEntryPopup>(new System.Action<bool>(ok => entered = ok));
+            var popup = WaitFor<LeaderboardNameEntryPopup>();
             var input = (AdvancedInputField)GameplayScene.Field(popup, "inputField");
-            var warning = (WELRERENText)GameplayScene.Field(popup, "warningMessage");
+            var warning = (WELREREN.WELRERENText)GameplayScene.Field(popup, "warningMessage");
 
-            foreach (var (name, message) in new[] { ("Al", "Not enough characters."), ("Abcdefghijklmnop", "Character limit exceeded."), ("Ava 2", "Please use only Alpha-numerics.") })
+            foreach (var (typed, message) in new[]
             {
-                input.Text = name;
+                ("Al", "Not enough characters."), ("Abcdefghijklmnop", "Character limit exceeded."), ("Ava_2", "Please use only Alpha-numerics."),
+                ("Zoë", "Please use only Alpha-numerics."), ("BigWanker9", "Invalid name. Please avoid offensive words in your name.")
+            })
+            {
+                input.Text = typed;
                 popup.ChangeName();
                 Assert.Equal(message, warning.text);
-                Assert.Equal("Player1", names.GetPlayerName());
             }
+            Assert.Same(popup, PSScreenManager.GetTopMostBaseScreen());
             Assert.False(entered);
+            Assert.Equal(name, Get<GameStateManager>().GetPlayerName());
 
-            input.Text = " Ava2026 ";
+            // Fifteen letters and digits, the spaces around them trimmed: the name is kept, the popup closes.
+            input.Text = " Ava2026Players9 ";
             popup.ChangeName();
             Assert.True(entered);
-            Assert.Equal("Ava2026", names.GetPlayerName());
-            string saved = Data.Game.Instance.SaveContent(0).Print();
-            Assert.Contains("Ava2026", PSUtil.UnescapeJsonString(saved));
+            Assert.True(GameplayScene.RunUntil(() => !(PSScreenManager.GetTopMostBaseScreen() is LeaderboardNameEntryPopup), 10f), "the popup stayed open");
+            GameplayScene.Restart();
+            Assert.Equal("Ava2026Players9", Get<GameStateManager>().GetPlayerName());
         }
     }
 }
