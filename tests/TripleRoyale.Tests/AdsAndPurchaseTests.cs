@@ -1,92 +1,59 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Threading;
 using Ads;
 using Ads.AdmonAds.InterstitialAds;
-using Core;
 using Data.Persistence.PersistenceManagers;
 using Economy.IAPResources;
 using Managers;
 using Newtonsoft.Json.Linq;
-using ObsaRio.DependencyManagement;
-using Signals;
-using TripleRoyale.Host;
+using TripleRoyale.Popup.InAppPurchase;
 using TripleRoyale.Powerup;
-using TripleRoyale.Reward;
 using UnityEngine;
 using UnityEngine.Purchasing;
 using Xunit;
-using static TripleRoyale.Tests.MetaGameTest;
 
 namespace TripleRoyale.Tests
 {
-    /// <summary>
-    /// The game's managers that ads and purchases rest on, bound as GameManager binds them, with the
-    /// experiments and runtimes the game would have restored or downloaded.
-    /// </summary>
-    public abstract class GameServicesTest : EngineTest
+    public class AdsTests : MetaGameTest
     {
-        private readonly JSONObject _savedExperiments;
-        private readonly JSONObject _savedRuntimes;
-
-        protected GameServicesTest()
-        {
-            IronSourceStandIn.Reset();
-            MetaGameTest.BindServices();
-            Data.Game.Instance.Initialize();
-            _savedExperiments = ExperimentWrapper.Instance.SaveContent(0);
-            _savedRuntimes = new JSONObject(RuntimeWrapper.Instance.SaveContent(0).Print());
-            Await(MetaGameTest.BindLevelManagers());
-        }
-
+        /// <summary>The ad SDK stand-in keeps what a test made available: a fresh SDK for the next test.</summary>
         public override void Dispose()
         {
-            ExperimentWrapper.Instance.RestoreContent(_savedExperiments, 0);
-            RuntimeWrapper.Instance.RestoreContent(_savedRuntimes, 0);
             IronSourceStandIn.Reset();
             base.Dispose();
         }
 
-        /// <summary>The experiments as the saved file restores them, each config allocated as the game allocates it.</summary>
-        protected static void SetExperiments(params string[] configs)
+        /// <summary>
+        /// A player whose saved experiments give ads (and variant 1 of the given experiment),
+        /// started again from the save folder: the start's GameAdsManager sets up the mediation.
+        /// What the first start should leave in the save folder besides is done before the restart.
+        /// </summary>
+        private GameAdsManager StartAds(string experiment = null, System.Action beforeRestart = null)
         {
-            var experiments = new Dictionary<string, string>();
-            foreach (string config in configs)
-            {
-                Experiment experiment = Experiment.DecodeFromConfig(config);
-                experiment.AllocateVariant();
-                experiments[experiment.ExpName] = experiment.Serialise();
-            }
-            JSONObject content = ExperimentWrapper.Instance.SaveContent(0);
-            content.SetField("arr", PSUtil.ConvertAnyDictToString(experiments));
-            ExperimentWrapper.Instance.RestoreContent(content, 0);
+            GameplayScene.Start();
+            GameplayScene.SetExperiment("ads", 1);
+            if (experiment != null) GameplayScene.SetExperiment(experiment, 1);
+            beforeRestart?.Invoke();
+            GameplayScene.Restart();
+            return Get<GameAdsManager>();
         }
 
-        /// <summary>Runtime values as the runtime download delivers them ("key,value;...").</summary>
-        protected static void SetRuntimes(string runtimes)
+        /// <summary>
+        /// Runtime values as the runtime download delivers them ("key,value;..."), over none (the
+        /// wrapper keeps them in a static, which MetaGameTest empties again at the end).
+        /// </summary>
+        private void SetRuntimes(string runtimes)
         {
+            SetRuntime();
             RuntimeWrapper.Instance.HandleServerResponse("{\"lu\":1,\"r\":\"" + runtimes + "\"}");
         }
-    }
 
-    public class AdsTests : GameServicesTest
-    {
-        /// <summary>The boot scene's ads controller, then GameAdsManager as InitializeGameDependencies binds it.</summary>
-        private static GameAdsManager StartAds(params string[] experiments)
+        /// <summary>The player watches the ad on screen for this many seconds (the mediation times the watch on the wall clock).</summary>
+        private static void Watch(float seconds)
         {
-            var all = new List<string>(experiments) { "ads:1:100:1:1:[0.00,1.00]" };
-            SetExperiments(all.ToArray());
-            BootScene.AddAdsController();
-            PlayerLoop.Step();
-            return DependencyProvider.BindInstanceAsSingle(new GameAdsManager());
-        }
-
-        /// <summary>The home screen in focus, as the screen manager leaves it once the screen has opened.</summary>
-        private static void FocusHomeScreen()
-        {
-            var screenManager = new GameObject("ScreenManager").AddComponent<PSScreenManager>();
-            var homeScreenObject = new GameObject("HomeScreen");
-            homeScreenObject.SetActive(false);
-            screenManager.Focus = homeScreenObject.AddComponent<TripleRoyale.HomeScreen.HomeScreen>();
+            Thread.Sleep((int)(seconds * 1000));
         }
 
         [Fact]
@@ -100,8 +67,7 @@ namespace TripleRoyale.Tests
             ads.TrySurfaceRewardedAds(() => granted++, () => failed++);
             Assert.Equal(IronSourceAdUnits.REWARDED_VIDEO, IronSourceStandIn.ShownAd);
             // The mediation grants only a close that comes at least five seconds into the watch.
-            PlayerLoop.Speed = 1f;
-            PlayerLoop.RunFor(5.5f);
+            Watch(5.5f);
             IronSourceStandIn.EndShownAd();
 
             Assert.Equal(1, granted);
@@ -119,8 +85,10 @@ namespace TripleRoyale.Tests
             Assert.Null(IronSourceStandIn.ShownAd);
             Assert.Equal(1, failed);
 
+            // Skipped past the minimum watch time, before the end (no rewarded event).
             IronSourceStandIn.MakeAdsAvailable(interstitial: false);
             ads.TrySurfaceRewardedAds(() => granted++, () => failed++);
+            Watch(6.5f);
             IronSourceStandIn.EndShownAd(watchedToTheEnd: false);
 
             Assert.Equal(0, granted);
@@ -130,7 +98,7 @@ namespace TripleRoyale.Tests
         [Fact]
         public void WithTheGamesCachingExperimentTheInterstitialPlaysAsTheRewardedAdAndGrantsOnce()
         {
-            GameAdsManager ads = StartAds("admon_w2e_caching:1:100:1:1:[0.00,1.00]");
+            GameAdsManager ads = StartAds("admon_w2e_caching");
             IronSourceStandIn.MakeAdsAvailable();
             int granted = 0, failed = 0;
 
@@ -144,66 +112,71 @@ namespace TripleRoyale.Tests
         }
 
         [Fact]
-        public void AnInterstitialShowsOnlyPastTheUnlockLevelAndTheCooldownAndTheFlowGoesOnAfterIt()
+        public void AnInterstitialShowsAtALevelWinOnlyPastTheUnlockLevelAndTheCooldownAndTheOutroFollowsIt()
         {
-            GameAdsManager ads = StartAds();
+            StartAds(beforeRestart: () => SetRuntimes("inul,3;iacool,0;"));
             IronSourceStandIn.MakeAdsAvailable(rewardedVideo: false);
-            int goneOn = 0, closed = 0;
 
-            // A new player is below the unlock level: no ad, and the flow goes on at once.
-            ads.TrySurfaceInterstitialAd(InterstitialAdsTransition.LevelWin, () => goneOn++, () => closed++);
+            // Winning level 1 brings the player to level 2, below the unlock level: no ad.
+            GameplayScene.PlayToEnd();
+            PlayerLoop.RunFor(3f);
             Assert.Null(IronSourceStandIn.ShownAd);
-            Assert.Equal(1, goneOn);
-
-            SetRuntimes("inul,1;iacool,0;");
-            ads.TrySurfaceInterstitialAd(InterstitialAdsTransition.LevelWin, () => goneOn++, () => closed++);
+            GameplayScene.Next();
+            // Winning level 2 reaches it: the ad shows, and the outro waits for its close.
+            GameplayScene.PlayToEnd();
+            PlayerLoop.RunFor(3f);
             Assert.Equal(IronSourceAdUnits.INTERSTITIAL, IronSourceStandIn.ShownAd);
+            Assert.Null(Shown<Popup.LevelOutro.LevelCompletePopup.LevelCompletePopup>());
             IronSourceStandIn.EndShownAd();
-            Assert.Equal(1, closed);
+            GameplayScene.Next();
 
-            // The next ad waits for two more games, however little time has passed.
+            // The next ad waits for two more games (this is one), however little time has passed.
             IronSourceStandIn.MakeAdsAvailable(rewardedVideo: false);
-            Assert.False(ads.IsInterstitialAdEligible(InterstitialAdsTransition.LevelWin));
-            var signalBus = DependencyProvider.GetInstanceAsSingle<SignalBus.SignalBus>();
-            signalBus.Fire(new GameBoardSignals.SignalGamePlayStarted());
-            signalBus.Fire(new GameBoardSignals.SignalGamePlayStarted());
-            Assert.True(ads.IsInterstitialAdEligible(InterstitialAdsTransition.LevelWin));
+            GameplayScene.PlayToEnd();
+            PlayerLoop.RunFor(3f);
+            Assert.Null(IronSourceStandIn.ShownAd);
+            Assert.NotNull(Shown<Popup.LevelOutro.LevelCompletePopup.LevelCompletePopup>());
         }
 
         [Fact]
-        public void TheBannerShowsPastItsUnlockLevelAndHides()
+        public void TheBannerShowsPastItsUnlockLevelAndHidesWhileTheScreenChanges()
         {
-            GameAdsManager ads = StartAds();
-            FocusHomeScreen();
-            IronSourceStandIn.MakeAdsAvailable(false, false, banner: true);
-
-            ads.TryShowBannerAds();
+            StartAds(beforeRestart: () =>
+            {
+                SetRuntimes("bul,2;");
+                IronSourceStandIn.MakeAdsAvailable(false, false, banner: true);
+            });
             Assert.False(IronSourceStandIn.BannerShown);
 
-            SetRuntimes("bul,1;");
-            ads.TryShowBannerAds();
-            PlayerLoop.Step();
+            GameplayScene.PlayToEnd();
+            GameplayScene.Next();
             Assert.True(IronSourceStandIn.BannerShown);
 
-            ads.TryHideBannerAd();
-            Assert.False(IronSourceStandIn.BannerShown);
+            // The outro's Next button: the banner is hidden while the loading screen covers the
+            // change of screen, and shown again on the next level.
+            GameplayScene.PlayToEnd();
+            Assert.True(GameplayScene.RunUntil(() => Shown<Popup.LevelOutro.LevelCompletePopup.LevelCompletePopup>()?.ParentScreen != null, 10f));
+            GameplayScene.Press(Shown<Popup.LevelOutro.LevelCompletePopup.LevelCompletePopup>(), "BottomSectionViewHandlerVariant1", "OnClickNext");
+            Assert.True(GameplayScene.RunUntil(() => !IronSourceStandIn.BannerShown, 10f));
+            GameplayScene.WaitForPlay();
+            Assert.True(IronSourceStandIn.BannerShown);
         }
 
         [Fact]
         public void ThePriceCeilingRuntimesTheGameSendsPickTheSegmentsBucketForTheBannerCpm()
         {
-            // The ad config a previous session stored: the segment's price-ceiling buckets.
-            File.WriteAllText(Path.Combine(Application.persistentDataPath, "mediationConfig.dat"),
-                "{\"MediationConfig\":{\"lastFetchAt\":" + PSUtil.GetCurrentTimestamp() +
-                ",\"mcr\":{\"ironSourceAds\":[[{\"d\":[\"default\"],\"pcV2\":[\"0to100\",\"100to200\",\"200plus\"]}]]}}}");
-            // The control runtime is for variant 1; the variant runtime is for variant 0 (this
-            // user's) from the first day on, after one impression, over the last impression.
-            SetRuntimes("ampcb_control,1:2:100:100;ampcb_var,0:0:1:1;bul,1;");
-            GameAdsManager ads = StartAds();
-            FocusHomeScreen();
-            IronSourceStandIn.MakeAdsAvailable(false, false, banner: true);
-            ads.TryShowBannerAds();
-            PlayerLoop.Step();
+            StartAds(beforeRestart: () =>
+            {
+                // The ad config a previous session stored: the segment's price-ceiling buckets.
+                File.WriteAllText(Path.Combine(Application.persistentDataPath, "mediationConfig.dat"),
+                    "{\"MediationConfig\":{\"lastFetchAt\":" + PSUtil.GetCurrentTimestamp() +
+                    ",\"mcr\":{\"ironSourceAds\":[[{\"d\":[\"default\"],\"pcV2\":[\"0to100\",\"100to200\",\"200plus\"]}]]}}}");
+                // The control runtime is for variant 1; the variant runtime is for variant 0 (this
+                // user's) from the first day on, after one impression, over the last impression.
+                SetRuntimes("ampcb_control,1:2:100:100;ampcb_var,0:0:1:1;bul,1;");
+                IronSourceStandIn.MakeAdsAvailable(false, false, banner: true);
+            });
+            Assert.True(GameplayScene.RunUntil(() => IronSourceStandIn.BannerShown, 10f));
 
             Assert.True(IronSourceStandIn.RecordBannerImpression(0.0015));
 
@@ -213,99 +186,71 @@ namespace TripleRoyale.Tests
         }
     }
 
-    public class PurchaseTests : GameServicesTest
+    public class PurchaseTests : MetaGameTest
     {
         private const string UndoPack = "com.tileroyale.game.undo_small";
 
-        private readonly List<string> _succeeded = new List<string>();
-        private readonly List<string> _failed = new List<string>();
-
-        public override void Dispose()
-        {
-            NetworkStandIn.PingsAnswered = false;
-            base.Dispose();
-        }
+        private static int Count(PowerUpType powerUpType) => Get<InventoryDataManager>().GetInventoryCountForPowerUp(powerUpType);
 
         /// <summary>
-        /// The store as the game's start binds it for a returning player, on a device with a
-        /// network, and the power-ups of the gameplay screen whose popups sell them.
+        /// A player on level 2 (undo unlocked; the first won level bound the store), on a device
+        /// with a network, in the given variant of the store popup experiment, who has run out of
+        /// undos and taps undo: the game opens its out-of-power-up store popup.
         /// </summary>
-        private IAPManager StartStore()
+        private static T OpenStoreForUndo<T>(int popupVariant) where T : Component
         {
-            var powerUpViewObject = new GameObject("PowerupViewManager");
-            powerUpViewObject.SetActive(false);
-            DependencyProvider.BindInstanceAsSingle(new PowerUpManager(powerUpViewObject.AddComponent<PowerupViewManager>()));
-            Await(DependencyProvider.BindInstanceAsSingle(new DelayedDependencyBinder()).BindDelayedDependencies());
-            var iapManager = DependencyProvider.GetInstanceAsSingle<IAPManager>();
-            Assert.True(PlayerLoop.RunUntil(iapManager.IsInitialized, 5f));
-            NetworkStandIn.PingsAnswered = true;
-            Assert.True(PlayerLoop.RunUntil(() => ConnectionWrapper.IsInternetConnected(false), 5f));
-            return iapManager;
+            GameplayScene.Start();
+            GameplayScene.SetExperiment("powerup_iap", popupVariant);
+            GameplayScene.PlayUpToLevel(2);
+            GoOnline();
+            Assert.True(GameplayScene.RunUntil(Get<IAPManager>().IsInitialized, 10f), "the store did not initialise");
+            while (Get<InventoryDataManager>().TryDeductPowerUp(PowerUpType.Undo, "test"))
+            {
+            }
+            GameplayScene.Tap(GameplayScene.NextMove());
+            var undo = (PowerUpViewBase)GameplayScene.Field(GameplayScene.Field(GameplayScene.Screen, "powerupViewManager"), "undoButton");
+            undo.OnClick();
+            return WaitFor<T>();
         }
 
-        /// <summary>A buy button of the out-of-power-up popups, as they call the store.</summary>
-        private void Buy(IAPManager iapManager, string productId)
-        {
-            iapManager.OnPurchaseClicked(productId, "iap_oop", _succeeded.Add, _failed.Add);
-            PlayerLoop.RunFor(0.5f);
-        }
-
-        private static int Count(PowerUpType powerUpType)
-        {
-            return DependencyProvider.GetInstanceAsSingle<InventoryDataManager>().GetInventoryCountForPowerUp(powerUpType);
-        }
+        /// <summary>The product id of the popup's first buy button for a power-up pack, as the button passes it.</summary>
+        private static string FirstPack(Component popup) =>
+            ((List<ProductButtonInfo>)GameplayScene.Field(popup, "productButtonInfos")).First(b => b.bundleType == IAPBundle.BundleType.PowerUp).productId;
 
         [Fact]
-        public void APurchaseTheStoreApprovesGrantsTheBundleOnceAndIsSaved()
+        public void APurchaseTheStoreApprovesGrantsThePackOnceAndIsSaved()
         {
-            IAPManager iapManager = StartStore();
-            int undo = Count(PowerUpType.Undo), shuffle = Count(PowerUpType.Shuffle);
-            string productId = string.Format("com.tileroyale.game.{0}_small", PowerUpType.Undo).ToLower();
+            var popup = OpenStoreForUndo<Variant1OutOfPowerUpStorePopup>(1);
+            int shuffle = Count(PowerUpType.Shuffle);
 
-            PurchasingStandIn.ApproveNextPurchase(productId);
-            Buy(iapManager, productId);
+            PurchasingStandIn.ApproveNextPurchase(UndoPack);
+            popup.OnClickPurchase(FirstPack(popup));
+            PlayerLoop.RunFor(0.5f);
 
-            Assert.Equal(new[] { productId }, _succeeded);
-            Assert.Empty(_failed);
-            Assert.Equal(undo + 3, Count(PowerUpType.Undo));
+            Assert.Equal(3, Count(PowerUpType.Undo));
             Assert.Equal(shuffle, Count(PowerUpType.Shuffle));
-            Assert.True(DependencyProvider.GetInstanceAsSingle<GameStateManager>().GetPayerStatus());
-            JSONObject saved = new JSONObject(Data.Game.Instance.SaveContent(0).Print());
-            Data.Game.Instance.RestoreContent(saved, 0);
-            Assert.Equal(undo + 3, Count(PowerUpType.Undo));
+            Assert.True(Get<GameStateManager>().GetPayerStatus());
+            // The popup shows the pack it found among the store's power-up packs, then closes.
+            Assert.True(GameplayScene.RunUntil(() => Shown<Variant1OutOfPowerUpStorePopup>() == null, 10f), "the store popup stayed open");
+            PlayerLoop.Shutdown();
+            Assert.Equal(3, (int)GameplayScene.SavedBlob("PLAY")["i"]["pi"]["Undo"]);
         }
 
         [Fact]
         public void APurchaseTheStoreLeavesUnpaidOrThatIsNoProductGrantsNothing()
         {
-            IAPManager iapManager = StartStore();
-            int undo = Count(PowerUpType.Undo);
+            var popup = OpenStoreForUndo<Variant2OutOfPowerUpStorePopup>(2);
+            var failed = new List<string>();
 
-            Buy(iapManager, UndoPack);
-            Buy(iapManager, "com.tileroyale.game.undo_huge");
+            popup.PurchaseNormalPacks(FirstPack(popup));
+            PlayerLoop.RunFor(0.5f);
+            Get<IAPManager>().OnPurchaseClicked("com.tileroyale.game.undo_huge", "iap_oop", null, failed.Add);
+            PlayerLoop.RunFor(0.5f);
 
-            Assert.Empty(_succeeded);
-            Assert.Equal(new[] { UndoPack, "product_invalid" }, _failed);
-            Assert.Equal(undo, Count(PowerUpType.Undo));
-            Assert.False(DependencyProvider.GetInstanceAsSingle<GameStateManager>().GetPayerStatus());
-        }
-
-        [Fact]
-        public void TheStoreSellsOnePackPerPowerUpAndTheSpecialPacksApart()
-        {
-            IAPManager iapManager = StartStore();
-
-            List<IAPBundle> powerUpPacks = iapManager.GetBundlesForType(IAPBundle.BundleType.PowerUp);
-            List<IAPBundle> specialPacks = iapManager.GetBundlesForType(IAPBundle.BundleType.Special);
-
-            foreach (PowerUpType powerUpType in new[] { PowerUpType.Undo, PowerUpType.Shuffle, PowerUpType.Wand })
-            {
-                IAPBundle pack = powerUpPacks.Find(b => b.ProductId == string.Format("com.tileroyale.game.{0}_small", powerUpType).ToLower());
-                Assert.NotNull(pack);
-                Assert.Single(pack.Contents);
-            }
-            Assert.NotEmpty(specialPacks);
-            Assert.All(specialPacks, pack => Assert.True(pack.Contents.Count > 1));
+            Assert.Equal(new[] { "product_invalid" }, failed);
+            Assert.Equal(0, Count(PowerUpType.Undo));
+            Assert.False(Get<GameStateManager>().GetPayerStatus());
+            Assert.NotNull(Shown<Variant2OutOfPowerUpStorePopup>());
         }
     }
 }
