@@ -2,28 +2,20 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text.RegularExpressions;
 using common_infra.Unity;
 using Core;
 using Data;
-using Data.Download.ObsaRio;
+using Data.ConfigData.NormalChallengeConfigData;
+using Data.LeaderBoard;
 using Data.Persistence;
 using Data.Persistence.PersistenceManagers;
-using DataDownloader.ObsaRio;
-using NotificationPackage;
-using Notifications;
-using ObsaRio.AssetManagement;
-using ObsaRio.AssetManagement.AddressableAssetManagement;
-using ObsaRio.DependencyManagement;
+using TripleRoyale.Leaderboard;
 using UnityEngine;
-using UnityEngine.AddressableAssets;
 using UnityEngine.UI;
 using UserLogin;
 using UserPrivacy;
-using WellaLor;
 using Xunit;
-using static TripleRoyale.Tests.MetaGameTest;
 
 namespace TripleRoyale.Tests
 {
@@ -125,70 +117,36 @@ namespace TripleRoyale.Tests
     }
 
     /// <summary>
-    /// The rules the services rest on, with the game's own managers bound as the start binds them;
-    /// the privacy flow with the game started in-process as host/ starts it.
+    /// The rules the services rest on, in the game started in-process as host/ starts it.
     /// </summary>
-    public class ServicesRulesTests : EngineTest
+    public class ServicesRulesTests : MetaGameTest
     {
-        /// <summary>
-        /// A new install's saved data as Data.Game.Initialize binds it, for a player who has won
-        /// the first levels.
-        /// </summary>
-        private static Game StartSavedData(int levelsWon)
-        {
-            typeof(Game).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-            // No job graph runs here: a start's graph left by another test is let go.
-            PSJobManager.OnManagerInitComplete = null;
-            PSGameUtil.Initialize();
-            Game game = Game.Instance;
-            game.Initialize();
-            var progression = DependencyProvider.GetInstanceAsSingle<ProgressionBlobManager>();
-            for (int level = 1; level <= levelsWon; level++)
-            {
-                progression.IncreaseLevelPlayCount(level);
-                progression.SetLevelAttemptsToFirstWin(level);
-            }
-            return game;
-        }
-
-        /// <summary>The native callback handler and the connection wrapper, as GameManager creates them.</summary>
-        private static GameObject BindConnection()
-        {
-            new GameObject(nameof(NativeCallbackHandler), typeof(NativeCallbackHandler));
-            var gameObject = new GameObject("GameManager");
-            gameObject.AddComponent<ConnectionWrapper>();
-            return gameObject;
-        }
-
         [Fact]
         public void AFacebookLoginThatIsRefusedLeavesAGuestWithProgressUntouched()
         {
-            StartSavedData(2);
-            var gameState = DependencyProvider.GetInstanceAsSingle<GameStateManager>();
-            gameState.SetPlayerName("Ava");
-            GameObject gameObject = BindConnection();
-            gameObject.AddComponent<FacebookLogin>();
-            PlayerLoop.RunFor(1f);
+            GameplayScene.StartReturning();
+            GoOnline();
+            var gameState = Get<GameStateManager>();
+            string name = gameState.GetPlayerName();
             bool failed = false;
 
-            // As LoginPopup.OnClickFacebookLogin asks, then as the login goes on once online.
+            // As LoginPopup.OnClickFacebookLogin asks; the player refuses Facebook's sign-in.
             LoginManager.Instance.PerformFbLogin(() => Assert.Fail("logged in"), () => failed = true);
-            FacebookLogin.Instance.LoginFb();
             PlayerLoop.RunFor(1f);
 
             Assert.True(failed);
-            Assert.False(UserWrapper.Instance.IsFbLoggedIn());
             Assert.Equal(UserWrapper.LoginTypeEnum.LOGIN_TYPE_GUEST, gameState.GetLoginType());
-            Assert.Equal("Ava", gameState.GetPlayerName());
-            Assert.Equal(2, DependencyProvider.GetInstanceAsSingle<ProgressionBlobManager>().GetTotalLevelsCleared());
+            Assert.Equal(name, gameState.GetPlayerName());
+            Assert.Equal(1, Get<ProgressionBlobManager>().GetTotalLevelsCleared());
         }
 
         /// <summary>
         /// The server's copy of the player's data as the game's "get" reply carries it: the blobs
         /// of the game's own save, with their update times.
         /// </summary>
-        private static string ServerReply(JSONObject saved)
+        private static string ServerReply()
         {
+            JSONObject saved = Game.Instance.SaveContent(0);
             var data = new JSONObject();
             foreach (string blob in new[] { "PLAY", "PROG" })
             {
@@ -203,103 +161,85 @@ namespace TripleRoyale.Tests
             return reply.Print();
         }
 
-        /// <summary>Local data with these levels won and boosters, against a server copy with its own.</summary>
-        private static OutOfSyncManager.ResolutionState Resolve(int localLevels, int localUndo, int serverLevels, int serverUndo)
+        /// <summary>The game takes the server's reply; the side it chose, and the levels won and undo boosters it then holds.</summary>
+        private static (OutOfSyncManager.ResolutionState, int, int) Resolve(string reply)
         {
-            Game game = StartSavedData(serverLevels);
-            DependencyProvider.GetInstanceAsSingle<AttributesDataManager>().SetUndoInventory(serverUndo);
-            string reply = ServerReply(game.SaveContent(0));
-            game = StartSavedData(localLevels);
-            DependencyProvider.GetInstanceAsSingle<AttributesDataManager>().SetUndoInventory(localUndo);
-
-            game.HandleServerResponse(reply);
-
-            var state = DependencyProvider.GetInstanceAsSingle<OutOfSyncManager>().GetResolutionState();
-            bool server = state == OutOfSyncManager.ResolutionState.Server;
-            Assert.Equal(server ? serverLevels : localLevels, DependencyProvider.GetInstanceAsSingle<ProgressionBlobManager>().GetTotalLevelsCleared());
-            Assert.Equal(server ? serverUndo : localUndo, DependencyProvider.GetInstanceAsSingle<AttributesDataManager>().GetUndoInventory());
-            return state;
+            Game.Instance.HandleServerResponse(reply);
+            return (Get<OutOfSyncManager>().GetResolutionState(), Get<ProgressionBlobManager>().GetTotalLevelsCleared(), Get<AttributesDataManager>().GetUndoInventory());
         }
+
+        private static void SetUndo(int undo) => Get<AttributesDataManager>().SetUndoInventory(undo);
 
         [Fact]
         public void OutOfSyncProgressGoesByLatestLevelThenBoosterTotals()
         {
-            try
-            {
-                Assert.Equal(OutOfSyncManager.ResolutionState.Local, Resolve(3, 5, 2, 9));
-                Assert.Equal(OutOfSyncManager.ResolutionState.Server, Resolve(2, 9, 3, 5));
-                Assert.Equal(OutOfSyncManager.ResolutionState.Server, Resolve(2, 5, 2, 9));
-                Assert.Equal(OutOfSyncManager.ResolutionState.Local, Resolve(2, 9, 2, 5));
-                // A full tie decides nothing, and the local data is kept.
-                Assert.Equal(OutOfSyncManager.ResolutionState.UnDecided, Resolve(2, 5, 2, 5));
-            }
-            finally
-            {
-                StartSavedData(0);
-            }
+            // Another device's saves, as the server keeps them: two levels won, then three.
+            GameplayScene.Start();
+            GameplayScene.PlayUpToLevel(3);
+            SetUndo(5);
+            string twoLevelsFiveUndo = ServerReply();
+            SetUndo(9);
+            string twoLevelsNineUndo = ServerReply();
+            GameplayScene.PlayToEnd();
+            PlayerLoop.RunFor(3f);
+            SetUndo(5);
+            string threeLevelsFiveUndo = ServerReply();
+
+            // This device, a new install, has won two levels.
+            PlayerLoop.Reset();
+            Directory.Delete(SaveFolder, true);
+            PlayerLoop.Reset();
+            GameplayScene.Start();
+            GameplayScene.PlayUpToLevel(3);
+
+            // Equal levels go by booster totals; a full tie decides nothing, and the local data is kept.
+            SetUndo(5);
+            Assert.Equal((OutOfSyncManager.ResolutionState.UnDecided, 2, 5), Resolve(twoLevelsFiveUndo));
+            SetUndo(9);
+            Assert.Equal((OutOfSyncManager.ResolutionState.Local, 2, 9), Resolve(twoLevelsFiveUndo));
+            SetUndo(5);
+            Assert.Equal((OutOfSyncManager.ResolutionState.Server, 2, 9), Resolve(twoLevelsNineUndo));
+            // The latest level goes first, whatever the boosters.
+            Assert.Equal((OutOfSyncManager.ResolutionState.Server, 3, 5), Resolve(threeLevelsFiveUndo));
+            Assert.Equal((OutOfSyncManager.ResolutionState.Local, 3, 5), Resolve(twoLevelsNineUndo));
         }
 
         [Fact]
-        public void ReturningToTheGameClearsTheNotificationsShownMeanwhile()
+        public void ReturningToTheGameClearsTheReminderShownMeanwhileAndSchedulesNothing()
         {
-            new GameObject("GameNotificationController").AddComponent<GameNotificationController>();
-            PlayerLoop.Step();
-            var notifications = new GameNotifications();
-            var onPause = (Action<bool>)Delegate.CreateDelegate(typeof(Action<bool>), notifications, "OnApplicationPause");
+            GameplayScene.Start();
             var log = new System.Collections.Generic.List<string>();
             Application.logMessageReceived += (message, stack, type) => log.Add(message);
-            try
-            {
-                // What a pause left: the early-session reminder, shown since, and the morning one,
-                // which repeats.
-                notifications.AddNotificationToList("Tile Match", string.Empty, DateTime.Now.AddMinutes(-1), 660, 4, string.Empty, -1, "notification_channel_1");
-                notifications.AddNotificationToList("Tile Match", string.Empty, DateTime.Now.AddHours(-1), 3600, 1, string.Empty, 86400);
-                NotificationWrapper.instance.SendNotification(notifications.GetAndroidNotificationList());
+            // The game's clock is set back ten minutes (as the time cheat sets it) before the
+            // player leaves: by the device's clock, the early-session reminder, due three minutes
+            // after leaving, has been shown by the time the player returns.
+            TimeManager.Instance.UpdateTime(PSUtil.GetCurrentTimestamp() - 600, true);
+            GameEvents.RaiseOnApplicationPause(true);
+            Assert.Contains(log, m => m.StartsWith("[NotificationWrapper] Scheduled notification 4 "));
+            log.Clear();
 
-                // The return as GameManager raises it to GameNotifications.
-                onPause(false);
+            // The return, as GameManager raises it.
+            GameEvents.RaiseOnApplicationPause(false);
 
-                Assert.Contains("[NotificationWrapper] Displayed notification 4 cleared", log);
-                Assert.DoesNotContain("[NotificationWrapper] Displayed notification 1 cleared", log);
-            }
-            finally
-            {
-                GameEvents.UnregisterFromApplicationPause(onPause);
-            }
+            Assert.Contains("[NotificationWrapper] Displayed notification 4 cleared", log);
+            Assert.DoesNotContain(log, m => m.StartsWith("[NotificationWrapper] Scheduled"));
         }
 
         [Fact]
         public void ASavedConfigFileIsReadBeforeTheShippedOne()
         {
-            var loader = new AddressableAssetLoader();
-            var downloader = new AddressableAssetDownloader();
-            DependencyProvider.BindInstanceAsSingle<IAssetProvider>(new AssetProvider(loader, downloader));
-            BindConnection();
-            try
-            {
-                // As ChapterConfigDataManager and LeaderboardGlobalConfigManager make them.
-                var chapters = new PSTextConfigProvider<string>(string.Empty, file => 1, () => 1);
-                var leaderboard = new PSUntrackedTextConfigProvider<string>("https://game-configs.example/", true, false);
-                Assert.Contains("\"ccd\"", Await(chapters.GetTextConfig("AllChaptersConfigData_v0", 1)));
-                Assert.Contains("\"config\"", Await(leaderboard.GetTextConfig("config.json")));
+            GameplayScene.Start();
+            File.WriteAllText(Path.Combine(Application.persistentDataPath, "AllChaptersConfigData_v0"), "{\"ccd\":[{\"cno\":1,\"sl\":1,\"el\":99}]}");
+            File.WriteAllText(Path.Combine(Application.persistentDataPath, "config.json"), "{\"config\":[{\"eventId\":\"saved\"}]}");
 
-                File.WriteAllText(Path.Combine(Application.persistentDataPath, "AllChaptersConfigData_v0"), "{\"ccd\":[]}");
-                File.WriteAllText(Path.Combine(Application.persistentDataPath, "config.json"), "{}");
+            // The managers load their configs again, as the start loads them.
+            var chapters = (ChapterConfigDataManager)GameplayScene.Field(Get<NormalChallengeDataManager>(), "_chapterConfigDataManager");
+            Await(chapters.LoadChapterInfos());
+            var leaderboard = (LeaderboardGlobalConfigManager)GameplayScene.Field(Get<LeaderboardManager>(), "_leaderboardGlobalConfigManager");
+            LeaderboardGlobalConfigData config = Await(leaderboard.FetchLeaderConfig());
 
-                Assert.Equal("{\"ccd\":[]}", Await(chapters.GetTextConfig("AllChaptersConfigData_v0", 1)));
-                Assert.Equal("{}", Await(leaderboard.GetTextConfig("config.json")));
-            }
-            finally
-            {
-                DependencyProvider.UnbindInstanceAsSingle<IAssetProvider>();
-            }
-        }
-
-        /// <summary>The privacy helper a new install has.</summary>
-        private static PSPrivacyHelper NewPrivacyHelper()
-        {
-            typeof(PSPrivacyHelper).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-            return PSPrivacyHelper.Instance;
+            Assert.Equal(1, chapters.GetChapterCount());
+            Assert.Equal("saved", config.AllLeaderConfigData.Single().EventId);
         }
 
         private static void SetCountry(string country)
@@ -312,60 +252,33 @@ namespace TripleRoyale.Tests
         public void WhereConsentIsRequiredPlayWaitsForThePrivacyScreenAndAcceptingOpensTheGame()
         {
             SetCountry("us");
-            NewPrivacyHelper();
-            try
-            {
-                PlayerLoop.Speed = float.PositiveInfinity;
-                GameplayScene.RegisterPrefabs();
-                var prefab = GameplayScene.Build<PrivacyPolicyScreen>("PrivacyPolicyScreen");
-                ((BaseScreenData)GameplayScene.Field(prefab, "baseScreenData")).sceneName = "Any";
-                ((GameObject)GameplayScene.Field(prefab, "button")).AddComponent<Button>();
-                foreach (string text in new[] { "title", "description", "description2", "buttonText" })
-                {
-                    GameplayScene.SetField(prefab, text, new GameObject(text).AddComponent<TMPro.TextMeshProUGUI>());
-                }
-                AddressablesContent.RegisterPrefab("PrivacyPolicyScreen", prefab.gameObject);
-                bool asked = false;
-                Application.logMessageReceived += (message, stack, type) => asked |= message.StartsWith("Sending request {\"c\":\"ip\",\"a\":\"privacy\"");
-                Host.BootScene.Load();
-                // The screen is shown once its Initialize (which ties the accept button) has run.
-                Assert.True(GameplayScene.RunUntil(() => UnityEngine.Object.FindObjectOfType<PrivacyPolicyScreen>() is PrivacyPolicyScreen screen
-                    && GameplayScene.Field(screen, "_audioManager") != null, 30f));
-                GameplayScene.BuildScene();
-                PlayerLoop.RunFor(5f);
-                Assert.True(asked);
-                Assert.Null(GameplayScene.Screen);
+            bool asked = false;
+            Application.logMessageReceived += (message, stack, type) => asked |= message.StartsWith("Sending request {\"c\":\"ip\",\"a\":\"privacy\"");
+            // The screen is shown once its Initialize (which ties the accept button) has run.
+            GameplayScene.Start(() => UnityEngine.Object.FindObjectOfType<PrivacyPolicyScreen>() is PrivacyPolicyScreen screen
+                && GameplayScene.Field(screen, "_audioManager") != null);
+            PlayerLoop.RunFor(5f);
+            Assert.True(asked);
+            Assert.Null(GameplayScene.Screen);
 
-                // The player taps the privacy screen's accept button.
-                var shown = UnityEngine.Object.FindObjectOfType<PrivacyPolicyScreen>();
-                ((GameObject)GameplayScene.Field(shown, "button")).GetComponent<Button>().onClick.Invoke();
+            // The player taps the privacy screen's accept button.
+            var shown = UnityEngine.Object.FindObjectOfType<PrivacyPolicyScreen>();
+            ((GameObject)GameplayScene.Field(shown, "button")).GetComponent<Button>().onClick.Invoke();
 
-                GameplayScene.WaitForPlay();
-            }
-            finally
-            {
-                NewPrivacyHelper();
-            }
+            GameplayScene.WaitForPlay();
         }
 
         [Fact]
         public void ConsentIsNotAskedInTheExcludedCountries()
         {
-            PSPrivacyHelper privacy = NewPrivacyHelper();
-            try
+            PSPrivacyHelper privacy = PSPrivacyHelper.Instance;
+            foreach (string country in new[] { "in", "ng", "au", "ca", "nz" })
             {
-                foreach (string country in new[] { "in", "ng", "au", "ca", "nz" })
-                {
-                    SetCountry(country);
-                    Assert.False(privacy.BlockGameplay(), country);
-                }
-                SetCountry("us");
-                Assert.True(privacy.BlockGameplay());
+                SetCountry(country);
+                Assert.False(privacy.BlockGameplay(), country);
             }
-            finally
-            {
-                NewPrivacyHelper();
-            }
+            SetCountry("us");
+            Assert.True(privacy.BlockGameplay());
         }
     }
 }
