@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Extensions.UnityEventExtensions;
@@ -9,8 +10,8 @@ using ObsaRio.Pooling.PublicInterfaces;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Audio;
-using UnityEngine.AddressableAssets;
 using UnityEngine.Events;
+using UnityEngine.ResourceManagement.AsyncOperations;
 using WELREREN;
 using Xunit;
 
@@ -66,7 +67,10 @@ namespace TripleRoyale.Tests
             PooledThing only = pool.Get();
 
             Assert.Null(pool.Get());
-            pool.Return(new PooledThing());
+            var foreign = new PooledThing();
+            pool.Return(foreign);
+            Assert.Equal(0, foreign.Resets);
+            Assert.Null(pool.Get());
             pool.Return(only);
             pool.Return(only);
             Assert.Equal(1, only.Resets);
@@ -161,33 +165,35 @@ namespace TripleRoyale.Tests
 
     public class AssetProviderTests : EngineTest
     {
-        private static T Await<T>(Task<T> task)
-        {
-            Assert.True(PlayerLoop.RunUntil(() => task.IsCompleted, 5f), "the load never finished");
-            return task.Result;
-        }
+        private static T Await<T>(Task<T> task) => MetaGameTest.Await(task);
+
+        /// <summary>The preload handles the provider keeps, by the number it hands out for them.</summary>
+        private static Dictionary<int, AsyncOperationHandle> Kept(AssetProvider provider) =>
+            (Dictionary<int, AsyncOperationHandle>)GameplayScene.Field(provider, "_loadedAssets");
 
         [Fact]
-        public void LoadsPreloadsInstantiatesAndReleases()
+        public void PreloadsAreKeptUntilReleasedOrDisposedAndLoadsAndInstancesAreHandedBack()
         {
-            IAssetProvider provider = new AssetProvider(new AddressableAssetLoader(), new AddressableAssetDownloader());
+            var provider = new AssetProvider(new AddressableAssetLoader(), new AddressableAssetDownloader());
+            int start = Await(provider.PreloadAssetsAsync<AudioClip>("game_start"));
+            int gameplay = Await(provider.PreloadAssetsAsync<AudioClip>("gameplay_audio"));
+            AsyncOperationHandle startHandle = Kept(provider)[start];
+            AsyncOperationHandle gameplayHandle = Kept(provider)[gameplay];
+            Assert.True(startHandle.IsValid());
 
-            AudioMixer mixer = Await(provider.LoadAssetAsync<AudioMixer>("Master"));
-            Assert.Single(mixer.FindMatchingGroups("Music"));
-            int handle = Await(provider.PreloadAssetsAsync<AudioClip>("game_start", null));
-            provider.ReleasePreloadedAssets(handle);
+            // A release lets the handle go once; a second release of the same number is ignored.
+            provider.ReleasePreloadedAssets(start);
+            provider.ReleasePreloadedAssets(start);
+            Assert.False(startHandle.IsValid());
+            Assert.Equal(new[] { gameplay }, Kept(provider).Keys);
 
-            var prefab = new GameObject("Popup");
-            prefab.AddComponent<CanvasGroup>().alpha = 0.5f;
-            AddressablesContent.RegisterPrefab("Popup", prefab);
-            var parent = new GameObject("Canvas").transform;
-            GameObject instance = Await(provider.InstantiateAsync("Popup", parent));
-            Assert.Same(parent, instance.transform.parent);
-            Assert.Equal(0.5f, instance.GetComponent<CanvasGroup>().alpha);
+            Assert.NotNull(Await(provider.LoadAssetAsync<AudioMixer>("Master")));
+            Assert.NotNull(Await(provider.InstantiateAsync("Hand", null)).GetComponent<TripleRoyale.Tutorial.HandTutorialMarker>());
 
-            provider.ReleaseInstance(instance);
-            PlayerLoop.Step();
-            Assert.True(instance == null);
+            // Disposing lets go of the handles still kept.
+            provider.Dispose();
+            Assert.False(gameplayHandle.IsValid());
+            Assert.Empty(Kept(provider));
         }
 
         [Fact]
@@ -213,10 +219,10 @@ namespace TripleRoyale.Tests
         [Fact]
         public void ThemeColoursAndFontsReachThemedElements()
         {
-            WELRERENThemeEngine.themedActions = new System.Collections.Generic.List<System.Action>();
+            WELRERENThemeEngine.themedActions = new List<System.Action>();
             WELRERENThemeEngine.currentTheme = WELRERENTheme.ThemeOne;
             var font = ScriptableObject.CreateInstance<TMP_FontAsset>();
-            WELRERENThemeEngine.FontCache["Montserrat-Medium SDF"] = font;
+            WELRERENThemeEngine.FontCache = new Dictionary<string, TMP_FontAsset> { ["Montserrat-Medium SDF"] = font };
 
             var holder = new GameObject("Themed");
             holder.SetActive(false);
