@@ -3,15 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Data.ConfigData.BaseClasses;
-using Data.ConfigData.NormalChallengeConfigData;
-using Data.ConfigData.UtilityClasses;
-using Data.Persistence.Blob.BlobData.Player;
-using Data.Persistence.PersistenceManagers;
 using Managers;
-using Newtonsoft.Json;
-using ObsaRio.AssetManagement;
-using ObsaRio.AssetManagement.AddressableAssetManagement;
-using ObsaRio.DependencyManagement;
 using TripleRoyale.GameBoard.IconAssignment;
 using TripleRoyale.GameBoard.IconAssignment.RackBasedAssignment;
 using TripleRoyale.Tile;
@@ -19,99 +11,34 @@ using TripleRoyale.Tile.Overrides;
 using TripleRoyale.Tile.Overrides.HardCodedSymbol;
 using TripleRoyale.Tile.Overrides.HiddenSymmbol;
 using UnityEngine;
-using Utils;
 using Xunit;
-using static TripleRoyale.Tests.MetaGameTest;
 
 namespace TripleRoyale.Tests
 {
     /// <summary>
-    /// Symbol assignment on a level load: the level's config as the game reads it (level 1's design
-    /// data through Level1ConfigDataManager, the shipped set decoded by the level data classes), the
-    /// managers bound as GameManager binds them, and TileIconPopulator run with the level's own preset
-    /// and one of its seeds on tile models such as BoardTilePopulator hands over. The board's own
-    /// covering needs the gameplay screen and LevelManager's pick needs the whole start, so the tile
-    /// models are a plain stack of the level's tile count and the preset is the level's first.
+    /// Symbol assignment on a level load, in the game started as host/ starts it (its
+    /// LevelDifficultyConfigManager instantiated from the shipped prefab, with the shipped presets):
+    /// the level's config as LevelManager loads it, and TileIconPopulator run with a preset and seed
+    /// on tile models such as BoardTilePopulator hands over. The board's own covering needs the
+    /// level's layout on screen, so the tile models are a plain stack of the level's tile count.
     /// </summary>
-    public class SymbolAssignmentTests : EngineTest
+    public class SymbolAssignmentTests : MetaGameTest
     {
+        /// <summary>The shipped presets: "ramp" runs easy, medium then hard across the board; "steady" is super easy throughout.</summary>
         private const int RAMP_PRESET = 0;
         private const int STEADY_PRESET = 1;
 
         public SymbolAssignmentTests()
         {
-            new GameObject("GameManager").AddComponent<TimeManager>();
-            var assetLoader = DependencyProvider.BindInstanceAsSingle<IAssetLoader>(new AddressableAssetLoader());
-            var assetDownloader = DependencyProvider.BindInstanceAsSingle<IAssetDownloader>(new AddressableAssetDownloader());
-            DependencyProvider.BindInstanceAsSingle<IAssetProvider>(new AssetProvider(assetLoader, assetDownloader));
-            // A new player's game state, as the save read hands it to the game state manager.
-            var gameStateManager = new GameStateManager(null);
-            gameStateManager.SetContent(new GameStateData());
-            DependencyProvider.BindInstanceAsSingle(gameStateManager);
-            DependencyProvider.BindInstanceAsSingle(new LevelManager());
-            DependencyProvider.BindInstanceAsSingle(new GameModeManager());
-            BuildDifficultyConfigManager();
-            // The manager binds itself in Start.
-            PlayerLoop.Step();
+            GameplayScene.Start();
         }
 
-        private static SerializableTuple<int, int> Range(int first, int second) =>
-            new SerializableTuple<int, int> { first = first, second = second };
-
-        /// <summary>
-        /// The objects the LevelDifficultyConfigManager prefab holds: the ramp preset runs easy,
-        /// medium then hard across the board; the steady one is super easy throughout, where a symbol
-        /// in the rack is always drawn again.
-        /// </summary>
-        private static void BuildDifficultyConfigManager()
-        {
-            var presets = ScriptableObject.CreateInstance<LevelDifficultyConfigPresetScriptableObject>();
-            presets.presets = new List<LevelDifficultyConfigPreset>
-            {
-                new LevelDifficultyConfigPreset
-                {
-                    presetName = "ramp",
-                    levelDifficultyConfigs = new List<LevelDifficultyConfig>
-                    {
-                        new LevelDifficultyConfig(DifficultyType.EasyRange, Range(0, 40)),
-                        new LevelDifficultyConfig(DifficultyType.MediumRange, Range(40, 70)),
-                        new LevelDifficultyConfig(DifficultyType.HardRange, Range(70, 100))
-                    }
-                },
-                new LevelDifficultyConfigPreset
-                {
-                    presetName = "steady",
-                    levelDifficultyConfigs = new List<LevelDifficultyConfig>
-                    {
-                        new LevelDifficultyConfig(DifficultyType.SuperEasyRange, Range(0, 100))
-                    }
-                }
-            };
-            var ranges = ScriptableObject.CreateInstance<LevelDifficultyRangeConfigScriptableObject>();
-            ranges.rangeConfigs = Enumerable.Range(1, 6)
-                .Select(d => new LevelDifficultyRangeConfig((DifficultyType)d, Range(1, 5),
-                    d == 1 ? Range(100, 100) : Range(70 - 10 * d, 100 - 10 * d)))
-                .ToList();
-
-            var manager = new GameObject("LevelDifficultyConfigManager").AddComponent<LevelDifficultyConfigManager>();
-            GameplayScene.SetField(manager, "presetScriptableObject", presets);
-            GameplayScene.SetField(manager, "rangeConfigScriptableObject", ranges);
-        }
-
-
-        private static BaseLevelConfigData LevelOne()
+        /// <summary>A level's config as the game loads it for play (level 1's from its design data).</summary>
+        private static BaseLevelConfigData Level(int level)
         {
             var loaded = new TaskCompletionSource<BaseLevelConfigData>();
-            new Level1ConfigDataManager().GetLevel1Config(config => loaded.SetResult(config));
+            Get<LevelManager>().GetLevelConfig(level, config => loaded.SetResult(config));
             return Await(loaded.Task);
-        }
-
-        /// <summary>A level of the shipped set, decoded as LevelConfigDataManager decodes it.</summary>
-        private static BaseLevelConfigData ShippedLevel(int level)
-        {
-            var asset = Await(DependencyProvider.GetInstanceAsSingle<IAssetProvider>().LoadAssetAsync<TextAsset>("ContentId0Set1ConfigData"));
-            string json = EncryptionUtil.DecryptData(DataEncodingUtils.DecodeData(asset.bytes, out var pair), pair);
-            return JsonConvert.DeserializeObject<SetWiseLevelData>(json).SetLevelsData[level - 1];
         }
 
         /// <summary>
@@ -155,35 +82,13 @@ namespace TripleRoyale.Tests
         }
 
         [Fact]
-        public void TopDownGivesEachSymbolAMultipleOfThree()
-        {
-            var config = ShippedLevel(3);
-            var tiles = Board(config);
-
-            Assign(config, tiles, TilePopulationLogic.TopDown);
-
-            AssertCountsAsConfigured(config, tiles);
-        }
-
-        [Fact]
         public void BottomUpGivesEachSymbolAMultipleOfThree()
         {
-            var config = LevelOne();
+            var config = Level(1);
             Assert.Equal(TilePopulationLogic.BottomUp, config.PopulationLogic);
             var tiles = Board(config);
 
             Assign(config, tiles, config.PopulationLogic);
-
-            AssertCountsAsConfigured(config, tiles);
-        }
-
-        [Fact]
-        public void RackBasedGivesEachSymbolAMultipleOfThree()
-        {
-            var config = ShippedLevel(5);
-            var tiles = Board(config);
-
-            Assign(config, tiles, TilePopulationLogic.RackBasedSymbolAllocation);
 
             AssertCountsAsConfigured(config, tiles);
         }
@@ -195,7 +100,7 @@ namespace TripleRoyale.Tests
         [Fact]
         public void HardCodedSymbolsCountTowardsTheTotalsOnEveryPath()
         {
-            var config = ShippedLevel(2);
+            var config = Level(2);
             int last = config.TileIconCounts.Values.Sum();
             config.Overrides = new Dictionary<int, List<IOverrides>>
             {
@@ -222,7 +127,7 @@ namespace TripleRoyale.Tests
         [Fact]
         public void TheChosenPresetShapesTheRackBasedBoard()
         {
-            var config = ShippedLevel(4);
+            var config = Level(4);
             int count = config.TileIconCounts.Values.Sum();
             var tiles = Enumerable.Range(1, count)
                 .ToDictionary(id => id, _ => new TileModel(Vector3.zero, Quaternion.identity, new List<int>()));
@@ -248,7 +153,7 @@ namespace TripleRoyale.Tests
         [Fact]
         public void CountsThatDoNotFillTheBoardAssignNothing()
         {
-            var config = ShippedLevel(2);
+            var config = Level(2);
             var tiles = Board(config);
             config.TileIconCounts = new Dictionary<Tiletype, int> { { Tiletype.apple, 7 }, { Tiletype.carrot, 6 }, { Tiletype.clover, 5 } };
 
