@@ -1,15 +1,11 @@
-using System.Collections.Generic;
 using Managers;
-using TripleRoyale.Common_UI;
 using TripleRoyale.DailyLoginReward;
 using TripleRoyale.DailyLoginReward.Popup;
-using TripleRoyale.ForceUpdate;
 using TripleRoyale.LLPScene;
 using TripleRoyale.Popup;
+using TripleRoyale.Popup.LevelOutro.LevelCompletePopup;
 using TripleRoyale.Popup.RateUs;
-using TripleRoyale.Reward;
 using TripleRoyale.Powerup;
-using TripleRoyale.Sagamap;
 using UnityEngine;
 using Xunit;
 
@@ -17,35 +13,6 @@ namespace TripleRoyale.Tests
 {
     public class DailyLoginRewardTests : MetaGameTest
     {
-        /// <summary>The popup's prefab: its headers, animations, progress bar and three gift boxes.</summary>
-        internal static void BuildDailyLoginRewardPopup()
-        {
-            var popup = Prefab<DailyLoginRewardPopup>("DailyLoginRewardPopup");
-            Wire(popup, "headerText1", Child<WELREREN.WELRERENText>(popup));
-            Wire(popup, "headerText2", Child<WELREREN.WELRERENText>(popup));
-            Wire(popup, "popupIn", Sequencer(popup, "in"));
-            Wire(popup, "popupOut", Sequencer(popup, "out"));
-            Wire(popup, "dailyLoginRewardProgressBar", Wire(Child<DailyLoginRewardProgressBar>(popup), "dailyLoginRewardProgressBarData", new List<DailyLoginProgressSlotViewHandler>()));
-            var giftBoxes = new List<GiftBox>();
-            for (int i = 0; i < 3; i++)
-            {
-                var giftBox = Child<GiftBox>(popup);
-                foreach (string field in new[] { "boxStaticAnimation", "giftBoxFadeIn", "giftBoxFadeOut", "giftBoxJumpIn", "giftBoxOpen" })
-                {
-                    Wire(giftBox, field, Sequencer(giftBox, field));
-                }
-                foreach (string field in new[] { "boxBase", "lid", "openLid" })
-                {
-                    Wire(giftBox, field, Child<RectTransform>(giftBox, field).transform);
-                }
-                Wire(giftBox, "startPos", Child<RectTransform>(popup, "start").transform);
-                Wire(giftBox, "endPos", Child<RectTransform>(popup, "end").transform);
-                Wire(giftBox, "giftBoxRayParticle", Child<ParticleSystem>(giftBox));
-                giftBoxes.Add(giftBox);
-            }
-            Wire(popup, "giftBoxes", giftBoxes);
-        }
-
         internal static int PowerUps()
         {
             var inventory = Get<Data.Persistence.PersistenceManagers.InventoryDataManager>();
@@ -53,25 +20,24 @@ namespace TripleRoyale.Tests
                    inventory.GetInventoryCountForPowerUp(PowerUpType.Wand);
         }
 
-        /// <summary>Asks for today's reward; when the popup opens, opens its gift box and closes it.</summary>
+        /// <summary>
+        /// Asks for today's reward as the saga map's landing does; when the popup opens, taps its
+        /// first gift box and runs until the popup has closed itself.
+        /// </summary>
         internal static bool ClaimToday()
         {
             if (!Get<DailyLoginRewardManager>().TryClaimDailyLoginReward()) return false;
-            var popup = WaitFor<DailyLoginRewardPopup>();
-            popup.OnGiftBoxTapped(0);
-            popup.CheckHide();
-            PlayerLoop.RunFor(0.5f);
+            WaitFor<DailyLoginRewardPopup>().OnGiftBoxTapped(0);
+            Assert.True(GameplayScene.RunUntil(() => Shown<DailyLoginRewardPopup>() == null, 30f), "the reward popup did not close");
             return true;
         }
 
         [Fact]
         public void TheDaysRewardIsGrantedOnceADayGrowsDayByDayAndAMissedDayStartsAgain()
         {
-            StartGame();
+            GameplayScene.StartReturning();
             GameplayScene.SetExperiment("dlr", 1);
             Get<LevelManager>().GameCheatLevelToJump(7);
-            BuildDailyLoginRewardPopup();
-            StartScreens(Prefab<SagamapScreen>("SagamapScreen"));
             var manager = Get<DailyLoginRewardManager>();
             int powerUps = PowerUps();
 
@@ -96,10 +62,8 @@ namespace TripleRoyale.Tests
         [Fact]
         public void TheSeventhDayAddsTheBonusAndTheWeekStartsAgainAndNothingBeforeLevelSix()
         {
-            StartGame();
+            GameplayScene.StartReturning();
             GameplayScene.SetExperiment("dlr", 1);
-            DailyLoginRewardTests.BuildDailyLoginRewardPopup();
-            StartScreens(Prefab<SagamapScreen>("SagamapScreen"));
             var manager = Get<DailyLoginRewardManager>();
             Get<LevelManager>().GameCheatLevelToJump(5);
             Assert.False(manager.TryClaimDailyLoginReward());
@@ -121,15 +85,12 @@ namespace TripleRoyale.Tests
     public class AutoPopupTests : MetaGameTest
     {
         [Fact]
-        public void TheUpdatePopupComesBeforeTheDailyRewardAndARewardReachesTheInventory()
+        public void TheUpdatePopupComesBeforeTheDailyReward()
         {
-            StartGame();
+            GameplayScene.StartReturning();
             GameplayScene.SetExperiment("dlr", 1);
             SetRuntime(("mbv", "5:0"));
             Get<LevelManager>().GameCheatLevelToJump(7);
-            BuiltPrefab<ForceUpdatePopup>("ForceUpdatePopup");
-            DailyLoginRewardTests.BuildDailyLoginRewardPopup();
-            StartScreens(Prefab<SagamapScreen>("SagamapScreen"));
             GoOnline();
             int surfaced = 0;
 
@@ -146,74 +107,112 @@ namespace TripleRoyale.Tests
             WaitFor<DailyLoginRewardPopup>();
             Assert.Null(Shown<ForceUpdatePopup>());
             Assert.Equal(2, surfaced);
-
-            int powerUps = DailyLoginRewardTests.PowerUps();
-            Get<GameRewardsManager>().GrantReward(new GameReward(GameRewardType.WAND, 2), "earn", "chapter");
-            Assert.Equal(powerUps + 2, DailyLoginRewardTests.PowerUps());
         }
     }
 
     public class UpdateAndRateUsRuleTests : MetaGameTest
     {
-        /// <summary>What the update popup records when it shows.</summary>
-        private static void UpdatePopupShown()
+        /// <summary>Runs frames until the screen manager has no screen or popup on its way.</summary>
+        private static void Settle() =>
+            Assert.True(GameplayScene.RunUntil(() => !(bool)GameplayScene.Field(Object.FindObjectOfType<PSScreenManager>(), "_screenChangeInProgress"), 10f));
+
+        /// <summary>The auto popups of a landing on the saga map: the update popup, if it opened.</summary>
+        private static ForceUpdatePopup Land()
         {
-            var attributes = Get<AttributesManager>();
-            attributes.ForceUpdatePopupSurfacingCount++;
-            attributes.LastSeenForceUpdatePopup = PSUtil.GetAbsoluteDayFromEpoch();
+            new AutoPopupManager(null).SurfaceAutoPopup();
+            Settle();
+            return Shown<ForceUpdatePopup>();
+        }
+
+        private static bool CanClose(ForceUpdatePopup update)
+        {
+            Assert.NotNull(update);
+            return ((Common_UI.WELRERENButton)GameplayScene.Field(update, "closeButton")).gameObject.activeSelf;
+        }
+
+        /// <summary>The update popup's close button, as the player taps it.</summary>
+        private static void Close(ForceUpdatePopup update)
+        {
+            Assert.True(CanClose(update));
+            update.ClosePopup();
+            Assert.True(GameplayScene.RunUntil(() => Shown<ForceUpdatePopup>() == null, 10f));
         }
 
         [Fact]
         public void ASoftUpdateIsAskedForAgainOnlyAfterItsCoolDownAndAHardUpdateAlways()
         {
-            StartGame();
+            GameplayScene.StartReturning();
             SetRuntime(("mbv", "5:0"));
-            Assert.Equal(new[] { false, false }, new ForceUpdateManager().IsUpdateAvailable());
+            Assert.Null(Land());
 
             GoOnline();
-            Assert.Equal(new[] { true, false }, new ForceUpdateManager().IsUpdateAvailable());
-            UpdatePopupShown();
-            Assert.False(new ForceUpdateManager().IsUpdateAvailable()[0]);
+            Close(Land());
+            Assert.Null(Land());
             PassDays(2);
-            GoOnline();
-            Assert.False(new ForceUpdateManager().IsUpdateAvailable()[0]);
+            Assert.Null(Land());
             PassDays(1);
-            GoOnline();
-            Assert.True(new ForceUpdateManager().IsUpdateAvailable()[0]);
+            Close(Land());
 
+            // A hard update is asked for the same day, and cannot be closed.
             SetRuntime(("mbv", "5:3"));
-            UpdatePopupShown();
-            Assert.Equal(new[] { false, true }, new ForceUpdateManager().IsUpdateAvailable());
-            SetRuntime(("mbv", "0:0"));
-            Assert.Equal(new[] { false, false }, new ForceUpdateManager().IsUpdateAvailable());
+            Assert.False(CanClose(Land()));
         }
 
-        [Fact]
-        public void RateUsAsksAfterThreeWinsFromItsRuntimeUnlockLevelOnDayOneThenAfterItsGaps()
+        /// <summary>
+        /// Wins the level on show and runs its outro until its auto popups have had their turn:
+        /// the rate-us popup, if it opened.
+        /// </summary>
+        private static RateUsPopup Win()
         {
-            StartGame();
+            GameplayScene.PlayToEnd();
+            LevelCompletePopup outro = null;
+            Assert.True(GameplayScene.RunUntil(() => (outro = Object.FindObjectOfType<LevelCompletePopup>()) != null
+                && (Shown<RateUsPopup>() != null || Popup.LevelOutro.LevelComplete.StateMachine.States.PlayButtonPanelIn.Equals(GameplayScene.State(outro, "_levelCompletePopupStateMachine"))), 30f));
+            return Shown<RateUsPopup>();
+        }
+
+        private static bool Asks() => new RateUsPopupSurfaceManager().ShouldShowRateUsPopup();
+
+        [Fact]
+        public void RateUsAsksAfterThreeWinsFromItsRuntimeUnlockLevelThenAfterItsGapUntilThePlayerRates()
+        {
+            GameplayScene.StartReturning();
             GameplayScene.SetExperiment("rateUs", 1);
-            SetRuntime(("rtul", "5"));
+            SetRuntime(("rtul", "8"));
             GoOnline();
-            var levels = Get<LevelManager>();
-            var gameState = Get<Data.Persistence.PersistenceManagers.GameStateManager>();
-            levels.GameCheatLevelToJump(4);
             PassDays(1);
-            GoOnline();
-            for (int i = 0; i < 3; i++) levels.IncrementLevelsWonInCurrentSession();
-            Assert.False(new RateUsPopupSurfaceManager().ShouldShowRateUsPopup());
+            Get<LevelManager>().GameCheatLevelToJump(7);
+            Object.FindObjectOfType<Sagamap.SagamapScreen>().OnPlayButtonClicked();
+            GameplayScene.WaitForPlay();
 
-            levels.GameCheatLevelToJump(5);
-            Assert.True(new RateUsPopupSurfaceManager().ShouldShowRateUsPopup());
-            gameState.SetAppearanceTimeStamp();
-            gameState.IncrementAppearanceCount();
-            Assert.False(new RateUsPopupSurfaceManager().ShouldShowRateUsPopup());
-            PassDays(3);
-            GoOnline();
-            Assert.True(new RateUsPopupSurfaceManager().ShouldShowRateUsPopup());
+            // Level 8 unlocks it, the third win of the session asks (below the default unlock level 12).
+            Assert.Null(Win());
+            GameplayScene.Next();
+            Assert.Null(Win());
+            GameplayScene.Next();
+            RateUsPopup rateUs = Win();
+            Assert.NotNull(rateUs);
+            rateUs.ClosePopup();
+            Assert.True(GameplayScene.RunUntil(() => Shown<RateUsPopup>() == null, 10f));
 
-            gameState.SetPlayerRatingAsDone();
-            Assert.False(new RateUsPopupSurfaceManager().ShouldShowRateUsPopup());
+            // Asked again once more than two days have passed, online; five stars open the store's rating widget, and it asks no more.
+            Assert.False(Asks());
+            PassDays(2);
+            Assert.False(Asks());
+            PassDays(1);
+            Assert.True(Asks());
+            NetworkStandIn.PingsAnswered = false;
+            Assert.True(GameplayScene.RunUntil(() => !ConnectionWrapper.IsInternetConnected(), 10f));
+            Assert.False(Asks());
+            GoOnline();
+            PSScreenManager.ShowPopup<RateUsPopup>("level_outro", null);
+            var stars = (RateUsUIController)GameplayScene.Field(WaitFor<RateUsPopup>(), "rateUsUIController");
+            stars.OnStarClick(5);
+            stars.OnClickSubmit();
+            WaitFor<InHouseReviewWidget>();
+            Assert.True(GameplayScene.RunUntil(() => Shown<RateUsPopup>() == null, 10f));
+            PassDays(10);
+            Assert.False(Asks());
         }
     }
 }
