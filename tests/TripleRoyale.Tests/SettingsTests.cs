@@ -1,7 +1,6 @@
 using Data.Persistence.PersistenceManagers;
 using ObsaRio.AssetManagement;
 using TripleRoyale.Common_UI;
-using TripleRoyale.GameBoard;
 using TripleRoyale.Popup;
 using TripleRoyale.Sagamap;
 using UnityEngine;
@@ -12,22 +11,14 @@ namespace TripleRoyale.Tests
 {
     public class SettingsTests : MetaGameTest
     {
+        /// <summary>The saga map's settings button, as the player taps it.</summary>
         private static SettingsPopup OpenSettings()
         {
-            BuiltPrefab<SettingsPopup>("Settings_popup");
-            StartScreens(Prefab<SagamapScreen>("SagamapScreen"));
-            PSScreenManager.ShowPopup<SettingsPopup>(SettingsMode.Sagamap);
+            ((WELRERENButton)GameplayScene.Field(Object.FindObjectOfType<SagamapScreen>(), "settingsButton")).onClick.Invoke();
             return WaitFor<SettingsPopup>();
         }
 
-        private static WELRERENToggle Toggle(SettingsPopup popup, string name)
-        {
-            foreach (var toggle in popup.GetComponentsInChildren<WELRERENToggle>())
-            {
-                if (toggle.name == name) return toggle;
-            }
-            return null;
-        }
+        private static WELRERENToggle Toggle(SettingsPopup popup, string name) => (WELRERENToggle)GameplayScene.Field(popup, name);
 
         private static float Volume(string group)
         {
@@ -38,7 +29,7 @@ namespace TripleRoyale.Tests
         [Fact]
         public void MusicSoundAndHapticsAreSwitchedOffInSettingsAndStayOffAfterARestart()
         {
-            StartGame();
+            GameplayScene.StartReturning();
             var settings = OpenSettings();
             Assert.True(Toggle(settings, "musicToggle").Value);
 
@@ -49,9 +40,9 @@ namespace TripleRoyale.Tests
             Assert.Equal(-80f, Volume("Music"));
             Assert.Equal(-80f, Volume("SFX"));
             Assert.False(Get<GameStateManager>().GetHapticPreference());
-            HapticFeedback.HapticFeedbackService.TriggerHapticFeedback(HapticFeedback.HapticType.Match);
 
-            Restart();
+            GameplayScene.Restart(() => Object.FindObjectOfType<SagamapScreen>() is SagamapScreen saga
+                && States.SagamapInitialized.Equals(GameplayScene.State(saga, "_stateMachine")));
             Assert.Equal(-80f, Volume("Music"));
             Assert.Equal(-80f, Volume("SFX"));
             settings = OpenSettings();
@@ -69,9 +60,7 @@ namespace TripleRoyale.Tests
         [Fact]
         public void TheBackButtonOnTheSagaMapAsksBeforeQuittingAndQuitEndsTheGame()
         {
-            StartGame();
-            BuiltPrefab<ExitPopup>("ExitPopup");
-            StartScreens(Prefab<SagamapScreen>("SagamapScreen"));
+            GameplayScene.StartReturning();
 
             PSScreenManager.BackActionOnFocus();
             var exit = WaitFor<ExitPopup>();
