@@ -176,6 +176,7 @@ namespace UnityEngine
             {
                 if (component is Transform || component.IsDestroyed) continue;
                 Component clone = component.CloneComponent();
+                ResetUnserializedFields(clone);
                 clone.Owner = copy;
                 copy.ComponentList.Add(clone);
                 map[component] = clone;
@@ -186,6 +187,28 @@ namespace UnityEngine
                 childCopy._transform.SetParent(copy._transform, false);
             }
             return copy;
+        }
+
+        /// <summary>
+        /// The engine makes a script's clone anew and copies in only its serialized fields: the
+        /// others (private without [SerializeField], [NonSerialized], readonly, delegates) hold what
+        /// a new instance holds, not the original's objects (a dictionary filled by one clone is not
+        /// another's).
+        /// </summary>
+        private static void ResetUnserializedFields(Component clone)
+        {
+            Type scriptType = clone.GetType();
+            if (scriptType.Assembly == typeof(Object).Assembly) return;
+            object fresh = Activator.CreateInstance(scriptType, true);
+            for (Type type = scriptType; type != null && type.Assembly != typeof(Object).Assembly; type = type.BaseType)
+            {
+                foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    bool serialized = (field.IsPublic || field.IsDefined(typeof(SerializeField), true)) && !field.IsNotSerialized && !field.IsInitOnly
+                                      && !typeof(Delegate).IsAssignableFrom(field.FieldType);
+                    if (!serialized) field.SetValue(clone, field.GetValue(fresh));
+                }
+            }
         }
 
         private static void RemapFields(object copy, Dictionary<Object, Object> map)

@@ -77,15 +77,11 @@ namespace UnityEngine
                 if (wait > 0) Thread.Sleep(TimeSpan.FromMilliseconds(wait));
             }
             Time.Advance(FrameStep);
+            // Behaviours made late in the last frame start before this frame's continuations run,
+            // as the engine's early-update start precedes its update-phase tasks.
+            RunStarts();
             _context.Pump();
-            foreach (MonoBehaviour behaviour in LiveBehaviours())
-            {
-                if (!behaviour.Started && behaviour.Awoken && behaviour.isActiveAndEnabled)
-                {
-                    behaviour.Started = true;
-                    CallLifecycle(behaviour, "Start");
-                }
-            }
+            RunStarts();
             foreach (MonoBehaviour behaviour in LiveBehaviours())
             {
                 if (behaviour.Started && behaviour.isActiveAndEnabled) CallLifecycle(behaviour, "FixedUpdate");
@@ -103,6 +99,18 @@ namespace UnityEngine
             }
             AdvanceCoroutines(Coroutine.Phase.EndOfFrame);
             RunPendingDestroys();
+        }
+
+        private static void RunStarts()
+        {
+            foreach (MonoBehaviour behaviour in LiveBehaviours())
+            {
+                if (!behaviour.Started && behaviour.Awoken && behaviour.isActiveAndEnabled)
+                {
+                    behaviour.Started = true;
+                    CallLifecycle(behaviour, "Start");
+                }
+            }
         }
 
         /// <summary>Runs frames for the given simulated time, or until Application.Quit.</summary>
