@@ -19,5 +19,15 @@ namespace Firebase.Extensions
             }
             return task.ContinueWith(continuation, TaskScheduler.Default);
         }
+
+        /// <summary>The same, for a continuation that returns nothing.</summary>
+        public static Task ContinueWithOnMainThread<T>(this Task<T> task, Action<Task<T>> continuation)
+        {
+            if (SynchronizationContext.Current != null)
+            {
+                return task.ContinueWith(continuation, TaskScheduler.FromCurrentSynchronizationContext());
+            }
+            return task.ContinueWith(continuation, TaskScheduler.Default);
+        }
     }
 }

@@ -33,9 +33,9 @@ namespace Firebase
 
             FirebaseCrashlyticsManager.Initialize();
 
-            // ContinueWith may run off the main thread, so the completion callback and
-            // base.Initialize can run there too.
-            FirebaseApp.CheckAndFixDependenciesAsync().ContinueWith(task =>
+            // The completion callback and base.Initialize run on the main thread, as the job
+            // manager's other completions do.
+            FirebaseApp.CheckAndFixDependenciesAsync().ContinueWithOnMainThread(task =>
             {
                 // Result throws if the dependency check itself faulted.
                 DependencyStatus dependencyStatus = task.Result;
