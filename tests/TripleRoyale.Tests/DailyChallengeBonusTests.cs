@@ -1,177 +1,180 @@
 using System.Linq;
-using Data.ConfigData.BaseClasses;
 using Data.ConfigData.BonusLevelsConfigData;
 using Data.ConfigData.DailyChallengeConfigData;
 using Data.Persistence.PersistenceManagers;
 using Managers;
-using ObsaRio.DependencyManagement;
-using TripleRoyale.BonusLevels;
+using TripleRoyale.DailyChallenge;
 using TripleRoyale.DailyChallenge.Popups;
+using TripleRoyale.DailyChallenge.RewardPanel;
 using TripleRoyale.DailyChallenge.Utilities;
-using UnityEngine.AddressableAssets;
 using TripleRoyale.GameBoard;
+using TripleRoyale.Popup.LevelOutro.LevelCompletePopup;
 using TripleRoyale.Powerup;
-using TripleRoyale.Reward;
+using TripleRoyale.Tile;
 using UnityEngine;
 using Xunit;
-using static TripleRoyale.Tests.MetaGameTest;
+using DailyChallengeStates = TripleRoyale.DailyChallenge.States;
 
 namespace TripleRoyale.Tests
 {
     /// <summary>
-    /// The game's managers bound in-process in GameManager's order (its InitializeDependencies, the
-    /// saved-data wrappers, then InitializeGameDependencies up to the manager a test needs), on a
-    /// mock clock, with the named experiments set to variant 1 by a server sync reply handed to
-    /// ExperimentWrapper's own response handler. Every other experiment reads 0.
+    /// The game started as host/ starts it, on its own clock set to a fixed noon as its time cheat
+    /// sets it, with experiments given through GameplayScene.SetExperiment.
     /// </summary>
-    public abstract class GameModeTest : EngineTest
+    public abstract class GameModeTest : MetaGameTest
     {
-        protected const long Day = 24 * 60 * 60;
         /// <summary>Noon of a fixed day, so a test's day changes do not cross midnight by chance.</summary>
-        protected const long Noon = 1797249600;
+        private const long Noon = 1797249600;
 
-        protected LevelManager Levels;
-
-        protected void StartGame(long now, params string[] experimentsOn)
+        /// <summary>
+        /// A new player with the experiments on variant 1 wins level 1, then jumps with the game's
+        /// cheat (the levels before it won) to the level, which is ready to play.
+        /// </summary>
+        protected static void StartAtLevel(int level, params string[] experimentsOn)
         {
-            PlayerLoop.Speed = float.PositiveInfinity;
-            MetaGameTest.BindServices();
-            new GameObject("ScreenManager").AddComponent<PSScreenManager>();
-            SetTime(now);
-            Data.Game.Instance.Initialize();
-            string exps = string.Join(";", experimentsOn.Select(e => e + ":1:100:1:1:[0.00,1.00]"));
-            ExperimentWrapper.Instance.HandleServerResponse(
-                $"{{\"a\":\"sync\",\"s\":true,\"d\":{{\"refId\":\"{UserWrapper.Instance.SyncId}\",\"lastUpdate\":\"1\",\"userExp\":\"\",\"exp\":\"{exps}\"}}}}");
-            Levels = Await(MetaGameTest.BindLevelManagers());
+            GameplayScene.Start();
+            foreach (string experiment in experimentsOn) GameplayScene.SetExperiment(experiment, 1);
+            TimeManager.Instance.UpdateTime(Noon, true);
+            GameplayScene.PlayUpToLevel(2);
+            GameplayScene.Screen.OpenCheat();
+            Assert.True(GameplayScene.RunUntilRealTime(() => Object.FindObjectOfType<Cheats.GameCheats>() != null, 10f));
+            var cheats = Object.FindObjectOfType<Cheats.GameCheats>();
+            ((TMPro.TMP_InputField)GameplayScene.Field(cheats, "levelToJumpTo")).text = level.ToString();
+            cheats.JumpToLevel();
+            Assert.True(GameplayScene.RunUntilRealTime(() => Object.FindObjectOfType<Cheats.GameCheats>() == null, 10f));
+            GameplayScene.WaitForPlay();
         }
 
-        /// <summary>The game's own clock, set as its time cheat does.</summary>
-        protected static void SetTime(long timestamp)
-        {
-            TimeManager.Instance.UpdateTime(timestamp, true);
-        }
+        protected static int PowerUps(PowerUpType type) => Get<InventoryDataManager>().GetInventoryCountForPowerUp(type);
 
-        protected BaseLevelConfigData LevelConfig(int level)
+        /// <summary>
+        /// Plays the level on show to its end as a player clearing the board does: a tile of the
+        /// preferred symbol while the rack has room for it, else one that finishes a set, else one of
+        /// a set the rack and the board can make now, else the one that uncovers the most tiles.
+        /// </summary>
+        protected static void PlayToEnd(Tiletype? first = null)
         {
-            BaseLevelConfigData config = null;
-            Levels.GetLevelConfig(level, c => config = c);
-            GameplayScene.RunUntil(() => config != null, 10f);
-            return config;
-        }
-
-        /// <summary>What GameplayScreen.UpdateLevelDataOnGameWin records for the level being played.</summary>
-        protected void WinCurrentLevel()
-        {
-            int level = Levels.GetCurrentLevel();
-            Levels.IncreaseLevelPlayCount(Levels.GetCurrentGroup(), level);
-            Levels.SetLevelAttemptsToFirstWin(Levels.GetCurrentGroup(), level);
-        }
-
-        protected static int PowerUps(PowerUpType type)
-        {
-            return DependencyProvider.GetInstanceAsSingle<InventoryDataManager>().GetInventoryCountForPowerUp(type);
+            TileRegistry registry = GameplayScene.Registry;
+            while (registry.GetPlayAreaTilesCount() > 0 && !(bool)GameplayScene.Field(GameplayScene.Screen, "_isGameOver"))
+            {
+                var rack = registry.GetTilesOfTileRack().GroupBy(t => t.Tiletype).ToDictionary(g => g.Key, g => g.Count());
+                var playable = registry.GetPlayableTilesInPlayArea();
+                int Held(Tile.Tile t) => rack.TryGetValue(t.GetTileType(), out int n) ? n : 0;
+                bool MakesSet(Tile.Tile t) => Held(t) + playable.Count(p => p.GetTileType() == t.GetTileType()) >= 3;
+                int Uncovers(Tile.Tile t) => t.TileModel.TileDynamicData.ImmediateChildrenDynamicList
+                    .Count(id => registry.GetTileFromTileId(id).TileModel.TileDynamicData.ImmediateParentDynamicList.Count == 1);
+                GameplayScene.Tap(playable.FirstOrDefault(t => t.GetTileType() == first && rack.Values.Sum() < 5)
+                    ?? playable.OrderByDescending(t => Held(t) == 2).ThenByDescending(MakesSet).ThenByDescending(Held).ThenByDescending(Uncovers).First());
+            }
         }
     }
 
     public class DailyChallengeTests : GameModeTest
     {
-        [Fact]
-        public void TheDayLevelComesFromTheWeekConfigAndWinsGrantStickersAndTheConfiguredRewards()
+        /// <summary>Runs frames until the daily challenge screen's state machine is in the state.</summary>
+        private static DailyChallengeScreen ScreenIn(DailyChallengeStates state)
         {
-            StartGame(Noon, "daily_challenge", "dc_unlock");
-            Levels.GameCheatLevelToJump(6);
-            var dailyChallenge = DependencyProvider.GetInstanceAsSingle<DailyChallengeUtilities>();
-            Assert.True(dailyChallenge.IsDailyChallengeUnlocked());
+            DailyChallengeScreen screen = null;
+            Assert.True(GameplayScene.RunUntil(() => (screen = Object.FindObjectOfType<DailyChallengeScreen>()) != null
+                && state.Equals(GameplayScene.State(screen, "_stateMachine")), 30f), "the daily challenge screen did not reach " + state);
+            return screen;
+        }
+
+        [Fact]
+        public void EachDayPlaysItsLevelFromTheWeekConfigAndAWinGrantsItsStickerAndTheThirdStickersGiftBox()
+        {
+            StartAtLevel(6, "daily_challenge", "dc_unlock");
             int undo = PowerUps(PowerUpType.Undo);
+            Get<DailyChallengeUtilities>().OpenDailyChallengeDirectFlow("home");
 
-            for (int day = 1; day <= 4; day++)
+            DailyChallengeScreen screen = null;
+            foreach (int day in new[] { 1, 3, 4 })
             {
-                SetTime(Noon + (day - 1) * Day);
-                if (day == 2)
+                if (screen != null)
                 {
-                    continue;
+                    // Days later the screen's play button opens that day's level; day 2 is missed.
+                    PassDays(day - Get<LevelManager>().GetCurrentLevel());
+                    PlayerLoop.RunFor(2f);
+                    GameplayScene.Press(screen, nameof(DailyChallengeScreen), "RedirectToDailyChallenge");
                 }
-                dailyChallenge.OpenDailyChallengeDirectFlow("test");
-                PlayerLoop.RunFor(1f);
-                Assert.Equal(GameplayModes.DailyChallenge, DependencyProvider.GetInstanceAsSingle<GameModeManager>().GetGameMode());
-                Assert.Equal(day, Levels.GetCurrentLevel());
-                var config = Assert.IsType<DailyChallengeLevelConfigData>(LevelConfig(day));
-                Assert.Equal(120 + 30 * (day - 1), config.TimeValue);
-                dailyChallenge.SetLastDailyChallengePlayed();
-                Assert.True(dailyChallenge.GetIsDailyChallengePlayedToday());
+                Assert.True(GameplayScene.RunUntil(() => GameplayScene.IsPlaying()
+                    && GameplayModes.DailyChallenge.Equals(GameplayScene.Field(GameplayScene.Screen, "_gameplayMode")), 30f), "the day's level did not reach play");
+                Assert.Equal(day, Get<LevelManager>().GetCurrentLevel());
+                Assert.Equal(120 + 30 * (day - 1), Assert.IsType<DailyChallengeLevelConfigData>(GameplayScene.LevelConfig).TimeValue);
+                PlayToEnd();
 
-                WinCurrentLevel();
-                Assert.True(Levels.GetIsTodaysDailyChallengeCompleted());
-                dailyChallenge.SetStickerCollected(1, day);
-                Levels.TryGrantRewardOnLevelComplete(1, dailyChallenge.GetTotalLevelsClearedForWeek(1));
+                // The outro leaves for the daily challenge screen, which grants the day's sticker; a tap goes on.
+                screen = ScreenIn(DailyChallengeStates.StickerReveal);
+                var panel = screen.GetComponentsInChildren<DailyChallengeRewardPanelViewHandler>(true)[0];
+                ((UnityEngine.UI.Button)GameplayScene.Field(panel, "tintButton")).OnPointerClick(null);
+                if (day == 4)
+                {
+                    // The third sticker fills the bar's gift box slot: its rewards show, then Collect.
+                    var giftBox = screen.GetComponentsInChildren<GiftBoxRewardViewHandler>(true)[0];
+                    Assert.True(GameplayScene.RunUntil(() => ((GameObject)GameplayScene.Field(giftBox, "rewardText")).activeInHierarchy, 10f));
+                    GameplayScene.Press(screen, nameof(GiftBoxRewardViewHandler), "OnClickCollect");
+                }
+                ScreenIn(DailyChallengeStates.DailyChallengeInitialize);
+                if (day == 1)
+                {
+                    GameplayScene.Press(WaitFor<DailyChallengeHowToPlayPopup>(), nameof(DailyChallengeHowToPlayPopup), "OnClickTapAnyWhere");
+                }
             }
 
-            Assert.Equal(3, dailyChallenge.GetTotalSticketsCollectedForWeek(1));
-            Assert.False(dailyChallenge.GetStickerCollected(1, 2));
-            Assert.False(Levels.IsLevelWon(1, 2));
-            // The config rewards the third day cleared: one undo, once.
-            Assert.Equal(undo + 1, PowerUps(PowerUpType.Undo));
-            Levels.TryGrantRewardOnLevelComplete(1, 3);
+            var dailyChallenge = Get<DailyChallengeUtilities>();
+            Assert.Equal(new[] { true, false, true, true }, new[] { 1, 2, 3, 4 }.Select(d => dailyChallenge.GetStickerCollected(1, d)));
+            // The week config rewards the third day cleared with one undo.
             Assert.Equal(undo + 1, PowerUps(PowerUpType.Undo));
         }
 
         [Fact]
-        public void TheNewStickerPopupKeepsTheStickerViewItLoadsAndReleasesItOnClose()
+        public void TheNextStickerPopupShowsTheStickerViewAndItsLetsGoOpensTodaysDailyChallenge()
         {
-            StartGame(Noon, "daily_challenge");
-            AddressablesContent.RegisterPrefab("StickerUnlockBackground", new GameObject("StickerUnlockBackground"));
-            var popup = GameplayScene.Wire(new GameObject("DailyChallengeIntroPopup").AddComponent<DailyChallengeIntroPopup>(), 0);
+            GameplayScene.StartReturning();
+            GameplayScene.SetExperiment("daily_challenge", 1);
+            // As the level outro's auto popups open it.
+            PSScreenManager.ShowPopup<DailyChallengeIntroPopup>(IntroType.NextStickerOnOutro, "next_sticker", "daily_challenge", false, null);
+            var popup = WaitFor<DailyChallengeIntroPopup>();
             var holder = (Transform)GameplayScene.Field(popup, "viewHolder");
+            Assert.True(GameplayScene.RunUntil(() => holder.childCount == 1, 10f), "the sticker view was not shown");
 
-            popup.Initialize(IntroType.NextStickerOnOutro, "outro", "gameplay", false, null);
-            Assert.True(GameplayScene.RunUntil(() => holder.childCount == 1, 10f));
-            GameObject sticker = holder.GetChild(0).gameObject;
-            popup.OutroAnimation(null);
-            PlayerLoop.RunFor(2f);
-
-            Assert.True(sticker == null, "the sticker view was not released");
+            GameplayScene.Press(popup, nameof(DailyChallengeIntroPopup), "OnLetsGoButtonClicked");
+            Assert.True(GameplayScene.RunUntil(() => GameplayScene.IsPlaying()
+                && GameplayModes.DailyChallenge.Equals(GameplayScene.Field(GameplayScene.Screen, "_gameplayMode")), 30f), "today's level did not reach play");
+            Assert.Equal(1, Get<LevelManager>().GetCurrentLevel());
+            Assert.True(popup == null);
         }
     }
 
     public class BonusLevelTests : GameModeTest
     {
         [Fact]
-        public void ABonusLevelSurfacesAfterTheMappedLevelWithItsObjectiveAndItsWinIsSaved()
+        public void ABonusLevelSurfacesAfterTheMappedLevelIsPlayedWithItsObjectiveAndItsWinIsReadBackByTheNextStart()
         {
-            StartGame(Noon, "bonus_levels");
-            var bonus = DependencyProvider.GetInstanceAsSingle<BonusLevelUtilities>();
-            Assert.True(GameplayScene.RunUntil(() => bonus.GetTotalLevels() == 3, 10f));
+            GameplayScene.Start();
+            GameplayScene.SetExperiment("bonus_levels", 1);
+            // The bonus levels are set up at a start that has the experiment.
+            GameplayScene.Restart();
 
-            for (int level = 1; level <= 3; level++)
-            {
-                Levels.SetSelectedLevelIndex(level);
-                WinCurrentLevel();
-                Assert.Equal(level == 2, bonus.IsLevelEligibleToSurfaceBonusLevel(level));
-                if (level == 2)
-                {
-                    PlayBonusLevel(bonus);
-                }
-            }
+            PlayToEnd();
+            Assert.False(WaitFor<LevelCompletePopup>().IsLevelEligibleToSurfaceBonusLevel());
+            GameplayScene.Next();
+            PlayToEnd();
+            var outro = WaitFor<LevelCompletePopup>();
+            Assert.True(outro.IsLevelEligibleToSurfaceBonusLevel());
+            PlayerLoop.RunFor(3f);
+            GameplayScene.Press(outro, "BottomSectionViewHandlerVariant1", "OnClickBonusLevel");
 
-            var game = Data.Game.Instance;
-            string saved = game.SaveContent(0).Print();
-            game.RestoreContent(new JSONObject(saved), 0);
-            Assert.Equal(1, DependencyProvider.GetInstanceAsSingle<BonusLevelProgressionManager>().GetTotalLevelsCleared());
-        }
+            GameplayScene.WaitForPlay();
+            Assert.Equal(GameplayModes.BonusLevel, Get<GameModeManager>().GetGameMode());
+            Assert.IsType<BonusLevelConfigData>(GameplayScene.LevelConfig);
+            // The shipped first bonus level is timed: its 150 seconds run on the level's timer.
+            Assert.InRange(GameplayScene.Screen.GetTimerViewHandler().GetTimerValue().GetCurrentTimerValue(), 140, 150);
+            PlayToEnd();
+            WaitFor<LevelCompletePopup>();
 
-        /// <summary>The outro's bonus button (BottomSectionViewHandlerVariant1.OnClickBonusLevel), a win, then its next button.</summary>
-        private void PlayBonusLevel(BonusLevelUtilities bonus)
-        {
-            var modes = DependencyProvider.GetInstanceAsSingle<GameModeManager>();
-            modes.ChangeGameMode(GameplayModes.BonusLevel);
-            Levels.SetSelectedLevelIndex(Levels.GetLatestLevel());
-            Assert.Equal(1, Levels.GetCurrentLevel());
-            var config = Assert.IsType<BonusLevelConfigData>(LevelConfig(1));
-            Assert.Equal(BonusLevelObjectives.Timed, config.LevelObjectiveParameter.LevelObjective);
-            Assert.True(bonus.IsTimerEligibleInBonusLevel(config));
-            Assert.Equal(150, bonus.GetTimeValueForBonusLevel(config));
-            WinCurrentLevel();
-            modes.ChangeGameMode(GameplayModes.NormalGamePlay);
+            GameplayScene.Restart(() => Object.FindObjectOfType<Sagamap.SagamapScreen>() != null);
+            Assert.Equal(1, Get<BonusLevelProgressionManager>().GetTotalLevelsCleared());
         }
     }
 }
