@@ -10,7 +10,6 @@ using TripleRoyale.DailyChallenge.Utilities;
 using TripleRoyale.GameBoard;
 using TripleRoyale.Popup.LevelOutro.LevelCompletePopup;
 using TripleRoyale.Powerup;
-using TripleRoyale.Tile;
 using UnityEngine;
 using Xunit;
 using DailyChallengeStates = TripleRoyale.DailyChallenge.States;
@@ -36,37 +35,10 @@ namespace TripleRoyale.Tests
             foreach (string experiment in experimentsOn) GameplayScene.SetExperiment(experiment, 1);
             TimeManager.Instance.UpdateTime(Noon, true);
             GameplayScene.PlayUpToLevel(2);
-            GameplayScene.Screen.OpenCheat();
-            Assert.True(GameplayScene.RunUntilRealTime(() => Object.FindObjectOfType<Cheats.GameCheats>() != null, 10f));
-            var cheats = Object.FindObjectOfType<Cheats.GameCheats>();
-            ((TMPro.TMP_InputField)GameplayScene.Field(cheats, "levelToJumpTo")).text = level.ToString();
-            cheats.JumpToLevel();
-            Assert.True(GameplayScene.RunUntilRealTime(() => Object.FindObjectOfType<Cheats.GameCheats>() == null, 10f));
-            GameplayScene.WaitForPlay();
+            GameplayScene.JumpToLevel(level);
         }
 
         protected static int PowerUps(PowerUpType type) => Get<InventoryDataManager>().GetInventoryCountForPowerUp(type);
-
-        /// <summary>
-        /// Plays the level on show to its end as a player clearing the board does: a tile of the
-        /// preferred symbol while the rack has room for it, else one that finishes a set, else one of
-        /// a set the rack and the board can make now, else the one that uncovers the most tiles.
-        /// </summary>
-        protected static void PlayToEnd(Tiletype? first = null)
-        {
-            TileRegistry registry = GameplayScene.Registry;
-            while (registry.GetPlayAreaTilesCount() > 0 && !(bool)GameplayScene.Field(GameplayScene.Screen, "_isGameOver"))
-            {
-                var rack = registry.GetTilesOfTileRack().GroupBy(t => t.Tiletype).ToDictionary(g => g.Key, g => g.Count());
-                var playable = registry.GetPlayableTilesInPlayArea();
-                int Held(Tile.Tile t) => rack.TryGetValue(t.GetTileType(), out int n) ? n : 0;
-                bool MakesSet(Tile.Tile t) => Held(t) + playable.Count(p => p.GetTileType() == t.GetTileType()) >= 3;
-                int Uncovers(Tile.Tile t) => t.TileModel.TileDynamicData.ImmediateChildrenDynamicList
-                    .Count(id => registry.GetTileFromTileId(id).TileModel.TileDynamicData.ImmediateParentDynamicList.Count == 1);
-                GameplayScene.Tap(playable.FirstOrDefault(t => t.GetTileType() == first && rack.Values.Sum() < 5)
-                    ?? playable.OrderByDescending(t => Held(t) == 2).ThenByDescending(MakesSet).ThenByDescending(Held).ThenByDescending(Uncovers).First());
-            }
-        }
     }
 
     public class DailyChallengeTests : GameModeTest
@@ -101,7 +73,7 @@ namespace TripleRoyale.Tests
                     && GameplayModes.DailyChallenge.Equals(GameplayScene.Field(GameplayScene.Screen, "_gameplayMode")), 30f), "the day's level did not reach play");
                 Assert.Equal(day, Get<LevelManager>().GetCurrentLevel());
                 Assert.Equal(120 + 30 * (day - 1), Assert.IsType<DailyChallengeLevelConfigData>(GameplayScene.LevelConfig).TimeValue);
-                PlayToEnd();
+                GameplayScene.PlayToEnd();
 
                 // The outro leaves for the daily challenge screen, which grants the day's sticker; a tap goes on.
                 screen = ScreenIn(DailyChallengeStates.StickerReveal);
@@ -156,10 +128,10 @@ namespace TripleRoyale.Tests
             // The bonus levels are set up at a start that has the experiment.
             GameplayScene.Restart();
 
-            PlayToEnd();
+            GameplayScene.PlayToEnd();
             Assert.False(WaitFor<LevelCompletePopup>().IsLevelEligibleToSurfaceBonusLevel());
             GameplayScene.Next();
-            PlayToEnd();
+            GameplayScene.PlayToEnd();
             var outro = WaitFor<LevelCompletePopup>();
             Assert.True(outro.IsLevelEligibleToSurfaceBonusLevel());
             PlayerLoop.RunFor(3f);
@@ -170,7 +142,7 @@ namespace TripleRoyale.Tests
             Assert.IsType<BonusLevelConfigData>(GameplayScene.LevelConfig);
             // The shipped first bonus level is timed: its 150 seconds run on the level's timer.
             Assert.InRange(GameplayScene.Screen.GetTimerViewHandler().GetTimerValue().GetCurrentTimerValue(), 140, 150);
-            PlayToEnd();
+            GameplayScene.PlayToEnd();
             WaitFor<LevelCompletePopup>();
 
             GameplayScene.Restart(() => Object.FindObjectOfType<Sagamap.SagamapScreen>() != null);

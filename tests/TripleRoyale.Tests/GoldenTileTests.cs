@@ -22,7 +22,7 @@ namespace TripleRoyale.Tests
             int collected = 0;
             while (true)
             {
-                PlayToEnd(Get<GameplayStateCacheManager>().GoldenTileType);
+                GameplayScene.PlayToEnd(Get<GameplayStateCacheManager>().GoldenTileType);
                 WaitFor<LevelCompletePopup>();
                 collected += golden.GetCurrentLevelGoldenTileCollectedTempWallet();
                 if (collected >= 10) break;

@@ -29,7 +29,7 @@ namespace TripleRoyale.Tests
             GameplayScene.Start();
             GameplayScene.SetExperiment("lb", 1);
             TimeManager.Instance.UpdateTime(Preparation + 3600, true);
-            JumpToLevel(31);
+            GameplayScene.JumpToLevel(31);
             GameplayScene.Restart(() => Object.FindObjectOfType<Sagamap.SagamapScreen>() is Sagamap.SagamapScreen saga
                 && Sagamap.States.SagamapInitialized.Equals(GameplayScene.State(saga, "_stateMachine")));
             Assert.Equal(LeaderboardState.Preparation, State);
@@ -75,17 +75,6 @@ namespace TripleRoyale.Tests
 
             PassTime(End + 7 * 86400);
             Assert.Null(State);
-        }
-
-        /// <summary>The jump-to-level cheat of the gameplay screen's cheats popup.</summary>
-        private static void JumpToLevel(int level)
-        {
-            GameplayScene.Screen.OpenCheat();
-            Assert.True(GameplayScene.RunUntilRealTime(() => Object.FindObjectOfType<Cheats.GameCheats>() != null, 10f));
-            var cheats = Object.FindObjectOfType<Cheats.GameCheats>();
-            ((TMPro.TMP_InputField)GameplayScene.Field(cheats, "levelToJumpTo")).text = level.ToString();
-            cheats.JumpToLevel();
-            GameplayScene.WaitForPlay();
         }
 
         /// <summary>The server's answer to the game's leaderboard request, handed to the handler the game registered for it.</summary>

@@ -9,7 +9,6 @@ using Data.ConfigData.NormalChallengeConfigData;
 using Newtonsoft.Json;
 using ObsaRio.DependencyManagement;
 using TMPro;
-using TripleRoyale.Cheats;
 using TripleRoyale.LevelEditor;
 using TripleRoyale.LevelEditor.FinaliseMode;
 using TripleRoyale.LevelEditor.Layer;
@@ -224,10 +223,7 @@ namespace TripleRoyale.Tests
         private void OpenEditor()
         {
             GameplayScene.Start();
-            GameplayScene.Screen.OpenCheat();
-            GameCheats cheats = null;
-            Assert.True(GameplayScene.RunUntilRealTime(() => (cheats = Object.FindObjectOfType<GameCheats>()) != null, 10f));
-            cheats.OpenLevelEditor();
+            GameplayScene.OpenCheats().OpenLevelEditor();
             Assert.True(GameplayScene.RunUntilRealTime(() => (_screen = Object.FindObjectOfType<LevelEditorScreen>()) != null
                 && Get<EditorManager>(Part<EditorBoard>(), "_editorManager") != null, 10f));
             _layers = Part<EditorLayerManager>();

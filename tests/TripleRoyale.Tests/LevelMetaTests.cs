@@ -51,14 +51,7 @@ namespace TripleRoyale.Tests
         public void TheJumpToLevelCheatWinsTheLevelsBeforeItAndOpensTheLevel()
         {
             GameplayScene.Start();
-            GameplayScene.Screen.OpenCheat();
-            Assert.True(GameplayScene.RunUntilRealTime(() => Object.FindObjectOfType<Cheats.GameCheats>() != null, 10f));
-            var cheats = Object.FindObjectOfType<Cheats.GameCheats>();
-            ((TMPro.TMP_InputField)GameplayScene.Field(cheats, "levelToJumpTo")).text = "4";
-
-            cheats.JumpToLevel();
-            Assert.True(GameplayScene.RunUntilRealTime(() => Object.FindObjectOfType<Cheats.GameCheats>() == null, 10f));
-            GameplayScene.WaitForPlay();
+            GameplayScene.JumpToLevel(4);
 
             var levels = DependencyProvider.GetInstanceAsSingle<Managers.LevelManager>();
             Assert.Equal(4, levels.GetCurrentLevel());
