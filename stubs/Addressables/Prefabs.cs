@@ -205,13 +205,9 @@ namespace UnityEngine.AddressableAssets
         {
             for (Type t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(Component) && t != typeof(object); t = t.BaseType)
             {
-                foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).Where(GameObject.IsSerialized))
                 {
-                    if (!field.IsInitOnly && !field.IsNotSerialized && !typeof(Delegate).IsAssignableFrom(field.FieldType)
-                        && (field.IsPublic || field.IsDefined(typeof(SerializeField), true)))
-                    {
-                        yield return field;
-                    }
+                    yield return field;
                 }
             }
         }

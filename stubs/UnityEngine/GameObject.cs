@@ -204,12 +204,15 @@ namespace UnityEngine
             {
                 foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    bool serialized = (field.IsPublic || field.IsDefined(typeof(SerializeField), true)) && !field.IsNotSerialized && !field.IsInitOnly
-                                      && !typeof(Delegate).IsAssignableFrom(field.FieldType);
-                    if (!serialized) field.SetValue(clone, field.GetValue(fresh));
+                    if (!IsSerialized(field)) field.SetValue(clone, field.GetValue(fresh));
                 }
             }
         }
+
+        /// <summary>A script's field the engine serializes: public or [SerializeField], not [NonSerialized], readonly or a delegate.</summary>
+        internal static bool IsSerialized(FieldInfo field) =>
+            (field.IsPublic || field.IsDefined(typeof(SerializeField), true)) && !field.IsNotSerialized && !field.IsInitOnly
+            && !typeof(Delegate).IsAssignableFrom(field.FieldType);
 
         private static void RemapFields(object copy, Dictionary<Object, Object> map)
         {
