@@ -7,9 +7,14 @@
 // In a file, a GameObject, Transform or component value is a path of children from the root ("a/b"),
 // made when missing, or an object: the child named after the field, holding that component with those
 // values ("$type" names it where the field's type is abstract; for a GameObject or Transform, its
-// components by type name, and "m_IsActive": false for an
-// object that starts inactive). A list of them names its children
-// field0, field1, ... An asset (ScriptableObject, art) takes its key; other values are as Unity
+// components by type name, and "m_IsActive": false for an object that starts inactive). A list of them
+// names its children field0, field1, ... Beside a component's values, a key that names a component
+// type is another component of its object; in a list of components, a key that names no type is a
+// child of that name holding its components (a button that no field holds). An asset
+// (ScriptableObject, art) takes its key. An event (a button's onClick) is the list of its persistent
+// calls, the listeners set in the editor: { "target": PATH, "type": COMPONENT, "method": NAME }, the
+// target being the component of that full type name at that path of children from the root ("" for
+// the root, made when missing) and the method its one without arguments. Other values are as Unity
 // serializes them.
 using System;
 using System.Collections;
@@ -70,7 +75,12 @@ namespace UnityEngine.AddressableAssets
                     place.gameObject.SetActive((bool)property.Value);
                     continue;
                 }
-                Type type = FindType(property.Name);
+                Type type = FindType(property.Name, false);
+                if (type == null)
+                {
+                    AddComponents(Child(place, property.Name, true).transform, (JObject)property.Value, root);
+                    continue;
+                }
                 Component component = place.gameObject.GetComponent(type) ?? place.gameObject.AddComponent(type);
                 Fill(component, (JObject)property.Value, place, root);
             }
@@ -86,9 +96,14 @@ namespace UnityEngine.AddressableAssets
                     field.SetValue(target, Read(field.FieldType, property.Value, owner, field.Name, root));
                     continue;
                 }
+                PropertyInfo engineValue = target.GetType().GetProperty(property.Name);
+                if (engineValue == null && target is Component component && FindType(property.Name, false) != null)
+                {
+                    AddComponents(component.transform, new JObject(property), root);
+                    continue;
+                }
                 // The engine's own components keep their serialized values behind properties.
-                PropertyInfo engineValue = target.GetType().GetProperty(property.Name)
-                                           ?? throw new InvalidDataException($"{target.GetType().Name} has no serialized field {property.Name}");
+                if (engineValue == null) throw new InvalidDataException($"{target.GetType().Name} has no serialized field {property.Name}");
                 engineValue.SetValue(target, Read(engineValue.PropertyType, property.Value, owner, property.Name, root));
             }
         }
@@ -114,6 +129,17 @@ namespace UnityEngine.AddressableAssets
             if (typeof(Object).IsAssignableFrom(type))
             {
                 return AddressablesContent.Load((string)token, type);
+            }
+            if (typeof(UnityEventBase).IsAssignableFrom(type) && token is JArray calls)
+            {
+                var unityEvent = (UnityEventBase)Activator.CreateInstance(type, true);
+                foreach (JToken call in calls)
+                {
+                    Type targetType = FindType((string)call["type"]);
+                    Transform target = PathFrom(root, (string)call["target"]);
+                    unityEvent.AddPersistentListener(target.gameObject.GetComponent(targetType) ?? target.gameObject.AddComponent(targetType), (string)call["method"]);
+                }
+                return unityEvent;
             }
             Type element = type.IsArray ? type.GetElementType() : type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) ? type.GetGenericArguments()[0] : null;
             if (element != null && token is JArray array)
@@ -225,8 +251,8 @@ namespace UnityEngine.AddressableAssets
             return go;
         }
 
-        private static Type FindType(string name) =>
+        private static Type FindType(string name, bool required = true) =>
             AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(name)).FirstOrDefault(t => t != null)
-            ?? throw new InvalidDataException("no component type " + name);
+            ?? (required ? throw new InvalidDataException("no component type " + name) : (Type)null);
     }
 }

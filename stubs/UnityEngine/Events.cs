@@ -1,6 +1,10 @@
 // Stand-in for the Unity engine: UnityEngine.Events (UnityEvent and UnityAction), real listener lists.
+// An event also holds its persistent calls, the listeners set in the editor: serialized with it (a
+// target object and a method without arguments), run before the runtime listeners on Invoke, kept by
+// RemoveAllListeners and copied by Instantiate with their target mapped to the clone's object.
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 
 namespace UnityEngine.Events
 {
@@ -11,8 +15,36 @@ namespace UnityEngine.Events
     public abstract class UnityEventBase
     {
         protected readonly List<Delegate> Listeners = new List<Delegate>();
+        private readonly List<(Object target, string methodName)> _persistentCalls = new List<(Object, string)>();
 
         public void RemoveAllListeners() => Listeners.Clear();
+
+        /// <summary>An editor-set listener, as a prefab holds it: the target's method without arguments, public or not, as the engine binds it.</summary>
+        internal void AddPersistentListener(Object target, string methodName)
+        {
+            if (target.GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null)
+            {
+                throw new MissingMethodException(target.GetType().FullName, methodName);
+            }
+            _persistentCalls.Add((target, methodName));
+        }
+
+        /// <summary>A copy holding the persistent calls, each target passed through the map, and no runtime listener.</summary>
+        internal UnityEventBase CopyPersistentCalls(Func<Object, Object> map)
+        {
+            var copy = (UnityEventBase)Activator.CreateInstance(GetType(), true);
+            foreach ((Object target, string methodName) in _persistentCalls) copy._persistentCalls.Add((map(target), methodName));
+            return copy;
+        }
+
+        /// <summary>The persistent calls whose target is not destroyed.</summary>
+        protected void InvokePersistentCalls()
+        {
+            foreach ((Object target, string methodName) in _persistentCalls.ToArray())
+            {
+                if (target != null) target.GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null).Invoke(target, BindingFlags.DoNotWrapExceptions, null, null, null);
+            }
+        }
     }
 
     [Serializable]
@@ -23,6 +55,7 @@ namespace UnityEngine.Events
 
         public void Invoke()
         {
+            InvokePersistentCalls();
             foreach (Delegate listener in Listeners.ToArray()) ((UnityAction)listener)();
         }
     }
@@ -34,6 +67,7 @@ namespace UnityEngine.Events
 
         public void Invoke(T0 arg0)
         {
+            InvokePersistentCalls();
             foreach (Delegate listener in Listeners.ToArray()) ((UnityAction<T0>)listener)(arg0);
         }
     }

@@ -255,12 +255,12 @@ namespace UnityEngine
 
         /// <summary>
         /// A component's serialized plain classes are copied with it, as Unity does; an event copy
-        /// holds none of the original's runtime listeners.
+        /// holds the original's persistent calls, mapped to the clone, and none of its runtime listeners.
         /// </summary>
         private static object CopySerializedClass(object value, Dictionary<Object, Object> map)
         {
             if (!IsSerializedClass(value)) return value;
-            if (value is Events.UnityEventBase) return Activator.CreateInstance(value.GetType(), true);
+            if (value is Events.UnityEventBase unityEvent) return unityEvent.CopyPersistentCalls(target => target != null && map.TryGetValue(target, out Object mapped) ? mapped : target);
             object copy = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(value, null);
             RemapFields(copy, map);
             return copy;

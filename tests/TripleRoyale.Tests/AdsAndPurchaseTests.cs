@@ -155,8 +155,7 @@ namespace TripleRoyale.Tests
             // The outro's Next button: the banner is hidden while the loading screen covers the
             // change of screen, and shown again on the next level.
             GameplayScene.PlayToEnd();
-            Assert.True(GameplayScene.RunUntil(() => Shown<Popup.LevelOutro.LevelCompletePopup.LevelCompletePopup>()?.ParentScreen != null, 10f));
-            GameplayScene.Press(Shown<Popup.LevelOutro.LevelCompletePopup.LevelCompletePopup>(), "BottomSectionViewHandlerVariant1", "OnClickNext");
+            GameplayScene.Press(GameplayScene.OutroButtons(GameplayScene.Outro()), "primaryButton");
             Assert.True(GameplayScene.RunUntil(() => !IronSourceStandIn.BannerShown, 10f));
             GameplayScene.WaitForPlay();
             Assert.True(IronSourceStandIn.BannerShown);
@@ -209,7 +208,7 @@ namespace TripleRoyale.Tests
             }
             GameplayScene.Tap(GameplayScene.NextMove());
             var undo = (PowerUpViewBase)GameplayScene.Field(GameplayScene.Field(GameplayScene.Screen, "powerupViewManager"), "undoButton");
-            undo.OnClick();
+            GameplayScene.Press(undo, "powerUpButtonController");
             return WaitFor<T>();
         }
 

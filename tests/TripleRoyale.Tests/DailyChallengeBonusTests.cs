@@ -67,7 +67,7 @@ namespace TripleRoyale.Tests
                     // Days later the screen's play button opens that day's level; day 2 is missed.
                     PassDays(day - Get<LevelManager>().GetCurrentLevel());
                     PlayerLoop.RunFor(2f);
-                    GameplayScene.Press(screen, nameof(DailyChallengeScreen), "RedirectToDailyChallenge");
+                    GameplayScene.Press(screen, "playButton");
                 }
                 Assert.True(GameplayScene.RunUntil(() => GameplayScene.IsPlaying()
                     && GameplayModes.DailyChallenge.Equals(GameplayScene.Field(GameplayScene.Screen, "_gameplayMode")), 30f), "the day's level did not reach play");
@@ -78,18 +78,18 @@ namespace TripleRoyale.Tests
                 // The outro leaves for the daily challenge screen, which grants the day's sticker; a tap goes on.
                 screen = ScreenIn(DailyChallengeStates.StickerReveal);
                 var panel = screen.GetComponentsInChildren<DailyChallengeRewardPanelViewHandler>(true)[0];
-                ((UnityEngine.UI.Button)GameplayScene.Field(panel, "tintButton")).OnPointerClick(null);
+                GameplayScene.Press(panel, "tintButton");
                 if (day == 4)
                 {
                     // The third sticker fills the bar's gift box slot: its rewards show, then Collect.
                     var giftBox = screen.GetComponentsInChildren<GiftBoxRewardViewHandler>(true)[0];
                     Assert.True(GameplayScene.RunUntil(() => ((GameObject)GameplayScene.Field(giftBox, "rewardText")).activeInHierarchy, 10f));
-                    GameplayScene.Press(screen, nameof(GiftBoxRewardViewHandler), "OnClickCollect");
+                    GameplayScene.Press(giftBox, "collectButton");
                 }
                 ScreenIn(DailyChallengeStates.DailyChallengeInitialize);
                 if (day == 1)
                 {
-                    GameplayScene.Press(WaitFor<DailyChallengeHowToPlayPopup>(), nameof(DailyChallengeHowToPlayPopup), "OnClickTapAnyWhere");
+                    GameplayScene.Press(WaitFor<DailyChallengeHowToPlayPopup>().gameObject);
                 }
             }
 
@@ -110,7 +110,7 @@ namespace TripleRoyale.Tests
             var holder = (Transform)GameplayScene.Field(popup, "viewHolder");
             Assert.True(GameplayScene.RunUntil(() => holder.childCount == 1, 10f), "the sticker view was not shown");
 
-            GameplayScene.Press(popup, nameof(DailyChallengeIntroPopup), "OnLetsGoButtonClicked");
+            GameplayScene.Press(popup, "playCTA");
             Assert.True(GameplayScene.RunUntil(() => GameplayScene.IsPlaying()
                 && GameplayModes.DailyChallenge.Equals(GameplayScene.Field(GameplayScene.Screen, "_gameplayMode")), 30f), "today's level did not reach play");
             Assert.Equal(1, Get<LevelManager>().GetCurrentLevel());
@@ -135,7 +135,7 @@ namespace TripleRoyale.Tests
             var outro = WaitFor<LevelCompletePopup>();
             Assert.True(outro.IsLevelEligibleToSurfaceBonusLevel());
             PlayerLoop.RunFor(3f);
-            GameplayScene.Press(outro, "BottomSectionViewHandlerVariant1", "OnClickBonusLevel");
+            GameplayScene.Press(GameplayScene.OutroButtons(outro), "primaryButton");
 
             GameplayScene.WaitForPlay();
             Assert.Equal(GameplayModes.BonusLevel, Get<GameModeManager>().GetGameMode());

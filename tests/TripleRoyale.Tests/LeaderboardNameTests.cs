@@ -4,7 +4,6 @@ using Data.Persistence.Blob.BlobData.Player;
 using Data.Persistence.PersistenceManagers;
 using TripleRoyale.Leaderboard;
 using TripleRoyale.Popup.LeaderBoard;
-using TripleRoyale.Popup.LevelOutro.LevelCompletePopup;
 using TripleRoyale.Powerup;
 using TripleRoyale.Tile;
 using UnityEngine;
@@ -36,7 +35,7 @@ namespace TripleRoyale.Tests
             ServerAnswers("fetchPlayers", "ann_0_Ann,bob_0_Bob,cid_0_Cid");
 
             // A level started in preparation counts for the bucket; one day of play keeps bucket C.
-            Object.FindObjectOfType<Sagamap.SagamapScreen>().OnPlayButtonClicked();
+            GameplayScene.Press(Object.FindObjectOfType<Sagamap.SagamapScreen>(), "playButton");
             GameplayScene.WaitForPlay();
             Assert.Equal(1, Progression.GetLeaderboardPuzzleView(EventId));
             Assert.Equal(LeaderboardBuckets.C, Progression.GetLeaderboardBuckedId(EventId));
@@ -47,13 +46,13 @@ namespace TripleRoyale.Tests
             // Online, the next level opens with the event's intro, which leads on to the name entry.
             GoOnline();
             GameplayScene.PlayToEnd();
-            GameplayScene.Press(Outro(), "BottomSectionViewHandlerVariant1", "OnClickNext");
-            WaitFor<LeaderboardIntroPopup>().OpenLeaderBoardPopup();
+            GameplayScene.Press(GameplayScene.OutroButtons(GameplayScene.Outro()), "primaryButton");
+            GameplayScene.Press(WaitFor<LeaderboardIntroPopup>(), "button");
             var names = WaitFor<LeaderboardNameEntryPopup>();
             ((AdvancedInputField)GameplayScene.Field(names, "inputField")).Text = "Ava2026";
-            names.ChangeName();
+            GameplayScene.Press(names, "doneButton");
             Assert.Equal(LeaderboardState.Active, State);
-            WaitFor<LeaderboardPopup>().OnCloseCtaClicked();
+            GameplayScene.Press(WaitFor<LeaderboardPopup>(), "button");
             GameplayScene.WaitForPlay();
 
             // Each star matched scores: the board's stars are the level's score once it is won.
@@ -61,14 +60,17 @@ namespace TripleRoyale.Tests
             Assert.True(stars > 0, "the level shows no stars");
             ServerAnswers("fetchScores", "ann_1000,bob_0,cid_0");
             GameplayScene.PlayToEnd();
-            var outro = Outro();
+            GameplayScene.Outro();
             Assert.Equal(stars, Progression.GetLeaderScoreForLeaderboardId(EventId));
 
             // The event ends; back on the map its final view grants the second place's reward.
             PassTime(End);
             Assert.Equal(LeaderboardState.Completed, State);
             int shuffles = Get<InventoryDataManager>().GetInventoryCountForPowerUp(PowerUpType.Shuffle);
-            GameplayScene.Press(outro, "BottomSectionViewHandlerVariant1", "OnClickMap");
+            // The next level's settings lead home to the map.
+            GameplayScene.Next();
+            GameplayScene.Press(GameplayScene.Screen, "settingsButton");
+            GameplayScene.Press(WaitFor<Popup.SettingsPopup>(), "button2GamePlayScreen");
             WaitFor<LeaderboardPopup>();
             Assert.Equal(LeaderboardState.Claimed, State);
             Assert.Equal(shuffles + 2, Get<InventoryDataManager>().GetInventoryCountForPowerUp(PowerUpType.Shuffle));
@@ -82,14 +84,6 @@ namespace TripleRoyale.Tests
         {
             var handler = ConnectionWrapper.ConnectionHandlers.Values.OfType<LeaderboardGameDataManager>().Single();
             handler.HandleServerResponse($"{{\"s\":true,\"a\":\"{action}\",\"d\":{{\"lbID\":\"{EventId}\",\"players\":\"{players}\"}}}}");
-        }
-
-        /// <summary>The level's outro, once its screen has taken it.</summary>
-        private static LevelCompletePopup Outro()
-        {
-            LevelCompletePopup outro = null;
-            Assert.True(GameplayScene.RunUntil(() => (outro = Object.FindObjectOfType<LevelCompletePopup>()) != null && outro.ParentScreen != null, 30f), "no outro");
-            return outro;
         }
 
         /// <summary>The clock moves to the time, as the time cheat moves it, and a second ticks, so the timers due by then fire.</summary>
@@ -120,7 +114,9 @@ namespace TripleRoyale.Tests
             })
             {
                 input.Text = typed;
-                popup.ChangeName();
+                // The player types, then taps Done (the button takes one tap a second).
+                PlayerLoop.RunFor(1f);
+                GameplayScene.Press(popup, "doneButton");
                 Assert.Equal(message, warning.text);
             }
             Assert.Same(popup, PSScreenManager.GetTopMostBaseScreen());
@@ -129,7 +125,8 @@ namespace TripleRoyale.Tests
 
             // Fifteen letters and digits, the spaces around them trimmed: the name is kept, the popup closes.
             input.Text = " Ava2026Players9 ";
-            popup.ChangeName();
+            PlayerLoop.RunFor(1f);
+            GameplayScene.Press(popup, "doneButton");
             Assert.True(entered);
             Assert.True(GameplayScene.RunUntil(() => !(PSScreenManager.GetTopMostBaseScreen() is LeaderboardNameEntryPopup), 10f), "the popup stayed open");
             GameplayScene.Restart();

@@ -223,7 +223,7 @@ namespace TripleRoyale.Tests
         private void OpenEditor()
         {
             GameplayScene.Start();
-            GameplayScene.OpenCheats().OpenLevelEditor();
+            GameplayScene.PressChild(GameplayScene.OpenCheats(), "levelEditorButton");
             Assert.True(GameplayScene.RunUntilRealTime(() => (_screen = Object.FindObjectOfType<LevelEditorScreen>()) != null
                 && Get<EditorManager>(Part<EditorBoard>(), "_editorManager") != null, 10f));
             _layers = Part<EditorLayerManager>();

@@ -136,6 +136,11 @@ namespace TripleRoyale.Tests
             Assert.Equal(Sagamap.SagamapNodeState.MileStone, NodeState(3));
             Assert.Equal(Sagamap.SagamapNodeState.Locked, NodeState(4));
 
+            // Its Play button opens the current level, ready to play.
+            GameplayScene.Press(saga, "playButton");
+            GameplayScene.WaitForPlay();
+            Assert.Equal(2, Get<Managers.LevelManager>().GetCurrentLevel());
+
             GameplayScene.SetExperiment("llpscreen", 1);
             PSScreenManager.ShowLLPScreen("settings");
             Assert.True(GameplayScene.RunUntilRealTime(() => Object.FindObjectOfType<HomeScreen.HomeScreen>() is HomeScreen.HomeScreen home

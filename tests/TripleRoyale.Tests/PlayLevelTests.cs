@@ -68,13 +68,9 @@ namespace TripleRoyale.Tests
             Assert.Equal(2, (int)progression["lsl"]);
         }
 
-        [Fact]
-        public void AFullRackLosesAndAReviveFreesTheRackForPlayToGoOn()
+        /// <summary>Taps tiles that make no set until the rack is full: the level is lost.</summary>
+        private static void FillTheRack()
         {
-            GameplayScene.Start();
-            // Free revives past level 1 belong to the "frev" experiment's variant 1.
-            GameplayScene.SetExperiment("frev", 1);
-            GameplayScene.PlayUpToLevel(3);
             TileRegistry registry = GameplayScene.Registry;
             while (registry.GetTilesOfTileRack().Count < 7)
             {
@@ -85,12 +81,37 @@ namespace TripleRoyale.Tests
                 GameplayScene.Tap(tile);
             }
             PlayerLoop.RunFor(3f);
+        }
+
+        [Fact]
+        public void ALostLevelsRetryButtonPlaysItAgainFromItsStart()
+        {
+            GameplayScene.Start();
+            GameplayScene.PlayUpToLevel(3);
+            int tiles = GameplayScene.Registry.GetPlayAreaTilesCount();
+            FillTheRack();
+
+            GameplayScene.Press(GameplayScene.OutroButtons(GameplayScene.Outro()), "secondaryButton");
+            GameplayScene.WaitForPlay();
+            Assert.Equal(3, Levels.GetCurrentLevel());
+            Assert.Empty(GameplayScene.Registry.GetTilesOfTileRack());
+            Assert.Equal(tiles, GameplayScene.Registry.GetPlayAreaTilesCount());
+        }
+
+        [Fact]
+        public void AFullRackLosesAndAReviveFreesTheRackForPlayToGoOn()
+        {
+            GameplayScene.Start();
+            // Free revives past level 1 belong to the "frev" experiment's variant 1.
+            GameplayScene.SetExperiment("frev", 1);
+            GameplayScene.PlayUpToLevel(3);
+            TileRegistry registry = GameplayScene.Registry;
+            FillTheRack();
             Assert.False(GameplayScene.IsPlaying());
             Assert.All(registry.GetPlayAreaTiles(), t => Assert.False(t.IsTilePlayable()));
 
-            // The lost level's outro: its revive button's handler (internal to the game).
-            MonoBehaviour outro = UnityEngine.Object.FindObjectsOfType<MonoBehaviour>().Single(m => m.GetType().Name == "BottomSectionViewHandlerVariant1");
-            outro.GetType().GetMethod("OnClickRevive").Invoke(outro, null);
+            // The lost level's outro: its revive button.
+            GameplayScene.Press(GameplayScene.OutroButtons(GameplayScene.Outro()), "primaryButton");
             // The revive waits on real time between its steps.
             Assert.True(GameplayScene.RunUntilRealTime(GameplayScene.IsPlaying, 10f), "play did not go on after the revive");
 
@@ -121,7 +142,7 @@ namespace TripleRoyale.Tests
 
             Tile.Tile played = GameplayScene.NextMove();
             GameplayScene.Tap(played);
-            undo.OnClick();
+            GameplayScene.Press(undo, "powerUpButtonController");
             PlayerLoop.RunFor(2f);
             Assert.Equal(TileCurrentArea.PlayArea, played.TileCurrentArea);
             Assert.Empty(registry.GetTilesOfTileRack());
@@ -129,14 +150,14 @@ namespace TripleRoyale.Tests
 
             Dictionary<Tiletype, int> symbols = SymbolCounts();
             Dictionary<Tile.Tile, Tiletype> arrangement = registry.GetPlayAreaTiles().ToDictionary(t => t, t => t.GetTileType());
-            shuffle.OnClick();
+            GameplayScene.Press(shuffle, "powerUpButtonController");
             PlayerLoop.RunFor(3f);
             Assert.Equal(symbols, SymbolCounts());
             Assert.Contains(registry.GetPlayAreaTiles(), t => arrangement[t] != t.GetTileType());
             Assert.DoesNotContain(registry.GetPlayAreaTiles(), t => t.GetTileType() == Tiletype.none);
             Assert.True(GameplayScene.IsPlaying());
 
-            wand.OnClick();
+            GameplayScene.Press(wand, "powerUpButtonController");
             PlayerLoop.RunFor(3f);
             Assert.Equal(onBoard - 3, registry.GetPlayAreaTilesCount());
             Assert.Equal(symbols.Values.Sum() - 3, SymbolCounts().Values.Sum());
@@ -149,7 +170,7 @@ namespace TripleRoyale.Tests
             int taps = gameState.GetNumberOfTapsOnPowerUps();
             played = GameplayScene.NextMove();
             GameplayScene.Tap(played);
-            undo.OnClick();
+            GameplayScene.Press(undo, "powerUpButtonController");
             PlayerLoop.RunFor(2f);
             Assert.Equal(taps + 1, gameState.GetNumberOfTapsOnPowerUps());
             Assert.Equal(TileCurrentArea.TileRack, played.TileCurrentArea);

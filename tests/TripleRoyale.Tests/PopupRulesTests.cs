@@ -99,7 +99,7 @@ namespace TripleRoyale.Tests
             PlayerLoop.RunFor(0.5f);
             Assert.Equal(1, surfaced);
             Assert.Null(Shown<DailyLoginRewardPopup>());
-            update.ClosePopup();
+            GameplayScene.Press(update, "closeButton");
             PlayerLoop.RunFor(0.5f);
 
             // The next landing that day: the update waits out its cool-down, the day's reward shows.
@@ -134,7 +134,7 @@ namespace TripleRoyale.Tests
         private static void Close(ForceUpdatePopup update)
         {
             Assert.True(CanClose(update));
-            update.ClosePopup();
+            GameplayScene.Press(update, "closeButton");
             Assert.True(GameplayScene.RunUntil(() => Shown<ForceUpdatePopup>() == null, 10f));
         }
 
@@ -182,7 +182,7 @@ namespace TripleRoyale.Tests
             GoOnline();
             PassDays(1);
             Get<LevelManager>().GameCheatLevelToJump(7);
-            Object.FindObjectOfType<Sagamap.SagamapScreen>().OnPlayButtonClicked();
+            GameplayScene.Press(Object.FindObjectOfType<Sagamap.SagamapScreen>(), "playButton");
             GameplayScene.WaitForPlay();
 
             // Level 8 unlocks it, the third win of the session asks (below the default unlock level 12).
@@ -192,7 +192,7 @@ namespace TripleRoyale.Tests
             GameplayScene.Next();
             RateUsPopup rateUs = Win();
             Assert.NotNull(rateUs);
-            rateUs.ClosePopup();
+            GameplayScene.Press(rateUs, "closeButton");
             Assert.True(GameplayScene.RunUntil(() => Shown<RateUsPopup>() == null, 10f));
 
             // Asked again once more than two days have passed, online; five stars open the store's rating widget, and it asks no more.
@@ -208,7 +208,7 @@ namespace TripleRoyale.Tests
             PSScreenManager.ShowPopup<RateUsPopup>("level_outro", null);
             var stars = (RateUsUIController)GameplayScene.Field(WaitFor<RateUsPopup>(), "rateUsUIController");
             stars.OnStarClick(5);
-            stars.OnClickSubmit();
+            GameplayScene.Press(stars, "submitButton");
             WaitFor<InHouseReviewWidget>();
             Assert.True(GameplayScene.RunUntil(() => Shown<RateUsPopup>() == null, 10f));
             PassDays(10);

@@ -12,7 +12,6 @@ using Data.Persistence;
 using Data.Persistence.PersistenceManagers;
 using TripleRoyale.Leaderboard;
 using UnityEngine;
-using UnityEngine.UI;
 using UserLogin;
 using UserPrivacy;
 using Xunit;
@@ -263,7 +262,7 @@ namespace TripleRoyale.Tests
 
             // The player taps the privacy screen's accept button.
             var shown = UnityEngine.Object.FindObjectOfType<PrivacyPolicyScreen>();
-            ((GameObject)GameplayScene.Field(shown, "button")).GetComponent<Button>().onClick.Invoke();
+            GameplayScene.Press(shown, "button");
 
             GameplayScene.WaitForPlay();
         }

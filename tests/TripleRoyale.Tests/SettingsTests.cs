@@ -14,7 +14,7 @@ namespace TripleRoyale.Tests
         /// <summary>The saga map's settings button, as the player taps it.</summary>
         private static SettingsPopup OpenSettings()
         {
-            ((WELRERENButton)GameplayScene.Field(Object.FindObjectOfType<SagamapScreen>(), "settingsButton")).onClick.Invoke();
+            GameplayScene.Press(Object.FindObjectOfType<SagamapScreen>(), "settingsButton");
             return WaitFor<SettingsPopup>();
         }
 
@@ -33,9 +33,9 @@ namespace TripleRoyale.Tests
             var settings = OpenSettings();
             Assert.True(Toggle(settings, "musicToggle").Value);
 
-            Toggle(settings, "musicToggle").OnToggle();
-            Toggle(settings, "sfxToggle").OnToggle();
-            Toggle(settings, "hapticToggle").OnToggle();
+            GameplayScene.Press(settings, "musicToggle");
+            GameplayScene.Press(settings, "sfxToggle");
+            GameplayScene.Press(settings, "hapticToggle");
 
             Assert.Equal(-80f, Volume("Music"));
             Assert.Equal(-80f, Volume("SFX"));
@@ -50,7 +50,7 @@ namespace TripleRoyale.Tests
             Assert.False(Toggle(settings, "sfxToggle").Value);
             Assert.False(Toggle(settings, "hapticToggle").Value);
 
-            Toggle(settings, "musicToggle").OnToggle();
+            GameplayScene.Press(settings, "musicToggle");
             Assert.Equal(-5f, Volume("Music"));
         }
     }
@@ -66,7 +66,7 @@ namespace TripleRoyale.Tests
             var exit = WaitFor<ExitPopup>();
             Assert.False(PlayerLoop.QuitRequested);
 
-            exit.OnClickQuit();
+            GameplayScene.Press(exit, "quitButton");
             Assert.True(PlayerLoop.QuitRequested);
         }
     }
