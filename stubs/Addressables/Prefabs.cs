@@ -14,7 +14,8 @@
 // (ScriptableObject, art) takes its key. An event (a button's onClick) is the list of its persistent
 // calls, the listeners set in the editor: { "target": PATH, "type": COMPONENT, "method": NAME }, the
 // target being the component of that full type name at that path of children from the root ("" for
-// the root, made when missing) and the method its one without arguments. Other values are as Unity
+// the root, made when missing) and the method its one without arguments, or, with "argument": VALUE
+// (an int, float, string or bool), the one taking that static argument. Other values are as Unity
 // serializes them.
 using System;
 using System.Collections;
@@ -137,7 +138,10 @@ namespace UnityEngine.AddressableAssets
                 {
                     Type targetType = FindType((string)call["type"]);
                     Transform target = PathFrom(root, (string)call["target"]);
-                    unityEvent.AddPersistentListener(target.gameObject.GetComponent(targetType) ?? target.gameObject.AddComponent(targetType), (string)call["method"]);
+                    object argument = call["argument"] is JValue value
+                        ? value.Type switch { JTokenType.Integer => (int)value, JTokenType.Float => (float)value, _ => value.Value }
+                        : null;
+                    unityEvent.AddPersistentListener(target.gameObject.GetComponent(targetType) ?? target.gameObject.AddComponent(targetType), (string)call["method"], argument);
                 }
                 return unityEvent;
             }

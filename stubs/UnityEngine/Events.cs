@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine: UnityEngine.Events (UnityEvent and UnityAction), real listener lists.
 // An event also holds its persistent calls, the listeners set in the editor: serialized with it (a
-// target object and a method without arguments), run before the runtime listeners on Invoke, kept by
+// target object, a method and the static argument it takes, if any), run before the runtime listeners on Invoke, kept by
 // RemoveAllListeners and copied by Instantiate with their target mapped to the clone's object.
 using System;
 using System.Collections.Generic;
@@ -15,34 +15,38 @@ namespace UnityEngine.Events
     public abstract class UnityEventBase
     {
         protected readonly List<Delegate> Listeners = new List<Delegate>();
-        private readonly List<(Object target, string methodName)> _persistentCalls = new List<(Object, string)>();
+        private readonly List<(Object target, string methodName, object argument)> _persistentCalls = new List<(Object, string, object)>();
 
         public void RemoveAllListeners() => Listeners.Clear();
 
-        /// <summary>An editor-set listener, as a prefab holds it: the target's method without arguments, public or not, as the engine binds it.</summary>
-        internal void AddPersistentListener(Object target, string methodName)
+        /// <summary>
+        /// An editor-set listener, as a prefab holds it: the target's method, public or not, as the
+        /// engine binds it, without arguments or with the static argument given.
+        /// </summary>
+        internal void AddPersistentListener(Object target, string methodName, object argument = null)
         {
-            if (target.GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null)
-            {
-                throw new MissingMethodException(target.GetType().FullName, methodName);
-            }
-            _persistentCalls.Add((target, methodName));
+            if (Method(target, methodName, argument) == null) throw new MissingMethodException(target.GetType().FullName, methodName);
+            _persistentCalls.Add((target, methodName, argument));
         }
+
+        private static MethodInfo Method(Object target, string methodName, object argument) =>
+            target.GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null,
+                argument == null ? Type.EmptyTypes : new[] { argument.GetType() }, null);
 
         /// <summary>A copy holding the persistent calls, each target passed through the map, and no runtime listener.</summary>
         internal UnityEventBase CopyPersistentCalls(Func<Object, Object> map)
         {
             var copy = (UnityEventBase)Activator.CreateInstance(GetType(), true);
-            foreach ((Object target, string methodName) in _persistentCalls) copy._persistentCalls.Add((map(target), methodName));
+            foreach ((Object target, string methodName, object argument) in _persistentCalls) copy._persistentCalls.Add((map(target), methodName, argument));
             return copy;
         }
 
         /// <summary>The persistent calls whose target is not destroyed.</summary>
         protected void InvokePersistentCalls()
         {
-            foreach ((Object target, string methodName) in _persistentCalls.ToArray())
+            foreach ((Object target, string methodName, object argument) in _persistentCalls.ToArray())
             {
-                if (target != null) target.GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null).Invoke(target, BindingFlags.DoNotWrapExceptions, null, null, null);
+                if (target != null) Method(target, methodName, argument).Invoke(target, BindingFlags.DoNotWrapExceptions, null, argument == null ? null : new[] { argument }, null);
             }
         }
     }

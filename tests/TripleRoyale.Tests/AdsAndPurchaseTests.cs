@@ -212,9 +212,9 @@ namespace TripleRoyale.Tests
             return WaitFor<T>();
         }
 
-        /// <summary>The product id of the popup's first buy button for a power-up pack, as the button passes it.</summary>
-        private static string FirstPack(Component popup) =>
-            ((List<ProductButtonInfo>)GameplayScene.Field(popup, "productButtonInfos")).First(b => b.bundleType == IAPBundle.BundleType.PowerUp).productId;
+        /// <summary>The popup's first buy button for a power-up pack, as the player taps it.</summary>
+        private static void BuyFirstPack(Component popup) =>
+            GameplayScene.Press(((List<ProductButtonInfo>)GameplayScene.Field(popup, "productButtonInfos")).First(b => b.bundleType == IAPBundle.BundleType.PowerUp), "buttonController");
 
         [Fact]
         public void APurchaseTheStoreApprovesGrantsThePackOnceAndIsSaved()
@@ -223,7 +223,7 @@ namespace TripleRoyale.Tests
             int shuffle = Count(PowerUpType.Shuffle);
 
             PurchasingStandIn.ApproveNextPurchase(UndoPack);
-            popup.OnClickPurchase(FirstPack(popup));
+            BuyFirstPack(popup);
             PlayerLoop.RunFor(0.5f);
 
             Assert.Equal(3, Count(PowerUpType.Undo));
@@ -241,7 +241,7 @@ namespace TripleRoyale.Tests
             var popup = OpenStoreForUndo<Variant2OutOfPowerUpStorePopup>(2);
             var failed = new List<string>();
 
-            popup.PurchaseNormalPacks(FirstPack(popup));
+            BuyFirstPack(popup);
             PlayerLoop.RunFor(0.5f);
             Get<IAPManager>().OnPurchaseClicked("com.tileroyale.game.undo_huge", "iap_oop", null, failed.Add);
             PlayerLoop.RunFor(0.5f);

@@ -27,7 +27,7 @@ namespace TripleRoyale.Tests
         internal static bool ClaimToday()
         {
             if (!Get<DailyLoginRewardManager>().TryClaimDailyLoginReward()) return false;
-            WaitFor<DailyLoginRewardPopup>().OnGiftBoxTapped(0);
+            GameplayScene.Press(((System.Collections.Generic.List<Common_UI.GiftBox>)GameplayScene.Field(WaitFor<DailyLoginRewardPopup>(), "giftBoxes"))[0].gameObject);
             Assert.True(GameplayScene.RunUntil(() => Shown<DailyLoginRewardPopup>() == null, 30f), "the reward popup did not close");
             return true;
         }
@@ -206,9 +206,9 @@ namespace TripleRoyale.Tests
             Assert.False(Asks());
             GoOnline();
             PSScreenManager.ShowPopup<RateUsPopup>("level_outro", null);
-            var stars = (RateUsUIController)GameplayScene.Field(WaitFor<RateUsPopup>(), "rateUsUIController");
-            stars.OnStarClick(5);
-            GameplayScene.Press(stars, "submitButton");
+            rateUs = WaitFor<RateUsPopup>();
+            GameplayScene.PressChild(rateUs, "star5");
+            GameplayScene.Press(GameplayScene.Field(rateUs, "rateUsUIController"), "submitButton");
             WaitFor<InHouseReviewWidget>();
             Assert.True(GameplayScene.RunUntil(() => Shown<RateUsPopup>() == null, 10f));
             PassDays(10);
