@@ -1,7 +1,8 @@
 // Stand-in for the Unity engine: UnityEngine.Events (UnityEvent and UnityAction), real listener lists.
 // An event also holds its persistent calls, the listeners set in the editor: serialized with it (a
-// target object, a method and the static argument it takes, if any), run before the runtime listeners on Invoke, kept by
-// RemoveAllListeners and copied by Instantiate with their target mapped to the clone's object.
+// target object, a method and the static argument it takes, if any), run before the runtime listeners
+// on Invoke, kept by RemoveAllListeners and copied by Instantiate with their target mapped to the
+// clone's object.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -15,7 +16,7 @@ namespace UnityEngine.Events
     public abstract class UnityEventBase
     {
         protected readonly List<Delegate> Listeners = new List<Delegate>();
-        private readonly List<(Object target, string methodName, object argument)> _persistentCalls = new List<(Object, string, object)>();
+        private readonly List<(Object target, MethodInfo method, object argument)> _persistentCalls = new List<(Object, MethodInfo, object)>();
 
         public void RemoveAllListeners() => Listeners.Clear();
 
@@ -25,28 +26,25 @@ namespace UnityEngine.Events
         /// </summary>
         internal void AddPersistentListener(Object target, string methodName, object argument = null)
         {
-            if (Method(target, methodName, argument) == null) throw new MissingMethodException(target.GetType().FullName, methodName);
-            _persistentCalls.Add((target, methodName, argument));
-        }
-
-        private static MethodInfo Method(Object target, string methodName, object argument) =>
-            target.GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null,
+            MethodInfo method = target.GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null,
                 argument == null ? Type.EmptyTypes : new[] { argument.GetType() }, null);
+            _persistentCalls.Add((target, method ?? throw new MissingMethodException(target.GetType().FullName, methodName), argument));
+        }
 
         /// <summary>A copy holding the persistent calls, each target passed through the map, and no runtime listener.</summary>
         internal UnityEventBase CopyPersistentCalls(Func<Object, Object> map)
         {
             var copy = (UnityEventBase)Activator.CreateInstance(GetType(), true);
-            foreach ((Object target, string methodName, object argument) in _persistentCalls) copy._persistentCalls.Add((map(target), methodName, argument));
+            foreach ((Object target, MethodInfo method, object argument) in _persistentCalls) copy._persistentCalls.Add((map(target), method, argument));
             return copy;
         }
 
         /// <summary>The persistent calls whose target is not destroyed.</summary>
         protected void InvokePersistentCalls()
         {
-            foreach ((Object target, string methodName, object argument) in _persistentCalls.ToArray())
+            foreach ((Object target, MethodInfo method, object argument) in _persistentCalls.ToArray())
             {
-                if (target != null) Method(target, methodName, argument).Invoke(target, BindingFlags.DoNotWrapExceptions, null, argument == null ? null : new[] { argument }, null);
+                if (target != null) method.Invoke(target, BindingFlags.DoNotWrapExceptions, null, argument == null ? null : new[] { argument }, null);
             }
         }
     }
