@@ -65,8 +65,8 @@ public class WELRERENThemeEngine : MonoBehaviour
     /// </summary>
     public static void AddElementToThemeEngine(System.Action themedAction)
     {
-        // After OnDestroy has nulled the list, registration is silently ignored, but the callback
-        // still runs once below.
+        // If the list is null, registration is silently ignored, but the callback still runs
+        // once below.
         themedActions?.Add(themedAction);
         themedAction?.Invoke();
     }
@@ -81,12 +81,12 @@ public class WELRERENThemeEngine : MonoBehaviour
     }
 
     /// <summary>
-    /// Nulling the shared list stops every later registration and refresh until something assigns a
-    /// new list, which the code shown never does.
+    /// Drops callbacks whose owning Unity object has been destroyed; the shared list itself stays
+    /// available for later registrations and refreshes.
     /// </summary>
     private void OnDestroy()
     {
-        themedActions = null;
+        themedActions?.RemoveAll(a => a == null || (a.Target is UnityEngine.Object o && o == null));
     }
 
     /// <summary>
