@@ -86,6 +86,8 @@ public class IronSourceInterstitialAd : AdUnit
         OnInterstitialAdShowFailed?.Invoke(error, adInfo);
         var trackingValue = AdUtils.GetCurrentTimestamp() - LoadTime;
         IronSourceAdMediation.FireMediationTracking("interstitial", "view_fail", "", trackingValue.ToString(), error.getDescription());
+        IsAdLoaded = false;
+        RequestInterstitial(false);
     }
 
     private void InterstitialAdShowSucceededEvent(IronSourceAdInfo adInfo)
