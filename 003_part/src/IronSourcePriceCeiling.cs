@@ -63,9 +63,9 @@ public class PriceCeilingRuntime
                 var runtime = runtimes[index];
                 if (string.IsNullOrEmpty(runtime))
                 {
-                    // An empty or short entry stops parsing of all later entries, not just that
-                    // one.
-                    return;
+                    // An empty entry is skipped; a short entry stops parsing of all later entries,
+                    // not just that one.
+                    continue;
                 }
                 var runtimeParams = runtime.Split(':');
                 if (runtimeParams.Length < 4)
