@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 using Newtonsoft.Json;
 using UnityEngine;
@@ -478,7 +479,7 @@ public class Variant
 	public static Variant DecodeFromConfig(int index, string value) {
 		Variant result = new Variant ();
 		result.name = index;
-		float.TryParse (value, out result.prob);
+		float.TryParse (value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out result.prob);
 		return result;
 	}
 
