@@ -371,8 +371,8 @@ public class MediationTrack
         // or a forced sync.
         if (_trackingData.Count > 0 && (syncTime || fromServerAck || force))
         {
-            // Cleared again only in HandleServerResponse; a request that gets no response leaves
-            // syncing blocked.
+            // Cleared again in HandleServerResponse or HandleServerResponseFailed; a request that
+            // gets no response leaves syncing blocked.
             _syncInProgress = true;
             int size = _trackingData.Count;
             SendPendingTrackingStringBuilder.Clear();
@@ -654,6 +654,7 @@ public class MediationTrack
         string action = requestData.GetField("a").str;
         if (requestData.GetField("c").str == "renvator_admon_coe" && action == "sync")
         {
+            _syncInProgress = false;
             // count error
             TrackCounter("debug","","","","Track");
         }
