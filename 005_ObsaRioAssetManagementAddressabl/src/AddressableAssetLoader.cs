@@ -17,7 +17,7 @@ namespace ObsaRio.AssetManagement.AddressableAssetManagement
     {
         AsyncOperationHandle<SceneInstance> IAssetLoader.LoadSceneAtPathAsync(string path, LoadSceneMode mode, bool activeOnLoad, int priority)
         {
-            return Addressables.LoadSceneAsync(path, mode, activeOnLoad: activeOnLoad, priority);
+            return Addressables.LoadSceneAsync(path, mode, activateOnLoad: activeOnLoad, priority);
         }
 
         AsyncOperationHandle IAssetLoader.PreloadGroupAsync<T>(string label, Action<T> onSingleAssetLoaded)

@@ -71,7 +71,7 @@ namespace UnityEngine.AddressableAssets
                 return Object.Instantiate(prefab, parent, instantiateInWorldSpace);
             }));
 
-        public static AsyncOperationHandle<SceneInstance> LoadSceneAsync(object key, LoadSceneMode loadMode = LoadSceneMode.Single, bool activeOnLoad = true, int priority = 100) =>
+        public static AsyncOperationHandle<SceneInstance> LoadSceneAsync(object key, LoadSceneMode loadMode = LoadSceneMode.Single, bool activateOnLoad = true, int priority = 100) =>
             new AsyncOperationHandle<SceneInstance>(new Operation(() => throw new InvalidKeyException(key, typeof(SceneInstance))));
 
         public static AsyncOperationHandle<SceneInstance> UnloadSceneAsync(AsyncOperationHandle<SceneInstance> handle, bool autoReleaseHandle = true) =>
