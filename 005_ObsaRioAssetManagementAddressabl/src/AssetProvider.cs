@@ -67,7 +67,10 @@ namespace ObsaRio.AssetManagement.AddressableAssetManagement
             {
                 case AsyncOperationStatus.Succeeded:
                     int hash = operationHandle.GetHashCode();
-                    // Add throws if two handles give the same hash code.
+                    // Each preload keeps its own reference under its own key, also when two
+                    // handles give the same hash code.
+                    while (_loadedAssets.ContainsKey(hash))
+                        hash++;
                     _loadedAssets.Add(hash, operationHandle);
                     success(hash);
                     break;
@@ -103,6 +106,8 @@ namespace ObsaRio.AssetManagement.AddressableAssetManagement
             {
                 case AsyncOperationStatus.Succeeded:
                     int hash = operationHandle.GetHashCode();
+                    while (_loadedAssets.ContainsKey(hash))
+                        hash++;
                     _loadedAssets.Add(hash, operationHandle);
                     return hash;
                 case AsyncOperationStatus.Failed:
