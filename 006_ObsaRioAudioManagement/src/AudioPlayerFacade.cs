@@ -174,9 +174,10 @@ namespace ObsaRio.AudioManagement
 
         public void UnMute(AudioMixerType mixerType)
         {
-            // Master is not restored here, so a muted Master stays at -80 dB.
+            // Master and SFX are restored to 0 dB.
             switch (mixerType)
             {
+                case AudioMixerType.Master:
                 case AudioMixerType.SFX:
                     _mixerLookUp[mixerType].audioMixer.SetFloat($"{mixerType.ToString()}/Volume", 0);
                     break;
