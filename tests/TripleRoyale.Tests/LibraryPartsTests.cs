@@ -93,6 +93,15 @@ namespace TripleRoyale.Tests
             Assert.Same(poolParent, view.transform.parent);
             Assert.Equal(1, view.Resets);
             Assert.Same(view, pool.Get());
+
+            // Parked under a parent of the caller's, the pool destroys its own parent on Dispose
+            // and leaves the caller's.
+            var holder = new GameObject("Holder");
+            pool.SetTransform(holder.transform);
+            pool.Dispose();
+            PlayerLoop.Step();
+            Assert.True(holder);
+            Assert.False(poolParent);
         }
     }
 

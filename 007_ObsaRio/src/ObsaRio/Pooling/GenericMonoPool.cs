@@ -30,7 +30,7 @@ namespace ObsaRio.Pooling
         /// </summary>
         private void Initialize(bool surviveSceneUnload)
         {
-            _parent = GetDefaultParent(surviveSceneUnload);
+            _ownParent = _parent = GetDefaultParent(surviveSceneUnload);
 
             _prefabInstantiater = new PrefabCreatorForComponent<T>();
 
@@ -193,8 +193,8 @@ namespace ObsaRio.Pooling
 
             // Implicit bool is the Unity check, false when the parent object was already
             // destroyed.
-            if (_parent)
-                Object.Destroy(_parent.gameObject);
+            if (_ownParent)
+                Object.Destroy(_ownParent.gameObject);
         }
 
         #endregion
@@ -212,6 +212,8 @@ namespace ObsaRio.Pooling
         private Dictionary<int, T> _usedInstances;
 
         private Transform _parent;
+
+        private Transform _ownParent;
 
         #endregion
     }
