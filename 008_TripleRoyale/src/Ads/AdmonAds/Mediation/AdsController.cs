@@ -32,9 +32,11 @@ namespace Ads.AdmonAds.Mediation
         private AdNetworkConfigScriptableObject ScriptableObject {
             get {
                 if (_scriptableObject == null) {
-                    // Always returns the Android config, whatever the platform, and caches it
+                    // Returns the config for the running platform, and caches it
                     // after the first access.
-                    _scriptableObject = scriptableObjectAndroid;
+                    _scriptableObject = Application.platform == RuntimePlatform.IPhonePlayer
+                        ? scriptableObjectIOS
+                        : scriptableObjectAndroid;
                 }
                 return _scriptableObject;
             }
@@ -93,8 +95,11 @@ namespace Ads.AdmonAds.Mediation
         }
         
         public void UpdateConsentStatus(bool consentStatus) {
-            // Unlike the other methods, this has no null check, so it throws if called before the
+            // Like the other methods, this does nothing if called before the
             // SDK sets _baseAdMediation.
+            if (_baseAdMediation == null) {
+                return;
+            }
             _baseAdMediation.UpdateConsent(consentStatus);
         }
 
