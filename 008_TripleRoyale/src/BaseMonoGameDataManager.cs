@@ -55,15 +55,15 @@ public class BaseMonoGameDataManager : MonoBehaviour, PSGameManager.IGameDataMan
     }
 
     /// <summary>
-    /// The setter goes straight to _baseManager and skips the lazy Manager property, so setting it
-    /// before any getter has run meets a null field.
+    /// Both getter and setter go through the lazy Manager property, so the flag can be set
+    /// before any getter has run.
     /// </summary>
     public bool IsInitComplete {
         get {
             return Manager.IsInitComplete;
         }
         set {
-            _baseManager.IsInitComplete = value;
+            Manager.IsInitComplete = value;
         }
     }
 
