@@ -75,14 +75,15 @@ namespace Data.ConfigData.BonusLevelsConfigData
 
         /// <summary>
         /// After the reload the level may still be outside the window or the parse may have failed,
-        /// and then the dictionary lookup throws KeyNotFoundException.
+        /// and then the callback receives null.
         /// </summary>
         public async void LoadGroupData(int level,int groupNum ,Action<BaseLevelConfigData> callback){
             if(!_levelData.ContainsKey(level))
             {
                 await LoadNextLevel();
             }
-            callback?.Invoke(_levelData[level]);
+            _levelData.TryGetValue(level, out var levelConfig);
+            callback?.Invoke(levelConfig);
         }
 
         public int GetCurrentContentIdLoaded()
