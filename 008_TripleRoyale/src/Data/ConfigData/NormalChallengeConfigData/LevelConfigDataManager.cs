@@ -166,9 +166,9 @@ namespace Data.ConfigData.NormalChallengeConfigData
                 // absent.
                 if (levelNumber - startLevel < chapterConfigData.SetLevelsData.Count)
                 {
-                    // Add throws if the level is already present; LoadGroupData clears the
-                    // dictionary before loading for this reason.
-                    _levelData.Add(levelNumber, chapterConfigData.SetLevelsData[levelNumber - startLevel]);
+                    // An entry already present for the level is replaced, as when the same set
+                    // is loaded again.
+                    _levelData[levelNumber] = chapterConfigData.SetLevelsData[levelNumber - startLevel];
                 }
             }
         }
