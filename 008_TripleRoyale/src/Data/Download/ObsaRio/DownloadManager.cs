@@ -174,8 +174,8 @@ namespace Data.Download.ObsaRio
 
         public long GetCurrentDownloadSize()
         {
-            // Reads the default Key when idle; a null key there makes ContainsKey throw.
-            if (_downloadSizeMap.ContainsKey(_currentDownloadableObject.Key))
+            // Returns 0 when no download is active.
+            if (IsDownloadActive() && _downloadSizeMap.ContainsKey(_currentDownloadableObject.Key))
             {
                 return _downloadSizeMap[_currentDownloadableObject.Key];
             }
