@@ -114,7 +114,8 @@ public class DoTweenAnimationSequencer : MonoBehaviour
     {
         _isInitialized = false;
         _isForwardPlay = false;
-        // Each call creates a new sequence and drops the old reference without killing it.
+        // Each call kills the previous sequence, if any, and creates a new one.
+        _tweenSequence?.Kill(false);
         _tweenSequence = DOTween.Sequence();
         SetAsSequenced();
 
@@ -195,8 +196,8 @@ public class DoTweenAnimationSequencer : MonoBehaviour
         // Each call flips the direction. The first call plays forward.
         if (!_isForwardPlay)
         {
-            _isForwardPlay = true;
             PlayForward(null);
+            _isForwardPlay = true;
         }
         else
         {
