@@ -258,14 +258,15 @@ public class Experiment
         int          oldChosenVariant = oldExperiment.GetChosenVariant();
         List<Variant> oldVarients     = oldExperiment.Variants;
 
-        // Both lists are indexed by the old chosen variant, so that value must be a valid index in
-        // the old and the new variant lists or this throws. The chosen value is treated as a list
+        // Both lists are indexed by the old chosen variant, and an index missing from a list counts
+        // as weight 0. The chosen value is treated as a list
         // index here, whereas AllocateVariant stores a variant Name.
-        float oldVariantProb = oldVarients[oldChosenVariant].Prob;
-        float newVariantProb = variants[oldChosenVariant].Prob;
+        float oldVariantProb = oldChosenVariant < oldVarients.Count ? oldVarients[oldChosenVariant].Prob : 0;
+        float newVariantProb = oldChosenVariant < variants.Count ? variants[oldChosenVariant].Prob : 0;
+        bool  variantRemoved = oldChosenVariant >= variants.Count;
 
         // The user's variant has more weight in the newly released experiment, so we keep the variant
-        if (newVariantProb >= oldVariantProb)
+        if (newVariantProb >= oldVariantProb && !variantRemoved)
         {
             chosenVariant = oldChosenVariant;
         }
@@ -277,12 +278,12 @@ public class Experiment
             float diceRollAgainChance = (float)PSUtil.randomObj.NextDouble();
             // Fraction of the old weight this variant lost, relative to its old weight. Example:
             // old 0.30, new 0.25 gives (0.30-0.25)/0.30 ≈ 0.167, so about one user in six is
-            // moved. Division is only reached when the new weight is strictly lower, so the old
-            // weight is above zero unless it was negative.
+            // moved. The old weight can be zero only when the variant is missing from the new
+            // config, and such a user is always re-rolled.
             float variantDropChance   = (oldVariantProb - newVariantProb) / oldVariantProb;
 
             // Execute re-diceroll, w8 4 it...
-            if (diceRollAgainChance < variantDropChance)
+            if (variantRemoved || diceRollAgainChance < variantDropChance)
             {
                 // This is a diceroll between the 2 sets of variants after the drop
                 // E.g Original:       A1: 30%  A2: 70%

@@ -110,6 +110,11 @@ namespace TripleRoyale.Tests
             Assert.Equal(0, Experiment.DecodeFromConfig("level1_ftue:-6:100:1:1:[1.00,0.00,0.00]").AllocateVariant());
             Assert.Equal(0, Experiment.DecodeFromConfig("nothing_hit:-6:100:1:1:[0.00,0.00]").AllocateVariant());
             Assert.Null(Experiment.DecodeFromConfig("too:short"));
+
+            // A new version without the variant a player had rolls them again among its own.
+            Experiment had = Experiment.DecodeFromConfig("level_outro:-2:100:1:1:[0.00,0.00,1.00]");
+            had.AllocateVariant();
+            Assert.Equal(1, Experiment.DecodeFromConfig("level_outro:-3:100:1:1:[0.00,1.00]").ReallocateVariant(had));
         }
 
         [Fact]
