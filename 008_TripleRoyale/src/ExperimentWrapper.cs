@@ -493,6 +493,7 @@ public class ExperimentWrapper : BaseGameDataManager
             else
             {
                 TrackExperimentsSaved();
+                _expAllocations.Clear();
             }
             
             if (expSyncFailed || !wasAlreadyLoaded)
