@@ -225,6 +225,20 @@ namespace TripleRoyale.Tests
         }
 
         [Fact]
+        public void AReminderWhoseTimeHasPassedTodayIsScheduledForTomorrow()
+        {
+            GameplayScene.Start();
+            var log = new System.Collections.Generic.List<string>();
+            Application.logMessageReceived += (message, stack, type) => log.Add(message);
+            // The player leaves forty minutes after the morning reminder's time.
+            DateTime today = DateTime.Today;
+            TimeManager.Instance.UpdateTime(new DateTimeOffset(today.AddHours(8).AddMinutes(40)).ToUnixTimeSeconds(), true);
+            GameEvents.RaiseOnApplicationPause(true);
+
+            Assert.Contains(log, m => m.StartsWith("[NotificationWrapper] Scheduled notification 1 ") && m.Contains(" at " + today.AddDays(1).AddHours(8) + ","));
+        }
+
+        [Fact]
         public void ASavedConfigFileIsReadBeforeTheShippedOne()
         {
             GameplayScene.Start();

@@ -138,9 +138,8 @@ namespace Notifications
             DateTime date = PSUtil.ConvertTimestampToDateTime(PSUtil.GetCurrentTimestamp());
             //Morning Notif
             DateTime firetime = date.GetCurrentDay().AddHours(MORNING_NOTIF_START_HOUR);
-            // Compares hours only, so a slot in the current hour still fires today. For example,
-            // at 08:40 the 08:00 slot is not moved, so its time is already past.
-            if (firetime.Hour < date.Hour)
+            // A slot whose time has already passed today is moved to tomorrow.
+            if (firetime < date)
             {
                 firetime = firetime.AddDays(1);
             }
@@ -175,7 +174,7 @@ namespace Notifications
 
             //Afternoon Notif
             firetime = date.GetCurrentDay().AddHours(AFTERNOON_NOTIF_START_HOUR);
-            if (firetime.Hour < date.Hour)
+            if (firetime < date)
             {
                 firetime = firetime.AddDays(1);
             }
@@ -210,7 +209,7 @@ namespace Notifications
             // evening reminders spread across the hour.
             firetime = firetime.AddMinutes(PSUtil.GetRandomIntInRange(0, 60));
             // Only the evening reminder gets "trackC"; the other slots leave it out.
-            if (firetime.Hour < date.Hour)
+            if (firetime < date)
             {
                 firetime = firetime.AddDays(1);
             }
