@@ -157,7 +157,7 @@ public class PSScreenManager : BaseMonoManager
   {
     // The interval constant is named in milliseconds, but InvokeRepeating takes seconds.
     InvokeRepeating("InvokeRepeatingOnStart", 0.0f,
-      REPEAT_COMPUTATION_DURATION_MS);
+      REPEAT_COMPUTATION_DURATION_MS / 1000f);
   }
 
   /// <summary>
@@ -411,6 +411,7 @@ public class PSScreenManager : BaseMonoManager
           {
             Debug.LogError("Empty sceneName for screen " + _screenType.AssemblyQualifiedName);
             OnSceneTransitionFailure();
+            return;
           }
 
           _screenChangeSceneName = screenData.sceneName;
@@ -698,6 +699,13 @@ public class PSScreenManager : BaseMonoManager
       var popupObject = await _assetProvider.InstantiateAsync(screenTypesDictionary[
         popupScreenType.AssemblyQualifiedName], popupParentTransform);
       
+      if (popupObject == null)
+      {
+        Debug.LogError("Popup change failed");
+        RaiseScreenManagerPopupChangeComplete();
+        return;
+      }
+
       if (!popupObject.activeSelf) popupObject.SetActive(true);
 
       PopupScreen popup = popupObject.GetComponent<PopupScreen>();
