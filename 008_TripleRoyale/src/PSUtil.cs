@@ -126,7 +126,7 @@ public class PSUtil
         {
             return new List<float>();
         }
-        return str.Split(new string[] { seperator }, StringSplitOptions.None).Select(float.Parse).ToList();
+        return str.Split(new string[] { seperator }, StringSplitOptions.None).Select(s => float.Parse(s, CultureInfo.InvariantCulture)).ToList();
     }
 
     public static string ConvertFloatListToString(List<float> list, string seperator = ",")
@@ -135,7 +135,7 @@ public class PSUtil
         {
             return string.Empty;
         }
-        return string.Join(seperator, list.Select(n => n.ToString()).ToArray());
+        return string.Join(seperator, list.Select(n => n.ToString(CultureInfo.InvariantCulture)).ToArray());
     }
 
     public static string ConvertStringListToString(List<string> list, string delimiter = "[*]")
@@ -435,8 +435,8 @@ public class PSUtil
         DateTime fromTime = new DateTime(fromTs.Year, fromTs.Month, fromTs.Day, 0, 0, 0).ToUniversalTime();
 
         // On a DST-shift day the span between local midnights is not exactly 86400 seconds.
-        // Integer division truncates toward zero here.
-        long diff = (PSUtil.ConvertToTimestamp(targetTime) - PSUtil.ConvertToTimestamp(fromTime)) / 86400;
+        // Rounding to the nearest whole day absorbs that shift.
+        long diff = (long)Math.Round((PSUtil.ConvertToTimestamp(targetTime) - PSUtil.ConvertToTimestamp(fromTime)) / 86400.0);
         if (!absolute)
         {
             return diff;
