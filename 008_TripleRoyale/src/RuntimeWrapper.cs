@@ -120,9 +120,9 @@ public class RuntimeWrapper : BaseGameDataManager
     private void HandleServerResponseOnFailure(string error)
     {
         Debug.LogError("Error in Runtime file download: " + error);
-        // Empty data makes RespHandler return at once, so the stored settings and lastUpdate stay
+        // Only the base handler sees the empty data, so the stored settings and lastUpdate stay
         // unchanged after a failed download.
-        HandleServerResponse(string.Empty);
+        base.HandleServerResponse(string.Empty);
         PSJobManager.RaiseManagerSyncComplete(this);
     }
 
