@@ -23,15 +23,17 @@ public class ScreenManagerHistoryEntry
 
     /// <summary>
     /// Equal only when screen types match and every parameter is the same reference (!= on object
-    /// compares references, so boxed equal values differ). Throws if either Parameters is null,
-    /// which the one-argument constructor leaves it.
+    /// compares references, so boxed equal values differ). A null Parameters, which the
+    /// one-argument constructor leaves, counts as an empty list.
     /// </summary>
     public static bool ObjectComparer(ScreenManagerHistoryEntry a, ScreenManagerHistoryEntry b) {
         bool result = true;
         if (a.ScreenType == b.ScreenType) {
-            if (a.Parameters.Length == b.Parameters.Length) {
-                for (int i = 0; i < a.Parameters.Length; i++) {
-                    if (a.Parameters[i] != b.Parameters[i]) {
+            object[] pa = a.Parameters ?? new object[0];
+            object[] pb = b.Parameters ?? new object[0];
+            if (pa.Length == pb.Length) {
+                for (int i = 0; i < pa.Length; i++) {
+                    if (pa[i] != pb[i]) {
                         result = false;
                         break;
                     }
