@@ -13,9 +13,8 @@ namespace Serialization.Converters
     {
         public override void WriteJson(JsonWriter writer, Vector3 value, JsonSerializer serializer)
         {
-            // Vector3.ToString rounds components for display, so values may lose precision across
-            // a round trip.
-            writer.WriteValue(value.ToString());
+            // Components are written with enough digits to round-trip each float exactly.
+            writer.WriteValue(value.ToString("G9"));
         }
 
         public override Vector3 ReadJson(JsonReader reader, Type objectType, Vector3 existingValue, bool hasExistingValue,
