@@ -50,6 +50,7 @@ public class TimeManager : MonoBehaviour
     private OnSecondComplete _onSecondComplete;
     private SortedDictionary<long, OnTimeComplete> _timeEventDictionary;
     private Dictionary<int, bool> _repeatInvokes;
+    private Dictionary<int, int> _repeatInvokeGenerations = new Dictionary<int, int>();
     private bool _dayChangeFlag;
     private int _daysLapsed;
     public void SetTrackFProvider(TrackingProvider trackingProvider)
@@ -73,8 +74,8 @@ public class TimeManager : MonoBehaviour
         _curMsTime = 0;
         _timeEventDictionary = new SortedDictionary<long, OnTimeComplete>();
         _repeatInvokes = new Dictionary<int, bool>();
-        LoadPersistedTime();
         _useLocalTime = PlayerPrefs.GetInt("UseLocalTime", 0) != 0;
+        LoadPersistedTime();
     }
 
     public long GetCurrentTime()
@@ -330,10 +331,12 @@ public class TimeManager : MonoBehaviour
 
     private void RegisterRepeatInvokeInternal(int identifier, long duration, OnTimeComplete onTimeComplete)
     {
+        _repeatInvokeGenerations.TryGetValue(identifier, out int generation);
         RegisterForTimeComplete(_curTime + duration, () => {
-            // Cancelling only removes the flag; the pending one-shot still fires once, finds no
-            // flag and stops rescheduling.
-            if (_repeatInvokes.ContainsKey(identifier) && _repeatInvokes[identifier] == true)
+            // Cancelling removes the flag and advances the generation; the pending one-shot still
+            // fires once, finds no matching flag and stops rescheduling.
+            if (_repeatInvokes.ContainsKey(identifier) && _repeatInvokes[identifier] == true
+                && (_repeatInvokeGenerations.TryGetValue(identifier, out int current) ? current : 0) == generation)
             {
                 onTimeComplete?.Invoke();
                 // Each run schedules the next from the current second, so the period counts from
@@ -346,7 +349,11 @@ public class TimeManager : MonoBehaviour
     public void UnregisterForRepeatInvoke(int identifier)
     {
         if (_repeatInvokes.ContainsKey(identifier))
+        {
             _repeatInvokes.Remove(identifier);
+            _repeatInvokeGenerations.TryGetValue(identifier, out int generation);
+            _repeatInvokeGenerations[identifier] = generation + 1;
+        }
         else
             Debug.LogError("Trying to unregister for an unknown identifier=" + identifier);
     }
