@@ -57,10 +57,18 @@ public class Toaster : MonoBehaviour
 
     void HideToaster()
     {
-        panel.GetComponent<CanvasGroup>().DOFade(0f, 0.5f).OnComplete(delegate
+        GameObject own = gameObject;
+        own.GetComponent<CanvasGroup>().DOFade(0f, 0.5f).OnComplete(delegate
         {
-            panel.SetActive(false);
-            DestroyPanel();
+            own.SetActive(false);
+            if (panel == own)
+            {
+                DestroyPanel();
+            }
+            else
+            {
+                Destroy(own);
+            }
         }
     );
     }
