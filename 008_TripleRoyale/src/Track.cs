@@ -414,10 +414,10 @@ public class Track:BaseMonoGameDataManager {
                 {
                     trackingData.Add(new Tracking(s));
                 }
-                // Reads "lastSync", whereas GetTrackingObj writes "lastUpdate". If parsing throws,
+                // Reads "lastUpdate", as GetTrackingObj writes it. If parsing throws,
                 // origin and trackingIndex keep their current values, and events already added
                 // remain.
-                lastUpdate = System.Convert.ToInt64(obj.GetField("lastSync").str);
+                lastUpdate = System.Convert.ToInt64(obj.GetField("lastUpdate").str);
 				if(obj.HasField("origin"))
 				    origin = System.Convert.ToInt32(obj.GetField("origin").str);
 				else
