@@ -26,6 +26,7 @@ namespace TripleRoyale.BonusLevels
         private readonly GameModeManager _gameModeManager;
         private int _variant;
         private bool _isInitialized;
+        private bool _isInitializing;
         
         private const string EXPERIMENT_KEY = "bonus_levels";
         
@@ -46,13 +47,13 @@ namespace TripleRoyale.BonusLevels
 
         /// <summary>
         /// Experiment sync may arrive before or after the first InitializeAsync call; this retries
-        /// until the variant becomes 1. The task is not awaited, so its exceptions go unobserved.
+        /// until the variant becomes 1. The task is awaited, so its exceptions surface.
         /// </summary>
-        private void OnExperimentRefreshed(object[] args)
+        private async void OnExperimentRefreshed(object[] args)
         {
-            if (!_isInitialized)
+            if (!_isInitialized && !_isInitializing)
             {
-                InitializeAsync();
+                await InitializeAsync();
             }
         }
         
@@ -64,10 +65,18 @@ namespace TripleRoyale.BonusLevels
             {
                 // Binds the game data manager as a singleton before awaiting it, so other code can
                 // resolve it while it is still initializing.
-                _bonusLevelGameDataManager = DependencyProvider.BindInstanceAsSingle(new BonusLevelsGameDataManager(this));
-                await _bonusLevelGameDataManager.Initialize();
-                _bonusLevelConfigDataManager = new BonusLevelsLevelConfigDataManager(_bonusLevelGameDataManager);
-                _isInitialized = true;
+                _isInitializing = true;
+                try
+                {
+                    _bonusLevelGameDataManager = DependencyProvider.BindInstanceAsSingle(new BonusLevelsGameDataManager(this));
+                    await _bonusLevelGameDataManager.Initialize();
+                    _bonusLevelConfigDataManager = new BonusLevelsLevelConfigDataManager(_bonusLevelGameDataManager);
+                    _isInitialized = true;
+                }
+                finally
+                {
+                    _isInitializing = false;
+                }
             }
         }
 
