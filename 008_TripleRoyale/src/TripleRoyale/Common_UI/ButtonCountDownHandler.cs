@@ -31,15 +31,19 @@ namespace TripleRoyale.Common_UI
         private string _baseButtonText;
         private SignalBus.SignalBus _signalBus;
         private float _timeElapsed;
+        private bool _isPaused;
 
         /// <summary>
-        /// Timers are reset after the coroutines start; they have not yet run a step, so the first
-        /// shown value is still the full time.
+        /// Timers are reset before the coroutines start, so the first shown value is the full time.
         /// </summary>
         public void Initialise(Action onCountDownComplete, int countDownTime)
         {
             _countDownTime = countDownTime;
             _onCountDownComplete = onCountDownComplete;
+
+            _timeElapsed = 0;
+            _timePassed = 0;
+            _isPaused = false;
 
             SetupUIInitialState();
             StartAnimations();
@@ -47,15 +51,15 @@ namespace TripleRoyale.Common_UI
             _signalBus = DependencyProvider.GetInstanceAsSingle<SignalBus.SignalBus>();
             _signalBus.Register<SignalPauseAndResumeCountDownTimer>(SignalPauseAndResumeCountDownTimerHandler);
             _isInitialised = true;
-
-            _timeElapsed = 0;
-            _timePassed = 0;
         }
 
         private void SetupUIInitialState()
         {
             countDownFill.fillAmount = FILL_START_VALUE;
-            _baseButtonText = textOnButton.text;
+            if (_baseButtonText == null)
+            {
+                _baseButtonText = textOnButton.text;
+            }
         }
 
         private void StartAnimations()
@@ -118,6 +122,7 @@ namespace TripleRoyale.Common_UI
         {
             StopCoroutine("StartCountdownTextAnimation");
             StopCoroutine("FillAnimation");
+            _isPaused = true;
         }
 
         /// <summary>
@@ -126,6 +131,12 @@ namespace TripleRoyale.Common_UI
         /// </summary>
         private void ResumeAnimations()
         {
+            if (!_isPaused || _timePassed >= _countDownTime)
+            {
+                return;
+            }
+
+            _isPaused = false;
             StartAnimations();
         }
 
