@@ -49,6 +49,7 @@ namespace TripleRoyale.Common_UI
         public void StartCountDown(long targetTime, string label = "",
             string elapsedString = "", bool allowPrefixForElapsedString = true)
         {
+            Dispose();
             _isCoreBorrowed = false;
             _hasTimeElapsed = false;
             _core = new CountDownTimerCore(targetTime);
@@ -62,10 +63,16 @@ namespace TripleRoyale.Common_UI
          public void StartCountDown(CountDownTimerCore core, string label = "",
              string elapsedString = "",bool allowPrefixForElapsedString = true)
         {
+            if (_core != core)
+            {
+                Dispose();
+            }
             _isCoreBorrowed = true;
             _core = core;
             _allowPrefixForElapsedString = allowPrefixForElapsedString;
             _hasTimeElapsed = false;
+            _core.OnTimerElapsed -= TimerElapseHandler;
+            _core.OnTimerTick -= OnEverySecondHandler;
             _core.OnTimerElapsed += TimerElapseHandler;
             _core.OnTimerTick += OnEverySecondHandler;
             _elapsedString = elapsedString;
