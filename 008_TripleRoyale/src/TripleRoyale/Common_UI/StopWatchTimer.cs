@@ -118,9 +118,9 @@ namespace TripleRoyale.Common_UI
                 return;
             }
 
-            // Remaining seconds are measured against the current timestamp. For example, 1800
+            // Remaining seconds are the countdown value itself. For example, 1800
             // gives MS, 5400 gives HM and 90000 gives DH.
-            var timeRemaining = timerStart - PSUtil.GetCurrentTimestamp();
+            var timeRemaining = timerStart;
 
             //less than an hour
             if (timeRemaining < 3600)
@@ -199,6 +199,11 @@ namespace TripleRoyale.Common_UI
             OnTimerElapsed?.Invoke();
             // Elapsing clears both events and unregisters the handler. Running again needs a new
             // SetupStopWatchTimer call, and listeners must subscribe again.
+            Dispose();
+        }
+
+        private void OnDestroy()
+        {
             Dispose();
         }
 
