@@ -114,10 +114,12 @@ namespace TripleRoyale.DailyChallenge.RewardPanel
             // Icons fly in 0.3 seconds after start, then one every 0.1 seconds; for 3 rewards the
             // last starts at 0.6 seconds.
             yield return new WaitForSeconds(0.3F);
-            foreach (RewardItem rewardItem in _rewardItems)
+            for (int i = 0; i < _rewards.Count; i++)
             {
+                int index = i;
+                yield return new WaitUntil(() => _rewardItems.Count > index);
                 yield return new WaitForSeconds(0.1f);
-                rewardItem.RewardsIn(rewardSpawnPos.localPosition, Vector3.zero);
+                _rewardItems[index].RewardsIn(rewardSpawnPos.localPosition, Vector3.zero);
             }
 
             yield return new WaitForSeconds(0.3F);
