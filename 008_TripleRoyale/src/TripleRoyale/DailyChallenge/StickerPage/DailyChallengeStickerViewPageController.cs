@@ -268,10 +268,11 @@ namespace TripleRoyale.DailyChallenge.StickerPage
             _activePage.DOAnchorPos(pos, TimeDuration);
             _secondaryPage.DOAnchorPos(activePos, TimeDuration);
             // Not awaited: the next weeks load in the background while the slide runs.
-            PreloadAssets(_currentWeek);
-            // Waits the tween duration, then swaps references so the visible page is always
+            Task preloadTask = PreloadAssets(_currentWeek);
+            // Waits the tween duration and the preload, then swaps references so the visible page is always
             // _activePage.
             yield return new WaitForSeconds(TimeDuration);
+            yield return new WaitUntil(() => preloadTask.IsCompleted);
             var tempRect = _activePage;
             var tempRect1 = _secondaryPage;
             _secondaryPage = tempRect;
@@ -335,7 +336,11 @@ namespace TripleRoyale.DailyChallenge.StickerPage
                     weekPrefab = await _assetProvider.InstantiateAsync(_lockedPrefabName, activePageTransform, false);
                 }
 
-                if(weekPrefab != null)
+                if(weekPrefab != null && _instantiatedStickerDictionary.ContainsKey(i))
+                {
+                    _assetProvider.ReleaseInstance(weekPrefab);
+                }
+                else if(weekPrefab != null)
                 {
                     weekPrefab.SetActive(false);
                     BaseStickerTypePageHandler stickerWeekHandler = weekPrefab.GetComponent<BaseStickerTypePageHandler>();
