@@ -23,10 +23,11 @@ namespace TripleRoyale.DailyChallenge.StickerPage.Sticker
 
         /// <summary>
         /// Subscribes to connectivity changes even when the refresh is skipped, so a later change
-        /// still redraws the button; OnClickCloseUpdate is the only place that unsubscribes.
+        /// still redraws the button; OnClickCloseUpdate, Dispose and OnDestroy unsubscribe.
         /// </summary>
         public void Initialize(bool isLevelComplete = false)
         {
+            ConnectionWrapper.OnInternetConnectivityChange -= OnInternetConnectivityChanged;
             ConnectionWrapper.OnInternetConnectivityChange += OnInternetConnectivityChanged;
             if (!isLevelComplete)
             {
@@ -90,13 +91,18 @@ namespace TripleRoyale.DailyChallenge.StickerPage.Sticker
         }
 
         /// <summary>
-        /// Only hides the buttons; the connectivity subscription stays unless OnClickCloseUpdate
-        /// ran.
+        /// Hides the buttons and drops the connectivity subscription.
         /// </summary>
         public void Dispose()
         {
+            ConnectionWrapper.OnInternetConnectivityChange -= OnInternetConnectivityChanged;
             closeButton.gameObject.SetActive(false);
             playButton.gameObject.SetActive(false);
+        }
+
+        private void OnDestroy()
+        {
+            ConnectionWrapper.OnInternetConnectivityChange -= OnInternetConnectivityChanged;
         }
     }
 }
