@@ -142,6 +142,7 @@ namespace UnityEngine
         public Camera worldCamera { get; set; }
         public bool overrideSorting { get; set; }
         public int sortingOrder { get; set; }
+        public float scaleFactor { get; set; } = 1f;
 
         public Canvas rootCanvas
         {

@@ -2,7 +2,6 @@ using System;
 using Data.ConfigData.BaseClasses;
 using common_infra.Unity.lib;
 using UnityEngine;
-using UnityEngine.UI;
 
 namespace TripleRoyale.GameBoard
 {
@@ -31,11 +30,11 @@ namespace TripleRoyale.GameBoard
             Vector2 screenSizeAtTileAnchor = boardUI.rect.size;
 
             var topColliderScreen = PSScreenManager.GetTopMostTweenedScreen();
-            Vector2 canvasResolution = topColliderScreen.transform.parent.GetComponent<CanvasScaler>().referenceResolution;
             // Converts the canvas reference units of the UI rect into device pixels so that they
             // match the pixel-based tile size.
-            float deviceToCanvasWidthRatio = Screen.width / canvasResolution.x;
-            float deviceToCanvasHeightRatio = Screen.height / canvasResolution.y;
+            float canvasScaleFactor = topColliderScreen.transform.parent.GetComponent<Canvas>().scaleFactor;
+            float deviceToCanvasWidthRatio = canvasScaleFactor;
+            float deviceToCanvasHeightRatio = canvasScaleFactor;
 
             screenSizeAtTileAnchor.x *= deviceToCanvasWidthRatio;
             screenSizeAtTileAnchor.y *= deviceToCanvasHeightRatio;
