@@ -132,6 +132,7 @@ namespace TripleRoyale.GameBoard
             _animationOngoing = true;
             _gameInitialised = false;
             _revivesUsed = 0;
+            _appPauseSourceCount = 0;
             // Services bound here with BindInstanceAsSingle belong to this screen and are unbound
             // in Dispose. Services fetched with GetInstanceAsSingle are shared and stay bound.
             _gameAdsManager = ObsaRio.DependencyManagement.DependencyProvider.GetInstanceAsSingle<GameAdsManager>();
@@ -238,6 +239,10 @@ namespace TripleRoyale.GameBoard
                 (await _assetProvider.InstantiateAsync("pf_GoldenTileScoreHolder", transform, false))
                 .GetComponent<GoldenTileScoreHolder>();
             _goldenTileScoreHolder.Initialize();
+            if (_gameplayStateCacheManager.CurrentLevelTargetScore > 0)
+            {
+                _goldenTileScoreHolder.SetTargetScore(_gameplayStateCacheManager.CurrentLevelTargetScore);
+            }
         }
 
         private async void TryShowGoldenTileEventToaster()
@@ -262,7 +267,10 @@ namespace TripleRoyale.GameBoard
                 _gameplayStateCacheManager.CurrentLevelTargetScore = goldenTiles.Count;
                 // The score holder is created through an async void load. If that load has not
                 // finished by the time tiles are updated, this reference is still null.
-                _goldenTileScoreHolder.SetTargetScore(goldenTiles.Count);
+                if (_goldenTileScoreHolder != null)
+                {
+                    _goldenTileScoreHolder.SetTargetScore(goldenTiles.Count);
+                }
                 if(goldenTiles.Count > 0)
                 {
                     _gameplayStateCacheManager.GoldenTileType = goldenTiles[0].GetTileType();
@@ -835,7 +843,7 @@ namespace TripleRoyale.GameBoard
             if (_appPauseSourceCount == 0)
             {
                 _signalBus.Fire(new SignalPauseIdleTimer());
-                if (_gameBoardTimerManager.IsTimerEligible())
+                if (_gameBoardTimerManager != null && _gameBoardTimerManager.IsTimerEligible())
                 {
                     _timerView.ToggleTweenPause(true);
                     _timer.PauseTimer();
@@ -858,7 +866,7 @@ namespace TripleRoyale.GameBoard
             if (_appPauseSourceCount == 0)
             {
                 _signalBus.Fire(new SignalResumeIdleTimer());
-                if (_gameBoardTimerManager.IsTimerEligible())
+                if (_gameBoardTimerManager != null && _gameBoardTimerManager.IsTimerEligible())
                 {
                     _timerView.ToggleTweenPause(false);
                     _timer.ResumeCountdown();
