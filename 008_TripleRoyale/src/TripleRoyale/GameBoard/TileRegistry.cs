@@ -263,7 +263,7 @@ namespace TripleRoyale.GameBoard
         }
 
         /// <summary>
-        /// Dictionary.Add throws if two playable tiles share a type; the list version below keeps
+        /// Keeps only the first playable tile found for each type; the list version below keeps
         /// all of them.
         /// </summary>
         public Dictionary<Tiletype, Tile.Tile> GetPlayableTileFromTileTypeInPlayArea()
@@ -273,7 +273,10 @@ namespace TripleRoyale.GameBoard
             {
                 if (tile.TileModel.TileDynamicData.ImmediateParentDynamicList.Count == 0)
                 {
-                    playableTilesTypeInPlayArea.Add(tile.TileModel.Tiletype, tile);
+                    if (!playableTilesTypeInPlayArea.ContainsKey(tile.TileModel.Tiletype))
+                    {
+                        playableTilesTypeInPlayArea.Add(tile.TileModel.Tiletype, tile);
+                    }
                 }
             }
 
