@@ -118,10 +118,13 @@ namespace TripleRoyale.GoldenTileEvent
                                             animationCurve,
                                             () =>
                                                 {
-                                                    OnGoldenTilePrefabFlyComplete();
                                                     // The trail must leave the list before going back to
-                                                    // the pool, or a later flush would return it twice.
-                                                    _goldenTileTrailList.Remove(goldenTile);
+                                                    // the pool; if a flush already returned it, do nothing.
+                                                    if (!_goldenTileTrailList.Remove(goldenTile))
+                                                    {
+                                                        return;
+                                                    }
+                                                    OnGoldenTilePrefabFlyComplete();
                                                     _poolManager.ReturnGoldenTileTrailParticleEffectToPool(goldenTile);
                                                 },
                                             BezierCurveMode.NormalQuadraticCurve);
