@@ -154,7 +154,7 @@ namespace TripleRoyale.IdleGameBehaviour.IdleGameBehaviourImplementations
 
         private void HighlightBestTileSetToBeMatched()
         {
-            _tilesToHighlightList.Clear();
+            _tilesToHighlightList?.Clear();
             // The finder's list replaces the field, so later Clear calls act on that list.
             _tilesToHighlightList = _optimalMoveFinder.GetBestMatchTileSet();
             // A null result leaves the field null; OnLastInteractionTimeReset copes with that
