@@ -64,7 +64,7 @@ namespace TripleRoyale.Leaderboard.ActiveLeaderboard
             {
                 // Grants the difference since the last grant, e.g. level score 9 with 6 already
                 // shown grants 3.
-                StartCoroutine(GrantLeaderBoardScore(_liveLeaderboardManager.CurrentLevelLeaderboardScore - _pointsCollected));
+                StartCoroutine(GrantLeaderBoardScore(_liveLeaderboardManager.CurrentLevelLeaderboardScore));
             }
         }
 
@@ -74,7 +74,7 @@ namespace TripleRoyale.Leaderboard.ActiveLeaderboard
             // slides out after one second.
             StartCoroutine(PlayInAnimation());
             yield return new WaitForSeconds(DURATION_IN);
-            GrantScore(score);
+            GrantScore(score - _pointsCollected);
             starParticleEffects.Stop();
             starParticleEffects.Play();
             starPulseAnim.Stop();
