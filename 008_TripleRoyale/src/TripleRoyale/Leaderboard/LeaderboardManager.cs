@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Data.LeaderBoard;
 using Data.Persistence.Blob.BlobData.Player;
 using Data.Persistence.PersistenceManagers;
@@ -39,6 +40,7 @@ namespace TripleRoyale.Leaderboard
         private readonly LeaderboardGameDataManager _leaderboardGameDataManager;
         private readonly LevelManager _levelManager;
         private readonly SignalBus.SignalBus _signalBus;
+        private readonly List<KeyValuePair<long, TimeManager.OnTimeComplete>> _registeredTimers = new List<KeyValuePair<long, TimeManager.OnTimeComplete>>();
 
         /// <summary>
         /// -1 means the experiment variant has not been read yet; the lookup runs once and the
@@ -103,6 +105,7 @@ namespace TripleRoyale.Leaderboard
 
         private void OnNewConfigDownloaded(LeaderboardGlobalConfigData leaderboardGlobalConfigData)
         {
+            UnregisterForLeaderboardEvents();
             InitialiseLeaderBoardBlobData(leaderboardGlobalConfigData);
         }
 
@@ -492,47 +495,37 @@ namespace TripleRoyale.Leaderboard
                 switch (progressionDataDictionary[eventKey].LeaderBoardState)
                 {
                     case LeaderboardState.Preparation:
-                        TimeManager.Instance.RegisterForTimeComplete(configData.StartTime, OnLeaderboardPreparationEnded);
+                        RegisterTimer(configData.StartTime, OnLeaderboardPreparationEnded);
                         break;
                     case LeaderboardState.Unlocked:
                     case LeaderboardState.Active:
-                        TimeManager.Instance.RegisterForTimeComplete(configData.EndTime, OnLeaderboardEnded);
+                        RegisterTimer(configData.EndTime, OnLeaderboardEnded);
                         break;
                     case LeaderboardState.Completed:
                     case LeaderboardState.Claimed:
-                        TimeManager.Instance.RegisterForTimeComplete(progressionDataDictionary[eventKey].ExpiryTimeStamp, OnLeaderboardExpired);
+                        RegisterTimer(progressionDataDictionary[eventKey].ExpiryTimeStamp, OnLeaderboardExpired);
                         break;
                 }
             }
         }
 
+        private void RegisterTimer(long time, TimeManager.OnTimeComplete onTimeComplete)
+        {
+            TimeManager.Instance.RegisterForTimeComplete(time, onTimeComplete);
+            _registeredTimers.Add(new KeyValuePair<long, TimeManager.OnTimeComplete>(time, onTimeComplete));
+        }
+
         /// <summary>
-        /// Must mirror RegisterForLeaderboardEvents exactly and run before any state changes;
-        /// otherwise the old timers would not match and would stay registered.
+        /// Removes the timers as they were registered, so a new config that changed or dropped an
+        /// event leaves none behind.
         /// </summary>
         private void UnregisterForLeaderboardEvents()
         {
-            var progressionDataDictionary = _leaderboardProgressionBlobManager.GetAllLeaderBoardProgressionData();
-
-            foreach (var eventKey in progressionDataDictionary.Keys)
+            foreach (var timer in _registeredTimers)
             {
-                var configData = _leaderboardGlobalConfigManager.FindConfigDataById(eventKey);
-
-                switch (progressionDataDictionary[eventKey].LeaderBoardState)
-                {
-                    case LeaderboardState.Preparation:
-                        TimeManager.Instance.UnregisterForTimeComplete(configData.StartTime, OnLeaderboardPreparationEnded);
-                        break;
-                    case LeaderboardState.Unlocked:
-                    case LeaderboardState.Active:
-                        TimeManager.Instance.UnregisterForTimeComplete(configData.EndTime, OnLeaderboardEnded);
-                        break;
-                    case LeaderboardState.Completed:
-                    case LeaderboardState.Claimed:
-                        TimeManager.Instance.UnregisterForTimeComplete(progressionDataDictionary[eventKey].ExpiryTimeStamp, OnLeaderboardExpired);
-                        break;
-                }
+                TimeManager.Instance.UnregisterForTimeComplete(timer.Key, timer.Value);
             }
+            _registeredTimers.Clear();
         }
 
         /// <summary>
