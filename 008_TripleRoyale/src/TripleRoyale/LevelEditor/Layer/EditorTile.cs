@@ -253,6 +253,16 @@ namespace TripleRoyale.LevelEditor.Layer
 
             _editorLayer.TileNumberChanged(-1);
 
+            if (DoesOverrideTypeExistOnTile(OverrideType.HiddenSymbol))
+            {
+                ApplyHiddenSymbolOnTile();
+            }
+
+            if (DoesOverrideTypeExistOnTile(OverrideType.HardCodedSymbol))
+            {
+                ApplyHardCodedSymbolOnTile(Tiletype.none);
+                _overrides.Remove(OverrideType.HardCodedSymbol);
+            }
 
             if (!isUndoMove)
             {
