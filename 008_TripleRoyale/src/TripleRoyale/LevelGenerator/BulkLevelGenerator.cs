@@ -138,7 +138,7 @@ namespace TripleRoyale.LevelGenerator
                 // Only odd coordinates are kept, which puts seeds on a two-step grid. A rejected
                 // draw decrements i and retries, so the loop runs until enough valid seeds are
                 // found.
-                if (xcoord % 2 != 1 || ycoord % 2 != 1)
+                if (xcoord % 2 == 0 || ycoord % 2 == 0)
                 {
                     i--;
                     continue;
