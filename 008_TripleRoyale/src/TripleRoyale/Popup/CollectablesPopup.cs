@@ -72,10 +72,12 @@ namespace TripleRoyale.Popup
             yield return new WaitForEndOfFrame();
 
             int count = _spawnedRewardItem.Count;
+            float longestFlight = 1f;
             for (int i = 0; i < count; i++)
             {
                 var item = _rewardsData[i];
                 int index = i;
+                longestFlight = Mathf.Max(longestFlight, _rewardsData[i].Duration);
                 _spawnedRewardItem[i].DOMove(_rewardsData[i].EndTransform.position,
                     _rewardsData[i].Duration).SetEase(Ease.InBack);
 
@@ -94,9 +96,9 @@ namespace TripleRoyale.Popup
                 yield return new WaitForSeconds(0.1f);
             }
 
-            // The fixed 1 s wait assumes every flight is done by then; an item with a longer
-            // Duration can land after the popup hides.
-            yield return new WaitForSeconds(1f);
+            // Waits at least 1 s, or the longest flight Duration, so every item has landed
+            // before the popup hides.
+            yield return new WaitForSeconds(longestFlight);
             _onRewardGrantAnimationComplete?.Invoke();
             CheckHide();
         }
