@@ -506,7 +506,7 @@ namespace TripleRoyale.Popup.LeaderBoard
                 O = _isLeaderboardCompletedOrClaimed? "leaderboard_end" : "leaderboard",
                 F = trackF,
                 G = _trackG,
-                S = _liveLeaderboardManager.CurrentRank + "_" + _liveLeaderboardManager.GetLeaderboardScore() + "_" + _liveLeaderboardManager.GetTopPlayerScore()
+                S = _liveLeaderboardManager != null ? _liveLeaderboardManager.CurrentRank + "_" + _liveLeaderboardManager.GetLeaderboardScore() + "_" + _liveLeaderboardManager.GetTopPlayerScore() : ""
             };
         }
     }
