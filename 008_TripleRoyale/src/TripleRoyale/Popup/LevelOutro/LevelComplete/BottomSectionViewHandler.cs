@@ -335,7 +335,7 @@ namespace TripleRoyale.Popup.LevelOutro.LevelComplete
             return _levelManager.GetEndOfContentLevel() == _currentLevel? MAP_BUTTON_LABEL : NEXT_BUTTON_LABEL;
         }
 
-        private void SetupPopupButtons()
+        private async void SetupPopupButtons()
         {
             if (_levelWon)
             {
@@ -344,11 +344,10 @@ namespace TripleRoyale.Popup.LevelOutro.LevelComplete
                     ActivatePrimaryButton();
                 }
                 
-                // Blocks on the task's Result. This works only if the awaited download check
-                // finishes synchronously; otherwise it waits on the main thread. The method also
+                // Awaits the download check without blocking the main thread. The method also
                 // sets _shouldShowDailyChallengeButton, which later connectivity changes depend
                 // on.
-                var isDailyChallengeButtonVisibleOnOutro = TryShowDailyChallengeButtonOnOutro(ConnectionWrapper.IsInternetConnected(false)).Result;
+                var isDailyChallengeButtonVisibleOnOutro = await TryShowDailyChallengeButtonOnOutro(ConnectionWrapper.IsInternetConnected(false));
                 // The Map secondary button appears only when the daily challenge button did not
                 // take the secondary slot, and only in normal play.
                 if (!isDailyChallengeButtonVisibleOnOutro && _gameplayMode == GameplayModes.NormalGamePlay)
