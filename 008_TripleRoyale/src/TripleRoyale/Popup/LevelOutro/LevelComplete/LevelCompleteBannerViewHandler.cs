@@ -22,6 +22,7 @@ namespace TripleRoyale.Popup.LevelOutro.LevelComplete
         private CommonParticleAssetProvider _commonParticleAssetProvider;
         private bool _levelWon;
         private ParticleSystem _leafFallParticle, _leafBlastLeftParticle, _leafBlastRightParticle, _fireFlyParticle;
+        private bool _disposed;
 
         [SerializeField] private Color completedSprite_Color;
         [SerializeField] private Color failedSprite_Color;
@@ -56,6 +57,10 @@ namespace TripleRoyale.Popup.LevelOutro.LevelComplete
             _leafBlastRightParticle = await _commonParticleAssetProvider.GetParticle("LeafBlastRight", bannerParticleHolder);
             _leafFallParticle = await _commonParticleAssetProvider.GetParticle("LeafFall", leafParticleHolder);
             _fireFlyParticle = await _commonParticleAssetProvider.GetParticle("FireFlies", bannerParticleHolder);
+            if (_disposed)
+            {
+                Dispose();
+            }
         }
 
         public float PlayBannerInAnimation(bool levelWon)
@@ -116,12 +121,12 @@ namespace TripleRoyale.Popup.LevelOutro.LevelComplete
         {
             if (levelWon)
             {
-                // These calls assume every particle has finished loading and would throw if any
-                // field is still null.
-                _leafBlastLeftParticle.Stop();
-                _leafBlastRightParticle.Stop();
-                _leafFallParticle.Stop();
-                _fireFlyParticle.Stop();
+                // A particle can still be loading here, so each one is checked for null and
+                // skipped if it is not ready yet.
+                if (_leafBlastLeftParticle != null) _leafBlastLeftParticle.Stop();
+                if (_leafBlastRightParticle != null) _leafBlastRightParticle.Stop();
+                if (_leafFallParticle != null) _leafFallParticle.Stop();
+                if (_fireFlyParticle != null) _fireFlyParticle.Stop();
 
                 // The background exit starts together with the banner exit, and only on a win,
                 // since only a win shows the background.
@@ -139,12 +144,22 @@ namespace TripleRoyale.Popup.LevelOutro.LevelComplete
             if (_levelWon)
             {
                 // Each instance goes back to the provider that created it, and a particle that
-                // never finished loading would fail here.
-                _commonParticleAssetProvider.ReleaseAssetInstance(_leafFallParticle.gameObject);
-                _commonParticleAssetProvider.ReleaseAssetInstance(_leafBlastLeftParticle.gameObject);
-                _commonParticleAssetProvider.ReleaseAssetInstance(_leafBlastRightParticle.gameObject);
-                _commonParticleAssetProvider.ReleaseAssetInstance(_fireFlyParticle.gameObject);
+                // has not finished loading yet is released once the loads complete.
+                _disposed = true;
+                ReleaseParticle(ref _leafFallParticle);
+                ReleaseParticle(ref _leafBlastLeftParticle);
+                ReleaseParticle(ref _leafBlastRightParticle);
+                ReleaseParticle(ref _fireFlyParticle);
             }
+        }
+
+        private void ReleaseParticle(ref ParticleSystem particle)
+        {
+            if (particle != null)
+            {
+                _commonParticleAssetProvider.ReleaseAssetInstance(particle.gameObject);
+            }
+            particle = null;
         }
     }
 }
