@@ -118,15 +118,15 @@ namespace TripleRoyale.Popup.LevelOutro
 
         private IEnumerator InitializeRewardView(Action callBack = null)
         {
-            // Not awaited: icons load async, so the loop below only animates items already added
-            // after the 0.3 s wait; later arrivals are not animated.
+            // Not awaited: icons load async, so the loop below animates items as they are added
+            // during its waits; icons arriving after the loop ends are not animated.
             InstantiateRewardIcons();
             yield return new WaitForSeconds(0.3f);
             _audioPlayerFacade.PlayOneShot("reward_grant", AudioMixerType.SFX);
-            foreach (var rewardItem in _rewardItems)
+            for (int i = 0; i < _rewardItems.Count; i++)
             {
                 yield return new WaitForSeconds(0.1f);
-                rewardItem.RewardsIn(spawnPos.localPosition, Vector3.zero);
+                _rewardItems[i].RewardsIn(spawnPos.localPosition, Vector3.zero);
             }
 
             yield return new WaitForSeconds(0.3f);
