@@ -104,13 +104,14 @@ namespace TripleRoyale.Popup.Login
 
         private void OnLoginFailure()
         {
+            StopCoroutine(nameof(SyncInProgressThreeDotAnimation));
             var hasInternet = ConnectionWrapper.IsInternetConnected();
             syncHeader.text = SYNC_FAILED_HEADER_TEXT;
             syncSubHeader.text = hasInternet ?
                 SYNC_FAILED_SUB_HEADER_TEXT
                 : NO_INTERNET_FAILED_SUB_HEADER_TEXT;
             // Started by name so it can be referred to as a string. The in-progress dot coroutine
-            // is not stopped here, so it keeps rewriting the sub header until the popup closes.
+            // is stopped above, so it cannot overwrite the failure message.
             StartCoroutine(nameof(ClosePopupAfterDelay));
         }
 
