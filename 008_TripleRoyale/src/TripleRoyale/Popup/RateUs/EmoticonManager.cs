@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using UnityEngine.Events;
 
 namespace TripleRoyale.Popup.RateUs
 {
@@ -17,15 +18,17 @@ namespace TripleRoyale.Popup.RateUs
         }
         
         /// <summary>
-        /// AddListener is not removed, so each call adds one more callback to run on every later
-        /// completion.
+        /// The listener removes itself on completion, so each callback runs once.
         /// </summary>
         public void PlayAnimationOnce(Action callback = null)
         {
-            primaryAnimationSequencer.onComplete.AddListener(() =>
+            UnityAction listener = null;
+            listener = () =>
             {
+                primaryAnimationSequencer.onComplete.RemoveListener(listener);
                 callback?.Invoke();
-            });
+            };
+            primaryAnimationSequencer.onComplete.AddListener(listener);
 
             primaryAnimationSequencer.Play();
         }
