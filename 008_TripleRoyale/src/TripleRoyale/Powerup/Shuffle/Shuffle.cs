@@ -163,8 +163,8 @@ namespace TripleRoyale.Powerup.Shuffle
         private void SwitchToUsableState(int shuffleInInventory)
         {
             powerUpButtonController.SetButtonState(ButtonState.Active, "Shuffle_Active");
-            // The count object is not reactivated here; this relies on an earlier state having
-            // left it visible.
+            // The count object is reactivated here, since an earlier state may have hidden it.
+            count.gameObject.SetActive(true);
             count.text = shuffleInInventory.ToString();
             count.color = labelColor;
             adLabel.gameObject.SetActive(false);
