@@ -53,7 +53,7 @@ namespace TripleRoyale.Reward
             // Unmapped types yield an empty name, which returns a null sprite without touching the
             // atlas.
             string spriteName = GetSpriteNameForReward(rewardType);
-            if (!string.IsNullOrEmpty(spriteName))
+            if (!string.IsNullOrEmpty(spriteName) && _rewardIconAtlas != null)
             {
                 return _rewardIconAtlas.GetSprite(spriteName);
             }
