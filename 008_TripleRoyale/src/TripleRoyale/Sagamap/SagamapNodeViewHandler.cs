@@ -43,7 +43,7 @@ namespace TripleRoyale.Sagamap
         public static bool NodeInteractable = true;
         /// <summary>
         /// Dummy nodes always resolve to Locked regardless of the level index. The click listener
-        /// is added on each call, so calling this again on the same node adds a second listener.
+        /// is removed and re-added on each call, so a reused node keeps a single listener.
         /// </summary>
         public void Initialize(int nodeIndex, bool isDummyNode = false)
         {
@@ -58,6 +58,7 @@ namespace TripleRoyale.Sagamap
             SetNodeIndex(nodeIndex);
             SetNodeState();
             
+            nodeButton.onClick.RemoveListener(OnNodeClicked);
             nodeButton.onClick.AddListener(OnNodeClicked);
         }
         
