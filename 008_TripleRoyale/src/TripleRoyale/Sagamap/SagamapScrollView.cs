@@ -67,7 +67,7 @@ namespace TripleRoyale.Sagamap
         
         /// <summary>
         /// Rebuilds only the cached list; OnDataListUpdated must run next for the scroll view to
-        /// show it. Unlike InitDataList, this does not rebuild the level to path lookup.
+        /// show it. The level to path lookup is extended there as well.
         /// </summary>
         public void UpdateDataList(int totalNodes, Action callBack = null)
         {
@@ -92,6 +92,10 @@ namespace TripleRoyale.Sagamap
             for (int i = 0; i < totalData; i++)
             {
                 _Params.Data.Add(_sagamapNodeDatum[i]);
+                for (var j = 0; j < _sagamapNodeDatum[i].NodeData.Count; j++)
+                {
+                    _nodeToNodePathLookup[_sagamapNodeDatum[i].NodeData[j].NodeIndex] = _sagamapNodeDatum[i].NodePathChildIndex;
+                }
             }
             
             ResetItems(totalData);
