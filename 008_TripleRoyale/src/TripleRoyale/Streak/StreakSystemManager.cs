@@ -188,6 +188,7 @@ namespace TripleRoyale.Streak
             // Prevents a double subscription, which would make the timer run twice as fast.
             if (!_isTimerRunning)
             {
+                _isTimerRunning = true;
                 TimeManager.Instance.RegisterForSecondComplete(StreakTimer);
             }
         }
