@@ -130,15 +130,15 @@ namespace TripleRoyale.Tile
         {
             if (_tileRackUpdateTweener != null)
             {
-                yield return _tileRackUpdateTweener;
-                _tileRackUpdateTweener.Kill();
+                yield return _tileRackUpdateTweener.WaitForCompletion();
+                _tileRackUpdateTweener?.Kill();
                 _tileRackUpdateTweener = null;
             }
 
             if (_playAreaToTileRackTweener != null)
             {
-                yield return _playAreaToTileRackTweener;
-                _playAreaToTileRackTweener.Kill();
+                yield return _playAreaToTileRackTweener.WaitForCompletion();
+                _playAreaToTileRackTweener?.Kill();
                 _playAreaToTileRackTweener = null;
             }
 
