@@ -13,6 +13,7 @@ namespace TripleRoyale.Tutorial
     {
         private IAssetProvider _assetProvider;
         private HandTutorialMarker _handMarker;
+        private int _handRequest;
 
         public TileMarker()
         {
@@ -50,13 +51,20 @@ namespace TripleRoyale.Tutorial
         public async void AddHandMarker(Tile.Tile tile, MarkerPosition markerPosition, int layerId)
         {
             DestroyHandMarker();
+            var request = _handRequest;
             var handGameObj = await _assetProvider.InstantiateAsync("Hand",tile.transform, false);
+            if (request != _handRequest)
+            {
+                _assetProvider.ReleaseInstance(handGameObj);
+                return;
+            }
             handGameObj.transform.SetLayer(layerId);
             _handMarker = handGameObj.GetComponent<HandTutorialMarker>();
             _handMarker.Initialise(markerPosition);
         }
         public void DestroyHandMarker()
         {
+            _handRequest++;
             // Unity's bool conversion is false for destroyed objects too, so a hand destroyed
             // along with its tile is skipped.
             if (_handMarker)
