@@ -80,6 +80,7 @@ namespace TripleRoyale.Tutorial
 
             if (!await SetupTutorialCamera())
             {
+                _isTutorialOngoing = false;
                 _onTutorialCompleted?.Invoke(false);
                 return;
             }
