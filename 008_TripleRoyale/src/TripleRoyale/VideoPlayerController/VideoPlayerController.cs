@@ -42,6 +42,7 @@ namespace TripleRoyale.VideoPlayerController
             // once.
             OnVideoPreparedCompleted              -= onVideoPrepareCompleted;
             OnVideoPreparedCompleted              += onVideoPrepareCompleted;
+            videoPlayer.prepareCompleted -= OnVideoPreparationCompleted;
             videoPlayer.prepareCompleted += OnVideoPreparationCompleted;
             videoPlayer.Prepare();
         }
