@@ -136,7 +136,7 @@ namespace UnityEngine
             {
                 // The elapsed field is nominal: interval times cycles, so 120 s and 3 cycles give
                 // 360. It is not measured time.
-                Track.TrackCounter("perf", "fps", "", Math.Round(_fpsAverage, 2).ToString(), _lags.ToString(), _frames.ToString(), (_FPSCaptureInterval * _fpsCycles).ToString(), "", "", "");
+                Track.TrackCounter("perf", "fps", "", Math.Round(_fpsAverage, 2).ToString(CultureInfo.InvariantCulture), _lags.ToString(), _frames.ToString(), (_FPSCaptureInterval * _fpsCycles).ToString(), "", "", "");
 
                 // Clearing these makes each report cover only the window since the previous one.
                 _frames = 0;
@@ -173,7 +173,7 @@ namespace UnityEngine
                 double allocatedMemory = Math.Round(Profiler.GetTotalAllocatedMemoryLong() / 1024.0 / 1024.0, 2);
                 double reservedMemory = Math.Round(Profiler.GetTotalReservedMemoryLong() / 1024.0 / 1024.0, 2);
 
-                Track.TrackCounter("perf", "memory", "", reservedMemory.ToString(), allocatedMemory.ToString(), "", (_memoryCaptureInterval * _memoryCycles).ToString(), "", "", "");
+                Track.TrackCounter("perf", "memory", "", reservedMemory.ToString(CultureInfo.InvariantCulture), allocatedMemory.ToString(CultureInfo.InvariantCulture), "", (_memoryCaptureInterval * _memoryCycles).ToString(), "", "", "");
 
                 // Memory values are snapshots, so only the timer needs resetting.
                 _memoryDeltaTime = 0;
