@@ -62,10 +62,9 @@ namespace UserLogin
 
         private void RegisterForLoginCallbacks(UserWrapper.LoginTypeEnum loginType, Action onLoginSuccess, Action onLoginFailure)
         {
-            UserWrapper.LoginTypeEnum currentLoginType = DependencyProvider.GetInstanceAsSingle<GameStateManager>().GetLoginType();
-            // Drops the entry for the login type stored in game state, so registering that type
+            // Drops the entry for the requested login type, so registering that type
             // again replaces its callbacks instead of making Add throw.
-            _loginCallbacks.Remove(currentLoginType);
+            _loginCallbacks.Remove(loginType);
             _loginCallbacks.Add(loginType, new LoginCallbacks(onLoginSuccess, onLoginFailure));
             _loginTypeInProgress = loginType;
         }
