@@ -562,6 +562,10 @@ public class UserWrapper : BaseGameDataManager
         {
             googleid = jObj.GetField(GOOGLE_ID).str;
         }
+        if (jObj.HasField(LOGIN_TYPE))
+        {
+            lt = jObj.GetField(LOGIN_TYPE).str;
+        }
 
         if (jObj.HasField(FIREBASE_APP_INS_ID))
         {
