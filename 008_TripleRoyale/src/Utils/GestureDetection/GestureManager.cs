@@ -56,6 +56,7 @@ namespace Utils.GestureDetection
 
         private void TaggedObjectTouchDetection()
         {
+            _isObjectDetected = false;
             // With no tag set every touch counts; otherwise only EventSystem raycast hits are
             // tested.
             if (!string.IsNullOrEmpty(TouchDetectObjectTag))
