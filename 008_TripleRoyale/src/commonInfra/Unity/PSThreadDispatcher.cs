@@ -14,6 +14,7 @@ namespace commonInfra.Unity
         private static volatile bool _queued = false;
         private static List<Action> _backlog = new List<Action>(8);
         private static List<Action> _actions = new List<Action>(8);
+        private static readonly object _lock = new object();
 
         /// <summary>
         /// Execute a task in background thread
@@ -40,7 +41,7 @@ namespace commonInfra.Unity
         /// <param name="action"></param>
         public static void RunOnMainThread(Action action)
         {
-            lock (_backlog)
+            lock (_lock)
             {
                 _backlog.Add(action);
                 _queued = true;
@@ -49,7 +50,7 @@ namespace commonInfra.Unity
 
         public static void RunOnMainThread(System.Collections.IEnumerator coroutineAction)
         {
-            lock (_backlog)
+            lock (_lock)
             {
                 // Starting the coroutine depends on _instance being set when the queue is drained.
                 _backlog.Add(()=>_instance.StartCoroutine(coroutineAction));
@@ -79,7 +80,7 @@ namespace commonInfra.Unity
         {
             if (_queued)
             {
-                lock (_backlog)
+                lock (_lock)
                 {
                     // Swaps the lists under the lock and then runs the actions outside it, so
                     // callbacks that enqueue more work do not deadlock and run next frame.
