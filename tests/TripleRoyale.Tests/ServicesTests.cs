@@ -279,6 +279,19 @@ namespace TripleRoyale.Tests
             GameplayScene.Press(shown, "button");
 
             GameplayScene.WaitForPlay();
+
+            // The server reports a newer policy: the next start's privacy screen takes it as
+            // accepted and goes on to play, and the start after that is not held again.
+            UserWrapper.Instance.HandleServerResponse("{\"a\":\"privacy\",\"d\":{\"v\":\"2\",\"p\":\"gdpr\"}}");
+            Assert.True(PSPrivacyHelper.Instance.BlockGameplay());
+            GameplayScene.Restart();
+            bool held = false;
+            GameplayScene.Restart(() =>
+            {
+                held |= UnityEngine.Object.FindObjectOfType<PrivacyPolicyScreen>() != null;
+                return GameplayScene.IsPlaying();
+            });
+            Assert.False(held);
         }
 
         [Fact]

@@ -147,9 +147,10 @@ namespace common_infra.Unity
 
         public void RaiseUserAcceptedPrivacyPolicy()
         {
-            // Set before ConsentStatus, because that setter is what writes the file.
+            // Both are set before the file is written, so the accepted version is always saved.
             _privacyPolicyAcceptedVersion = _privacyVersionChecked;
-            ConsentStatus = ConsentType.Accepted;
+            _consentStatus = ConsentType.Accepted;
+            SaveToFile();
 
             _userAcceptedPrivacyPolicy?.Invoke();
         }
