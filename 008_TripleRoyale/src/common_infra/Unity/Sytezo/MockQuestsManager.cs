@@ -392,14 +392,13 @@ namespace common_infra.Unity.Sytezo
         }
 
         /// <summary>
-        /// This returns Unix seconds for the local midnight after the local time of today's UTC
-        /// midnight. It is used as the expiry of daily quests, and the int holds seconds until
+        /// This returns Unix seconds for the local midnight at the end of the current local
+        /// day. It is used as the expiry of daily quests, and the int holds seconds until
         /// 2038.
         /// </summary>
         private int GetTimestampAtDayEnd()
         {
-            DateTime dateStart = new DateTime(DateTime.UtcNow.Year, DateTime.UtcNow.Month, DateTime.UtcNow.Day, 0, 0,
-                0, 0);
+            DateTime dateStart = DateTime.Today;
             DateTime dateStartLocalTimeZone = dateStart.ToLocalTime();
             DateTime dateMoveNextDay = dateStartLocalTimeZone.AddSeconds(86400);
             DateTime dateMovedNextDay = new DateTime(dateMoveNextDay.Year, dateMoveNextDay.Month, dateMoveNextDay.Day,
