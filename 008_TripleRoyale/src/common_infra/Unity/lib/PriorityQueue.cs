@@ -13,6 +13,8 @@ namespace common_infra.Unity.lib
 
         private int count;
 
+        private int sequence;
+
         public PriorityQueue()
         {
             _list = new SortedList<Pair<int>, T>(new PairComparer<int>());
@@ -33,7 +35,8 @@ namespace common_infra.Unity.lib
             var copyOfPriorityQueue = new PriorityQueue<T>
             {
                 _list = new SortedList<Pair<int>, T>(main.GetListOfItems(), new PairComparer<int>()),
-                count = main.GetCount()
+                count = main.GetCount(),
+                sequence = main.sequence
             };
 
             return copyOfPriorityQueue;
@@ -41,14 +44,14 @@ namespace common_infra.Unity.lib
 
         public void Enqueue(T item, int priority)
         {
-            // count drops on Dequeue, so a key can repeat. After enqueuing (5,0) and (5,1) then
-            // dequeuing once, a new priority-5 item would get (5,1), so it is bumped to (6,1).
-            while (_list.ContainsKey(new Pair<int>(priority, count)))
+            // sequence never drops, so each key is new and the priority is not bumped here.
+            while (_list.ContainsKey(new Pair<int>(priority, sequence)))
             {
                 priority++;
             }
 
-            _list.Add(new Pair<int>(priority, count), item);
+            _list.Add(new Pair<int>(priority, sequence), item);
+            sequence++;
             count++;
         }
 
