@@ -143,6 +143,7 @@ namespace TripleRoyale.Powerup.Wand
         private void SwitchToUsableState(int wandInInventory)
         {
             powerUpButtonController.SetButtonState(ButtonState.Active, "Wand_Active");
+            count.gameObject.SetActive(true);
             count.text = wandInInventory.ToString();
             count.color = labelColor;
 
