@@ -28,7 +28,7 @@ public class Variant
         System.Text.StringBuilder sb = new System.Text.StringBuilder();
         sb.Append(name.ToString());
         sb.Append("|");
-        sb.Append(prob.ToString());
+        sb.Append(prob.ToString(CultureInfo.InvariantCulture));
         return sb.ToString();
     }
 
