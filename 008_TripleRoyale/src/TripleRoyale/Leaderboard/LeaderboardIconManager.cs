@@ -90,7 +90,8 @@ public class LeaderboardIconManager : MonoBehaviour
         else
         {
             countDownTimer.StartCountDown(eventEndTime, "",LEADERBOARD_COMPLETED_TIMER_TEXT,true);
-            // A handler is added each time a new countdown starts.
+            // Removed first, so a countdown started again keeps a single handler.
+            countDownTimer.OnTimerElapsed -= SetLeaderboardTimer;
             countDownTimer.OnTimerElapsed += SetLeaderboardTimer;            
         }
     }
