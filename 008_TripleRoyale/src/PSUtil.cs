@@ -463,7 +463,7 @@ public class PSUtil
     public static long AddDaysToTimestamp(long targetTimestamp, int day)
     {
         // Computed in int before it is added to the long, so more than about 24855 days overflows.
-        return targetTimestamp + day * 60 * 60 * 24;
+        return targetTimestamp + day * DAY_IN_SECONDS;
     }
 
     public static long AddMinutesToTimeStamp(long targetTimestamp, int minutes)

@@ -439,11 +439,11 @@ public class TimeManager : MonoBehaviour
         if (secondDiff > 0)
         {
             // HM and HMS keep the whole days inside the hours, so 90000s shows as 25h 00m in HM.
-            secDayCount = secondDiff / 86400;
+            secDayCount = secondDiff / PSUtil.DAY_IN_SECONDS;
             if (format != TimeFormat.HM && format != TimeFormat.HMS)
-                secondDiff -= secDayCount * 86400;
-            secHourCount = secondDiff / 3600;
-            secondDiff -= secHourCount * 3600;
+                secondDiff -= secDayCount * PSUtil.DAY_IN_SECONDS;
+            secHourCount = secondDiff / PSUtil.SECOND_IN_HOUR;
+            secondDiff -= secHourCount * PSUtil.SECOND_IN_HOUR;
             secMinuteCount = secondDiff / 60;
             secSecondCount = secondDiff % 60;
         }

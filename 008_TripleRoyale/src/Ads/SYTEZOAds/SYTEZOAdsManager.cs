@@ -173,7 +173,7 @@ namespace Ads.SYTEZOAds {
 			// With the fallback data, a non-payer reaches the limit on the third watch. The
 			// cooldown then ends 4 * 3600 = 14400 seconds after now.
 			if (_videoWatchCount >= _runtimeData[videoLimitKey]) {
-				_coolDownTimestamp = PSUtil.GetCurrentTimestamp() + _runtimeData[KEY_COOLDOWN] * 3600;
+				_coolDownTimestamp = PSUtil.GetCurrentTimestamp() + _runtimeData[KEY_COOLDOWN] * PSUtil.SECOND_IN_HOUR;
 			}
 
 			// Saved before the caller's callback, so the new count is kept even if that callback

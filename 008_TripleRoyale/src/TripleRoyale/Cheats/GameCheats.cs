@@ -97,7 +97,7 @@ namespace TripleRoyale.Cheats
             int.TryParse(minutesValue.text, out int minutes);
             
             Debug.Log("adding hours " + hours + " " + minutes);
-            var addedTimestamp = PSUtil.GetCurrentTimestamp() + (hours * 3600) +  (minutes * 60);
+            var addedTimestamp = PSUtil.GetCurrentTimestamp() + (hours * PSUtil.SECOND_IN_HOUR) +  (minutes * PSUtil.MINUTE_IN_SECONDS);
             TimeManager.Instance.UpdateTime(addedTimestamp, true);
             RefreshCurrentTime();
         }

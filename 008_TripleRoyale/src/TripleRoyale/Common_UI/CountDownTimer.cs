@@ -119,12 +119,12 @@ namespace TripleRoyale.Common_UI
                 return;
             }
             long remainingTime = _core.TargetTime - PSUtil.GetCurrentTimestamp();
-            if (remainingTime < 3600L)
+            if (remainingTime < PSUtil.SECOND_IN_HOUR)
             {
                 timeFormat = TimeManager.TimeFormat.MS;
                 return;
             }
-            if (remainingTime < 86400L)
+            if (remainingTime < PSUtil.DAY_IN_SECONDS)
             {
                 timeFormat = TimeManager.TimeFormat.HM;
                 return;

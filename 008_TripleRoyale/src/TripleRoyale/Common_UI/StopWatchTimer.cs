@@ -123,14 +123,14 @@ namespace TripleRoyale.Common_UI
             var timeRemaining = timerStart;
 
             //less than an hour
-            if (timeRemaining < 3600)
+            if (timeRemaining < PSUtil.SECOND_IN_HOUR)
             {
                 timeFormat = TimeManager.TimeFormat.MS;
                 return;
             }
 
             //less than a day
-            if (timeRemaining < 86400)
+            if (timeRemaining < PSUtil.DAY_IN_SECONDS)
             {
                 timeFormat = TimeManager.TimeFormat.HM;
                 return;

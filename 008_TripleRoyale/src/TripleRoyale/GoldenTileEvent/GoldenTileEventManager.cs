@@ -196,7 +196,7 @@ namespace TripleRoyale.GoldenTileEvent
             var currentTimeStamp = PSUtil.GetCurrentTimestamp();
             // Example: a 24 h event started at T with current time T+3600 leaves 86400-3600 =
             // 82800 seconds.
-            var endTimeStamp = _goldenTileConfigManager.GetGoldenTileEvenDurationInHours() * 3600 +
+            var endTimeStamp = _goldenTileConfigManager.GetGoldenTileEvenDurationInHours() * PSUtil.SECOND_IN_HOUR +
                                _goldenTilePersistenceManager.GetGoldenTileStartTimestamp() - currentTimeStamp;
 
             // Clamped at zero, so callers never see a negative time.
@@ -205,7 +205,7 @@ namespace TripleRoyale.GoldenTileEvent
 
         public long GetEndOfEventTimeStamp()
         {
-            return _goldenTileConfigManager.GetGoldenTileEvenDurationInHours() * 3600 +
+            return _goldenTileConfigManager.GetGoldenTileEvenDurationInHours() * PSUtil.SECOND_IN_HOUR +
                    _goldenTilePersistenceManager.GetGoldenTileStartTimestamp();
         }
 

@@ -105,7 +105,7 @@ public sealed class LeaderboardGameDataManager : BaseGameDataManager, IDisposabl
 
         // The request window opens 24 hours before the configured start, e.g. a start of 1,000,000
         // gives 1,000,000 - 86,400 = 913,600.
-        var leaderboardStartTime = _leaderboardGlobalConfigManager.FindConfigDataById(preparedLDProgressionData.LeaderBoardId).StartTime - 24 * 60 * 60;
+        var leaderboardStartTime = _leaderboardGlobalConfigManager.FindConfigDataById(preparedLDProgressionData.LeaderBoardId).StartTime - PSUtil.DAY_IN_SECONDS;
         var currentTimestamp = PSUtil.GetCurrentTimestamp();
         if (currentTimestamp < leaderboardStartTime)
         {

@@ -136,7 +136,7 @@ namespace common_infra.Unity
                 // 604800.
                 long.TryParse(_deletionRequestReceivedTime, out var timestamp);
 
-                return timestamp + (DELETION_CANCEL_DAYS_LIMIT * 24 * 3600);
+                return timestamp + (DELETION_CANCEL_DAYS_LIMIT * PSUtil.DAY_IN_SECONDS);
             }
         }
 
@@ -532,7 +532,7 @@ namespace common_infra.Unity
         private void OnApplicationResumed(bool pause)
         {
             // pause == false means resumed; 60 * 60 = 3600 seconds.
-            if (!pause && (_lastStatusCheckTimestamp + (60 * 60)) < PSUtil.GetCurrentTimestamp()) // Only checking hourly.
+            if (!pause && (_lastStatusCheckTimestamp + PSUtil.SECOND_IN_HOUR) < PSUtil.GetCurrentTimestamp()) // Only checking hourly.
             {
                 PerformStatusCheck();
             }

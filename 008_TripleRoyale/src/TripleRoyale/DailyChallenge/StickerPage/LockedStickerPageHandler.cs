@@ -42,7 +42,7 @@ namespace TripleRoyale.DailyChallenge.StickerPage
             }
             // Counts down to the end of today plus the days left in the week. For example, with
             // latest level 5 the target is end of day plus 2 × 86400 seconds.
-            countDownTimer.StartCountDown(PSUtil.GetEODTimestamp() + (7 - _latestLevel) * 86400, "{0}", "", true);
+            countDownTimer.StartCountDown(PSUtil.GetEODTimestamp() + (7 - _latestLevel) * PSUtil.DAY_IN_SECONDS, "{0}", "", true);
         }
 
         public override void Dispose()

@@ -400,7 +400,7 @@ namespace common_infra.Unity.Sytezo
         {
             DateTime dateStart = DateTime.Today;
             DateTime dateStartLocalTimeZone = dateStart.ToLocalTime();
-            DateTime dateMoveNextDay = dateStartLocalTimeZone.AddSeconds(86400);
+            DateTime dateMoveNextDay = dateStartLocalTimeZone.AddSeconds(PSUtil.DAY_IN_SECONDS);
             DateTime dateMovedNextDay = new DateTime(dateMoveNextDay.Year, dateMoveNextDay.Month, dateMoveNextDay.Day,
                 0, 0, 0);
             DateTime dateMovedNextDayToUTC = dateMovedNextDay.ToUniversalTime();
