@@ -273,15 +273,9 @@ namespace TripleRoyale.DailyChallenge.StickerPage
             // _activePage.
             yield return new WaitForSeconds(TimeDuration);
             yield return new WaitUntil(() => preloadTask.IsCompleted);
-            var tempRect = _activePage;
-            var tempRect1 = _secondaryPage;
-            _secondaryPage = tempRect;
-            _activePage = tempRect1;
+            (_activePage, _secondaryPage) = (_secondaryPage, _activePage);
 
-            var tempRObject =activePageViewHandler;
-            var tempRObject2 =  secondaryPageViewHandler;
-            secondaryPageViewHandler = tempRObject;
-            activePageViewHandler = tempRObject2;
+            (activePageViewHandler, secondaryPageViewHandler) = (secondaryPageViewHandler, activePageViewHandler);
             
             _secondaryPage.gameObject.SetActive(false);
             _isAnimating = false;
