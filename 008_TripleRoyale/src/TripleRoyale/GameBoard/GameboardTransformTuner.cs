@@ -32,12 +32,8 @@ namespace TripleRoyale.GameBoard
             var topColliderScreen = PSScreenManager.GetTopMostTweenedScreen();
             // Converts the canvas reference units of the UI rect into device pixels so that they
             // match the pixel-based tile size.
-            float canvasScaleFactor = topColliderScreen.transform.parent.GetComponent<Canvas>().scaleFactor;
-            float deviceToCanvasWidthRatio = canvasScaleFactor;
-            float deviceToCanvasHeightRatio = canvasScaleFactor;
+            screenSizeAtTileAnchor *= topColliderScreen.transform.parent.GetComponent<Canvas>().scaleFactor;
 
-            screenSizeAtTileAnchor.x *= deviceToCanvasWidthRatio;
-            screenSizeAtTileAnchor.y *= deviceToCanvasHeightRatio;
             Pair<float> gameBoardSize = levelConfigData.GetGridDimensions();
             // Each grid side is treated as at least 6 tiles, so small levels are not scaled up
             // past the size of a 6x6 grid.
