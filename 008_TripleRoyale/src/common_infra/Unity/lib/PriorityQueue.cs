@@ -44,12 +44,7 @@ namespace common_infra.Unity.lib
 
         public void Enqueue(T item, int priority)
         {
-            // sequence never drops, so each key is new and the priority is not bumped here.
-            while (_list.ContainsKey(new Pair<int>(priority, sequence)))
-            {
-                priority++;
-            }
-
+            // sequence never drops, so each key is new: equal priorities leave in the order they came.
             _list.Add(new Pair<int>(priority, sequence), item);
             sequence++;
             count++;
