@@ -105,7 +105,6 @@ namespace TripleRoyale.Leaderboard
 
         private void OnNewConfigDownloaded(LeaderboardGlobalConfigData leaderboardGlobalConfigData)
         {
-            UnregisterForLeaderboardEvents();
             InitialiseLeaderBoardBlobData(leaderboardGlobalConfigData);
         }
 
@@ -116,6 +115,9 @@ namespace TripleRoyale.Leaderboard
         /// </summary>
         private void InitialiseLeaderBoardBlobData(LeaderboardGlobalConfigData leaderboardGlobalConfigData)
         {
+            // Timers an earlier run registered go first, whichever path (start, download, a
+            // boundary) runs it again.
+            UnregisterForLeaderboardEvents();
             // When the experiment variant is 0, no blob data is created or changed and no timers
             // are registered.
             if (!IsLeaderboardExperimentActive())
