@@ -127,13 +127,12 @@ public class PSGameManager : MonoBehaviour
     {
         try
         {
-            JSONObject scriptsDataJSON = new JSONObject();
-            JSONObject masterJSON = new JSONObject();
-
             foreach (KeyValuePair<string, PSGameUtil.ComponentTypeRegistry> current in PSGameUtil.RegisteredManagers)
             {
                 for (int index = 0; index < current.Value.FileNames.Count; index++)
                 {
+                    JSONObject scriptsDataJSON = new JSONObject();
+                    JSONObject masterJSON = new JSONObject();
                     string fileName = current.Value.FileNames[index];
                     masterJSON.AddField(current.Key, current.Value.GameDataManager.ResetContent());
                     scriptsDataJSON.AddField("scriptsData", masterJSON);

@@ -87,6 +87,20 @@ namespace TripleRoyale.Tests
         }
 
         [Fact]
+        public void AResetWritesEachFileWithItsOwnModuleOnly()
+        {
+            GameplayScene.Start();
+            PrireBexEvents.RaiseOnAllEntitiesReset();
+
+            foreach (string file in new[] { "playerInfo.dat", "gameInfo.dat", "expinfo.dat", "track.dat" })
+            {
+                var saved = new JSONObject(File.ReadAllText(PSUtil.GetInternalFilePathForStorage(file)));
+                Assert.Equal(new[] { "scriptsData" }, saved.keys);
+                Assert.Single(saved.GetField("scriptsData").keys);
+            }
+        }
+
+        [Fact]
         public void ASaveFileThatFailsToReadGivesNoContent()
         {
             string folder = Application.persistentDataPath;
