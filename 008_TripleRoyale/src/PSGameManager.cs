@@ -411,6 +411,7 @@ public class PSGameManager : MonoBehaviour
         }
         catch (Exception e)
         {
+            _cloudSyncInProgress = false;
             PSGameUtil.LoggerUtil("DoCloudSync", "Error while uploading content to server" + e);
         }
     }
