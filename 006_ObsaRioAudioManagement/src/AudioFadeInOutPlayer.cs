@@ -28,6 +28,9 @@ namespace ObsaRio.AudioManagement
             // A pooled player is taken at construction, so each instance holds one player until
             // Dispose returns it.
             _player = audioPlayerPool.Get();
+            // The wrapped player's end and stop are this player's, so the facade can release it.
+            _player.OnEnd += () => OnEnd?.Invoke();
+            _player.OnStop += () => OnStop?.Invoke();
             _player.IsLooping = isLooping;
             _audioClip = audioClip;
             _audioMixerGroup = audioMixerGroup;
@@ -53,8 +56,8 @@ namespace ObsaRio.AudioManagement
             _player.SetClip(_audioClip, _audioMixerGroup);
             _player.Volume = 0f;
             TransitionTimer fadeInTimer = new TransitionTimer();
-            // The timer is started only after Play so volume ramps from the silent start; with no
-            // completion callback, OnEnd is never raised by the fade.
+            // The timer is started only after Play so volume ramps from the silent start; the fade
+            // has no completion callback, OnEnd comes from the wrapped player.
             fadeInTimer.Initialize(_duration, _context, OnFadeInIntervalElapsed, null);
             _player.Play();
             fadeInTimer.BeginTransition();

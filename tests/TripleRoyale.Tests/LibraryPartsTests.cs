@@ -157,6 +157,18 @@ namespace TripleRoyale.Tests
         }
 
         [Fact]
+        public void AFadedClipThatEndsGivesItsPlayerBackToThePool()
+        {
+            var facade = new AudioPlayerFacade(NewProvider(), "Master");
+            facade.PlayAudioFadeInOut(_ => { }, "tile_tap", AudioMixerType.Music, 0.1f);
+            AudioSource source = Object.FindObjectsOfType<AudioSource>().Single();
+
+            Assert.True(PlayerLoop.RunUntil(() => !source.gameObject.activeSelf, 5f));
+            facade.PlayOneShot("tile_match");
+            Assert.Same(source, Object.FindObjectsOfType<AudioSource>().Single());
+        }
+
+        [Fact]
         public void MuteAndUnMuteSetTheExposedVolume()
         {
             var provider = NewProvider();
