@@ -271,6 +271,9 @@ namespace TripleRoyale.Tests
             Assert.Equal((Color)new Color32(2, 130, 147, 127), image.color);
             Assert.Equal(new Color32(0, 0, 0, 255), sprite.Color);
             Assert.Equal(4, WELRERENThemeEngine.themedActions.Count);
+            mesh.textColor = WELRERENTextColors.Green;
+            mesh.OnThemedSetup();
+            Assert.Equal((Color)WELRERENTheme.GreenTextColor, mesh.color);
 
             Object.Destroy(holder);
             PlayerLoop.Step();

@@ -79,6 +79,9 @@ namespace WELREREN
                     case WELRERENTextColors.Error:
                         tempColor = WELRERENTheme.ErrorTextColor;
                         break;
+                    case WELRERENTextColors.Green:
+                        tempColor = WELRERENTheme.GreenTextColor;
+                        break;
                 }
 
                 this.color = tempColor;
