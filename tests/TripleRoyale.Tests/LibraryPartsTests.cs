@@ -105,6 +105,19 @@ namespace TripleRoyale.Tests
         }
     }
 
+    public class GamePoolTests : EngineTest
+    {
+        [Fact]
+        public void TheGamesPoolsHandOutATileRightAfterTheyAreMade()
+        {
+            GameplayScene.Start();
+            var pools = new Core.PoolManager();
+
+            Assert.NotNull(pools.GetTileFromPool());
+            Assert.NotNull(pools.GetTileTapParticleEffectPool());
+        }
+    }
+
     public class AudioTests : EngineTest
     {
         private static AssetProvider NewProvider() => new AssetProvider(new AddressableAssetLoader(), new AddressableAssetDownloader());

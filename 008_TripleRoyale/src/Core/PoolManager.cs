@@ -11,8 +11,8 @@ using UnityEngine;
 namespace Core
 {
     /// <summary>
-    /// Owns the tile and effect pools. The base pools load in the constructor without being
-    /// awaited, so a Get call made before loading ends meets a null pool.
+    /// Owns the tile and effect pools. The base pools load in the constructor, so they are ready
+    /// for the first Get call.
     /// </summary>
     public class PoolManager : IDisposable
     {
@@ -35,17 +35,17 @@ namespace Core
         #region PoolCreation
 
         /// <summary>
-        /// async void, so load failures are not seen by the constructor's caller. Tiles start with
-        /// 10 instances, and each effect starts with 1.
+        /// Loads each asset before its pool is built. Tiles start with 10 instances, and each effect
+        /// starts with 1.
         /// </summary>
-        private async void LoadPools()
+        private void LoadPools()
         {
-            var tileAsset = await _assetProvider.LoadAssetAsync<GameObject>("pf_Tile");
+            var tileAsset = _assetProvider.LoadAsset<GameObject>("pf_Tile");
             _tilePool = GenericPoolFactory.Create<Tile>(tileAsset, 10, true, true);
 
-            var tileMatchpfParticle= await _assetProvider.LoadAssetAsync<GameObject>("PowerupGlow");
+            var tileMatchpfParticle= _assetProvider.LoadAsset<GameObject>("PowerupGlow");
             _tileMatchParticleEffectPool = GenericPoolFactory.Create<MatchParticleEffectSystem>(tileMatchpfParticle, 1, true, true);
-            var tileTapParticle= await _assetProvider.LoadAssetAsync<GameObject>("TileTap_FX");
+            var tileTapParticle= _assetProvider.LoadAsset<GameObject>("TileTap_FX");
             _tileTapParticleEffectPool = GenericPoolFactory.Create<TileTapParticleEffectSystem>(tileTapParticle, 1, true, true);
         }
         #endregion
