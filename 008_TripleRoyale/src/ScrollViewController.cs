@@ -240,6 +240,9 @@ public class ScrollViewController : MonoBehaviour, IBeginDragHandler, IDragHandl
         // Screen width to set custom position for each image page
         screenWidth = GetComponent<RectTransform>().rect.width;
 
+        // Order pages based on element sort order
+        pages = pages.OrderBy(x => x.GetComponent<ScrollElement>().elementSortOrder).ToList();
+
         // Pages count is 1, setup pages for only one image page, keep index as center image always
         if (pages.Count == 1)
         {
@@ -303,9 +306,6 @@ public class ScrollViewController : MonoBehaviour, IBeginDragHandler, IDragHandl
                 pointerInidicators[iPos].gameObject.SetActive(false);
             }
         }
-
-        // Order pages based on element sort order
-        pages = pages.OrderBy(x => x.GetComponent<ScrollElement>().elementSortOrder).ToList();
 
         ScheduleAutoplayInvoke();
     }
@@ -386,9 +386,8 @@ public class ScrollViewController : MonoBehaviour, IBeginDragHandler, IDragHandl
 
     void UpdateScrollPages(float scrollvalue)
     {
-        // This returns only when locked and there is at most one page. A locked multi-page
-        // carousel still continues.
-        if (lockSwipe == true && pages.Count <= 1)
+        // A swipe still animating, or a single page, leaves the pages as they are.
+        if (lockSwipe == true || pages.Count <= 1)
         {
             return;
         }
@@ -607,7 +606,7 @@ public class ScrollViewController : MonoBehaviour, IBeginDragHandler, IDragHandl
         // a little twick during swipe left or right. You can tune this animation as per your requirement
 
         // Left smaller image swipe before swipe threshold
-        if (!lockLeftSwipe && previousPgaeID != nullConstant)
+        if (!lockRightSwipe && previousPgaeID != nullConstant)
         {
             pages[previousPgaeID].DOAnchorPosX(-screenWidth, 0.5f * 0.5f).SetEase(Ease.InBack);
             pages[previousPgaeID].DOPivot(new Vector2(0.5f, 0.5f), 0.5f * 0.5f).SetEase(Ease.InBack);
@@ -624,7 +623,7 @@ public class ScrollViewController : MonoBehaviour, IBeginDragHandler, IDragHandl
         pages[currentPageID].DOPivot(new Vector2(0.5f, 0.5f), 0.5f * 0.5f).SetEase(Ease.InBack);
 
         // Right smaller image swipe before swipe threshold
-        if (!lockRightSwipe && nextPageID != nullConstant)
+        if (!lockLeftSwipe && nextPageID != nullConstant)
         {
             pages[nextPageID].DOAnchorPosX(screenWidth, 0.5f * 0.5f).SetEase(Ease.InBack);
             pages[nextPageID].DOPivot(new Vector2(0.5f, 0.5f), 0.5f * 0.5f).SetEase(Ease.InBack);
@@ -685,20 +684,20 @@ public class ScrollViewController : MonoBehaviour, IBeginDragHandler, IDragHandl
             {
                 // hide the previous page by setting its position
                 pages[previousPgaeID].pivot = new Vector2(0.5f, 0.5f);
-                // Pages are first snapped to rest positions in screen pixels, so the swipe starts
-                // from a settled layout.
-                pages[previousPgaeID].transform.position = new Vector2(-Screen.width, pages[previousPgaeID].position.y);
+                // Pages are first snapped to their rest positions, one carousel width apart, so the
+                // swipe starts from a settled layout.
+                pages[previousPgaeID].anchoredPosition = new Vector2(-screenWidth, pages[previousPgaeID].anchoredPosition.y);
             }
 
             // show the current page by setting its position
             pages[currentPageID].pivot = new Vector2(0.5f, 0.5f);
-            pages[currentPageID].transform.position = new Vector2(0, pages[currentPageID].position.y);
+            pages[currentPageID].anchoredPosition = new Vector2(0, pages[currentPageID].anchoredPosition.y);
 
             if (nextPageID != nullConstant)
             {
                 // show the next page by setting its position
                 pages[nextPageID].pivot = new Vector2(0.5f, 0.5f);
-                pages[nextPageID].transform.position = new Vector2(Screen.width, pages[nextPageID].position.y);
+                pages[nextPageID].anchoredPosition = new Vector2(screenWidth, pages[nextPageID].anchoredPosition.y);
             }
 
             // MaxValue always passes the threshold and is positive, so it forces a swipe to the
