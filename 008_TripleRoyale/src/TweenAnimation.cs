@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using DG.Tweening;
 using OSA;
 using ObsaRio.AudioManagement;
@@ -173,15 +174,17 @@ public class TweenAnimation : MonoBehaviour
 
             if (audioClip != null)
             {
+                // OnPlay and OnComplete hold one callback each, so the event hook set in SetupTween
+                // is kept and called before the clip plays.
                 if (playOnPlay)
                 {
-                    // OnPlay and OnComplete hold one callback each, so this replaces any onPlay or
-                    // onComplete event hook set in SetupTween.
-                    Tween.OnPlay(() => { audioPlayerFacade.PlayClip(audioClip, AudioMixerType.SFX); });
+                    TweenCallback onPlayHook = Tween.onPlay;
+                    Tween.OnPlay(() => { onPlayHook?.Invoke(); audioPlayerFacade.PlayClip(audioClip, AudioMixerType.SFX); });
                 }
                 else
                 {
-                    Tween.OnComplete(() => { audioPlayerFacade.PlayClip(audioClip, AudioMixerType.SFX); });
+                    TweenCallback onCompleteHook = Tween.onComplete;
+                    Tween.OnComplete(() => { onCompleteHook?.Invoke(); audioPlayerFacade.PlayClip(audioClip, AudioMixerType.SFX); });
                 }
             }
             else
@@ -199,7 +202,7 @@ public class TweenAnimation : MonoBehaviour
     {
         DisposeTween();
 
-        var wayPoints = path.wps;
+        var wayPoints = new List<Vector3>(path.wps);
 
         // Playing the path backwards: the current position is added as a waypoint, the list
         // reversed, the object jumped to the old last waypoint and that point dropped. Example: at
@@ -211,10 +214,6 @@ public class TweenAnimation : MonoBehaviour
 
             tweenObject.position = wayPoints[0];
             wayPoints.RemoveAt(0);
-
-            // The reversed list is written back into the path component, so each later backward
-            // setup reverses the already-reversed list again.
-            path.wps = wayPoints;
         }
 
         Tween = tweenObject.DOPath(wayPoints.ToArray(), path.duration, path.pathType, path.pathMode)

@@ -104,9 +104,9 @@ namespace DG.Tweening
         internal bool AutoKill = true;
         internal Sequence Parent;
         internal TweenCallback OnStartCallback;
-        internal TweenCallback OnPlayCallback;
+        public TweenCallback onPlay;
         internal TweenCallback OnUpdateCallback;
-        internal TweenCallback OnCompleteCallback;
+        public TweenCallback onComplete;
 
         internal bool Infinite => Loops < 0;
 
@@ -169,7 +169,7 @@ namespace DG.Tweening
             if (PlayPending)
             {
                 PlayPending = false;
-                Fire(OnPlayCallback);
+                Fire(onPlay);
             }
             if (!Active)
             {
@@ -197,7 +197,7 @@ namespace DG.Tweening
             {
                 Playing = false;
             }
-            Fire(OnCompleteCallback);
+            Fire(onComplete);
             if (Complete && AutoKill && Parent == null && Active)
             {
                 Deactivate();

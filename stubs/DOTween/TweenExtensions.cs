@@ -44,12 +44,12 @@ namespace DG.Tweening
 
         public static T OnStart<T>(this T t, TweenCallback action) where T : Tween => Set(t, x => x.OnStartCallback = action);
 
-        public static T OnPlay<T>(this T t, TweenCallback action) where T : Tween => Set(t, x => x.OnPlayCallback = action);
+        public static T OnPlay<T>(this T t, TweenCallback action) where T : Tween => Set(t, x => x.onPlay = action);
 
         public static T OnUpdate<T>(this T t, TweenCallback action) where T : Tween => Set(t, x => x.OnUpdateCallback = action);
 
         /// <summary>Replaces any earlier OnComplete callback.</summary>
-        public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween => Set(t, x => x.OnCompleteCallback = action);
+        public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween => Set(t, x => x.onComplete = action);
 
         /// <summary>Adds the tween at the end of the sequence.</summary>
         public static Sequence Append(this Sequence s, Tween t) => Set(s, x => x.DoAppend(t));

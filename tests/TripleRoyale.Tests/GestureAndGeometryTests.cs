@@ -1,4 +1,7 @@
 using System.Collections.Generic;
+using ObsaRio.AssetManagement.AddressableAssetManagement;
+using ObsaRio.AudioManagement;
+using ObsaRio.DependencyManagement;
 using UnityEngine;
 using Utils.Geometry;
 using Utils.GestureDetection;
@@ -75,6 +78,39 @@ namespace TripleRoyale.Tests
             Assert.False(squares.CheckSquareOverlap(square, new Square(1, 3, 0, 0)));
             Assert.True(squares.CheckSquareOverlap(square, new Square(2, 2.2f, 0, Mathf.PI / 4)));
             Assert.False(squares.CheckSquareOverlap(square, new Square(2, 2.5f, 0, Mathf.PI / 4)));
+        }
+    }
+
+    public class TweenAnimationTests : EngineTest
+    {
+        [Fact]
+        public void ATweenKeepsItsInspectorEventBesideItsClipAndItsPathWhenPlayedBackwards()
+        {
+            var provider = new AssetProvider(new AddressableAssetLoader(), new AddressableAssetDownloader());
+            DependencyProvider.BindInstanceAsSingle<IAudioPlayerFacade>(new AudioPlayerFacade(provider, "Master"));
+            var scale = new GameObject("Scaled").AddComponent<TweenAnimation>();
+            scale.tweenType = DG.Tweening.DOTweenAnimation.AnimationType.Scale;
+            scale.tweenVector = Vector3.one * 2;
+            scale.duration = 0.1f;
+            scale.isOnCompleteEvent = true;
+            scale.onComplete = new UnityEngine.Events.UnityEvent();
+            int completed = 0;
+            scale.onComplete.AddListener(() => completed++);
+            scale.playAudioClip = true;
+            scale.audioClip = provider.LoadAsset<AudioClip>("tile_tap");
+            scale.PlayTween();
+            PlayerLoop.RunFor(0.3f);
+            Assert.Equal(1, completed);
+            Assert.Equal("tile_tapPlayer", Object.FindObjectOfType<AudioSource>().gameObject.name);
+
+            var moved = new GameObject("Moved").AddComponent<TweenAnimation>();
+            moved.animationType = AnimationType.Path;
+            moved.path = moved.gameObject.AddComponent<DG.Tweening.DOTweenPath>();
+            moved.path.wps = new List<Vector3> { new Vector3(1, 0, 0), new Vector3(2, 0, 0) };
+            moved.tweenTo = false;
+            moved.PrePlaySetup();
+            moved.PrePlaySetup();
+            Assert.Equal(new[] { new Vector3(1, 0, 0), new Vector3(2, 0, 0) }, moved.path.wps);
         }
     }
 }
