@@ -110,6 +110,23 @@ namespace TripleRoyale.Tests
         }
     }
 
+    public class RewardsViewTests : MetaGameTest
+    {
+        [Fact]
+        public void TheRewardViewCollectedBeforeItsParticlesLoadClosesAndRunsItsCallback()
+        {
+            GameplayScene.StartReturning();
+            int collected = 0;
+            PSScreenManager.ShowPopup<TripleRoyale.Popup.RewardView.RewardsViewPopup>(
+                new System.Collections.Generic.List<TripleRoyale.Reward.GameReward>(), "test", (System.Action)(() => collected++));
+            WaitFor<TripleRoyale.Popup.RewardView.RewardsViewPopup>();
+
+            PSScreenManager.BackActionOnFocus();
+            Assert.Equal(1, collected);
+            Assert.True(GameplayScene.RunUntil(() => Shown<TripleRoyale.Popup.RewardView.RewardsViewPopup>() == null, 10f));
+        }
+    }
+
     public class UpdateAndRateUsRuleTests : MetaGameTest
     {
         /// <summary>Runs frames until the screen manager has no screen or popup on its way.</summary>

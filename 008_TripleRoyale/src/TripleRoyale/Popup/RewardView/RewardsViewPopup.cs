@@ -65,38 +65,39 @@ namespace TripleRoyale.Popup.RewardView
         }
 
         /// <summary>
-        /// The callback parameter is never invoked here; the gift box trigger fires only after the
-        /// full popupIn duration has elapsed.
+        /// The callback runs and the gift box trigger fires only after the full popupIn duration
+        /// has elapsed.
         /// </summary>
         private IEnumerator PlayIntroSequence(Action callBack = null)
         {
             popupIn.Play();
             yield return new WaitForSeconds(popupIn.GetTotalDuration());
+            callBack?.Invoke();
             giftBoxAnimator.SetTrigger(Play);
         }
 
         /// <summary>
-        /// Called when the gift box drop finishes. Particles must already be loaded by
-        /// LoadParticles, otherwise these fields are still null.
+        /// Called when the gift box drop finishes. A particle LoadParticles has not loaded yet is
+        /// skipped; the banner animates all the same.
         /// </summary>
         public void OnGiftBoxDropped()
         {
             AnimateBannerText();
   
             // Stop before Play restarts the burst from the beginning if it is still running.
-            _leafBlastLeftParticle.Stop();
-            _leafBlastRightParticle.Stop();
+            _leafBlastLeftParticle?.Stop();
+            _leafBlastRightParticle?.Stop();
             
-            _leafBlastLeftParticle.Play();
-            _leafBlastRightParticle.Play();
+            _leafBlastLeftParticle?.Play();
+            _leafBlastRightParticle?.Play();
             
-            _fireFlyParticle.Stop();
-            _fireFlyParticle.Play();
+            _fireFlyParticle?.Stop();
+            _fireFlyParticle?.Play();
             
             // AddListenerOnce keeps repeated drops from stacking leaf-fall listeners.
             bannerBgIn.onComplete.AddListenerOnce(() =>
             {
-                _leafFallParticle.Play();
+                _leafFallParticle?.Play();
             });
             
             bannerBgIn.Play();
@@ -152,10 +153,10 @@ namespace TripleRoyale.Popup.RewardView
         {
             collectButtonOut.Play();
             
-            _leafBlastLeftParticle.Stop();
-            _leafBlastRightParticle.Stop();
-            _leafFallParticle.Stop();
-            _fireFlyParticle.Stop();
+            _leafBlastLeftParticle?.Stop();
+            _leafBlastRightParticle?.Stop();
+            _leafFallParticle?.Stop();
+            _fireFlyParticle?.Stop();
             
             bannerOut.Play();
             bannerBgOut.Play();
@@ -276,15 +277,14 @@ namespace TripleRoyale.Popup.RewardView
         }
 
         /// <summary>
-        /// Releases the four particle instances and the preloaded audio. Every particle must be
-        /// non-null by now.
+        /// Releases the particle instances loaded so far and the preloaded audio.
         /// </summary>
         private void Dispose()
         {
-            _commonParticleAssetProvider.ReleaseAssetInstance(_leafFallParticle.gameObject);
-            _commonParticleAssetProvider.ReleaseAssetInstance(_leafBlastLeftParticle.gameObject);
-            _commonParticleAssetProvider.ReleaseAssetInstance(_leafBlastRightParticle.gameObject);
-            _commonParticleAssetProvider.ReleaseAssetInstance(_fireFlyParticle.gameObject);
+            if (_leafFallParticle != null) _commonParticleAssetProvider.ReleaseAssetInstance(_leafFallParticle.gameObject);
+            if (_leafBlastLeftParticle != null) _commonParticleAssetProvider.ReleaseAssetInstance(_leafBlastLeftParticle.gameObject);
+            if (_leafBlastRightParticle != null) _commonParticleAssetProvider.ReleaseAssetInstance(_leafBlastRightParticle.gameObject);
+            if (_fireFlyParticle != null) _commonParticleAssetProvider.ReleaseAssetInstance(_fireFlyParticle.gameObject);
             
             _assetProvider.ReleasePreloadedAssets(_releaseHandle);
         }
