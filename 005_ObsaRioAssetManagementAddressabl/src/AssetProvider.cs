@@ -333,13 +333,14 @@ namespace ObsaRio.AssetManagement.AddressableAssetManagement
 
         /// <summary>
         /// Returns the handle hash on success and -1 on any failure; with autoReleaseHandle true
-        /// the handle may already be released when Status is read.
+        /// the handle is released here once its outcome has been read.
         /// </summary>
         public async Task<int> DownloadAssetAsync(object key, Type keyType, Action<float> progress, Action<object> success, Action<string> failure, bool autoReleaseHandle = true)
         {
+            var operationHandle = default(AsyncOperationHandle);
             try
             {
-                var operationHandle = _internalDownloader.DownloadDependenciesAsync(key, keyType, autoReleaseHandle);
+                operationHandle = _internalDownloader.DownloadDependenciesAsync(key, keyType, false);
 
                 if (!operationHandle.IsValid() || (Task<object>)operationHandle.Task == null)
                     throw new Exception("Operation is invalid, Something went wrong when calling PreDownloadAssetAsync");
@@ -375,6 +376,11 @@ namespace ObsaRio.AssetManagement.AddressableAssetManagement
             catch (Exception e)
             {
                 failure?.Invoke(e.Message);
+            }
+            finally
+            {
+                if (autoReleaseHandle && operationHandle.IsValid())
+                    _internalLoader.ReleaseAsset(operationHandle);
             }
             return -1;
         }
