@@ -464,11 +464,11 @@ namespace Managers
             GetLevelConfig(GetCurrentLevel(), (levelConfigData) =>
             {
                 _chosenSeedForCurrentLevel = levelConfigData.GetSeedForLevel(_chosenDifficultyPresetForCurrentLevel);
+                // Tracking takes the seed once the config has given it, even when the config
+                // loads later.
+                TrackingUtils.ResetChosenSeed(_chosenSeedForCurrentLevel);
+                TrackingUtils.ResetDifficultyPreset(_chosenDifficultyPresetForCurrentLevel);
             });
-            // Tracking reads the seed right after the config request, so it sees the new value
-            // only when the callback ran synchronously.
-            TrackingUtils.ResetChosenSeed(_chosenSeedForCurrentLevel);
-            TrackingUtils.ResetDifficultyPreset(_chosenDifficultyPresetForCurrentLevel);
         }
 
         public int GetAttemptNumberForLevel(int groupNum, int level)
