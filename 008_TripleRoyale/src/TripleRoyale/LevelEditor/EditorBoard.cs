@@ -77,11 +77,10 @@ namespace TripleRoyale.LevelEditor
         
         private void InitializeDependencies()
         {
-            // _overrideModeManager is still null at this point, so EditorManager receives null for
-            // it. Swapping these two lines would change what EditorManager holds.
-            _editorManager = DependencyProvider.BindInstanceAsSingle(new EditorManager(this, gameBoardTileAssetProvider, layoutModeManager, symbolModeManager, _overrideModeManager, finaliseModeManager));
-
+            // The override manager is made first, so EditorManager receives it.
             _overrideModeManager = DependencyProvider.BindInstanceAsSingle(new OverrideModeManager(overrideModeUIController));
+
+            _editorManager = DependencyProvider.BindInstanceAsSingle(new EditorManager(this, gameBoardTileAssetProvider, layoutModeManager, symbolModeManager, _overrideModeManager, finaliseModeManager));
             
             // All managers are initialised after both bindings so they can resolve EditorManager
             // and OverrideModeManager.
