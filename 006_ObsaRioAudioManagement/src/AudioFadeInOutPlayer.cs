@@ -66,6 +66,8 @@ namespace ObsaRio.AudioManagement
 
         private void OnFadeInIntervalElapsed(float timeElapsed)
         {
+            // A clip that ends before its fade has already given its player back.
+            if (_player == null) return;
             // Scales toward the player's own volume rather than 1; at 500 of 2000 ms with
             // PlayerVolume 0.8 this gives 0.2.
             _player.Volume = _player.PlayerVolume * (timeElapsed / _duration);
