@@ -218,7 +218,9 @@ namespace TripleRoyale.Tests
             Assert.False(Asks());
             PassDays(1);
             Assert.True(Asks());
+            // The network goes away and the device tells the game, which checks again at once.
             NetworkStandIn.PingsAnswered = false;
+            ConnectionWrapper.IsInternetConnected(true);
             Assert.True(GameplayScene.RunUntil(() => !ConnectionWrapper.IsInternetConnected(), 10f));
             Assert.False(Asks());
             GoOnline();
