@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using ObsaRio.AssetManagement.AddressableAssetManagement;
 using ObsaRio.AudioManagement;
 using ObsaRio.DependencyManagement;
 using UnityEngine;
@@ -86,7 +85,7 @@ namespace TripleRoyale.Tests
         [Fact]
         public void ATweenKeepsItsInspectorEventBesideItsClipAndItsPathWhenPlayedBackwards()
         {
-            var provider = new AssetProvider(new AddressableAssetLoader(), new AddressableAssetDownloader());
+            var provider = AudioTests.NewProvider();
             DependencyProvider.BindInstanceAsSingle<IAudioPlayerFacade>(new AudioPlayerFacade(provider, "Master"));
             var scale = new GameObject("Scaled").AddComponent<TweenAnimation>();
             scale.tweenType = DG.Tweening.DOTweenAnimation.AnimationType.Scale;

@@ -120,7 +120,7 @@ namespace TripleRoyale.Tests
 
     public class AudioTests : EngineTest
     {
-        private static AssetProvider NewProvider() => new AssetProvider(new AddressableAssetLoader(), new AddressableAssetDownloader());
+        internal static AssetProvider NewProvider() => new AssetProvider(new AddressableAssetLoader(), new AddressableAssetDownloader());
 
         [Fact]
         public void FacadePlaysAClipOnItsMixerGroupAndPoolsThePlayerWhenItEnds()
